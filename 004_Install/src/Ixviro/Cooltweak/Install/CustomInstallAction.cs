@@ -1,0 +1,135 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Runtime;
+using System.Security.Principal;
+using Microsoft.Win32;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.Configuration.Resources.Localization;
+using Ixviro.Core.Data;
+
+namespace Ixviro.Cooltweak.Install
+{
+    [RunInstaller(true)]
+    public partial class CustomInstallAction : Installer
+    {
+        #region Enums
+
+        private enum RollBackCauses
+        {
+            /// <summary>
+            /// Undefined comes first, so it is the value a new instance starts with until a cause
+            /// is assigned.
+            /// </summary>
+            Undefined,
+
+            ErrorInInstall,
+
+            VersionAlreadyInstalled,
+
+            NewerVersionInstalled
+        }
+
+        #endregion
+
+        #region Constants&ReadOnly
+
+        private const string RollBackOptionsKey = "RollBackOptionsKey";
+
+        private static readonly string ContextMenuRegistryKeyPath;
+
+        private static readonly string RunOnceRegistryKeyPath;
+
+        private static readonly IList<string> ZipFiles;
+
+        private static readonly string OnlineUninstallHandlerUrl;
+
+        private static readonly string OnlineUninstallPageUrl;
+
+        #endregion
+
+        #region Fields
+
+        private readonly IList<string> PendingTraces;
+
+        private string installLogFilePath;
+
+        private string temporaryDirectory;
+
+        private bool? is64BitOperatingSystem;
+
+        private RollBackCauses CurrentRollbackCause { get; set; }
+
+        #endregion
+
+        #region Properties
+
+        protected string InstallFileLogPath
+        {
+            get
+            {
+                return installLogFilePath;
+            }
+        }
+
+        protected string TemporaryDirectory
+        {
+            get
+            {
+                return temporaryDirectory;
+            }
+        }
+
+        public bool Is64BitOperatingSystem
+        {
+            get
+            {
+                // The OS bitness is read once on first access and cached in the nullable field, so
+                // later reads skip the Environment call.
+                return is64BitOperatingSystem == null ? (bool)(is64BitOperatingSystem = Environment.Is64BitOperatingSystem) : (bool)is64BitOperatingSystem;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public override void Install(IDictionary stateSaver)
+        {
+            // Custom parameters are handled before base.Install, so their values are already in
+            // stateSaver when the base installer and its nested installers run.
+            HandleCustomParameters(stateSaver);
+            base.Install(stateSaver);
+        }
+
+        /// <summary>
+        /// Commit and Rollback only pass through to the base installer.
+        /// </summary>
+        public override void Commit(IDictionary savedState)
+        {
+            base.Commit(savedState);
+        }
+
+        public override void Rollback(IDictionary savedState)
+        {
+            base.Rollback(savedState);
+        }
+
+        #endregion
+
+        #region CustomParameters
+
+        protected class CustomParameters
+        {
+            public const string ApplicationDataParameterName = "ApplicationData";
+
+            private string applicationDataValue;
+
+            public string ApplicationDataPath { get; private set; }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.IO;
+using System.Diagnostics.CodeAnalysis;
+using DBExtension;
+using DialogResult = Ixviro.Wpf.DialogResult;
+using Ixviro.Cooltweak.Services;
+using Ixviro.Cooltweak.Entity.Attributes;
+using Ixviro.Cooltweak.Entity.Base;
+using Ixviro.Cooltweak.Entity;
+using Ixviro.Cooltweak.Common.Engine.Operators;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Core.Exceptions;
+using Ixviro.Core.Security;
+using Ixviro.Medias.Tools;
+using Ixviro.Media.Imaging;
+using Ixviro.Media.Metadata;
+using Ixviro.Media;
+using Ixviro.Net;
+using Ixviro.Web;
+using Ixviro.Web.Social;
+using Ixviro.Net.Mail;
+using Ixviro.Wpf;
+using Microsoft.Win32;
+using Ixviro.Core;
+using Ixviro.Core.Enums;
+
+namespace Ixviro.Cooltweak.Common.Engine
+{
+    /// <summary>
+    /// Provides full image processing operation funcionality.
+    /// </summary>
+    public partial class Engine : IDisposable
+    {
+
+        #region Delete temporarry files
+        /// <summary>
+        /// Deletes the temporary files.
+        /// </summary>
+        /// <param name="directories">The directories for removal.</param>
+        /// <param name="files">The files for removal.</param>
+        private void DeleteTemporaryFiles(IList<string> directories, IList<string> files)
+        {
+            // A null directory list is skipped. Each directory is handled separately so one
+            // failure does not stop the rest.
+            if (directories != null)
+                foreach (string directory in directories)
+                    try
+                    {
+                        if (Directory.Exists(directory))
+                            Directory.Delete(directory, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        // If recursive deletion fails, this fallback deletes only the directory's
+                        // top-level files one by one. Subdirectories and the directory itself
+                        // stay, and a file that cannot be deleted is skipped so the others are
+                        // still tried.
+                        string[] directoryFiles = Directory.GetFiles(directory);
+
+                        for (int i = 0; i < directoryFiles.Length; i++)
+                            try
+                            {
+                                File.Delete(directoryFiles[i]);
+                            }
+                            catch (Exception) { }
+                    }
+
+            // Each file is tried on its own, and any exception is ignored so removal never fails
+            // the caller.
+            if (files != null)
+                foreach (string file in files)
+                    try
+                    {
+                        if (File.Exists(file))
+                            File.Delete(file);
+                    }
+                    catch (Exception ex) { }
+        }
+        #endregion
+
+        #region Event Command
+        private OperationResult OnBeforeProcessingEvent(EngineCommandInfo engineCommand, IList<EngineFileMetaInfo> files)
+        {
+            // The output options are looked up with a flag that is true only when the batch has at
+            // least one file.
+            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 0);
+
+            // The command runs only when it is configured and enabled; otherwise the result is
+            // null.
+            if (output.CommandBefore != null && output.CommandBefore.IsEnabled)
+                return RunEventCommand(output.CommandBefore, files);
+            else
+                return null;
+        }
+
+        private OperationResult OnAfterProcessingEvent(EngineCommandInfo engineCommand, IList<EngineFileMetaInfo> files)
+        {
+            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 0);
+
+            if (output.CommandAfter != null && output.CommandAfter.IsEnabled)
+                return RunEventCommand(output.CommandAfter, files);
+            else
+                return null;
+        }
+
+        /// <summary>
+        /// Only the first file in the list is passed to the script command. An empty list makes
+        /// First throw.
+        /// </summary>
+        private OperationResult RunEventCommand(OutputEventCommandInfo eventCommand, IList<EngineFileMetaInfo> files)
+        {
+            return new ScriptCommandOperator(eventCommand.ProgrammedCommand) {
+                ContentMacroResolver = (content, file, fileContext, tracer) => {
+                    // The macro resolver returns the content unchanged, so the command text runs
+                    // exactly as configured.
+                    return content;
+                }
+            }.ProcessFile(files.First(), new EngineContext());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,504 @@
+#region Using Directives
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Diagnostics;
+
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.Common.Engine.Operators;
+using Ixviro.Cooltweak.Common.Messaging;
+
+using Ixviro.Core.Enums;
+using Ixviro.Core.Exceptions;
+using Ixviro.Core.Extensions;
+using Ixviro.Converters;
+
+using Ixviro.Media.IO;
+
+#endregion
+
+namespace Ixviro.Cooltweak.Common.Engine
+{
+    public partial class Engine
+    {
+        /// <summary>
+        /// Invoked when the user has wanted to terminate the processing.
+        /// </summary>
+        public void AbortProcessing()
+        {
+            // Only a request made after pre-processing has completed changes the state, so an
+            // abort issued earlier is not recorded for CheckEngineAbortState to see.
+            if (State == EngineStates.PreProcessFilesCompleted)
+                State = EngineStates.AbortRequested;
+
+            // Inside a no-abort area the state change is left for the next CheckEngineAbortState
+            // call to act on; outside it the caller is unwound right away with a
+            // ProcessAbortException.
+            if (!IsInNoAbortExceptionArea)
+                throw new ProcessAbortException(
+                    MultilingualSupport.Global.GLOBAL,
+                    MultilingualSupport.Global.ABORTING_PROCESSING);
+        }
+        
+        /// <summary>
+        /// Processes a file. It may be either a single file or a directory.
+        /// </summary>
+        /// <param name="process">
+        /// The <see cref="AsyncCommandInfo"/> instance to proceed with the
+        /// command processing.
+        /// </param>
+        /// <returns>
+        /// Returns the <see cref="CommandResult"/> instance data after the
+        /// process of this file has finished.
+        /// </returns>
+        protected CommandResult ProcessCommandOnFile(AsyncCommandInfo process)
+        {
+            string tempFileName;
+
+            OutputInfo output;
+            EngineContext context;
+            EngineFileMetaInfo currentEngineFile;
+
+            var cr = new CommandResult();
+            cr.SetFile(process.File);
+
+            var sw = new Stopwatch();
+            sw.Start();
+
+            try
+            {
+                Log.Debug(string.Format(MultilingualSupport.Global.PROCESSING_FILE_STARTED + ": \"{0}\" with command id \"{1}\"",
+                    GetFileName(process.File),
+                    process.CommandState.Item.Id));
+
+                // The abort state is checked before any file access, so a file picked up after
+                // cancellation is reported as AbortRequested and never opened.
+                CheckEngineAbortState();
+                // A missing source file is marked Invalid and processing ends for it without an
+                // exception, so it counts as a finished result and not as an error.
+                if (!File.Exists(GetFileName(process.File)))
+                {
+                    SetResultState(cr, ExecutionStates.Invalid);
+                    process.CommandState.SetProcessingState(ProcessingStates.Invalid);
+                }
+                else
+                {
+                    #region PrepareProcess
+
+                    // The stream is disposed before the zip extraction further down reads the same
+                    // path again.
+                    using (var fs = FileHelper.Open(GetFileName(process.File), FileMode.Open, FileAccess.Read))
+                    {
+                        FileAnalyzer fa = new FileAnalyzer(fs, GetFileName(process.File));
+
+                        if(fa != null)
+                            SetFileMetaInfo(process.File, fa.Info);
+                        else
+                            SetFileMetaInfo(process.File, new FileInfo(GetFileName(process.File)).Info());
+                    }
+
+                    // The processable check runs on the meta info that was just set, so it must
+                    // follow the analysis block above.
+                    if (!IsProcessableFile(process.File, process.CommandState.Item.GetCommand()))
+                    {
+                        SetResultState(cr, ExecutionStates.Invalid);
+                        process.CommandState.SetProcessingState(ProcessingStates.Invalid);
+                    }
+                    else
+                    {
+                        // The identifier is taken from the original file before any change, and it
+                        // is copied into the extracted file's meta info below.
+                        SetFilePreviousIdentifier(process.File, FileHelper.GetIdentifier(GetFileName(process.File)));
+
+                        var g = Guid.NewGuid();
+
+                        // Processing output will be appended as a random folder to the
+                        // user' working directory
+                        var randomFolder = Conversion.GuidToBase64String(g, "");
+                        // Each file gets its own folder under the working directory, named from a
+                        // new Guid, so files in the same batch that share a name do not collide.
+                        // This path is also what gets deleted if extraction or an operator fails.
+                        tempFileName = Path.Combine(UserWorkingDirectory, randomFolder, GetFileNameWithoutExtension(process.File));
+
+                        SetFileSource(process.File, randomFolder);
+
+                        // Determines the output
+                        output = GetOutputOptions(process.CommandState.Item, process.Context.IsMultipleAction);
+
+                        context = new EngineContext()
+                        {
+                            TemporaryDirectory = UserWorkingDirectory,
+                            FileIndex = process.Context.FileIndex,
+                            FileCount = process.Context.FileCount,
+                            DestinationDirectoryPath = GetFileDestinationDirectory(process.File, process.File, output, process.Context),
+                            DestinationFileName = GetFileDestinationFileName(process.File, process.File, output, process.Context)
+                        };
+
+                        #endregion
+
+                        #region TempDirectory Check
+
+                        // If creating the destination directory fails, the error is only logged
+                        // and processing goes on; a missing directory shows up later, when the
+                        // output is written.
+                        try
+                        {
+                            if (!context.DestinationDirectoryPath.IsNothing())
+                            {
+                                if (!Directory.Exists(context.DestinationDirectoryPath))
+                                {
+                                    // Create the destination path automatically
+                                    DirectoryEx.CreateDirectory(context.DestinationDirectoryPath);
+                                }
+                            }
+                        }
+                        catch (System.Exception e)
+                        {
+                            Log.Error("This breaks the temporary check process.", e, false);
+                        }
+
+                        #endregion
+
+                        try
+                        {
+                            ZipArchiveHelper.ExtractZip(GetFileName(process.File), tempFileName, true);
+
+                            // The extraction folder is the first resulting file, and operator
+                            // outputs are added after it.
+                            GetResultingFiles(cr).Add(tempFileName);
+
+                            FileMetaInfo extractedFileMetaInfo = new FileMetaInfo();
+                            extractedFileMetaInfo.MimeType = FileHelper.GuessStream(tempFileName);
+                            extractedFileMetaInfo.Id = GetFileEntryId(process.File);
+                            extractedFileMetaInfo.Source = GetFileSource(process.File);
+                            extractedFileMetaInfo.PreviousIdentifier = GetFilePreviousIdentifier(process.File);
+
+                            currentEngineFile = new EngineFileMetaInfo(extractedFileMetaInfo, GetFileEntryName(process.File), GetFileEntryDataName(process.File));
+
+                            var files = new List<EngineFileMetaInfo>()
+                            {
+                                currentEngineFile
+                            };
+                            
+                            // The list always holds one entry, so the read-only handling,
+                            // operators and completion check each run once for each source file.
+                            foreach (var file in files)
+                            {
+                                currentEngineFile = file;
+
+                                #region Read-Only Flag Check
+
+                                // The flag is kept in the shared context so that later steps know
+                                // the file was read-only and that the flag was switched off here.
+                                process.Context.IsReadOnlyFlag = FileHelper.IsReadOnly(GetFileName(currentEngineFile));
+                                if (process.Context.IsReadOnlyFlag)
+                                {
+                                    // Switch off the file's read-only state
+                                    FileHelper.SetReadOnlyFlag(GetFileName(currentEngineFile), false);
+                                }
+
+                                #endregion
+
+                                foreach (IOperator op in process.CommandState.Item.Operators)
+                                {
+                                    OperationResult or;
+
+                                    CheckEngineAbortState();
+                                    // Extraction operators are skipped because the zip has already
+                                    // been extracted above.
+                                    if (op.IsExtraction)
+                                        continue;
+
+                                    or = new OperationResult();
+
+                                    try
+                                    {
+                                        // Invoking the start of the operator
+                                        process.OnOperatorStart(op);
+
+                                        // The temporary directory is only assigned, never cleared,
+                                        // so an operator without its own entry reuses the
+                                        // directory set for an earlier operator in the same
+                                        // context.
+                                        if (process.Context.MultipleOperatorsDirectories.ContainsKey(op.OperationId))
+                                        {
+                                            context.OperatorTemporaryDirectory = process.Context.MultipleOperatorsDirectories[op.OperationId];
+                                        }
+
+                                        or = op.ProcessFile(currentEngineFile, context);
+
+                                        // Output paths that are already in the list are skipped,
+                                        // so a file two operators both return is listed once.
+                                        foreach (string separateFile in GetResultingFiles(or))
+                                        {
+                                            if (GetResultingFiles(cr).Contains(separateFile))
+                                                continue;
+
+                                            GetResultingFiles(cr).Add(separateFile);
+                                        }
+                                        
+                                    }
+                                    catch (ThreadAbortException)
+                                    {
+                                        SetResultState(or, ExecutionStates.AbortRequested);
+                                        // ThreadAbortException is rethrown so the async wrapper
+                                        // can record the abort and call ResetAbort.
+                                        throw;
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        SetResultState(or, ExecutionStates.Error);
+                                        AddOperationResultError(or, e);
+                                        // The first failing operator ends the loop. The exception
+                                        // goes to the outer catch, which deletes the temporary
+                                        // folder and rethrows, so the Error branch of the
+                                        // completion check below is not reached from here.
+                                        throw;
+                                    }
+                                    finally
+                                    {
+                                        // Every operator result is appended, including failed
+                                        // ones, so the completion check and the error report can
+                                        // see them.
+                                        AppendOperationResult(cr, or);
+
+                                        process.OnOperatorEnd(op, or);
+                                    }
+                                }
+
+                                #region Completion Check
+
+                                // Error wins over Cancelled, and Success is set only when neither
+                                // appears.
+                                int cancelled = cr.GetOperationResults().Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Cancelled);
+
+                                if (cr.GetOperationResults().Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Error) > 0)
+                                {
+                                    SetResultState(cr, ExecutionStates.Error);
+                                    process.CommandState.SetProcessingState(ProcessingStates.Error);
+                                }
+                                else if (cancelled > 0)
+                                {
+                                    SetResultState(cr, ExecutionStates.Cancelled);
+                                    process.CommandState.SetProcessingState(ProcessingStates.Cancelled);
+                                }
+                                else
+                                {
+                                    SetResultState(cr, ExecutionStates.Success);
+                                    process.CommandState.SetProcessingState(ProcessingStates.Completed);
+                                    // The abort check sits after the state is set to Completed but
+                                    // before output is written. A late abort therefore skips the
+                                    // output and leaves the file reported as AbortRequested.
+                                    CheckEngineAbortState();
+                                    ApplyFileOutputOptions(process.File, currentEngineFile, cr, output, process.Context);
+                                }
+
+                                #endregion
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // Clear all temporary files those generated, in the error scale.
+                            FileHelper.Delete(tempFileName);
+                            throw;
+                        }
+                    }
+                }
+            }
+            catch (ProcessAbortException)
+            {
+                SetResultState(cr, ExecutionStates.AbortRequested);
+                process.CommandState.SetProcessingState(ProcessingStates.AbortRequested);
+            }
+            catch (System.Exception e)
+            {
+                Log.Error("Processing of the file failed.", e, false);
+
+                // The command and the file are attached to the exception's data so the error
+                // report can tell which pair failed.
+                WrappedErrorException wee = new WrappedErrorException("Exception occured.", "10194", e);
+                wee.Data.Add("Command", process.CommandState.Item);
+                wee.Data.Add("File", process.File);
+
+                SetResultState(cr, ExecutionStates.Error);
+                process.CommandState.SetProcessingState(ProcessingStates.Error);
+                
+                AddOperationResultError(cr, wee);
+            }
+
+            // The duration covers every outcome, including invalid, aborted and failed files.
+            sw.Stop();
+
+            SetResultDuration(cr, TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds));
+
+            Log.Debug(string.Format(MultilingualSupport.Global.PROCESSING_FILE_COMPLETED + ": \"{0}\" [in {1} ms] -> " + MultilingualSupport.Global.OPERATIONS_AFFECTED_CHANGED_STATE_F1,
+                GetFileName(process.File),
+                sw.ElapsedMilliseconds));
+
+            return cr;
+        }
+
+        /// <summary>
+        /// Processes a file. It may be either a single file or a directory in an unmanaged way.
+        /// </summary>
+        /// <param name="stateInfo">
+        /// The <see cref="AsyncCommandInfo"/> instance to proceed with the
+        /// command processing.
+        /// </param>
+        /// <remarks>
+        /// The invokation of this method must be in a background worker thread.
+        /// </remarks>
+        /// <exception cref="ArgumentNullException">
+        /// </exception>
+        protected void ProcessCommandOnFileAsync(object stateInfo)
+        {
+            int progress = 0;
+
+            try
+            {
+                AsyncCommandInfo cmd = stateInfo as AsyncCommandInfo;
+                // This null check runs on stateInfo itself; the "as" cast above returns null for
+                // any other type.
+                if (stateInfo == null)
+                    throw new ArgumentNullException("stateInfo", MultilingualSupport.Engine.ASYNCCOMMANDINFO_NULL_REFERENCE);
+
+                CommandResult cr = null;
+
+                try
+                {
+                    // The thread is stored so the file's work can be aborted from outside. It is
+                    // cleared in finally so a finished command no longer points at a pooled
+                    // thread.
+                    cmd.CurrentThread = Thread.CurrentThread;
+                    cmd.CommandState.SetProcessingState(ProcessingStates.ProcessInProgress);
+
+                    Log.Debug("Processing async[starting] -> " + GetFileName(cmd.File) + ": " + Thread.CurrentThread.GetHashCode());
+
+                    // Invoke processing thread
+                    cr = cmd.CurrentEngine.ProcessCommandOnFile(cmd);
+                }
+                catch (ThreadAbortException)
+                {
+                    cmd.CommandState.SetProcessingState(ProcessingStates.AbortRequested);
+
+                    cr = new CommandResult();
+
+                    SetResultState(cr, ExecutionStates.AbortRequested);
+                    cr.SetFile(cmd.File);
+                    SetResultDuration(cr, TimeSpan.FromMilliseconds(cmd.CommandState.Duration));
+
+                    // ResetAbort stops the thread abort from ending the worker, so the result is
+                    // still recorded and progress is still sent.
+                    Thread.ResetAbort();
+                }
+                catch (Exception e)
+                {
+                    cmd.CommandState.SetProcessingState(ProcessingStates.Error);
+
+                    cr = new CommandResult();
+
+                    SetResultState(cr, ExecutionStates.Error);
+                    cr.SetFile(cmd.File);
+                    SetResultDuration(cr, TimeSpan.FromMilliseconds(cmd.CommandState.Duration));
+                    AddOperationResultError(cr, e);
+                }
+                finally
+                {
+                    cmd.CurrentThread = null;
+
+                    // Calculate progress percentage value
+                    // Enlist the progress percentage
+                    lock (AsyncCommandResultsLock)
+                    {
+                        // The lock keeps the add and the count together when several workers
+                        // finish at the same time. For example, 3 results out of 8 commands gives
+                        // 3*100/8 = 37, because integer division rounds down. Math.Max keeps an
+                        // empty command list from dividing by zero.
+                        asyncCommandResults.Add(cr);
+                        progress = (asyncCommandResults.Count * 100 /
+                            Math.Max(1, Action.Commands.Count));
+                    }
+
+                    // Invoke progress change messenger's progress completion event
+                    ProcessingMessenger.SendProgressChangeMessage(progress);
+                }
+
+                // A state still at ProcessInProgress means nothing else set a final state, so it
+                // is reset to None.
+                if (cmd.CommandState.ProcessingState == ProcessingStates.ProcessInProgress)
+                {
+                    cmd.CommandState.SetProcessingState(ProcessingStates.None);
+                }
+            }
+            catch (Exception e)
+            {
+                // Failures outside the per-file handling, such as a null stateInfo, are raised to
+                // the application as a severe error instead of being lost on the worker thread.
+                ChangeAppState(e, 
+                    MultilingualSupport.Global.GLOBAL, 
+                    MultilingualSupport.Engine.ERROR_IN_PROCESSING_SOLUTION(ProcessingMessenger == null ? MultilingualSupport.Global.ASYNC : MultilingualSupport.Global.SYNC), 
+                    ErrorGravities.Severe);
+            }
+        }
+
+        /// <summary>
+        /// Validates the data based on the requirements.
+        /// </summary>
+        /// <remarks>
+        /// This method assumes that the command may contain several file or command violations
+        /// </remarks>
+        /// <exception cref="PreProcessException">
+        /// If the validation of the actions results in an error state.
+        /// </exception>
+        /// <exception cref="ArgumentNullException">
+        /// If the action list was empty or doesn't contain any item.
+        /// </exception>
+        protected void ValidateData()
+        {
+            // ValidationStarted is set before the first processable command is chosen, so an
+            // exception thrown during validation leaves the engine in this state.
+            State = EngineStates.ValidationStarted;
+
+            currentCommand = GetFirstProcessableCommand(Action);
+
+            IList<GlobalValidator.CommandValidationMessage> cmdMessages = new List<GlobalValidator.CommandValidationMessage>();
+            IList<GlobalValidator.FileValidationMessage> fileMessages = new List<GlobalValidator.FileValidationMessage>();
+
+            GlobalValidator.EnginProcessValidationStates nextMessageState =
+                GlobalValidator.GetEngineActionState(currentCommand, Action.Commands, out cmdMessages, out fileMessages);
+
+            // Every command and file message code is gathered into a single exception, so all the
+            // problems are reported together.
+            if (nextMessageState == GlobalValidator.EnginProcessValidationStates.Error)
+            {
+                List<string> errorList = new List<string>();
+                if (cmdMessages.Count > 0)
+                    errorList.AddRange(cmdMessages.Select(c => c.Code.ToString()));
+                if (fileMessages.Count > 0)
+                    errorList.AddRange(fileMessages.Select(c => c.Code.ToString()));
+
+                throw new PreProcessException(MultilingualSupport.Global.GLOBAL, MultilingualSupport.Engine.FATAL_VALIDATION_ERROR_KEYS(errorList));
+            }
+            else if (nextMessageState == GlobalValidator.EnginProcessValidationStates.Skipped)
+            {
+                throw new ArgumentNullException("Action", MultilingualSupport.Engine.COMMAND_CACHE_EMPTY);
+            }
+        }
+
+        /// <summary>
+        /// Throws a ProcessAbortException once AbortProcessing has set the state to AbortRequested.
+        /// It is called before the file is touched, before each operator and before output options
+        /// are applied, so an abort lands between steps rather than in the middle of one.
+        /// </summary>
+        private void CheckEngineAbortState()
+        {
+            if (State == EngineStates.AbortRequested)
+                throw new ProcessAbortException(MultilingualSupport.Global.GLOBAL, MultilingualSupport.Engine.USER_CANCELLED(Thread.CurrentThread.GetHashCode()));
+        }
+
+
+    }
+}

@@ -1,0 +1,74 @@
+using System.Threading;
+
+namespace Ixviro.Core.Utils
+{
+    /// <summary>
+    /// Allocates Threads for ThreadPool 
+    /// </summary>
+    public static class ThreadUtils
+    {
+        /// <summary>
+        /// Sets Thread Pool Settings, returns previous settings
+        /// </summary>
+        /// <param name="workerCount">Worker Thread Count If Any</param>
+        /// <param name="ioCount">IO Thread Count If Any</param>
+        /// <returns></returns>
+        public static ThreadPoolInfo SetThreadPoolInfo(int? workerCount, int? ioCount)
+        {
+            int miow = 0;
+            int mtow = 0;
+            int miio = 0;
+            int mtio = 0;
+            // The names are reversed from what they hold: mtow and mtio receive the minimums, and
+            // miow and miio receive the maximums.
+            ThreadPool.GetMinThreads(out mtow, out mtio);
+            ThreadPool.GetMaxThreads(out miow, out miio);
+            ThreadPoolInfo tpi_new = new ThreadPoolInfo(mtow, miow, mtio, miio);
+            // A supplied count is used as both minimum and maximum, which pins the pool to that
+            // size. A null keeps the current value. The return values of these calls are not
+            // checked.
+            ThreadPool.SetMinThreads(workerCount != null ? (int)workerCount : tpi_new.MinWorker, ioCount != null ? (int)ioCount : tpi_new.MinIO);
+            ThreadPool.SetMaxThreads(workerCount != null ? (int)workerCount : tpi_new.MaxWorker, ioCount != null ? (int)ioCount : tpi_new.MaxIO);
+            // Returns the settings read before the change, so they can be passed to the other
+            // overload to restore them.
+            return new ThreadPoolInfo(mtow, miow, mtio, miio);
+        }
+        /// <summary>
+        /// Sets Thread Pool Settings
+        /// </summary>
+        /// <param name="info">ThreadPoolInfo, use ThreadUtils.SetThreadPoolInfo</param>
+        /// <returns></returns>
+        public static ThreadPoolInfo SetThreadPoolInfo(ThreadPoolInfo info)
+        {
+            int miow = 0;
+            int mtow = 0;
+            int miio = 0;
+            int mtio = 0;
+            ThreadPool.GetMinThreads(out mtow, out mtio);
+            ThreadPool.GetMaxThreads(out miow, out miio);
+            ThreadPoolInfo tpi_current = new ThreadPoolInfo(mtow, miow, mtio, miio);
+            // Values are applied exactly as given. Returns the settings that were in force before
+            // this call.
+            ThreadPool.SetMinThreads(info.MinWorker, info.MinIO);
+            ThreadPool.SetMaxThreads(info.MaxWorker, info.MaxIO);
+            return tpi_current;
+        }
+        /// <summary>
+        /// Current Thread Pool Settings
+        /// </summary>
+        public struct ThreadPoolInfo
+        {
+            public int MinWorker;
+            public int MaxWorker;
+            public int MinIO;
+            public int MaxIO;
+            public ThreadPoolInfo(int minworker, int maxworker, int minio, int maxio)
+            {
+                this.MinWorker = minworker;
+                this.MaxWorker = maxworker;
+                this.MinIO = minio;
+                this.MaxIO = maxio;
+            }
+        }
+    }
+}

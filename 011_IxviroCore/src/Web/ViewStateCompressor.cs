@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Web.UI;
+using System.IO.Compression;
+
+namespace Ixviro.Core.Web
+{
+    public class ViewStateCompressor
+    {
+        public static object DecompressViewstate(string base64String)
+        { 
+            var formatter = new LosFormatter(true, string.Empty);
+            var compressedBytes = Convert.FromBase64String(base64String);
+            compressedBytes = decompress(compressedBytes);
+            var outputBase64String = Convert.ToBase64String(compressedBytes);
+            var data = formatter.Deserialize(outputBase64String);
+
+            return data;
+        }
+        public static string CompressViewState(object viewstate)
+        {
+            var formatter = new LosFormatter(true, string.Empty);
+            using (var stringWriter = new StringWriter())
+            {
+                formatter.Serialize(stringWriter, viewstate);
+                string viewStateString = stringWriter.ToString();
+                var uncompressedBytes = Convert.FromBase64String(viewStateString);
+                var compressedBytes = compress(uncompressedBytes);
+                var outputBase64String = Convert.ToBase64String(compressedBytes);
+
+                return outputBase64String;
+            }
+        }
+        private static byte[] compress(byte[] data)
+        {
+            byte[] compressedContent;
+            using (var compressedStream = new MemoryStream())
+            {
+                using (var compressionStream = new GZipStream(compressedStream, CompressionMode.Compress, true))
+                {
+                    compressionStream.Write(data, 0, data.Length);
+                }
+                compressedContent = compressedStream.ToArray();
+            }
+
+            return compressedContent;
+        }
+        private static byte[] decompress(byte[] compressedContent)
+        {
+            byte[] decompressedContent = null;
+            using (var memoryStream = new MemoryStream())
+            {
+                memoryStream.Write(compressedContent, 0, compressedContent.Length);
+                memoryStream.Position = 0;
+                using (var compressionStream = new GZipStream(memoryStream, CompressionMode.Decompress, true))
+                {
+                    using (var decompressedStream = new MemoryStream())
+                    {
+                        var buffer = new byte[1024];
+                        int count = -1;
+                        count = compressionStream.Read(buffer, 0, buffer.Length);
+                        while (count > 0)
+                        {
+                            decompressedStream.Write(buffer, 0, count);
+                            count = compressionStream.Read(buffer, 0, buffer.Length);
+                            continue;
+                        }
+                        compressionStream.Close();
+                        decompressedContent = decompressedStream.ToArray();
+                    }
+                }
+            }
+
+            return decompressedContent;
+        }
+
+    }
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Ixviro.Core.Enums;
+using Ixviro.Core.Exceptions;
+
+// ReSharper disable once CheckNamespace
+namespace Ixviro.Media.IO
+{
+    /// <summary>
+    /// Parses once in each constructor. The getters below parse again only if that parse did not
+    /// finish.
+    /// </summary>
+    public class PdfAnalyzer : FileAnalyzer, ISizableFileAnalyzer
+    {
+        private bool _parsed;
+        private int _pageCount;
+        private string _version;
+        private Size _size;
+
+        public int PageCount
+        {
+            get
+            {
+                // _parsed stays false after a failed parse, so every later read retries the whole
+                // parse.
+                if (!_parsed)
+                    Parse();
+
+                return _pageCount;
+            }
+            protected set => _pageCount = value;
+        }
+
+        public string Version
+        {
+            get
+            {
+                if (!_parsed)
+                    Parse();
+
+                return _version;
+            }
+            protected set => _version = value;
+        }
+
+        public Size MediaSize
+        {
+            get
+            {
+                if (!_parsed)
+                    Parse();
+
+                return _size;
+            }
+            protected set => _size = value;
+        }
+
+        public IList<Rectangle> DocumentBoxes => _documentBoxes;
+
+        private readonly IList<Rectangle> _documentBoxes = new List<Rectangle>();
+
+        public PdfAnalyzer(Stream stream) : base(stream, FileFormat.Get(FileFormats.Pdf))
+        {
+            Parse();
+        }
+
+        public PdfAnalyzer(Stream stream, FileInfo info)
+            : base(stream, FileFormat.Get(FileFormats.Pdf), info)
+        {
+            Parse();
+        }
+
+        private void Parse()
+        {
+            try
+            {
+                GoToStreamBeginning();
+                var sample = string.Empty;
+                // Skips five bytes from the start of the stream so that the next three bytes are
+                // read as the version string.
+                MoveTo(5);
+                _version = Encoding.Default.GetString(new[] { ReadByte(), ReadByte(), ReadByte() });
+
+                GoToLocation("/Type /Page");
+                MoveTo(1);
+                sample = "/MediaBox";
+                var end = ReadByte();
+                while (end != 47 && end != 10)
+                {
+                    sample = sample + Encoding.Default.GetString(new[] { end });
+                    end = ReadByte();
+                }
+
+                _pageCount = int.Parse(sample);
+
+                GoToStreamBeginning();
+                var index = 0;
+                // Clearing keeps a repeated Parse from adding a second set of boxes.
+                if (DocumentBoxes.Count > 0)
+                    DocumentBoxes.Clear();
+
+                // Adds one box per counted page. Each pass searches for the next "/Kids" from
+                // wherever the previous pass stopped.
+                while (index < _pageCount)
+                {
+                    GoToLocation("/Kids");
+                    var content = "";
+                    end = ReadByte();
+                    while (end != 93)
+                    {
+                        content = content + Encoding.Default.GetString(new[] { end });
+                        end = ReadByte();
+                    }
+
+                    content = content + Encoding.Default.GetString(new[] { end });
+                    // Keeps the text after the first "/", up to the closing bracket.
+                    content = content.Substring(content.IndexOf("/") + 1, content.IndexOf("]") - 2);
+
+                    string[] strArray = content.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var num2 = 0;
+                    while (num2 < strArray.Length)
+                    {
+                        if (strArray[num2].EndsWith("_R"))
+                            strArray[num2] += "_R";
+                        ++num2;
+                    }
+
+                    // Invariant culture makes decimal points parse the same in any locale. Each
+                    // value is floored, so 595.28 becomes 595.
+                    DocumentBoxes.Add(new Rectangle((int)Math.Floor(double.Parse(strArray[0],
+                        CultureInfo.InvariantCulture)), (int)Math.Floor(double.Parse(strArray[1],
+                            CultureInfo.InvariantCulture)),
+                        (int)Math.Floor(double.Parse(strArray[2], CultureInfo.InvariantCulture)),
+                        (int)Math.Floor(double.Parse(strArray[3],
+                            CultureInfo.InvariantCulture))));
+                    index++;
+                }
+
+                // The overall size comes from the first box only, as its far corner. A box of
+                // 0,0,612,792 gives 612 x 792. With no boxes this throws, and the exception is
+                // wrapped below.
+                _size = new Size(DocumentBoxes[0].X + DocumentBoxes[0].Width,
+                    DocumentBoxes[0].Y + DocumentBoxes[0].Height);
+                // Set only after every step has succeeded.
+                _parsed = true;
+            }
+            catch (InvalidFileFormatException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                // Format errors pass through unchanged. Any other failure is wrapped under a
+                // single code.
+                throw new WrappedErrorException("GUE_061", "", ex);
+            }
+        }
+
+        public Size GetSize()
+        {
+            return MediaSize;
+        }
+
+        private bool GoToLocation(string s)
+        {
+            return GoToLocation(Encoding.Default.GetBytes(s));
+        }
+    }
+}

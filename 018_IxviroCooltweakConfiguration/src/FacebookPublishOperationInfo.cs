@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Ixviro.Core;
+using Ixviro.Core.Enums;
+using Ixviro.Core.Exceptions;
+using Ixviro.Cooltweak.Web.Services;
+
+namespace Ixviro.Cooltweak.Configuration
+{
+    /// <summary>
+    /// Upload settings for the Facebook publishing step, saved and loaded as XML in format version
+    /// 1.
+    /// </summary>
+    [Serializable]
+    public class FacebookPublishOperationInfo : ServicePublishingOperationInfo
+    {
+        /// <summary>
+        /// Matches album names of one or more characters that contain none of | \ / : ? * " &lt;
+        /// &gt;. An empty name does not match.
+        /// </summary>
+        private static readonly Regex RegexAlbumName = new Regex(@"^[^|\\/:?*""<>]+$");
+
+        #region Constants
+
+        public enum ErrorCodes
+        {
+            /// <summary>
+            /// Starts at 1.
+            /// </summary>
+            InvalidAlbumName = 1,
+        }
+
+        /// <summary>
+        /// Photo count limit for each album.
+        /// </summary>
+        public const int MaxPhotoPerAlbum = 1000;
+        /// <summary>
+        /// 15 MiB per photo (15 * 1024 * 1024 = 15728640 bytes).
+        /// </summary>
+        public const long MaxPhotoByteWeight = 15728640L;
+
+        #endregion
+
+        #region Override Properties
+
+        public override bool IsWorkflowWindowItem
+        {
+            get { return true; }
+        }
+        #endregion
+
+        #region Constructors
+
+        public FacebookPublishOperationInfo()
+            : base(OperationTypes.FacebookPublish)
+        {
+        }
+
+        public FacebookPublishOperationInfo(XElement node, int version)
+            : base(OperationTypes.FacebookPublish, node, version)
+        {
+        }
+
+        /// <summary>
+        /// Registers the formats for this operation type once per type. Every instance shares the
+        /// same lists.
+        /// </summary>
+        static FacebookPublishOperationInfo()
+        {
+            // image resizing in media
+            AddSupportedProcessingFormat(OperationTypes.FacebookPublish, InstallSettings.SupportedProcessingImageFileFormats);
+
+            // Add supported service format
+            AddSupportedServiceFormat(OperationTypes.FacebookPublish,
+                                      new List<FileFormats> { FileFormats.Jpg, FileFormats.Gif, FileFormats.Png, FileFormats.Tif });
+        }
+
+        #endregion
+
+        #region Override Methods
+
+        public override string GetStatsData()
+        {
+            // No statistics are reported for this step.
+            return null;
+        }
+
+        protected override void InitializeInternal()
+        {
+            IsExtraction = false;
+            // One step instance handles the whole batch of files, and a workflow may hold only one
+            // such step.
+            IsMultipleFileProcess = true;
+            IsMultipleInstanceAllowed = false;
+        }
+
+        protected override void LoadFromXmlNodeInternal(XElement node, int version)
+        {
+            // Conditions is reset before loading, so no value from earlier use stays on this
+            // instance.
+            Conditions = string.Empty;
+            // The base load runs before the switch, which reads Version and ParameterMode.
+            LoadBaseXmlNodeInternal(node, version);
+            switch (Version)
+            {
+                case 1:
+
+                    // In Live mode a missing AlbumName element is accepted. In other modes it is
+                    // an error.
+                    if (node.Element(XName.Get("AlbumName")) == null && ParameterMode != OperationParametersDefinitionModes.Live)
+                        throw new InvalidArgumentException("AlbumName", "Argument must not be null");
+
+                    break;
+
+                default:
+                    // Any version other than 1 is rejected on load.
+                    throw new InvalidArgumentException("version", string.Format("Unsupported Version: {0} For {1}", Version, OperationType));
+            }
+        }
+
+        protected override XElement SaveToXmlNodeInternal(int version)
+        {
+            switch (Version)
+            {
+                case 1:
+                    // The base node is written first, then an empty AlbumName element is appended.
+                    XElement node = GetBaseXmlNodeInternal(version);
+                    XElement mappingNode = new XElement(XName.Get("AlbumName"));
+                    node.Add(mappingNode);
+
+                    return node;
+                default:
+                    // Any version other than 1 is rejected on save.
+                    throw new InvalidArgumentException("version", string.Format("Unsupported Version: {0} For {1}", Version, OperationType));
+            }
+        }
+
+        #endregion
+
+        protected override OperatorValidationStatus ValidateInternal()
+        {
+            // A fresh status with nothing added.
+            OperatorValidationStatus result = new OperatorValidationStatus();
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,122 @@
+namespace Ixviro.Cooltweak.Configuration
+{
+    using Core;
+    using Core.Exceptions;
+    using System;
+    using System.Xml.Linq;
+
+    /// <summary>
+    /// Named operation preset: a label and description, each with a localization flag, plus the
+    /// preset operations.
+    /// </summary>
+    [Serializable]
+    public class OperationPresetInfo : SettingsInfo
+    {
+        public OperationPresetInfo()
+        {
+        }
+
+        public OperationPresetInfo(XElement node, int version) : base(node, version)
+        {
+        }
+
+        /// <summary>
+        /// All properties are cleared before the version switch so that an element missing from the
+        /// node leaves null or false, never a value from an earlier load.
+        /// </summary>
+        protected override void LoadFromXmlNodeInternal(XElement node, int version)
+        {
+            XElement labelNode, descriptionNode, presetsNode;
+            XAttribute localizationAttribute1, localizationAttribute2;
+
+            Label = null;
+            IsLabelLocalized = false;
+
+            Description = null;
+            IsDescriptionLocalized = false;
+
+            Presets = null;
+
+            switch (version)
+            {
+                case 1:
+                    // Label and description element names carry the ApplicationID.CultureInfoKey
+                    // prefix; the presets element name does not.
+                    labelNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Label"));
+                    if (labelNode != null)
+                    {
+                        Label = labelNode.Value;
+                        localizationAttribute1 = labelNode.Attribute(XName.Get("isLocalized"));
+                        // A missing or empty isLocalized attribute leaves the flag false instead
+                        // of passing an empty string to ConvertTo.
+                        if (localizationAttribute1 != null && !string.IsNullOrEmpty(localizationAttribute1.Value))
+                            IsLabelLocalized = localizationAttribute1.Value.ConvertTo<bool>();
+                    }
+
+                    descriptionNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Description"));
+                    if (descriptionNode != null)
+                    {
+                        Description = descriptionNode.Value;
+                        localizationAttribute2 = descriptionNode.Attribute(XName.Get("isLocalized"));
+                        if (localizationAttribute2 != null && !string.IsNullOrEmpty(localizationAttribute2.Value))
+                            IsDescriptionLocalized = localizationAttribute2.Value.ConvertTo<bool>();
+                    }
+
+                    presetsNode = node.Element(XName.Get("presets"));
+                    // A missing presets element leaves Presets null, and saving then writes no
+                    // presets element.
+                    if (presetsNode != null)
+                        Presets = OperationInfo.LoadOperationFromXmlNode(presetsNode, version);
+                    break;
+                default:
+                    // Only version 1 is understood; any other version throws before any property
+                    // is read.
+                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+            }
+        }
+
+        protected override XElement SaveToXmlNodeInternal(int version)
+        {
+            XElement settingsNode;
+
+            switch (version)
+            {
+                case 1:
+                    // Label and description are always written, even when null, as empty CDATA, so
+                    // a null label reloads as an empty string.
+                    settingsNode = new XElement(
+                        XName.Get("info"),
+
+                        new XElement(
+                            XName.Get(ApplicationID.CultureInfoKey + "Label"),
+                            new XAttribute(XName.Get("isLocalized"), IsLabelLocalized.ToString().ToLowerInvariant()),
+                            new XCData(Label ?? "")
+                            ),
+
+                        new XElement(
+                            XName.Get(ApplicationID.CultureInfoKey + "Description"),
+                            new XAttribute(XName.Get("isLocalized"), IsDescriptionLocalized.ToString().ToLowerInvariant()),
+                            new XCData(Description ?? "")
+                            )
+                        );
+
+                    if (Presets != null)
+                        settingsNode.Add(Presets.SaveToXmlNode(version));
+
+                    return settingsNode;
+                default:
+                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+            }
+        }
+
+        public string Label { get; set; }
+
+        public bool IsLabelLocalized { get; set; }
+
+        public string Description { get; set; }
+
+        public bool IsDescriptionLocalized { get; set; }
+
+        public OperationInfo Presets { get; set; }
+    }
+}

@@ -1,0 +1,232 @@
+namespace Ixviro.Cooltweak.Configuration
+{
+    #region Using Directives
+
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Xml.Linq;
+    using Core;
+    using Core.Exceptions;
+
+    #endregion
+
+    [Serializable]
+    public class PixelShaderOperationInfo : OperationInfo
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Runs once before first use of the type and registers the pixel-shader operation against
+        /// the install-wide list of supported image formats.
+        /// </summary>
+        static PixelShaderOperationInfo()
+        {
+            OperationInfo.AddSupportedProcessingFormat(
+                OperationTypes.PixelShader, InstallSettings.SupportedProcessingImageFileFormats);
+        }
+
+        #endregion
+
+        #region Fields
+
+        /// <summary>
+        /// Parameter values are stored as object but come back as strings after a load, since the
+        /// load reads element text.
+        /// </summary>
+        protected IDictionary<string, object> parameters = new Dictionary<string, object>();
+
+        #endregion
+
+        #region Enumerators
+
+        /// <summary>
+        /// The values of these members become the error keys in the validation status.
+        /// </summary>
+        public enum ErrorCodes
+        {
+            NoShader = 1,
+
+            ExternalShader = 2,
+        }
+
+        /// <summary>
+        /// The names of these members are saved as text and parsed on load, so renaming one breaks
+        /// existing settings; the numeric gap before Monochrome does not affect storage.
+        /// </summary>
+        public enum PixelShaderTypes
+        {
+            None = 0,
+
+            External = 1,
+
+            Monochrome = 10,
+        }
+
+        #endregion
+
+        #region Properties
+
+        public PixelShaderTypes PixelShaderType { get; set; }
+
+        public IDictionary<string, object> Parameters
+        {
+            get { return parameters; }
+        }
+
+        public override bool IsWorkflowWindowItem
+        {
+            get { return false; }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// constructor
+        /// </summary>
+        public PixelShaderOperationInfo()
+            : base(OperationTypes.PixelShader)
+        {
+        }
+
+        /// <summary>
+        /// constructor
+        /// </summary>
+        public PixelShaderOperationInfo(XElement node, int version)
+            : base(OperationTypes.PixelShader, node, version)
+        {
+        }
+
+        #endregion
+
+        #region Methods
+
+        public override string GetStatsData()
+        {
+            return Internationalization.IIS.LogFiles;
+        }
+
+        /// <summary>
+        /// Pixel shading runs once per file and may appear several times in one workflow.
+        /// </summary>
+        protected override void InitializeInternal()
+        {
+            IsExtraction = false;
+            IsMultipleFileProcess = false;
+            IsMultipleInstanceAllowed = true;
+        }
+
+        /// <summary>
+        /// Resets the shader type and parameters first so that reloading an instance starts from
+        /// None with no parameters.
+        /// </summary>
+        protected override void LoadFromXmlNodeInternal(XElement node, int version)
+        {
+            PixelShaderType = PixelShaderTypes.None;
+            Parameters.Clear();
+            LoadBaseXmlNodeInternal(node, version);
+
+            switch (Version)
+            {
+                case 1:
+                    {
+                        var outerNode = node.Element(Internationalization.Xml.property.trash);
+                        // A missing settings element is tolerated only in Live parameter mode,
+                        // where the shader type stays None and so fails validation.
+                        if (outerNode == null)
+                        {
+                            if (ParameterMode != OperationParametersDefinitionModes.Live)
+                            {
+                                throw new InvalidArgumentException("Ixviro.Cooltweak.Configuration.PixelShaderOperationInfo.LineXmlNodeNotFoundExceptionMessage", Internationalization.Xml.property.description);
+                            }
+
+                            return;
+                        }
+
+                        var shaderTypeAttribute = outerNode.Attribute(Internationalization.Xml.property.instances);
+                        if (shaderTypeAttribute != null && !string.IsNullOrEmpty(shaderTypeAttribute.Value))
+                        {
+                            PixelShaderType = ConvertionExtensions.ConvertTo<PixelShaderTypes>(shaderTypeAttribute.Value);
+                        }
+
+                        var parametersNode = outerNode.Element(Internationalization.Xml.property.equipments);
+                        if (parametersNode == null)
+                        {
+                            return;
+                        }
+
+                        // Each parameter's name comes from its attribute and its value from the
+                        // element text, so the CDATA written on save comes back as a plain string.
+                        // Elements without a name are skipped, and a repeated name makes Add
+                        // throw.
+                        foreach (XElement item in parametersNode.Elements(Internationalization.Xml.property.parameters))
+                        {
+                            XAttribute attrConditionNode = item.Attribute(Internationalization.Xml.property.equipments);
+                            if (attrConditionNode != null && !string.IsNullOrEmpty(attrConditionNode.Value))
+                            {
+                                Parameters.Add(attrConditionNode.Value, item.Value);
+                            }
+                        }
+
+                        break;
+                    }
+                // Any format version other than 1 is rejected on load.
+                default:
+                    {
+                        throw new InvalidArgumentException("Ixviro.Cooltweak.Configuration.PixelShaderOperationInfo.InvalidLoadMethodExceptionMessage", string.Format("Ixviro.Cooltweak.Configuration.Strings.OperationLoadNotSupportExceptionMessage", Version, OperationType));
+                    }
+            }
+        }
+
+        protected override XElement SaveToXmlNodeInternal(int version)
+        {
+            XElement outerNode, xOpacityMasksNode, xOpacityMasksNodeOpacityMaskNode;
+            switch (Version)
+            {
+                case 1:
+                    {
+                        outerNode = GetBaseXmlNodeInternal(version);
+                        xOpacityMasksNode = new XElement(Internationalization.Xml.property.trash,
+                                         new XAttribute(Internationalization.Xml.property.instances, (PixelShaderType).ToString()));
+                        xOpacityMasksNodeOpacityMaskNode = new XElement(Internationalization.Xml.property.equipments);
+                        foreach (var items in Parameters)
+                        {
+                            xOpacityMasksNodeOpacityMaskNode.Add(
+                                new XElement(Internationalization.Xml.property.parameters, new XAttribute(Internationalization.Xml.property.equipments, items.Key), new XCData(string.Concat(items.Value))));
+                        }
+                        xOpacityMasksNode.Add(xOpacityMasksNodeOpacityMaskNode);
+                        outerNode.Add(xOpacityMasksNode);
+                        break;
+                    }
+                default:
+                    {
+                        throw new InvalidArgumentException(("Ixviro.Cooltweak.Configuration.PixelShaderOperationInfo.InvalidSaveMethodExceptionMessage"), string.Format("Ixviro.Cooltweak.Configuration.Strings.OperationSaveNotSupportExceptionMessage", Version, OperationType));
+                    }
+            }
+            return outerNode;
+        }
+
+        /// <summary>
+        /// Both None and External are reported as errors, so only built-in shader types such as
+        /// Monochrome pass.
+        /// </summary>
+        protected override OperatorValidationStatus ValidateInternal()
+        {
+            var result = new OperatorValidationStatus();
+            if (PixelShaderType == PixelShaderTypes.None)
+            {
+                result.Errors.Add((int)ErrorCodes.NoShader, Internationalization.GoldMine.history);
+            }
+
+            if (PixelShaderType == PixelShaderTypes.External)
+            {
+                result.Errors.Add((int)ErrorCodes.ExternalShader, Internationalization.GoldMine.changeset);
+            }
+            return result;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,37 @@
+using Ixviro.Cooltweak.Common;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.UI.Mvvm;
+using Ixviro.Cooltweak.UI.Properties;
+using Ixviro.Media;
+using Ixviro.Messaging;
+using Ixviro.Wpf.Environment;
+using Ixviro.Wpf.Extensions;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+using Ixviro.Cooltweak.UI.Controls.MediaLibrary;
+
+namespace Ixviro.Cooltweak.UI.Controls.Operators
+{
+    /// <summary>
+    /// Interaction logic for OperatorFacebookPublish.xaml
+    /// </summary>
+    public partial class OperatorFacebookPublish : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// Just a typed view of DataContext. The getter returns null when DataContext is unset or
+        /// holds another type.
+        /// </summary>
+        public OperatorFacebookPublishVM ViewModel
+        {
+            get { return DataContext as OperatorFacebookPublishVM; }
+            set { DataContext = value; }
+        }
+
+        public OperatorFacebookPublish()
+        {
+            // Loads the XAML. Named elements exist only after this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Data;
+using System.Globalization;
+using System.Windows.Media.Imaging;
+
+namespace Ixviro.Cooltweak.UI.Converters
+{
+    /// <summary>
+    /// Maps a CultureInfo to a flag image named after its region part; any other value gives null.
+    /// </summary>
+    [ValueConversion(typeof(object), typeof(BitmapImage))]
+    public class CultureToFlagConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var culture2 = value as CultureInfo;
+            if (culture2 != null)
+                return new BitmapImage(new Uri(string.Format(Module.ic<string>(2256441690u), value.ToString().Substring(3).ToLowerInvariant()), UriKind.RelativeOrAbsolute));
+
+            return null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

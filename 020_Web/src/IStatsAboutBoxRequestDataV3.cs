@@ -1,0 +1,1 @@
+using System;using System.Collections.Generic;using System.Linq;using System.Text;namespace Ixviro.Cooltweak.Web.Requests.V3{public interface IStatsAboutBoxRequestDataV3{StatsAboutBoxRequestDataV3 AboutBox{get;}}}

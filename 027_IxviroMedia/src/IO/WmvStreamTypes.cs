@@ -1,0 +1,10 @@
+namespace Ixviro.Media.IO
+{
+    /// <summary>
+    /// Kinds of streams found in a WMV file.
+    /// </summary>
+    public enum WmvStreamTypes
+    {
+        Video, Audio, Image
+    }
+}
