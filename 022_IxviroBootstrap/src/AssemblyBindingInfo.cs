@@ -50,6 +50,7 @@ namespace Ixviro.Bootstrap
         {
             ResolveRequestCount++;
             ResolvedAssembly = resolvedAssembly;
+            ResolveDuration = duration;
         }
         public void AddResolvedRequest()
         {

@@ -79,6 +79,7 @@ namespace Ixviro.Bootstrap
             // The static property belongs to each domain, so when this runs in the new domain it
             // sets that domain's copy.
             CurrentAssemblyResolver = resolver;
+            BootstrapContext.IsBootstraped = true;
 
             if (resolver != null)
             {
@@ -97,7 +98,7 @@ namespace Ixviro.Bootstrap
             ThreadStart threadStart = null;
 
             Trace("Looking for a public method named Main using reflection");
-            MethodInfo entryPoint = type.GetMethod("Main", BindingFlags.Static | BindingFlags.Public);
+            MethodInfo entryPoint = type.GetMethod("Main", BindingFlags.Static | BindingFlags.Public, null, new[] { typeof(string[]) }, null);
 
             if (entryPoint != null)
             {
@@ -108,7 +109,7 @@ namespace Ixviro.Bootstrap
             else
             {
                 Trace("Create a new thread without parameters");
-                entryPoint = type.GetMethod("Main", BindingFlags.Static | BindingFlags.Public);
+                entryPoint = type.GetMethod("Main", BindingFlags.Static | BindingFlags.Public, null, Type.EmptyTypes, null);
 
                 threadStart = () => entryPoint.Invoke(null, null);
             }
