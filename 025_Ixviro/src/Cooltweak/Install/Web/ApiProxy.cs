@@ -12,7 +12,7 @@ namespace Ixviro.Cooltweak.Install.Web
 		public string InstallerVersion { get; private set; }
 		public CultureInfo Culture { get; private set; }
 		public string Country { get; private set; }
-		private static readonly string OnlineWebHandlerUrl = "http://downloads.example/WebInstall.ashx";
+		private static string OnlineWebHandlerUrl { get { return Properties.Settings.Default.OnlineWebHandlerUrl; } }
 
 		/// <param name="version">installer version</param>
 		/// <param name="culture">installer culture (os culture)</param>

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-namespace Ixviro.Tordalor.Install.Web
+namespace Ixviro.Cooltweak.Install.Web
 {
     /// <summary>
     /// Interaction logic for MainWindow.xaml

@@ -12,5 +12,14 @@ namespace Ixviro.Cooltweak.Install.Web.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://downloads.example/WebInstall.ashx")]
+        public string OnlineWebHandlerUrl {
+            get {
+                return ((string)(this["OnlineWebHandlerUrl"]));
+            }
+        }
     }
 }
