@@ -12,6 +12,11 @@ public partial class MainWindow : Window
     /// </summary>
     bool _closingByList;
 
+    public MainWindow()
+    {
+        InitializeComponent();
+    }
+
     internal static void HideWindow(Window window)
     {
         window.Hide();

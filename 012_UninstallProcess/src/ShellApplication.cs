@@ -148,6 +148,21 @@ public class ShellApplication : Application
 
     #endregion
 
+    #region Entry point
+
+    /// <summary>
+    /// Starts the helper: the application opens MainWindow.xaml and runs until it shuts down.
+    /// </summary>
+    [STAThread]
+    public static int Main()
+    {
+        ShellApplication application = new ShellApplication();
+        SetStartupUri(application, CreateUri("MainWindow.xaml", UriKind.Relative));
+        return RunApplication(application);
+    }
+
+    #endregion
+
     /// <summary>
     /// Error record meant for JSON output; Inner nests the cause, mirroring
     /// Exception.InnerException.
