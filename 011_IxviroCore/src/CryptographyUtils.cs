@@ -346,6 +346,16 @@ namespace Ixviro.Core
         /// </summary>
         /// <param name="securedString">SecureString object.</param>
         /// <returns>Securely packaged text data of SecureString object</returns>
+        public static SecureString ToSecureString(this string value)
+        {
+            if (value == null) return null;
+            var securedString = new SecureString();
+            foreach (char c in value)
+                securedString.AppendChar(c);
+            securedString.MakeReadOnly();
+            return securedString;
+        }
+
         public static string GetValue(this SecureString securedString)
         {
             if (securedString == null) return null;

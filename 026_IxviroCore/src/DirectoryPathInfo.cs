@@ -127,5 +127,13 @@ namespace Ixviro.Core
             
             return resolvedPath;
         }
+
+        public string GetFullPath(string filepath) {
+            return GetResolvedPath(filepath);
+        }
+
+        public string Combine(string relativePath) {
+            return System.IO.Path.Combine(GetResolvedPath(null), relativePath ?? String.Empty);
+        }
     }
 }

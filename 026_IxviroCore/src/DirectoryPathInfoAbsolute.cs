@@ -6,7 +6,7 @@ namespace Ixviro.Core
     {
         private string _driveLetter;
         
-        public static readonly Regex ValidationRegex = new Regex(@"^(?<DriveLetter>[a-z])(\:)((\\|\/)|((\\|\/)?((?<LastItem>[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?|(([^,;:\/\\\*\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?((\\|\/)|((\\|\/)[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+))*(\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?)|([^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?((\\|\/)|((\\|\/)[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+))*((\\|\/))))))([\\\/])?) ))$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        public static readonly Regex ValidationRegex = new Regex(@"^(?<DriveLetter>[a-z])(\:)((\\|\/)|((\\|\/)?((?<LastItem>[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?|(([^,;:\/\\\*\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?((\\|\/)|((\\|\/)[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+))*(\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?)|([^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+((\.[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+)?((\\|\/)|((\\|\/)[^,;:\/\\\*\.\?\""\<\>\|\t\n\r\s]+))*((\\|\/))))))([\\\/])?)))))$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
         
         internal DirectoryPathInfoAbsolute(string path) : 
                 base(path) {
@@ -28,6 +28,15 @@ namespace Ixviro.Core
             }
         }
         
+        /// <summary>
+        /// The drive in the form DriveInfo.Name gives it, e.g. "C:\".
+        /// </summary>
+        public string Drive {
+            get {
+                return string.IsNullOrEmpty(this.DriveLetter) ? null : this.DriveLetter + @":\";
+            }
+        }
+
         protected override string GetResolvedPathInternal(string normalizedPath) {
             return this.NormalizedPath;
         }

@@ -52,7 +52,58 @@ namespace Ixviro.Core.Enums
         /* ARCHIVES */
         Zip = 900,
         /* DOCUMENTS */
-        Pdf = 1000
+        Pdf = 1000,
+
+        /* Formats the callers name that have no number above. */
+        Mov = 304,
+        Mp4 = 305,
+        Emf = 107,
+        Svg = 108,
+        Psd = 109,
+        /// <summary>A format defined by the user's settings.</summary>
+        Custom = 2000,
+        /// <summary>Files handed to an outside program.</summary>
+        _External = 2001,
+        /// <summary>As a filter: every format.</summary>
+        All = -1,
+
+        /* The names the callers of the other versions use for the formats above. */
+        None = Undefined,
+        Unknown = Undefined,
+        UNDEFINED = Undefined,
+        Undetermined = Undefined,
+        InvalidData = Undefined,
+        Unsupported = Undefined,
+        Directory = Folder,
+        Bmp = Bitmap,
+        BMP = Bitmap,
+        Jpg = Jpeg,
+        JPG = Jpeg,
+        JPEG = Jpeg,
+        GIF = Gif,
+        PNG = Png,
+        TIFF = Tiff,
+        TIF = Tiff,
+        Tif = Tiff,
+        Icon = Ico,
+        EMF = Emf,
+        SVG = Svg,
+        PSD = Psd,
+        WMV = Wmv,
+        Mpeg1 = Mpeg,
+        QuickTime = Mov,
+        Qt = Mov,
+        MP3 = Mp3,
+        WinExecutable = WinExe,
+        EXE = WinExe,
+        SWF = Swf,
+        XAP = Xap,
+        SilverlightApplication = Xap,
+        PDF = Pdf,
+        Any = All,
+        AllTypes = All,
+        AllMediaTypes = All,
+        Other = All,
     }
 
     /// <summary>
@@ -71,6 +122,11 @@ namespace Ixviro.Core.Enums
         Document = 04,
         EmbedApplication = 05,
         Archive = 06,
-        Executable = 07
+        Executable = 07,
+
+        /* The names the callers of the other versions use. */
+        NONE = Undefined,
+        Unknown = Undefined,
+        Unsupported = Undefined,
     }
 }

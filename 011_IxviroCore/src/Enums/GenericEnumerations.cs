@@ -15,7 +15,13 @@ namespace Ixviro.Core.Enums
         /// </summary>
         None = 0,
         Global = 1,
-        ByFrame = 2
+        ByFrame = 2,
+
+        /* The names the callers of the other versions use. */
+        Unknown = None,
+        Main = Global,
+        NativeEmbeded = Global,
+        Frames = ByFrame,
     }
 
     /// <summary>
@@ -45,7 +51,12 @@ namespace Ixviro.Core.Enums
         KiloByte = 1024,
         MegaByte = 1048576,
         GigaByte = 1073741824,
-        TeraByte = 1099511627776
+        TeraByte = 1099511627776,
+
+        /* The names the callers of the other versions use. */
+        Bytes = Byte,
+        KB = KiloByte,
+        Kilobyte = KiloByte,
     }
 
     /// <summary>

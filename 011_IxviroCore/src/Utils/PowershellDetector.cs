@@ -4,7 +4,7 @@ using System.Data;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Linq;
-using bm = Ixviro.Core.Utils.LogManager;
+using bm = Ixviro.Core.LogManager;
 
 namespace Ixviro.Core.Utils
 {

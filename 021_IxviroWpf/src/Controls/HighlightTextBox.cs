@@ -329,6 +329,14 @@ namespace Ixviro.Wpf.Controls
             }
         }
 
+        /// <summary>
+        /// Focuses the inner text box; the control itself takes no focus.
+        /// </summary>
+        public void FocusElement()
+        {
+            PART_RichTextBox.FocusElement();
+        }
+
         public void SelectAllText()
         {
             try

@@ -24,6 +24,11 @@ namespace Ixviro.Wpf.Controls
         /// </summary>
         public Func<string, string> TagDetector { get; set; }
 
+        /// <summary>
+        /// Character that separates the tags when the list is written out as one text.
+        /// </summary>
+        public char DefaultTagDelimiter { get; set; } = ',';
+
         public TagTextBox()
         {
             // With Enter and Tab not accepted as text, they are free to confirm the typed word in

@@ -26,7 +26,7 @@ namespace Ixviro.Wpf.DragDrop {
     /// Dropped receives the same IDropInfo type that IDropTarget gets.
     /// </summary>
     [PublicAPI]
-    [MeansImplicitUse(ImplicitUseKindFlags.Access, ImplicitUseTargetFlags.WithMembers)]
+    [UsedImplicitly(ImplicitUseKindFlags.Access, ImplicitUseTargetFlags.WithMembers)]
     public interface IDragSource {
         void StartDrag(IDragInfo dragInfo);
         void Dropped(IDropInfo dropInfo);

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Linq;
+using Ixviro.Core;
+using Ixviro.Core.Data;
+using Ixviro.Core.Enums;
+using Ixviro.Core.Exceptions;
+using Ixviro.Core.Serializers;
+using Xunit;
+
+namespace Ixviro.Core.Tests
+{
+    public class CoreRulesTests
+    {
+        [Fact]
+        public void VersionParsesAndOrdersByItsMostSignificantPart()
+        {
+            var v = ShortVersionInfo.FromVersion("2.10.3.4");
+            Assert.Equal(new[] { 2, 10, 3 }, new[] { v.MajorVersion, v.MinorVersion, v.RevisionVersion });
+
+            Assert.True(ShortVersionInfo.FromVersion("2.9.9") < v);
+            Assert.Equal(-2, ShortVersionInfo.FromVersion("2.9.9").CompareTo(v));
+            Assert.Equal(3, ShortVersionInfo.FromVersion("3.0.0").CompareTo(v));
+            Assert.True(ShortVersionInfo.FromVersion("2.10.3") == v);
+
+            Assert.Throws<InvalidArgumentException>(() => ShortVersionInfo.FromVersion("2.10"));
+            Assert.Throws<InvalidArgumentException>(() => ShortVersionInfo.FromVersion((string)null));
+        }
+
+        [Fact]
+        public void ConvertToFallsBackToTheDefaultOnBadText()
+        {
+            Assert.Equal(42, "42".ConvertTo(0));
+            Assert.Equal(7, "x42".ConvertTo(7));
+            Assert.Equal(FileFormats.Pdf, "Pdf".ConvertTo(FileFormats.Undefined));
+            Assert.Equal(FileFormats.Undefined, "NoSuchFormat".ConvertTo(FileFormats.Undefined));
+        }
+
+        [Fact]
+        public void XmlReadsTypedValuesAndDefaultsWhenMissingOrBroken()
+        {
+            var node = XElement.Parse("<op Version='3' outputType='bad' enabled='true'><FilePathPrefix>pre_</FilePathPrefix></op>");
+
+            Assert.Equal(3, node.GetAttributeValue<int>("Version", 1));
+            Assert.True(node.GetAttributeValue("enabled", false));
+            Assert.Equal(1, node.GetAttributeValue<int>("Missing", 1));
+            Assert.Equal(FileFormats.Jpeg, node.GetAttributeValue("outputType", FileFormats.Jpeg));
+            Assert.Equal("pre_", node.GetNodeValue<string>("FilePathPrefix", null));
+            Assert.Null(node.GetNodeValue<string>("FilePathSuffix", null));
+        }
+
+        public class Message
+        {
+            public string Channel { get; set; }
+            public List<int> Values { get; set; }
+        }
+
+        [Fact]
+        public void JsonRoundTripsWithAndWithoutTypeNames()
+        {
+            var message = new Message { Channel = "engine", Values = new List<int> { 1, 2 } };
+
+            string plain = message.JSonSerialize(JSonSerializeOptions.NoMeta);
+            string withMeta = message.JSonSerialize();
+
+            Assert.DoesNotContain("$type", plain);
+            Assert.Contains("$type", withMeta);
+            foreach (var json in new[] { plain, withMeta })
+            {
+                var back = json.JSonDeserialize<Message>();
+                Assert.Equal("engine", back.Channel);
+                Assert.Equal(new[] { 1, 2 }, back.Values);
+            }
+            Assert.ThrowsAny<Exception>(() => "{not json".JSonDeserialize<Message>());
+        }
+
+        [Fact]
+        public void PathKindIsRecognisedAndRelativePathsResolveAgainstAFolder()
+        {
+            var absolute = DirectoryPathInfo.GetFromPath(@"C:\photos\2020");
+            Assert.Equal(PathTypes.Absolute, absolute.PathType);
+            Assert.Equal(@"C:\", ((DirectoryPathInfoAbsolute)absolute).Drive);
+
+            Assert.Equal(PathTypes.Network, DirectoryPathInfo.GetFromPath(@"\\server\share").PathType);
+
+            var relative = DirectoryPathInfo.GetFromPath(@"..\out");
+            Assert.Equal(PathTypes.Relative, relative.PathType);
+            Assert.Equal("C:/photos/out/", relative.GetResolvedPath(@"C:\photos\2020"));
+
+            Assert.Null(DirectoryPathInfo.GetFromPath("C:\\a|b"));
+        }
+
+        [Fact]
+        public void IpRuleSetAllowsOnlyListedAddressesAndRanges()
+        {
+            var rules = new IPRuleSet("10.0.0.1;192.168.1.10-192.168.1.20;");
+
+            Assert.True(rules.IsValidIp(new IP("10.0.0.1")));
+            Assert.True(rules.IsValidIp(new IP("192.168.1.15")));
+            Assert.False(rules.IsValidIp(new IP("192.168.1.21")));
+            Assert.True(new IPRuleSet().IsValidIp(new IP("1.2.3.4")));
+
+            Assert.Throws<WrappedErrorException>(() => new IPRuleSet("10.0.0.300"));
+        }
+
+        [Fact]
+        public void SizesAreAdjustedToTheNearestUnit()
+        {
+            var info = 1536.0.GetAdjustedSize(WeightUnits.KiloByte);
+            Assert.Equal(WeightUnits.MegaByte, info.Unit);
+            Assert.Equal(1.5, info.Weight);
+
+            var small = 0.5.GetAdjustedSize(WeightUnits.KiloByte);
+            Assert.Equal(WeightUnits.Byte, small.Unit);
+            Assert.Equal(512, small.Weight);
+
+            Assert.Equal("1.5 KB", 1536L.GetFormatedSize(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
+        public void ErrorDescriptionIsHtmlEncodedAndNestsInnerErrors()
+        {
+            var inner = new System.InvalidOperationException("inner cause");
+            inner.Data["file"] = "a&b.jpg";
+            var error = new WrappedErrorException("E01", "outer", inner);
+
+            string html = error.GetHtmlFormatedDescription();
+
+            Assert.Contains("<td>Code</td><td>E01</td>", html);
+            Assert.Contains("<td>file</td><td>a&amp;b.jpg</td>", html);
+            Assert.True(html.IndexOf("outer") < html.IndexOf("inner cause"));
+        }
+    }
+}
