@@ -4,7 +4,7 @@ namespace Ixviro.Cooltweak.Localization
     /// Supplies the Spanish (es-ES) interface texts and the credits for the people who translated
     /// them.
     /// </summary>
-    public class PackageLoader : IPackageLoader
+    public partial class PackageLoader : IPackageLoader
     {
         /// <summary>
         /// Builds a new package on every call, so the results of two calls never share one

@@ -8,7 +8,7 @@ namespace Ixviro.Cooltweak.Web.Responses
 	/// <summary>
 	/// Exception propre à l'API Web
 	/// </summary>
-	public abstract class ApiResponseException : BaseException
+	public abstract class ApiResponseException : WrappedErrorException
 	{
 		#region ApiResponseErrorTypes
 		/// <summary>
