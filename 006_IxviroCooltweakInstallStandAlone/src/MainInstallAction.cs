@@ -231,8 +231,8 @@ namespace Ixviro.Cooltweak.Install.StandAlone
 
       }
 
-      // Verb is only honoured when UseShellExecute is true. With false here, runas does not
-      // elevate the script.
+      // Verb is only honoured when UseShellExecute is true: the shell starts the script, hidden,
+      // and runas elevates it.
       var pStartInfo = new ProcessStartInfo
                        {
                          FileName = "cmd.exe",
@@ -242,7 +242,7 @@ namespace Ixviro.Cooltweak.Install.StandAlone
                          RedirectStandardOutput = false,
                          CreateNoWindow = true,
                          ErrorDialog = false,
-                         UseShellExecute = false,
+                         UseShellExecute = true,
                          WindowStyle = ProcessWindowStyle.Hidden,
                          LoadUserProfile = true
                        };

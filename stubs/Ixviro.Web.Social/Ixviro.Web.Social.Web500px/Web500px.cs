@@ -1,0 +1,134 @@
+// Stand-in for the maker's Ixviro.Web.Social 500px client (not served by any registry): the calls
+// 019's and 010's 500px providers, user info and login view model make. No network: an access
+// token can't be had from the sign-in page here, so the API is signed in only with a token a
+// test makes; its uploads are kept in memory.
+using System;
+using Ixviro.Web.Social.Exceptions;
+
+namespace Ixviro.Web.Social.Web500px
+{
+    public enum Web500pxCategories
+    {
+        Uncategorized
+    }
+
+    public enum Web500pxLicences
+    {
+        StandardLicense
+    }
+
+    public enum Web500pxPrivacies
+    {
+        Public,
+        Private
+    }
+
+    public class Web500pxOAuth
+    {
+        public Web500pxOAuth(string consumerKey, string consumerSecret)
+        {
+            this.ConsumerKey = consumerKey;
+        }
+
+        public string ConsumerKey { get; private set; }
+
+        /// <summary>Reads the authorized request token from the sign-in page's callback address.</summary>
+        public bool TryParse(string url, out OAuthAuthorizedRequestToken requestToken)
+        {
+            string token, verifier;
+            requestToken = OAuthCallback.TryRead(url, out token, out verifier) ? new OAuthAuthorizedRequestToken(token, verifier) : null;
+            return requestToken != null;
+        }
+
+        /// <summary>No server can exchange the request token here: not signed in.</summary>
+        public OAuthAccessToken GetAccessToken(OAuthAuthorizedRequestToken requestToken)
+        {
+            throw new NotSignedInException("500px");
+        }
+
+        public class OAuthAuthorizedRequestToken
+        {
+            public OAuthAuthorizedRequestToken(string token, string verifier)
+            {
+                this.Token = token;
+                this.Verifier = verifier;
+            }
+
+            public string Token { get; private set; }
+            public string Verifier { get; private set; }
+        }
+
+        public class OAuthAccessToken
+        {
+            public OAuthAccessToken(string token, string tokenSecret)
+            {
+                this.Token = token;
+                this.TokenSecret = tokenSecret;
+            }
+
+            public string Token { get; private set; }
+            public string TokenSecret { get; private set; }
+        }
+    }
+
+    /// <summary>The account, with the names the service sends.</summary>
+    public class Web500pxUserData
+    {
+        public string Id { get; set; }
+        public string Username { get; set; }
+        public string Firstname { get; set; }
+        public string Lastname { get; set; }
+        public string userpic_url { get; set; }
+    }
+
+    public class Web500pxFileUploadData
+    {
+        public Web500pxFileUploadData(string filePath)
+        {
+            this.FilePath = filePath;
+        }
+
+        public string FilePath { get; private set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public string Tags { get; set; }
+        public Web500pxCategories Category { get; set; }
+        public Web500pxPrivacies Privacy { get; set; }
+        public double? Latitude { get; set; }
+        public double? Longitude { get; set; }
+    }
+
+    public class Web500pxFileUploadInfo : FileUploadInfo
+    {
+    }
+
+    public class Web500pxAPI : SocialApiBase
+    {
+        public const string ServiceID = "Web500px.Publishing";
+
+        public Web500pxAPI(string serviceId, Web500pxOAuth.OAuthAccessToken accessToken)
+            : base("500px")
+        {
+            this.AccessToken = accessToken == null ? null : accessToken.Token;
+        }
+
+        public Web500pxUserData GetUser()
+        {
+            SocialAccount account = this.Account;
+            return new Web500pxUserData { Id = account.UserId, Username = account.UserId, Firstname = "", Lastname = "" };
+        }
+
+        public Web500pxFileUploadInfo UploadPhoto(Web500pxFileUploadData data)
+        {
+            Web500pxFileUploadInfo result = this.Upload(new Web500pxFileUploadInfo(), data.FilePath, ServiceID, "Upload", null,
+                data.Title, data.Description, FileUploadInfo.States.Processed);
+            if (result.State == FileUploadInfo.States.Processed && data.Latitude.HasValue && data.Longitude.HasValue)
+            {
+                SocialFile file = this.Account.FindFile(result.OnlineFileId);
+                file.Latitude = data.Latitude;
+                file.Longitude = data.Longitude;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the maker's Ixviro.Web.Social library (not served by any registry): the outcome
+// of one upload, as the 019/010 publishing providers read it.
+using System;
+
+namespace Ixviro.Web.Social
+{
+    public class FileUploadInfo
+    {
+        /// <summary>Each service ends a good upload with the state its callers test for.</summary>
+        public enum States
+        {
+            Processed,
+            Success,
+            Finished,
+            Aborted,
+            Error
+        }
+
+        public States State { get; set; }
+
+        public Exception Error { get; set; }
+
+        /// <summary>The id the service gave the uploaded file.</summary>
+        public string OnlineFileId { get; set; }
+    }
+}
