@@ -4,7 +4,6 @@ namespace Ixviro.Cooltweak.Common
     using System.Windows;
     using Configuration;
     using Core.Utils;
-    using Ixviro.Web.Social;
     using Media;
     using Messaging;
     using System.Collections.Generic;

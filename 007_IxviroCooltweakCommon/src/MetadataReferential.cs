@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Media.Metadata;
-using Ixviro.Media.Metadata.MetadataDefinitions;
-using Ixviro.Cooltweak.Configuration.RenameOutputRule;
+using static Ixviro.Cooltweak.Configuration.RenameOutputRule;
 using Ixviro.Cooltweak.Common.Resources;
 
 namespace Ixviro.Cooltweak.Common
@@ -68,15 +67,15 @@ namespace Ixviro.Cooltweak.Common
 		private static readonly IDictionary<CommonMetaFields, IList<RenamePatterns>> MetadataTypeRenamePatternMapping =
 			new Dictionary<CommonMetaFields, IList<RenamePatterns>>
 			{
-				{CommonMetaFields.DateTaken, new List<RenamePatterns>{RenamePatterns.MetaYear, RenamePatterns.MetaMonth}},
-				{CommonMetaFields.Title, new List<RenamePatterns>{RenamePatterns.MetaTitle}},
-				{CommonMetaFields.Authors, new List<RenamePatterns>{RenamePatterns.MetaAuthors}},
+				{CommonMetaFields.DateTaken, new List<RenamePatterns>{RenamePatterns.DateTaken}},
+				{CommonMetaFields.Title, new List<RenamePatterns>{RenamePatterns.Title}},
+				{CommonMetaFields.Authors, new List<RenamePatterns>{RenamePatterns.Author}},
 				{CommonMetaFields.Keywords, new List<RenamePatterns>{}},
-				{CommonMetaFields.Rating, new List<RenamePatterns>{RenamePatterns.MetaRating}},
+				{CommonMetaFields.Rating, new List<RenamePatterns>{RenamePatterns.Rating}},
 				{CommonMetaFields.Description, new List<RenamePatterns>{}},
-				{CommonMetaFields.Subject, new List<RenamePatterns>{RenamePatterns.MetaSubject}},
-				{CommonMetaFields.Copyright, new List<RenamePatterns>{RenamePatterns.MetaCopyrights}},
-				{CommonMetaFields.GpsLocation, new List<RenamePatterns>{RenamePatterns.MetaGpsCity, RenamePatterns.MetaGpsCountryCode}},
+				{CommonMetaFields.Subject, new List<RenamePatterns>{RenamePatterns.Subject}},
+				{CommonMetaFields.Copyright, new List<RenamePatterns>{RenamePatterns.Copyright}},
+				{CommonMetaFields.GpsLocation, new List<RenamePatterns>{RenamePatterns.GpsLatitude, RenamePatterns.GpsLongitude}},
 			};
 
 		/// <summary>

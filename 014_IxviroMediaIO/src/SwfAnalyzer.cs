@@ -1,3 +1,4 @@
+using Ixviro.Media.Interfaces;
 using Ixviro;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Enums;
@@ -100,12 +101,12 @@ namespace Ixviro.Media.IO
         }
 
         public SwfAnalyzer(Stream stream)
-            : base(stream, SwfAnalyzer.GetFileFormat(FileFormats.SWF))
+            : base(stream, SwfAnalyzer.GetFileFormat(FileFormats.Swf))
         {
         }
 
         public SwfAnalyzer(Stream stream, FileInfo info)
-            : base(stream, SwfAnalyzer.GetFileFormat(FileFormats.SWF), info)
+            : base(stream, SwfAnalyzer.GetFileFormat(FileFormats.Swf), info)
         {
         }
 
@@ -117,7 +118,7 @@ namespace Ixviro.Media.IO
                 // analysis is retried.
                 this.GoToStreamBeginning();
                 SwfReader reader = new SwfReader(this.FileStream);
-                this.isCompressed = SwfAnalyzer.AreEqual(SwfAnalyzer.DecodeString(SwfAnalyzer.GetAsciiEncoding(), reader.Read(3)), "C");
+                this.isCompressed = SwfAnalyzer.AreEqual(SwfAnalyzer.DecodeString(SwfAnalyzer.GetAsciiEncoding(), reader.Read(3)), "CWS");
                 this.runtimeVersion = reader.Read();
                 reader.ReadFileLength();
                 if (this.isCompressed)

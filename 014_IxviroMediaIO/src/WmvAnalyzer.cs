@@ -1,3 +1,4 @@
+using Ixviro.Media.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

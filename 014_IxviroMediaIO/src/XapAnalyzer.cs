@@ -63,13 +63,13 @@ private bool _filesExtracted;
         /// check in Validate always compares against that format.
         /// </summary>
         public XapAnalyzer(Stream stream)
-            : base(stream, GetFileFormat(FileFormats.SilverlightApplication))
+            : base(stream, GetFileFormat(FileFormats.Xap))
         {
             
         }
 
         public XapAnalyzer(Stream stream, FileInfo info)
-            : base(stream, GetFileFormat(FileFormats.SilverlightApplication), info)
+            : base(stream, GetFileFormat(FileFormats.Xap), info)
         {
             
         }

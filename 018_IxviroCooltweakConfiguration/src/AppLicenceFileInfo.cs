@@ -1,7 +1,6 @@
 using System;
 using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Security.Cryptography;
 using System.Xml.Linq;
 
 namespace Ixviro.Cooltweak.Configuration

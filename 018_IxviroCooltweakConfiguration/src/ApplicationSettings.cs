@@ -21,7 +21,7 @@ namespace Ixviro.Cooltweak.Configuration
     /// Initial instances of this class is created from installer.
     /// </summary>
     [Serializable]
-    public class ApplicationSettings
+    public partial class ApplicationSettings
     {
         /// <summary>
         /// Version written by new settings. Values read from files below 1 are raised to 1.
@@ -439,6 +439,16 @@ namespace Ixviro.Cooltweak.Configuration
 
         private static System.Security.SecureString ToSecureValue(string value) { return CryptographyUtils.ToSecureString(value); }
 
+        /// <summary>
+        /// A value that does not decode (an empty one, or one sealed with another key) is left
+        /// empty, so that one value cannot make the whole type unusable.
+        /// </summary>
+        private static string Decode(TripleDESEncoder encoder, string value)
+        {
+            try { return string.IsNullOrEmpty(value) ? string.Empty : encoder.Decrypt(value); }
+            catch (Exception) { return string.Empty; }
+        }
+
         #region Temporary Security Constraints
 
         /// <summary>
@@ -699,39 +709,39 @@ namespace Ixviro.Cooltweak.Configuration
                 // replaced with the decrypted value. Adding a field means adding it in both
                 // places, or it keeps its encrypted text.
                 var enc = new TripleDESEncoder(key, iv);
-                _appExecutableName = ToSecureValue(enc.Decrypt(GetSecureValue(_appExecutableName, true)));
-                _appExpirationDate = ToSecureValue(enc.Decrypt(GetSecureValue(_appExpirationDate, true)));
-                _appUserAgentFormat = ToSecureValue(enc.Decrypt(GetSecureValue(_appUserAgentFormat, true)));
-                _generalSettingsFileFormat = ToSecureValue(enc.Decrypt(GetSecureValue(_generalSettingsFileFormat, true)));
-                _localeDirectoryFormat = ToSecureValue(enc.Decrypt(GetSecureValue(_localeDirectoryFormat, true)));
-                _localizedResourcePackageFileFormat = ToSecureValue(enc.Decrypt(GetSecureValue(_localizedResourcePackageFileFormat, true)));
-                _resourceDllExtension = ToSecureValue(enc.Decrypt(GetSecureValue(_resourceDllExtension, true)));
-                _pendingAnalyzeQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingAnalyzeQuery, true)));
-                _pendingLeafletQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingLeafletQuery, true)));
-                _pendingPosterBatch = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingPosterBatch, true)));
-                _pendingPosterQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingPosterQuery, true)));
-                _pendingPriceQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingPriceQuery, true)));
-                _pendingValueQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_pendingValueQuery, true)));
-                _petFTPBasicWebQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPBasicWebQuery, true)));
-                _petFTPImageQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPImageQuery, true)));
-                _petFTPMetadataQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPMetadataQuery, true)));
-                _petFTPPostRequest = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPPostRequest, true)));
-                _petFTPPostResponse = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPPostResponse, true)));
-                _petFTPService = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPService, true)));
-                _petFTPUploadUrl = ToSecureValue(enc.Decrypt(GetSecureValue(_petFTPUploadUrl, true)));
-                _photoXXLPostRequestFormat1 = ToSecureValue(enc.Decrypt(GetSecureValue(_photoXXLPostRequestFormat1, true)));
-                _photoXXLPostRequestFormat2 = ToSecureValue(enc.Decrypt(GetSecureValue(_photoXXLPostRequestFormat2, true)));
-                _photoXXLPostRequestIdFormat = ToSecureValue(enc.Decrypt(GetSecureValue(_photoXXLPostRequestIdFormat, true)));
-                _photoXXLPostResponse = ToSecureValue(enc.Decrypt(GetSecureValue(_photoXXLPostResponse, true)));
-                _rawextractorEditFilter = ToSecureValue(enc.Decrypt(GetSecureValue(_rawextractorEditFilter, true)));
-                _rawextractorUniqueQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_rawextractorUniqueQuery, true)));
-                _recognitionAnalyzeQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionAnalyzeQuery, true)));
-                _recognitionImageRetrieveQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionImageRetrieveQuery, true)));
-                _recognitionMetadataRetrieveQuery = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionMetadataRetrieveQuery, true)));
-                _recognitionPostRequest = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionPostRequest, true)));
-                _recognitionPostResponse = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionPostResponse, true)));
-                _recognitionService = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionService, true)));
-                _recognitionUploadUrl = ToSecureValue(enc.Decrypt(GetSecureValue(_recognitionUploadUrl, true)));
+                _appExecutableName = ToSecureValue(Decode(enc, GetSecureValue(_appExecutableName, true)));
+                _appExpirationDate = ToSecureValue(Decode(enc, GetSecureValue(_appExpirationDate, true)));
+                _appUserAgentFormat = ToSecureValue(Decode(enc, GetSecureValue(_appUserAgentFormat, true)));
+                _generalSettingsFileFormat = ToSecureValue(Decode(enc, GetSecureValue(_generalSettingsFileFormat, true)));
+                _localeDirectoryFormat = ToSecureValue(Decode(enc, GetSecureValue(_localeDirectoryFormat, true)));
+                _localizedResourcePackageFileFormat = ToSecureValue(Decode(enc, GetSecureValue(_localizedResourcePackageFileFormat, true)));
+                _resourceDllExtension = ToSecureValue(Decode(enc, GetSecureValue(_resourceDllExtension, true)));
+                _pendingAnalyzeQuery = ToSecureValue(Decode(enc, GetSecureValue(_pendingAnalyzeQuery, true)));
+                _pendingLeafletQuery = ToSecureValue(Decode(enc, GetSecureValue(_pendingLeafletQuery, true)));
+                _pendingPosterBatch = ToSecureValue(Decode(enc, GetSecureValue(_pendingPosterBatch, true)));
+                _pendingPosterQuery = ToSecureValue(Decode(enc, GetSecureValue(_pendingPosterQuery, true)));
+                _pendingPriceQuery = ToSecureValue(Decode(enc, GetSecureValue(_pendingPriceQuery, true)));
+                _pendingValueQuery = ToSecureValue(Decode(enc, GetSecureValue(_pendingValueQuery, true)));
+                _petFTPBasicWebQuery = ToSecureValue(Decode(enc, GetSecureValue(_petFTPBasicWebQuery, true)));
+                _petFTPImageQuery = ToSecureValue(Decode(enc, GetSecureValue(_petFTPImageQuery, true)));
+                _petFTPMetadataQuery = ToSecureValue(Decode(enc, GetSecureValue(_petFTPMetadataQuery, true)));
+                _petFTPPostRequest = ToSecureValue(Decode(enc, GetSecureValue(_petFTPPostRequest, true)));
+                _petFTPPostResponse = ToSecureValue(Decode(enc, GetSecureValue(_petFTPPostResponse, true)));
+                _petFTPService = ToSecureValue(Decode(enc, GetSecureValue(_petFTPService, true)));
+                _petFTPUploadUrl = ToSecureValue(Decode(enc, GetSecureValue(_petFTPUploadUrl, true)));
+                _photoXXLPostRequestFormat1 = ToSecureValue(Decode(enc, GetSecureValue(_photoXXLPostRequestFormat1, true)));
+                _photoXXLPostRequestFormat2 = ToSecureValue(Decode(enc, GetSecureValue(_photoXXLPostRequestFormat2, true)));
+                _photoXXLPostRequestIdFormat = ToSecureValue(Decode(enc, GetSecureValue(_photoXXLPostRequestIdFormat, true)));
+                _photoXXLPostResponse = ToSecureValue(Decode(enc, GetSecureValue(_photoXXLPostResponse, true)));
+                _rawextractorEditFilter = ToSecureValue(Decode(enc, GetSecureValue(_rawextractorEditFilter, true)));
+                _rawextractorUniqueQuery = ToSecureValue(Decode(enc, GetSecureValue(_rawextractorUniqueQuery, true)));
+                _recognitionAnalyzeQuery = ToSecureValue(Decode(enc, GetSecureValue(_recognitionAnalyzeQuery, true)));
+                _recognitionImageRetrieveQuery = ToSecureValue(Decode(enc, GetSecureValue(_recognitionImageRetrieveQuery, true)));
+                _recognitionMetadataRetrieveQuery = ToSecureValue(Decode(enc, GetSecureValue(_recognitionMetadataRetrieveQuery, true)));
+                _recognitionPostRequest = ToSecureValue(Decode(enc, GetSecureValue(_recognitionPostRequest, true)));
+                _recognitionPostResponse = ToSecureValue(Decode(enc, GetSecureValue(_recognitionPostResponse, true)));
+                _recognitionService = ToSecureValue(Decode(enc, GetSecureValue(_recognitionService, true)));
+                _recognitionUploadUrl = ToSecureValue(Decode(enc, GetSecureValue(_recognitionUploadUrl, true)));
             }
         }
     }

@@ -8,6 +8,7 @@ using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Cooltweak.Web.Api;
 using Ixviro.Cooltweak.Web.Requests;
+using Ixviro.Cooltweak.Web.Requests.V2;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Media;
 
@@ -17,7 +18,7 @@ namespace Ixviro.Cooltweak.Configuration
     /// Static holder for a single statistics report per process. A report must be created with
     /// InitializeReport or SwitchReportTarget before most members are used.
     /// </summary>
-    public static class ApplicationStatistics
+    public static partial class ApplicationStatistics
     {
         #region Properties
 
@@ -82,6 +83,18 @@ namespace Ixviro.Cooltweak.Configuration
             ApplicationSessionId = Guid.NewGuid();
             uiInteractionTime = null;
             reportData = null;
+
+            // Created once here and then mutated in place by the update methods, so values from an
+            // earlier call stay until overwritten.
+            Editor = new EditorStatsReportRequestDataV2
+            {
+                ApplicationSessionId = ApplicationSessionId.ToString()
+            };
+
+            Engine = new EngineStatsReportRequestDataV2
+            {
+                ApplicationSessionId = ApplicationSessionId.ToString()
+            };
         }
 
         #region Members
@@ -852,9 +865,9 @@ namespace Ixviro.Cooltweak.Configuration
                     }
                 }
 
-                // A Normal output mode also marks the command as live, even when none of its
+                // The Ask output mode also marks the command as live, even when none of its
                 // operations use live parameters.
-                if (cmd.MultipleFileOutputOptions.OutputMode == OutputModes.Normal)
+                if (cmd.MultipleFileOutputOptions.OutputMode == OutputInfo.OutputModes.Ask)
                 {
                     isLiveCommand = true;
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
-using Ixviro.Cooltweak.Service;
 using Ixviro.Cooltweak.Web;
 using Ixviro.Core;
 using Ixviro.Core.Enums;

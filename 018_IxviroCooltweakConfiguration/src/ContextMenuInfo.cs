@@ -49,7 +49,7 @@ namespace Ixviro.Cooltweak.Configuration
 
 			if (version == 1)
 			{
-				foreach (XElement itemNode in node.Elements(XName.Get("ContextMenuItem")))
+				foreach (XElement itemNode in node.Elements(XName.Get("item")))
 				{ this.Items.Add(new ContextMenuItemInfo(itemNode, version)); }
 			}
 			else { throw new InvalidArgumentException("version", string.Format("Version '{0}' is not supported.", version)); }

@@ -8,7 +8,6 @@ namespace Ixviro.Cooltweak.Configuration
     using Ixviro.Core;
     using Ixviro.Core.Enums;
     using Ixviro.Core.Exceptions;
-    using Properties;
 
     #region Class : ConvertOperationInfo
 
@@ -301,7 +300,7 @@ namespace Ixviro.Cooltweak.Configuration
             // An Undetermined target is the only condition reported as an error.
             if (TargetFormat == FileFormats.Undetermined)
             {
-                status.Errors.Add((Int32)ErrorCodes.UndefinedFormat, Resources.Com_UdnFormat);
+                status.Errors.Add((Int32)ErrorCodes.UndefinedFormat, Properties.Resources.Com_UdnFormat);
             }
 
             return status;
@@ -337,6 +336,11 @@ namespace Ixviro.Cooltweak.Configuration
             /// Jpeg sıkıştırma kalite parametresi.
             /// </summary>
             JpegQuality,
+
+            /// <summary>
+            /// Output file name pattern that the publishing operators give their conversion.
+            /// </summary>
+            OutputFileName,
         }
 
         #endregion 

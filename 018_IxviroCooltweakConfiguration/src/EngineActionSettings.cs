@@ -99,7 +99,7 @@ namespace Ixviro.Cooltweak.Configuration
                 engineSettings.IsInternal = settingsNode.GetAttributeValue<bool>("isinternal", false);
                 engineSettings.ActionOrigin = settingsNode.GetAttributeValue<ActionOrigins>("actionorigin", ActionOrigins.None);
 
-                XElement commandNode = settingsNode.Element("command");
+                XElement commandNode = settingsNode.Element("Command");
                 if (commandNode != null)
                     engineSettings.Command = new CommandInfo(commandNode, engineSettings.Version);
 
@@ -111,7 +111,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                 if (filesCollectionNode != null)
                 {
-                    foreach (var fileNode in filesCollectionNode.Elements("file"))
+                    foreach (var fileNode in filesCollectionNode.Elements("File"))
                     {
                         engineSettings.Files.Add(new EngineFileMetaInfo(fileNode, engineSettings.Version));
                     }

@@ -7,13 +7,10 @@ namespace Ixviro.Cooltweak.Configuration
     using Ixviro.Media.Metadata;
     using System.IO;
     using Ixviro.Core.Exceptions;
-    using Ixviro.Core.Configuration;
     using Ixviro.Core.Enums;
     using Ixviro.Media;
     using Ixviro.Core;
     using Ixviro.Cooltweak.Web;
-    using Ixviro.Cooltweak.Web.Operations;
-    using Ixviro.Cooltweak.Web.Operations.Video;
     
     
     [System.Serializable()]

@@ -34,6 +34,11 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>
         /// Engine is currently being aborted.
         /// </summary>
-        Aborting
+        Aborting,
+
+        /// <summary>
+        /// The engine has stopped after an abort or a cancel.
+        /// </summary>
+        Stopped
     }
 }

@@ -18,7 +18,7 @@ namespace Ixviro.Cooltweak.Configuration
                 // A null or empty label falls back to coordinates rounded to four places, so Label
                 // never returns the stored empty value.
                 return string.IsNullOrEmpty(label)
-                           ? string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.FmtFavPlaceDefaultLabelCoords,
+                           ? string.Format(System.Globalization.CultureInfo.InvariantCulture, Properties.Resources.FmtFavPlaceDefaultLabelCoords,
                                            Math.Round(Latitude, 4), Math.Round(Longitude, 4))
                            : label;
             }
@@ -117,7 +117,7 @@ namespace Ixviro.Cooltweak.Configuration
                 }
                 return;
             }
-            throw new InvalidArgumentException("version", string.Format(Resources.FmtErrorUnsupportedSysVersion, version));
+            throw new InvalidArgumentException("version", string.Format(Properties.Resources.FmtErrorUnsupportedSysVersion, version));
         }
 
 
@@ -127,7 +127,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 // Label is written through its getter, so an unset label is saved as the
                 // coordinate text and reloads as an explicit label.
-                return new XElement(XName.Get(Resources.DataFavPlaceNodeName),
+                return new XElement(XName.Get(Properties.Resources.DataFavPlaceNodeName),
                                new XAttribute(XName.Get("lat"), Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)),
                                new XAttribute(XName.Get("lon"), Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)),
                                new XAttribute(XName.Get("zoomLevel"), ZoomLevel.ToString()),
@@ -136,7 +136,7 @@ namespace Ixviro.Cooltweak.Configuration
                                new XElement(XName.Get("details"), new XCData(Details ?? ""))
                                );
             }
-            throw new InvalidArgumentException("version", string.Format(Resources.FmtUnsupportedSysVersion, version));
+            throw new InvalidArgumentException("version", string.Format(Properties.Resources.FmtUnsupportedSysVersion, version));
         }
 
         /// <summary>

@@ -116,3 +116,15 @@ namespace Ixviro.Cooltweak.Configuration
 
     }
 }
+
+namespace Ixviro.Cooltweak.Configuration
+{
+    internal static class InstallTracerStrings
+    {
+        /// <summary>The trace format strings are written as they stand.</summary>
+        internal static string CLR(this string text)
+        {
+            return text;
+        }
+    }
+}

@@ -38,6 +38,8 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>
         /// Tumblr API
         /// </summary>
-        TumblrApi = 6
+        TumblrApi = 6,
+
+        Steam = 7
     }
 }

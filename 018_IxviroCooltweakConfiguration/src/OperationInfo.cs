@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-using Ixviro.Cooltweak.Logic;
 
 using Ixviro.Core;
 using Ixviro.Core.Enums;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml.Linq;
-using Ixviro.Cooltweak.Configuration.Properties;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core;
 using System.Text.RegularExpressions;
@@ -107,7 +106,7 @@ namespace Ixviro.Cooltweak.Configuration
           throw new InvalidArgumentException(
             "version",
             string.Format(
-            Resources.UnsupportedVersion,
+            Properties.Resources.UnsupportedVersion,
             version));
       }
     }
@@ -145,7 +144,7 @@ namespace Ixviro.Cooltweak.Configuration
         throw new InvalidArgumentException(
             "version",
             string.Format(
-            Resources.UnsupportedVersion,
+            Properties.Resources.UnsupportedVersion,
             version));
       }
     }
@@ -238,7 +237,7 @@ namespace Ixviro.Cooltweak.Configuration
     public static String GetKeywordMarkup(String keyword)
     {
       return string.Format(
-        Resources.CommandPatternMarkup,
+        Properties.Resources.CommandPatternMarkup,
         keyword);
     }
 

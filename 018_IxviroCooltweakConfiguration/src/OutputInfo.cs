@@ -131,7 +131,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                     // The rule slot is chosen by each element's own target; if two elements share
                     // a target, the later one wins, and an unmatched target is dropped.
-                    foreach (var e in node.Elements(XName.Get("renameRule")))
+                    foreach (var e in node.Elements(XName.Get("outputRenamer")))
                     {
                         renameRule = new RenameOutputRule(e, version);
                         renameTarget = renameRule.Target;
@@ -149,7 +149,7 @@ namespace Ixviro.Cooltweak.Configuration
                         }
                     }
 
-                    foreach (var e in node.Elements(XName.Get("moveRule")))
+                    foreach (var e in node.Elements(XName.Get("Info")))
                     {
                         moveRule = new MoveOutputRule(e, version);
                         moveTarget = moveRule.Target;
@@ -173,7 +173,7 @@ namespace Ixviro.Cooltweak.Configuration
                     if (compressionOptionsNode != null)
                         CompressionOptions = new FileOutputCompressionInfo(compressionOptionsNode, version);
 
-                    foreach (var e in node.Elements(XName.Get("command")))
+                    foreach (var e in node.Elements(XName.Get("OC")))
                     {
                         eventCommand = new OutputEventCommandInfo(e, version);
                         outputEvent = eventCommand.OutputEvent;
@@ -206,7 +206,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
                     settingsNode = new XElement(
-                        XName.Get("info"),
+                        XName.Get("OutputOption"),
                         new XAttribute(XName.Get("outputType"), OutputType.ToString()),
                         new XAttribute(XName.Get("outputMode"), OutputMode.ToString()),
                         new XAttribute(XName.Get("metadataPreserved"), IsMetaDataPreserved.ToString().ToLowerInvariant()),

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Cooltweak.Web.Services;
 
 namespace Ixviro.Cooltweak.Configuration
 {

@@ -61,6 +61,13 @@ namespace Ixviro.Cooltweak.Configuration
             External = 1,
 
             Monochrome = 10,
+
+            /// <summary>
+            /// Named by the engine's shader factory, which has no effect for them.
+            /// </summary>
+            ChromaticAbberation = 11,
+
+            Swirler = 12,
         }
 
         #endregion

@@ -5,7 +5,6 @@ namespace Ixviro.Cooltweak.Configuration
 	using System.Configuration;
 	using Ixviro.Core;
 	using Ixviro.Core.Exceptions;
-	using Ixviro.Core.Utility.Security;
 
 	#region PrivateEntryInfo
 

@@ -170,11 +170,13 @@ namespace Ixviro.Cooltweak.Configuration {
                 return false;
 
             // This check runs on the original pattern, not the lower-cased copy, because invalid
-            // characters do not depend on case.
+            // characters do not depend on case. The <<keyword>> markups are left out, since their
+            // brackets never reach the file name.
             var g = System.IO.Path.GetInvalidFileNameChars();
+            var text = System.Text.RegularExpressions.Regex.Replace(pattern, "<<[^<>]*>>", "");
             for(var i = 0; i < g.Length; i++) {
                 var t = g[ i ];
-                if(pattern.Contains(t))
+                if(text.Contains(t))
                     return false;
             }
             return true;
@@ -201,9 +203,9 @@ namespace Ixviro.Cooltweak.Configuration {
                 foreach(var p in rp.Value) {
                     if(!x.Contains(GetKeywordMarkup(p).ToLowerInvariant()))
                         continue;
-                    // The replacement target is the bare keyword, with the << >> markers stripped,
-                    // so it goes to Regex as plain text.
-                    var pp = GetKeywordMarkup(p).Replace("<<", "").Replace(">>", "");
+                    // The replacement target is the whole markup, << >> markers included, as
+                    // plain text for Regex (the markers are no Regex syntax).
+                    var pp = GetKeywordMarkup(p);
                     var v = default(string);
                     switch(rp.Key) {
                         case RenamePatterns.Name: {
@@ -365,7 +367,7 @@ namespace Ixviro.Cooltweak.Configuration {
             foreach(var rp in RenammingPatterns)
                 for(var i = 0; i < (rp.Value ?? new System.Collections.Generic.List<string>()).Count; i++) {
                     var p = rp.Value[ i ];
-                    var pp = GetKeywordMarkup(p).Replace("<<", "").Replace(">>", "");
+                    var pp = GetKeywordMarkup(p);
                     var v = default(string);
                     switch(rp.Key) {
                         case RenamePatterns.Name: {

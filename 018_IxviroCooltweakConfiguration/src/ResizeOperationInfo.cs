@@ -256,7 +256,7 @@ namespace Ixviro.Cooltweak.Configuration
             }
 
             // Not a valid version
-            throw new InvalidArgumentException("Version", string.Format(Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
+            throw new InvalidArgumentException("Version", string.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
 
         }
 
@@ -296,7 +296,7 @@ namespace Ixviro.Cooltweak.Configuration
             }
 
             // Not a valid version
-            throw new InvalidArgumentException("Version", string.Format(Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
+            throw new InvalidArgumentException("Version", string.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
         }
 
         /// <summary>
@@ -312,23 +312,23 @@ namespace Ixviro.Cooltweak.Configuration
             // Required
             if (this.Width == null)
             {
-                osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Resources.ExODSInvalidWidth);
+                osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Properties.Resources.ExODSInvalidWidth);
             }
             // Error
             else if (this.Width.Value <= 0)
             {
-                osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Resources.ExODSInvalidWidth);
+                osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Properties.Resources.ExODSInvalidWidth);
             }
 
             // Required
             if (this.Height == null)
             {
-                osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Resources.ExODSInvalidHeight);
+                osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Properties.Resources.ExODSInvalidHeight);
             }
             // Error
             else if (this.Height.Value <= 0)
             {
-                osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Resources.ExODSInvalidHeight);
+                osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Properties.Resources.ExODSInvalidHeight);
             }
 
             return osVal;

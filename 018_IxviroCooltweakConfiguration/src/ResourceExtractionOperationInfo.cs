@@ -97,7 +97,7 @@ namespace Ixviro.Cooltweak.Configuration
             }
 
             // Not a valid version
-            throw new InvalidArgumentException("Version", string.Format(Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
+            throw new InvalidArgumentException("Version", string.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
 
         }
 
@@ -111,7 +111,7 @@ namespace Ixviro.Cooltweak.Configuration
             }
 
             // Not a valid version
-            throw new InvalidArgumentException("Version", string.Format(Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
+            throw new InvalidArgumentException("Version", string.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
         }
 
         /// <summary>

@@ -25,7 +25,11 @@ namespace Ixviro.Cooltweak.Configuration
 			DosCommand,
 			Executable,
 			Powershell,
-			VBScript
+			VBScript,
+			/// <summary>A PowerShell command line run with "-Command".</summary>
+			PowershellExpression,
+			/// <summary>A PowerShell script run by the latest PowerShell installed.</summary>
+			LatestPowershellScript
 		}
 		public enum MacroPathDelimiters
 		{
@@ -320,6 +324,8 @@ namespace Ixviro.Cooltweak.Configuration
 				case ScriptCommandTypes.VBScript:
 					return ".vbs";
 				case ScriptCommandTypes.Powershell:
+				case ScriptCommandTypes.PowershellExpression:
+				case ScriptCommandTypes.LatestPowershellScript:
 					return ".ps1";
 			}
 

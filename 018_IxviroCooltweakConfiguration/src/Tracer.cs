@@ -9,10 +9,7 @@ namespace Ixviro.Cooltweak.Configuration
 	using Ixviro.Core.Exceptions;
 	using Ixviro.Core.Utils;
 	using Ixviro.Core.Serializers;
-	using Ixviro.Cooltweak.SmartText.Localization;
-	using Ixviro.Cooltweak.SmartText;
 	using Ixviro.Cooltweak.Web.Requests;
-	using Ixviro.Cooltweak.Configuration.Localization;
 	using Ixviro.Cooltweak.Web;
 	
 	public static class Tracer

@@ -22,5 +22,15 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         [Description("Preferences file (equals user)")]
         Preferences,
+
+        /// <summary>
+        /// Shared by every user of the machine (kept with the application settings).
+        /// </summary>
+        AllUsers,
+
+        /// <summary>
+        /// The account of the usage statistics reports.
+        /// </summary>
+        StatsUsageReportAccount,
     }
 }

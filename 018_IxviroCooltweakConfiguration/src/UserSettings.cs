@@ -52,6 +52,15 @@ namespace Ixviro.Cooltweak.Configuration
         /// Holds the update informations.
         /// </summary>
         public UserAppUpgradesInfo UserApplicationUpgrades { get; set; }
+
+        /// <summary>
+        /// Ids of the news the user has already seen.
+        /// </summary>
+        protected readonly IList<long> readNews = new List<long>();
+        public IList<long> ReadNews
+        {
+            get { return readNews; }
+        }
         #endregion
 
         #region Constructor
@@ -156,6 +165,16 @@ namespace Ixviro.Cooltweak.Configuration
                     usersettings.UserApplicationUpgrades = new UserAppUpgradesInfo(xmlElementAppUpgrades, usersettings.Version);
                 }
 
+                //read news
+                var xmlElementReadNews = xmlRootNode.Element(System.Xml.Linq.XName.Get(Constants.XMLNODE_READNEWS));
+                if (xmlElementReadNews != null)
+                {
+                    foreach (var xmlNode in xmlElementReadNews.Elements(System.Xml.Linq.XName.Get(Constants.XMLNODE_NEWS)))
+                    {
+                        usersettings.ReadNews.Add(long.Parse(xmlNode.Attribute(System.Xml.Linq.XName.Get("Id")).Value, System.Globalization.CultureInfo.InvariantCulture));
+                    }
+                }
+
 
             }
             catch (System.Exception exc)
@@ -225,6 +244,14 @@ namespace Ixviro.Cooltweak.Configuration
                 {
                     xmlDocument.Root.Add(this.UserApplicationUpgrades.SaveToXmlNode(this.Version));
                 }
+
+                //read news
+                var readNewsNode = new XElement(System.Xml.Linq.XName.Get(Constants.XMLNODE_READNEWS));
+                foreach (var newsId in this.ReadNews)
+                {
+                    readNewsNode.Add(new XElement(System.Xml.Linq.XName.Get(Constants.XMLNODE_NEWS), new XAttribute(System.Xml.Linq.XName.Get("Id"), newsId)));
+                }
+                xmlDocument.Root.Add(readNewsNode);
 
                 //encrypted data
                 var sizeSettingsNode = new XElement(System.Xml.Linq.XName.Get(Constants.XMLDOCUMENT_ENCRYPTEDDATA));

@@ -6,7 +6,6 @@ using System.Configuration;
 using System.Xml.Linq;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Cooltweak.Configuration.Archives;
 
 #endregion
 

@@ -3,22 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixviro.Core;
 using Ixviro.Cooltweak.Configuration.Tools;
-using Ixviro.Web.Social.CoolTweak.CooltweakProxy;
+using Ixviro.Cooltweak.Web.Requests;
+using Ixviro.Cooltweak.Web.Api;
+using Ixviro.Cooltweak.Web.Requests.V2;
 
 namespace Ixviro.Cooltweak.Configuration
 {
     /// <summary>
     /// Application level information about the current user and interface settings.
     /// </summary>
-	public static class ApplicationStatistics
+	public static partial class ApplicationStatistics
 	{
         #region | Public Fields |
-
-        /// <summary>
-        /// Gets the application session id.
-        /// </summary>
-        /// <value>The application session id.</value>
-        public static readonly Guid ApplicationSessionId;
 
         /// <summary>
         /// Gets the statistcs of the editor.
@@ -31,32 +27,6 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         /// <value>The engine.</value>
         public static readonly EngineStatsReportRequestDataV2 Engine;
-
-        #endregion
-
-        #region | Constructors |
-
-        /// <summary>
-        /// Initializes the <see cref="ApplicationStatistics"/> class.
-        /// </summary>
-        static ApplicationStatistics()
-        {
-            // One id per process lifetime; both reports carry it so editor and engine stats from
-            // the same session can be matched.
-            ApplicationSessionId = Guid.NewGuid();
-
-            // Created once here and then mutated in place by the update methods, so values from an
-            // earlier call stay until overwritten.
-            Editor = new EditorStatsReportRequestDataV2
-            {
-                ApplicationSessionId = ApplicationSessionId.ToString()
-            };
-
-            Engine = new EngineStatsReportRequestDataV2
-            {
-                ApplicationSessionId = ApplicationSessionId.ToString()
-            };
-        }
 
         #endregion
 
@@ -78,7 +48,7 @@ namespace Ixviro.Cooltweak.Configuration
 
             // Counts only encrypted entries whose key is recognised as a saved account key; other
             // encrypted entries are ignored.
-            Editor.SecuredEntryCount = (uint)settings.EncryptedData.Count(o => CryptographyManager.IsSavedAccountKey(o.Key));
+            Editor.SecuredEntryCount = (uint)settings.EncryptedData.Count(o => ConfigurationManager.IsSavedAccountEntryKey(o.Key));
 
             #endregion
 
@@ -285,7 +255,7 @@ namespace Ixviro.Cooltweak.Configuration
             // Counts every command result, including those without a file.
             Engine.FileCount = (uint)actionResult.Commands.Count;
             // Total size in bytes of files that are present; entries without a file add nothing.
-            Engine.FileTotalWeight = (ulong)actionResult.Commands.Where(o => o.File != null && o.File.File != null).Sum(o => o.File.File.Length);
+            Engine.FileTotalWeight = (ulong)actionResult.Commands.Where(o => o.File != null && o.File.File != null && o.File.File.File != null).Sum(o => o.File.File.File.Length);
 
             Engine.FileFormats = actionResult.Commands.Where(o => o.File != null && o.File.Format != null).Select(o => o.File.Format.Format + "").Distinct().ToList();
 
@@ -297,11 +267,11 @@ namespace Ixviro.Cooltweak.Configuration
 
             foreach (var commandResult in actionResult.Commands)
             {
-                if (commandResult.File != null && commandResult.File.File != null)
+                if (commandResult.File != null && commandResult.File.File != null && commandResult.File.File.File != null)
                 {
                     // Folders are compared by exact string, so paths differing only in case count
                     // separately.
-                    var path = System.IO.Path.GetDirectoryName(commandResult.File.File.FullName);
+                    var path = System.IO.Path.GetDirectoryName(commandResult.File.FullName);
 
                     if (!foldersUpdated.Contains(path))
                     {
@@ -496,9 +466,9 @@ namespace Ixviro.Cooltweak.Configuration
 
                 #region Output path and file destination
 
-                // Commands in multiple-output mode are counted alongside those with a live-mode
-                // operation.
-                if (!isCommandContainingLiveModeOperations && commandInfo.MultipleFileOutputOptions.OutputMode == FileOutputInfo.OutputModes.Multiple)
+                // Commands whose output mode asks the user are counted alongside those with a
+                // live-mode operation.
+                if (!isCommandContainingLiveModeOperations && commandInfo.MultipleFileOutputOptions.OutputMode == OutputInfo.OutputModes.Ask)
                 {
                     isCommandContainingLiveModeOperations = true;
                 }

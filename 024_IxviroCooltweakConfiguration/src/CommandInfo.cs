@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-using Ixviro.Media.Operations;
 using Ixviro.Core;
 using System.IO;
 using Ixviro.Core.Enums;

@@ -52,7 +52,7 @@ namespace Ixviro.Cooltweak.Configuration
                 }
                 return;
             }
-            throw new InvalidArgumentException(Configuration.InvalidXmlNodeFormat, string.Format(Configuration.InvalidVersionFormat, version));
+            throw new InvalidArgumentException(Properties.Resources.InvalidXmlNodeFormat, string.Format(Properties.Resources.InvalidVersionFormat, version));
         }
 
         protected override XElement SaveToXmlNodeInternal(int version)
@@ -66,7 +66,7 @@ namespace Ixviro.Cooltweak.Configuration
                 }
                 return nd;
             }
-            throw new InvalidArgumentException(Configuration.InvalidXmlNodeFormat, string.Format(Configuration.InvalidVersionFormat, version));
+            throw new InvalidArgumentException(Properties.Resources.InvalidXmlNodeFormat, string.Format(Properties.Resources.InvalidVersionFormat, version));
         }
 
         /// <summary>

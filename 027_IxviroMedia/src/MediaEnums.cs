@@ -16,7 +16,7 @@ namespace Ixviro.Media
         public static MediaTypes GetMediaTypeFromFileFormats(FileFormats fileFormat)
         {
             var info = FileFormat.Get(fileFormat);
-            return (info != null) ? info.MediaType : MediaTypes.Unsupported;
+            return (info != null) ? info.MediaType : MediaTypes.Undefined;
         }
 
         /// <summary>
@@ -27,15 +27,15 @@ namespace Ixviro.Media
             // Formats without a listed GDI+ match fall back to Exif.
             switch (fileFormat)
             {
-                case FileFormats.BMP:
+                case FileFormats.Bitmap:
                     return ImageFormat.Bmp;
-                case FileFormats.GIF:
+                case FileFormats.Gif:
                     return ImageFormat.Gif;
-                case FileFormats.JPG:
+                case FileFormats.Jpeg:
                     return ImageFormat.Jpeg;
-                case FileFormats.PNG:
+                case FileFormats.Png:
                     return ImageFormat.Png;
-                case FileFormats.TIF:
+                case FileFormats.Tiff:
                     return ImageFormat.Tiff;
                 default:
                     return ImageFormat.Exif;
@@ -50,14 +50,14 @@ namespace Ixviro.Media
             // GIF, PNG, SWF and XAP thumbnails use PNG; all other formats get JPG.
             switch (fileFormat)
             {
-                case FileFormats.GIF:
-                case FileFormats.PNG:
-                case FileFormats.SWF:
-                case FileFormats.XAP:
-                    return FileFormats.PNG;
+                case FileFormats.Gif:
+                case FileFormats.Png:
+                case FileFormats.Swf:
+                case FileFormats.Xap:
+                    return FileFormats.Png;
 
                 default:
-                    return FileFormats.JPG;
+                    return FileFormats.Jpeg;
             }
         }
     }

@@ -389,7 +389,7 @@ namespace Ixviro.Media
 							{
 								// Icons are rebuilt and saved as .ico; any other format, or an
 								// icon that fails to build, is copied raw.
-								if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon)
+								if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 								{
 									Icon ico = this.BuildIconFromStream(this.WrapStream(de.Value as Stream));
 									if (ico != null)
@@ -411,7 +411,7 @@ namespace Ixviro.Media
 					using (Stream s = this.managedAssembly.GetManifestResourceStream(name.Name))
 					using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
 					{
-						if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon)
+						if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 						{
 							Icon ico = this.BuildIconFromStream(this.WrapStream(s));
 							if (ico != null)
@@ -437,7 +437,7 @@ namespace Ixviro.Media
 					// written byte for byte.
 					if (name.Format != null)
 					{
-						if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon)
+						if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 						{
 							Icon ico = this.BuildIconFromStream(ms);
 							if (ico != null)
@@ -597,7 +597,7 @@ namespace Ixviro.Media
 			ResourceExtractor.ResourceTypes rt = ResourceTypes.Undefined;
 			if (format.IsWPFSupported)
 			{
-				rt = format.Format == Ixviro.Core.Enums.FileFormats.Icon ? ResourceTypes.Icon : ResourceTypes.Bitmap;
+				rt = format.Format == Ixviro.Core.Enums.FileFormats.Ico ? ResourceTypes.Icon : ResourceTypes.Bitmap;
 				this.Resources.Names.Add(new ResourceName(name, containerName, rt, format));
 			}
 		}
@@ -738,11 +738,11 @@ namespace Ixviro.Media
 				switch ((ResourceTypes)lpszType)
 				{
 					case ResourceTypes.Bitmap:
-						ff = Ixviro.Core.Enums.FileFormats.Bmp;
+						ff = Ixviro.Core.Enums.FileFormats.Bitmap;
 						break;
 					case ResourceTypes.Icon:
 					case ResourceTypes.DeviceIndependantIcon:
-						ff = Ixviro.Core.Enums.FileFormats.Icon;
+						ff = Ixviro.Core.Enums.FileFormats.Ico;
 						break;
 				}
 

@@ -3,14 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Media.Imaging;
-using Ixviro.Cooltweak.Common.Media;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Helpers;
 using Ixviro.Media;
 using Ixviro.Media.IO;
+using Ixviro.Medias.Tools;
 
 namespace Ixviro.Cooltweak.Common.Engine {
     public partial class Engine : IDisposable {
@@ -23,63 +22,39 @@ namespace Ixviro.Cooltweak.Common.Engine {
             if (outputOptions == null)
                 return;
 
-            if (outputOptions.Mode == OutputInfo.OutputModes.InMemoryOnly)
+            if (outputOptions.OutputMode == OutputInfo.OutputModes.NoOutputFile)
                 return;
 
-            // A file counts as unchanged only when saving is not forced and no rename or move was
-            // recorded on it.
-            isUnchanged = !outputOptions.ForceSave && currentFile.FileRenamedOrMoved.Count == 0;
-            // Metadata is still rewritten for an unchanged file while a live bitmap handler exists
-            // for it.
-            writeMetadata = !isUnchanged ||
-                            (currentFile.NewBitmapHandler != null && !currentFile.NewBitmapHandler.IsDisposed);
+            // A file counts as unchanged when no metadata override is pending on it; otherwise the
+            // overrides are applied to its metadata, which is then written into the file.
+            isUnchanged = currentFile.MetaDataOverrides.Count == 0;
+            writeMetadata = !isUnchanged;
 
-            if (isUnchanged) {
-                currentFile.NewInfo.BitmapHandler = null;
-            }
-            else {
-                // Without ForceSave the pending bitmap handler is disposed before any new one is
-                // built from the file on disk.
-                if (!outputOptions.ForceSave && currentFile.NewBitmapHandler != null) {
-                    currentFile.NewBitmapHandler.Dispose();
-                }
-
-                if (currentFile.FileRenamedOrMoved.Count > 0) {
-                    if (currentFile.NewBitmapHandler == null) {
-                        // The handler is rebuilt from the file on disk with the initial output
-                        // format, and its modified date and revision entry are set to now.
-                        currentFile.NewInfo.BitmapHandler = new BitmapHandler(currentFile.NewInfo.FileInfo.FullName,
-                                                                              initialFile.NewInfo.OutputFormat.Format, 0, 0, 1);
-                        currentFile.NewInfo.MetaData.ModifiedDate = DateTime.Now;
-                        currentFile.NewInfo.MetaData.Revision.Dates.Add(0, DateTime.Now);
-                    }
-
-                    try {
-                        currentFile.ApplyNewBitmap();
-                    } catch (Exception ex) {
-                        LogHelper.Default.LogError(
-                            "Unable to Apply File Output Image Configuration",
-                            ex, true);
-                    }
+            if (!isUnchanged) {
+                try {
+                    currentFile.ApplyMetaDataOverrides();
+                } catch (Exception ex) {
+                    Tracer.Error(
+                        "Unable to Apply File Output Image Configuration",
+                        ex, true);
                 }
             }
 
             #region Original Format Processors
-            // The current format is kept when any completed ConvertFile operation ran, or when the
-            // file already has the output format recorded for the initial file; otherwise it is
-            // converted back to the initial format below.
-            var keepCurrentFormat = commandResults.OperationResults.Count(o =>
-                                        (o.CommandState == ExecutionStates.Complete ||
-                                         o.CommandState == ExecutionStates.CompleteWithWarnings) &&
-                                        o.InitialMessages.OperationType == OperationTypes.ConvertFile) > 0 ||
-                                    initialFile.NewInfo.OutputFormat.Format == currentFile.Format.Format;
+            // The current format is kept when any completed conversion operation ran, or when the
+            // file still has the initial file's format; otherwise it is converted back to the
+            // initial format below.
+            var keepCurrentFormat = commandResults.Operations.Count(o =>
+                                        (o.ExecutionState == ExecutionStates.Success ||
+                                         o.ExecutionState == ExecutionStates.DoneWithWarning) &&
+                                        o.Parameters.OperationType == OperationTypes.Conversion) > 0 ||
+                                    initialFile.Format.Format == currentFile.Format.Format;
 
-            // Recompression needs a compression setting that is not KeepSameCompression and a
+            // Recompression needs a compression setting (none keeps the same compression) and a
             // format that supports compression; the format checked is the one the file will end up
             // in.
-            var compressionRequired = outputOptions.Compression != null &&
-                                      outputOptions.Compression.Mode != FileOutputCompressionInfo.CompressionOptions.KeepSameCompression &&
-                                      (keepCurrentFormat ? currentFile.Format : initialFile.NewInfo.OutputFormat).IsCompressionSupported;
+            var compressionRequired = outputOptions.CompressionOptions != null &&
+                                      (keepCurrentFormat ? currentFile.Format : initialFile.Format).IsCompressionSupported;
 
             if (!keepCurrentFormat || compressionRequired) {
                 var mediaType = currentFile.Format.MediaType;
@@ -94,36 +69,36 @@ namespace Ixviro.Cooltweak.Common.Engine {
                         var targetFormat = keepCurrentFormat ? currentFile.Format.Format : initialFile.Format.Format;
 
                         if (targetFormat == FileFormats.Jpeg)
-                            currentFile = ApplyJpegCompressRule(currentFile, outputOptions.Compression, !isUnchanged);
+                            currentFile = ApplyJpegCompressRule(currentFile, outputOptions.CompressionOptions, !isUnchanged);
                         else if (targetFormat == FileFormats.Png)
-                            currentFile = ApplyPngCompressRule(currentFile, outputOptions.Compression, !isUnchanged);
+                            currentFile = ApplyPngCompressRule(currentFile, outputOptions.CompressionOptions, !isUnchanged);
                     }
                     else {
                         // The conversion writes to a sibling ".tmp" file while the source stream
                         // is still open; the original is only replaced after the stream is
                         // disposed in the finally block.
-                        var tempFilePath = currentFile.FilePath + ".tmp";
+                        var tempFilePath = currentFile.FullName + ".tmp";
                         var saveFormat = initialFile.Format.Format;
 
-                        Stream originalFormatStream = ImageHelper.OpenStream(currentFile.FilePath, FileMode.Open,
+                        FileStream originalFormatStream = new FileStream(currentFile.FullName, FileMode.Open,
                                                                              FileAccess.Read);
                         try {
                             // A false result means the initial format cannot be written directly;
                             // one retry is made with its save-as format, and an Unknown save-as
                             // format or a second failure throws.
-                            if (!ConvertBitmapFormat(originalFormatStream, tempFilePath, saveFormat, currentFile.NewBitmapHandler)) {
-                                var saveAsFormat = saveFormat.GetSaveAsFormat();
+                            if (!ConvertBitmapFormat(originalFormatStream, tempFilePath, saveFormat, currentFile.MetaData)) {
+                                var saveAsFormat = InstallSettings.GetFileFormatEncoderFallbackMapping(saveFormat);
 
                                 if (saveAsFormat == FileFormats.Unknown) {
                                     throw new WrappedErrorException("Saving the file In Original Format not implemented",
-                                        string.Format("Unknown save as format: {0}", saveFormat));
+                                        string.Format("Unknown save as format: {0}", saveFormat), null);
                                 }
 
                                 saveFormat = saveAsFormat;
 
-                                if (!ConvertBitmapFormat(originalFormatStream, tempFilePath, saveFormat, currentFile.NewBitmapHandler))
+                                if (!ConvertBitmapFormat(originalFormatStream, tempFilePath, saveFormat, currentFile.MetaData))
                                     throw new WrappedErrorException("Saving the file In Original Format not implemented",
-                                        string.Format("No save as option from {0} to {1}", saveFormat, initialFile.Format.Format));
+                                        string.Format("No save as option from {0} to {1}", saveFormat, initialFile.Format.Format), null);
                             }
                         } finally {
                             if (originalFormatStream != null) {
@@ -131,12 +106,12 @@ namespace Ixviro.Cooltweak.Common.Engine {
                             }
                         }
 
-                        ImageHelper.RemoveFile(currentFile.FilePath);
-                        ImageHelper.MoveFile(tempFilePath, currentFile.FilePath);
+                        File.Delete(currentFile.FullName);
+                        File.Move(tempFilePath, currentFile.FullName);
 
                         // The recorded output format follows the format actually written, which
                         // may be the save-as fallback rather than the initial format.
-                        currentFile.NewInfo.OutputFormat = FileFormat.Get(saveFormat);
+                        currentFile.File.Format = FileFormat.Get(saveFormat);
                     }
                 }
             }
@@ -150,124 +125,60 @@ namespace Ixviro.Cooltweak.Common.Engine {
 
                 // Formats without metadata support, or whose image metadata cannot be saved, are
                 // never re-encoded just for metadata.
-                if (currentFile.Format.MetaDataSupport == MetaDataSupports.None ||
-                    !currentFile.Format.IsImageMetaDataSaveSupported)
+                if (currentFile.Format.MetaDataLocation == MetaDataSupports.None ||
+                    !currentFile.Format.IsWPFSupported)
                     writeMetadata = false;
             }
 
-            if (writeMetadata) {
-                try {
-                    using (Stream readStream = ImageHelper.OpenStream(currentFile.FilePath, FileMode.Open, FileAccess.Read)) {
-                        var decoder = ImageHelper.GetBitmapDecoder(readStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
-                        var encoder = currentFile.Format.Format.GetBitmapEncoder();
+            if (writeMetadata)
+                WriteFileMetadata(currentFile);
 
-                        // All frames are copied so that multi-frame images keep every frame when
-                        // only metadata changes.
-                        foreach (var img in decoder.Frames) {
-                            encoder.Frames.Add(img);
-                        }
-
-                        currentFile.NewBitmapHandler.EncodeMetadataFormat(encoder, currentFile.Format.Format, InstallSettings.ProductName);
-
-                        // The result is written to a ".output" sibling and only swapped in once
-                        // the read stream is closed, since the source cannot be replaced while it
-                        // is still open.
-                        using (
-                            Stream saveStream = ImageHelper.OpenStream(
-                                currentFile.FilePath + ".output",
-                                FileMode.Create, FileAccess.Write)) {
-                            encoder.Save(saveStream);
-                        }
-                    }
-
-                    ImageHelper.RemoveFile(currentFile.FilePath);
-                    ImageHelper.MoveFile(currentFile.FilePath + ".output", currentFile.FilePath);
-                }
-                catch (Exception ex) {
-                    var e = new WrappedErrorException("System",
-                        "Error Occurred whilst updating the image meta data, maybe image doesn't support configured format",
-                        ex);
-
-                    e.Data.Add("Format", currentFile.Format.Format);
-                    LogHelper.Default.LogError(
-                        "Error Occurred whilst updating the image meta data, maybe image doesn't support configured format",
-                        e, false);
-                }
-            }
-
-            switch (outputOptions.Mode) {
-                case OutputInfo.OutputModes.Set: {
-                    var saveDiag = new Microsoft.Win32.SaveFileDialog();
-                    saveDiag.AddExtension = true;
-                    saveDiag.DefaultExt = "." + currentFile.Format.Extension;
-                    // Replace removes every occurrence of the extension text in the full path, not
-                    // only the trailing one.
-                    saveDiag.FileName = initialFile.NewInfo.FileInfo.FullName.Replace(initialFile.NewInfo.FileInfo.Extension, "");
-                    saveDiag.InitialDirectory = initialFile.NewInfo.FileInfo.DirectoryName;
-                    saveDiag.OverwritePrompt = true;
-                    saveDiag.Title = Translator.GetString("FileDialogSaveImageTitle");
-                    saveDiag.ValidateNames = true;
-
-                    var result = saveDiag.ShowDialog();
-
-                    if (result == true) {
-                        if (File.Exists(saveDiag.FileName)) {
-                            ImageHelper.RemoveFile(saveDiag.FileName);
-                        }
-
-                        ImageHelper.MoveFile(currentFile.FilePath, saveDiag.FileName);
-                        commandResults.AddOutputFilePath(saveDiag.FileName);
-                    }
-                    else {
-                        // On cancel the working file is deleted and the whole result is marked
-                        // Cancelled.
-                        ImageHelper.RemoveFile(currentFile.FilePath);
-                        commandResults.State = ExecutionStates.Cancelled;
-                    }
+            switch (outputOptions.OutputMode) {
+                case OutputInfo.OutputModes.Ask: {
+                    SaveFileAs(initialFile, currentFile, commandResults);
                     break;
                 }
 
-                case OutputInfo.OutputModes.OriginalFile: {
+                case OutputInfo.OutputModes.Overwrite: {
                     // With the same format the original is overwritten; otherwise the result is
                     // written beside it with the new extension and the original stays in place.
                     if (initialFile.Format.Format == currentFile.Format.Format) {
-                        ImageHelper.RemoveFile(initialFile.FilePath);
-                        ImageHelper.MoveFile(currentFile.FilePath, initialFile.FilePath);
-                        commandResults.AddOutputFilePath(initialFile.FilePath);
+                        File.Delete(initialFile.FullName);
+                        File.Move(currentFile.FullName, initialFile.FullName);
+                        commandResults.OutputFilePath = initialFile.FullName;
                     }
                     else {
                         // The path is built by text replacement of the extension, so the same
                         // substring caveat as the save dialog applies.
-                        var saveFilePath = initialFile.NewInfo.FileInfo.FullName.Replace(initialFile.NewInfo.FileInfo.Extension,
-                                                                                        "." + currentFile.Format.Extension);
+                        var saveFilePath = initialFile.File.File.FullName.Replace(initialFile.File.File.Extension,
+                                                                                        "." + currentFile.Format.DefaultExtension);
 
-                        ImageHelper.RemoveFile(saveFilePath);
-                        ImageHelper.MoveFile(currentFile.FilePath, saveFilePath);
-                        commandResults.AddOutputFilePath(saveFilePath);
+                        File.Delete(saveFilePath);
+                        File.Move(currentFile.FullName, saveFilePath);
+                        commandResults.OutputFilePath = saveFilePath;
                     }
                     break;
                 }
 
-                case OutputInfo.OutputModes.PresetFile: {
+                case OutputInfo.OutputModes.Custom: {
                     string originalDirectory = null;
                     string originalFileName = null;
                     string destinationDirectory = null;
                     string destinationFileName = null;
 
-                    if (outputOptions.OriginalFileOptions != null) {
-                        DirectoryPathInfo pathInfo = outputOptions.OriginalFileOptions.Folder.PathInfo;
+                    if (outputOptions.OriginalFileMoveRule != null) {
+                        DirectoryPathInfo pathInfo = DirectoryPathInfo.GetFromPath(outputOptions.OriginalFileMoveRule.DirectoryPath);
                         if (pathInfo != null) {
-                            originalDirectory = pathInfo.GetFullPath(initialFile.NewInfo.FileInfo.DirectoryName);
+                            originalDirectory = pathInfo.GetFullPath(initialFile.File.File.DirectoryName);
                         }
                     }
 
-                    if (outputOptions.OriginalFileRenameOptions != null &&
-                        !string.IsNullOrEmpty(outputOptions.OriginalFileRenameOptions.Pattern)) {
+                    if (outputOptions.OriginalFileRenameRule != null &&
+                        !string.IsNullOrEmpty(outputOptions.OriginalFileRenameRule.Pattern)) {
                         // Tokens from the file index are formatted into the pattern, and
                         // characters not allowed in file names become "_".
-                        originalFileName = PathHelper.GetValidFileName(
-                            FileNameFormatter.Format(outputOptions.OriginalFileRenameOptions.Pattern,
-                                                     initialFile.GetFileNameTokens(context.FileIndex)), "_");
+                        originalFileName = RenameOutputRule.GetResolvedString(outputOptions.OriginalFileRenameRule.Pattern,
+                                                     new RenameOutputRule.FileContextInfo(initialFile, context.FileIndex)).GetNormalizedFileName("_");
                     }
 
                     destinationDirectory = GetFileDestinationDirectory(initialFile, currentFile, outputOptions, context);
@@ -278,46 +189,46 @@ namespace Ixviro.Cooltweak.Common.Engine {
                     if (!string.IsNullOrEmpty(originalDirectory)) {
                         var info = new DirectoryInfo(originalDirectory);
                         if (!info.Exists) {
-                            ImageHelper.CreateDirectory(originalDirectory);
+                            Directory.CreateDirectory(originalDirectory);
                         }
 
-                        var originalFilePath = PathHelper.Combine(info.FullName,
+                        var originalFilePath = Path.Combine(info.FullName,
                                                                   string.IsNullOrEmpty(originalFileName)
-                                                                      ? initialFile.NewInfo.FileInfo.Name
+                                                                      ? initialFile.File.File.Name
                                                                       : originalFileName);
 
                         if (File.Exists(originalFilePath)) {
-                            ImageHelper.RemoveFile(originalFilePath);
+                            File.Delete(originalFilePath);
                         }
 
                         try {
-                            ImageHelper.MoveFile(initialFile.NewInfo.FileInfo.FullName, originalFilePath);
+                            File.Move(initialFile.File.File.FullName, originalFilePath);
                         }
                         catch (Exception ex) {
                             throw new WrappedErrorException("Unable to move the file",
                                                             string.Format("Source File Path: {0} Destination File Path: {1}",
-                                                                          initialFile.NewInfo.FileInfo.FullName, originalFilePath), ex);
+                                                                          initialFile.File.File.FullName, originalFilePath), ex);
                         }
 
-                        commandResults.AddOutputFilePath(originalFilePath);
+                        commandResults.OutputFilePath = originalFilePath;
                     }
                     else if (!string.IsNullOrEmpty(originalFileName)) {
-                        var renamedFilePath = PathHelper.Combine(initialFile.NewInfo.FileInfo.DirectoryName, originalFileName);
+                        var renamedFilePath = Path.Combine(initialFile.File.File.DirectoryName, originalFileName);
 
                         if (File.Exists(renamedFilePath)) {
-                            ImageHelper.RemoveFile(renamedFilePath);
+                            File.Delete(renamedFilePath);
                         }
 
                         try {
-                            ImageHelper.MoveFile(initialFile.NewInfo.FileInfo.FullName, renamedFilePath);
+                            File.Move(initialFile.File.File.FullName, renamedFilePath);
                         }
                         catch (Exception ex) {
                             throw new WrappedErrorException("Unable to move the file",
                                                             string.Format("Source File Path: {0} Destination File Path: {1}",
-                                                                          initialFile.NewInfo.FileInfo.FullName, renamedFilePath), ex);
+                                                                          initialFile.File.File.FullName, renamedFilePath), ex);
                         }
 
-                        commandResults.AddOutputFilePath(renamedFilePath);
+                        commandResults.OutputFilePath = renamedFilePath;
                     }
 
                     // Unlike the original file, the processed file never overwrites anything;
@@ -325,12 +236,12 @@ namespace Ixviro.Cooltweak.Common.Engine {
                     if (!string.IsNullOrEmpty(destinationDirectory)) {
                         var info = new DirectoryInfo(destinationDirectory);
                         if (!info.Exists) {
-                            ImageHelper.CreateDirectory(destinationDirectory);
+                            Directory.CreateDirectory(destinationDirectory);
                         }
 
-                        var destFilePath = PathHelper.Combine(info.FullName,
+                        var destFilePath = Path.Combine(info.FullName,
                                                               string.IsNullOrEmpty(destinationFileName)
-                                                                  ? initialFile.NewInfo.FileInfo.Name
+                                                                  ? initialFile.File.File.Name
                                                                   : destinationFileName);
 
                         // Threading based Unique File Generator
@@ -347,22 +258,22 @@ namespace Ixviro.Cooltweak.Common.Engine {
                             // The move stays inside the lock because the chosen name is only
                             // reserved once the file exists at that path.
                             try {
-                                ImageHelper.MoveFile(currentFile.FilePath, destFilePath);
+                                File.Move(currentFile.FullName, destFilePath);
                             }
                             catch (Exception ex) {
                                 throw new WrappedErrorException("Unable to move the file",
                                                                 string.Format("Old File Path: {0} New File Path: {1}",
-                                                                              currentFile.FilePath, destFilePath), ex);
+                                                                              currentFile.FullName, destFilePath), ex);
                             }
                         }
                         finally {
                             if (lockTaken) Monitor.Exit(lockToken);
                         }
 
-                        commandResults.AddOutputFilePath(destFilePath);
+                        commandResults.OutputFilePath = destFilePath;
                     }
                     else if (!string.IsNullOrEmpty(destinationFileName)) {
-                        var destFilePath = PathHelper.Combine(initialFile.NewInfo.FileInfo.DirectoryName, destinationFileName);
+                        var destFilePath = Path.Combine(initialFile.File.File.DirectoryName, destinationFileName);
 
                         object lockToken = UniqueFileCheckerLock;
                         var lockTaken = false;
@@ -372,53 +283,129 @@ namespace Ixviro.Cooltweak.Common.Engine {
                             destFilePath = GetFileUniqueName(destFilePath);
 
                             try {
-                                ImageHelper.MoveFile(currentFile.FilePath, destFilePath);
+                                File.Move(currentFile.FullName, destFilePath);
                             }
                             catch (Exception ex) {
                                 throw new WrappedErrorException("Unable to move the file",
                                                                 string.Format("Old File Path: {0} New File Path: {1}",
-                                                                              currentFile.FilePath, destFilePath), ex);
+                                                                              currentFile.FullName, destFilePath), ex);
                             }
                         }
                         finally {
                             if (lockTaken) Monitor.Exit(lockToken);
                         }
 
-                        commandResults.AddOutputFilePath(destFilePath);
+                        commandResults.OutputFilePath = destFilePath;
                     }
                     break;
                 }
             }
 
-            // OutputFilePath is read after every mode has run; in Set mode a cancelled dialog adds
+            // OutputFilePath is read after every mode has run; in Ask mode a cancelled dialog adds
             // no output path, so this line then depends on whatever path the results already hold.
             var finalFile = new FileInfo(commandResults.OutputFilePath);
 
             // Attribute and date copies are best effort; any failure is ignored and the file keeps
             // the values it got from the move.
-            if (outputOptions.KeepFileAttributes) {
+            if (outputOptions.IsFileAttributePreserved) {
                 try {
-                    finalFile.Attributes = initialFile.NewInfo.FileInfo.Attributes;
-                    finalFile.IsReadOnly = initialFile.NewInfo.FileInfo.IsReadOnly;
+                    finalFile.Attributes = initialFile.File.File.Attributes;
+                    finalFile.IsReadOnly = initialFile.File.File.IsReadOnly;
                 }
                 catch { }
             }
 
-            if (outputOptions.KeepFileDates) {
+            if (outputOptions.IsFileDatePreserved) {
                 try {
-                    finalFile.CreationTime = initialFile.NewInfo.FileInfo.CreationTime;
-                    finalFile.CreationTimeUtc = initialFile.NewInfo.FileInfo.CreationTimeUtc;
+                    finalFile.CreationTime = initialFile.File.File.CreationTime;
+                    finalFile.CreationTimeUtc = initialFile.File.File.CreationTimeUtc;
                     // Last write and last access are both set from the original creation time, not
                     // from its own write or access times, so all three dates end up equal on the
                     // output file.
-                    finalFile.LastWriteTime = initialFile.NewInfo.FileInfo.CreationTime;
-                    finalFile.LastAccessTime = initialFile.NewInfo.FileInfo.CreationTime;
-                    finalFile.LastWriteTimeUtc = initialFile.NewInfo.FileInfo.CreationTimeUtc;
-                    finalFile.LastAccessTimeUtc = initialFile.NewInfo.FileInfo.CreationTimeUtc;
+                    finalFile.LastWriteTime = initialFile.File.File.CreationTime;
+                    finalFile.LastAccessTime = initialFile.File.File.CreationTime;
+                    finalFile.LastWriteTimeUtc = initialFile.File.File.CreationTimeUtc;
+                    finalFile.LastAccessTimeUtc = initialFile.File.File.CreationTimeUtc;
                 }
                 catch { }
             }
         }
 
+
+        /// <summary>
+        /// Re-encodes the file with its metadata (the overrides applied above) written in.
+        /// </summary>
+        private void WriteFileMetadata(EngineFileMetaInfo currentFile) {
+            try {
+                using (Stream readStream = new FileStream(currentFile.FullName, FileMode.Open, FileAccess.Read)) {
+                    var decoder = BitmapDecoder.Create(readStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+                    var encoder = WpfBitmapTools.GetBitmapEncoder(currentFile.Format.Format);
+
+                    // All frames are copied so that multi-frame images keep every frame when
+                    // only metadata changes.
+                    foreach (var img in decoder.Frames) {
+                        encoder.Frames.Add(img);
+                    }
+
+                    WpfBitmapTools.WriteMetaData(currentFile.MetaData, encoder, currentFile.Format.Format, InstallSettings.ProductName);
+
+                    // The result is written to a ".output" sibling and only swapped in once
+                    // the read stream is closed, since the source cannot be replaced while it
+                    // is still open.
+                    using (
+                        Stream saveStream = new FileStream(
+                            currentFile.FullName + ".output",
+                            FileMode.Create, FileAccess.Write)) {
+                        encoder.Save(saveStream);
+                    }
+                }
+
+                File.Delete(currentFile.FullName);
+                File.Move(currentFile.FullName + ".output", currentFile.FullName);
+            }
+            catch (Exception ex) {
+                var e = new WrappedErrorException("System",
+                    "Error Occurred whilst updating the image meta data, maybe image doesn't support configured format",
+                    ex);
+
+                e.Data.Add("Format", currentFile.Format.Format);
+                Tracer.Error(
+                    "Error Occurred whilst updating the image meta data, maybe image doesn't support configured format",
+                    e, false);
+            }
+        }
+
+        /// <summary>
+        /// Asks the user where to save the file, or deletes it and cancels the result.
+        /// </summary>
+        private void SaveFileAs(EngineFileMetaInfo initialFile, EngineFileMetaInfo currentFile, CommandResult commandResults) {
+            var saveDiag = new Microsoft.Win32.SaveFileDialog();
+            saveDiag.AddExtension = true;
+            saveDiag.DefaultExt = "." + currentFile.Format.DefaultExtension;
+            // Replace removes every occurrence of the extension text in the full path, not
+            // only the trailing one.
+            saveDiag.FileName = initialFile.File.File.FullName.Replace(initialFile.File.File.Extension, "");
+            saveDiag.InitialDirectory = initialFile.File.File.DirectoryName;
+            saveDiag.OverwritePrompt = true;
+            saveDiag.Title = Translator.GetString("FileDialogSaveImageTitle");
+            saveDiag.ValidateNames = true;
+
+            var result = saveDiag.ShowDialog();
+
+            if (result == true) {
+                if (File.Exists(saveDiag.FileName)) {
+                    File.Delete(saveDiag.FileName);
+                }
+
+                File.Move(currentFile.FullName, saveDiag.FileName);
+                commandResults.OutputFilePath = saveDiag.FileName;
+            }
+            else {
+                // On cancel the working file is deleted and the whole result is marked
+                // Cancelled.
+                File.Delete(currentFile.FullName);
+                commandResults.ExecutionState = ExecutionStates.Aborted;
+            }
+        }
     }
 }

@@ -4,10 +4,11 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
-using Ixviro.Core.Extensions;
+using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Media;
 using Ixviro.Media.Metadata;
+using Ixviro.Medias.Tools;
 
 namespace Ixviro.Cooltweak.Common.Engine
 {
@@ -17,35 +18,35 @@ namespace Ixviro.Cooltweak.Common.Engine
         {
             DirectoryPathInfo destinationDirectory;
 
-            switch (outputOptions.Mode)
+            switch (outputOptions.OutputMode)
             {
-                case OutputInfo.OutputModes.DefaultFolder:
-                    if (outputOptions.DefaultFolderSettings != null && !String.IsNullOrEmpty(outputOptions.DefaultFolderSettings.Folder))
+                case OutputInfo.OutputModes.Custom:
+                    if (outputOptions.NewFileMoveRule != null && !String.IsNullOrEmpty(outputOptions.NewFileMoveRule.DirectoryPath))
                     {
-                        destinationDirectory = new DirectoryPathInfo(outputOptions.DefaultFolderSettings.Folder);
+                        destinationDirectory = DirectoryPathInfo.GetFromPath(outputOptions.NewFileMoveRule.DirectoryPath);
 
-                        // When no default folder is set, the file stays next to its source.
-                        // Otherwise the source's relative path is rebuilt under the default
-                        // folder.
+                        // When no move folder is set, the file stays next to its source.
+                        // Otherwise the folder is resolved from the source's folder (a relative
+                        // folder lies under it).
                         if (destinationDirectory != null)
-                            return destinationDirectory.Combine(initialFile.File.Info.RelativePath);
+                            return destinationDirectory.GetFullPath(initialFile.FullName);
                         else
                             return Path.GetDirectoryName(initialFile.FullName);
                     }
                     else
                         return Path.GetDirectoryName(initialFile.FullName);
 
-                case OutputInfo.OutputModes.SameFolder:
+                case OutputInfo.OutputModes.Overwrite:
                     return Path.GetDirectoryName(initialFile.FullName);
 
                 // These modes supply no directory here, so an empty string is returned; the same
                 // holds for the file name below.
-                case OutputInfo.OutputModes.SpecifiedFolder:
-                case OutputInfo.OutputModes.CurrentFolder:
+                case OutputInfo.OutputModes.Ask:
+                case OutputInfo.OutputModes.NoOutputFile:
                     return "";
 
                 default:
-                    throw new CoolSwitchException(String.Format("OutputMode {0} is not supported.", outputOptions.Mode));
+                    throw new InvalidArgumentException("OutputMode", String.Format("OutputMode {0} is not supported.", outputOptions.OutputMode));
             }
         }
 
@@ -54,48 +55,48 @@ namespace Ixviro.Cooltweak.Common.Engine
             String destinationFileName;
             String reulstFileName = null;
 
-            switch (outputOptions.Mode)
+            switch (outputOptions.OutputMode)
             {
-                case OutputInfo.OutputModes.DefaultFolder:
-                    if (outputOptions.RenameOutputRule == null && initialFile.Format.FileFormat == currentFile.Format.FileFormat)
+                case OutputInfo.OutputModes.Custom:
+                    if (outputOptions.NewFileRenameRule == null && initialFile.Format.Format == currentFile.Format.Format)
                         reulstFileName = Path.GetFileName(initialFile.FullName);
-                    else if (outputOptions.RenameOutputRule == null || String.IsNullOrEmpty(outputOptions.RenameOutputRule.Steps))
-                        return initialFile.File.Info.Name.Replace(initialFile.File.Info.Extension, "." + currentFile.Format.Extension);
+                    else if (outputOptions.NewFileRenameRule == null || String.IsNullOrEmpty(outputOptions.NewFileRenameRule.Pattern))
+                        return initialFile.File.File.Name.Replace(initialFile.File.File.Extension, "." + currentFile.Format.DefaultExtension);
                     else
                     {
-                        destinationFileName = outputOptions.RenameOutputRule.Steps;
+                        destinationFileName = outputOptions.NewFileRenameRule.Pattern;
                         // When the format changes, both the literal old extension and the
-                        // complete-name pattern steps in the rule are rewritten to the new
+                        // extension pattern steps in the rule are rewritten to the new
                         // extension.
-                        if (initialFile.Format.FileFormat != currentFile.Format.FileFormat)
+                        if (initialFile.Format.Format != currentFile.Format.Format)
                         {
-                            destinationFileName = destinationFileName.Replace(initialFile.File.Info.Extension, "." + currentFile.Format.Extension);
-                            foreach (String step in RenameOutputRule.RenammingPatterns[RenameOutputRule.RenamePatterns.OneStepCompleteNameFormat])
-                                destinationFileName = destinationFileName.Replace(RenameOutputRule.GetPatternStepValue(step), currentFile.Format.Extension);
+                            destinationFileName = destinationFileName.Replace(initialFile.File.File.Extension, "." + currentFile.Format.DefaultExtension);
+                            foreach (String step in RenameOutputRule.RenammingPatterns[RenameOutputRule.RenamePatterns.Extension])
+                                destinationFileName = destinationFileName.Replace(RenameOutputRule.GetKeywordMarkup(step), currentFile.Format.DefaultExtension);
                         }
 
-                        // Placeholders absent from the rule are filled from the root file's
-                        // parameters for this file index.
-                        reulstFileName = RenameOutputRule.FixMissingPatterns(destinationFileName, initialFile.GetRootParameters(context.FileIndex));
+                        // The patterns left in the rule are filled from the source file's
+                        // metadata for this file index.
+                        reulstFileName = RenameOutputRule.GetResolvedString(destinationFileName, new RenameOutputRule.FileContextInfo(initialFile, context.FileIndex));
                     }
                     break;
 
-                case OutputInfo.OutputModes.SameFolder:
+                case OutputInfo.OutputModes.Overwrite:
                     reulstFileName = Path.GetFileName(initialFile.FullName);
                     break;
 
-                case OutputInfo.OutputModes.SpecifiedFolder:
-                case OutputInfo.OutputModes.CurrentFolder:
+                case OutputInfo.OutputModes.Ask:
+                case OutputInfo.OutputModes.NoOutputFile:
                     reulstFileName = "";
                     break;
 
                 default:
-                    throw new CoolSwitchException(String.Format("OutputMode {0} is not supported.", outputOptions.Mode));
+                    throw new InvalidArgumentException("OutputMode", String.Format("OutputMode {0} is not supported.", outputOptions.OutputMode));
             }
 
             // Leading and trailing underscores are stripped, for example from placeholders that
             // expanded to nothing.
-            return StringExtensions.Trim(reulstFileName, "_");
+            return reulstFileName.Trim('_');
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             // is.
             if (data.Length > 0) data.Seek(0, SeekOrigin.Begin);
 
-            using (MemoryStream memoryStream = Screenshot.SaveBitmapToMemory(data, destinationFormat, metadata, InstallSettings.ProductName))
+            using (MemoryStream memoryStream = WpfBitmapTools.ConvertBitmap(data, destinationFormat, metadata, InstallSettings.ProductName))
             {
                 if (memoryStream != null)
                 {
@@ -162,28 +163,28 @@ namespace Ixviro.Cooltweak.Common.Engine
                     foreach (BitmapFrame f in tinyDecode.Frames)
                         encoder.Frames.Add(f);
 
-                    switch (options.Option)
+                    switch (options.CompressionOption)
                     {
-                        case FileOutputCompressionInfo.CompressionOptions.Maximum:
+                        case FileOutputCompressionInfo.CompressionOptions.BestQuality:
                             encoder.QualityLevel = 100;
                             break;
-                        case FileOutputCompressionInfo.CompressionOptions.Medium:
+                        case FileOutputCompressionInfo.CompressionOptions.Auto:
                             encoder.QualityLevel = 90;
                             break;
 
-                        case FileOutputCompressionInfo.CompressionOptions.ByWeight:
+                        case FileOutputCompressionInfo.CompressionOptions.Weight:
 
                             // The search re-encodes the whole image once per trial, so this case
                             // costs up to seven extra encodings.
-                            encoder.QualityLevel = GetJpegCompressionFactor(inputStream, options.OutputWeight);
+                            encoder.QualityLevel = GetJpegCompressionFactor(inputStream, options.Weight);
 
                             // The decoder was created with BitmapCacheOption.None, so the frames
                             // read from inputStream again when the encoder saves. The stream must
                             // be back at the start for that.
                             inputStream.Seek(0, SeekOrigin.Begin);
                             break;
-                        case FileOutputCompressionInfo.CompressionOptions.Custom:
-                            JpegFileCompressionInfo currentOption = (options.CompressionSettings.Where(f => f.Format == FileFormats.Jpg)).FirstOrDefault() as JpegFileCompressionInfo;
+                        case FileOutputCompressionInfo.CompressionOptions.Manual:
+                            JpegFileCompressionInfo currentOption = (options.Encoders.Where(f => f.Format == FileFormats.Jpg)).FirstOrDefault() as JpegFileCompressionInfo;
                             // Falls back to quality 90 when no JPEG entry exists in the custom
                             // settings.
                             encoder.QualityLevel = currentOption != null ? currentOption.Quality : 90;
@@ -191,7 +192,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
 
                     if (isMetaAdded)
-                        Screenshot.AddMetadata(file.MetaData, encoder, FileFormats.Jpg, InstallSettings.ProductName);
+                        WpfBitmapTools.WriteMetaData(file.MetaData, encoder, FileFormats.Jpg, InstallSettings.ProductName);
 
                     using (FileStream newStream = new FileStream(originalFilePath, FileMode.Create, FileAccess.Write))
                     {
@@ -209,8 +210,8 @@ namespace Ixviro.Cooltweak.Common.Engine
                 File.Delete(file.FullName);
                 File.Move(originalFilePath, file.FullName);
 
-                // Recompression always produces JPEG, so the stored extension is updated to match.
-                file.File.Extension = FileFormats.Jpg.FileFormatToString();
+                // Recompression always produces JPEG, so the stored format is updated to match.
+                file.File.Format = FileFormat.Get(FileFormats.Jpg);
             }
 
             return file;

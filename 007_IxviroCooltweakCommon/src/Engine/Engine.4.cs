@@ -10,11 +10,10 @@ using System.Reflection;
 namespace Ixviro.Cooltweak.Common.Engine
 {
     using Configuration;
-    using Configuration.Compress;
-    using Core.Helpers;
     using Media;
     using Media.IO;
-    using Resources;
+    using Medias.Tools;
+    using Constants = Resources.Constants;
 
     /// <summary>
     /// Engine class for CoolTweak.
@@ -30,30 +29,30 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// <returns></returns>
         private EngineFileMetaInfo ApplyPngCompressRule(EngineFileMetaInfo file, FileOutputCompressionInfo options, bool isMetaAdded)
         {
-            string outFile = file.FullName.ChangeFileName(FileExtensions.PredictData);
+            string outFile = file.FullName + ".predict";
             PngBitmapEncoder encoder = null;
             bool isModified = false;
             PngFileCompressionInfo.Modes mode;
 
-            switch (options.AutoCompress)
+            switch (options.CompressionOption)
             {
-                case FileOutputCompressionInfo.CompressionOptions.No:
-                    mode = PngFileCompressionInfo.Modes.Not256;
+                case FileOutputCompressionInfo.CompressionOptions.BestQuality:
+                    mode = PngFileCompressionInfo.Modes.WpfPng24;
                     break;
-                case FileOutputCompressionInfo.CompressionOptions.Auto:
+                case FileOutputCompressionInfo.CompressionOptions.Weight:
                     // The stream is closed before the file is reopened below, so the read handle
                     // is released before any step replaces the file.
                     using (var imageStream = File.Open(file.FullName, FileMode.Open, FileAccess.Read))
                     {
-                        mode = GetPngCompressionMode(imageStream, options.MaxWeight);
+                        mode = GetPngCompressionMode(imageStream, options.Weight);
                     }
                     break;
-                case FileOutputCompressionInfo.CompressionOptions.Custom:
-                    mode = (options.Compressions.Where(f => f.Type == Core.Enums.FileFormats.Png).FirstOrDefault() as PngFileCompressionInfo).Mode;
+                case FileOutputCompressionInfo.CompressionOptions.Manual:
+                    mode = (options.Encoders.Where(f => f.Format == Core.Enums.FileFormats.Png).FirstOrDefault() as PngFileCompressionInfo).Mode;
                     break;
-                case FileOutputCompressionInfo.CompressionOptions.Yes:
+                case FileOutputCompressionInfo.CompressionOptions.Auto:
                 default:
-                    mode = PngFileCompressionInfo.Modes.Extreme;
+                    mode = PngFileCompressionInfo.Modes.PngQuantPalette256;
                     break;
             }
 
@@ -61,20 +60,21 @@ namespace Ixviro.Cooltweak.Common.Engine
 
             switch (mode)
             {
-                case PngFileCompressionInfo.Modes.Not256:
+                case PngFileCompressionInfo.Modes.WpfPng24:
                     break;
-                case PngFileCompressionInfo.Modes.Low:
-                case PngFileCompressionInfo.Modes.Medium:
-                case PngFileCompressionInfo.Modes.High:
-                case PngFileCompressionInfo.Modes.Ultra:
-                case PngFileCompressionInfo.Modes.UltraMax:
+                case PngFileCompressionInfo.Modes.WpfPalette16:
+                case PngFileCompressionInfo.Modes.WpfPalette32:
+                case PngFileCompressionInfo.Modes.WpfPalette64:
+                case PngFileCompressionInfo.Modes.WpfPalette128:
+                case PngFileCompressionInfo.Modes.WpfPalette256:
                     // The numeric value of the mode is passed as the palette colour count.
                     // Reordering or renumbering these enum members changes the number of colours
                     // produced.
                     file = ConvertToPng8(file, (int)mode);
                     break;
                 default:
-                    // Extreme and any unlisted mode go to the external quantizer, with speed 6.
+                    // PngQuantPalette256 and any unlisted mode go to the external quantizer, with
+                    // speed 6.
                     file = CompressPngFileWithPngQuant(file, 6);
                     break;
             }
@@ -101,7 +101,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     {
                         // Product metadata is written only into this final encoder, not into any
                         // intermediate file.
-                        file.File.DefineCompress(encoder, Core.Enums.FileFormats.Png, InstallSettings.ProductName);
+                        WpfBitmapTools.WriteMetaData(file.MetaData, encoder, Core.Enums.FileFormats.Png, InstallSettings.ProductName);
                     }
 
                     using (var stream = File.Open(outFile, FileMode.Create, FileAccess.Write))
@@ -133,17 +133,17 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// <returns></returns>
         private PngFileCompressionInfo.Modes GetPngCompressionMode(Stream image, long maxWeight)
         {
-            // Candidates run from least to most palette reduction: Not256 keeps full colour, then
-            // UltraMax down to Low. The first whose size fits maxWeight wins, so the result is the
-            // lightest change that fits.
+            // Candidates run from least to most palette reduction: WpfPng24 keeps full colour,
+            // then 256 colours down to 16. The first whose size fits maxWeight wins, so the result
+            // is the lightest change that fits.
             foreach (var modes in new List<PngFileCompressionInfo.Modes>()
                 {
-                    PngFileCompressionInfo.Modes.Not256,
-                    PngFileCompressionInfo.Modes.UltraMax,
-                    PngFileCompressionInfo.Modes.Ultra,
-                    PngFileCompressionInfo.Modes.High,
-                    PngFileCompressionInfo.Modes.Medium,
-                    PngFileCompressionInfo.Modes.Low
+                    PngFileCompressionInfo.Modes.WpfPng24,
+                    PngFileCompressionInfo.Modes.WpfPalette256,
+                    PngFileCompressionInfo.Modes.WpfPalette128,
+                    PngFileCompressionInfo.Modes.WpfPalette64,
+                    PngFileCompressionInfo.Modes.WpfPalette32,
+                    PngFileCompressionInfo.Modes.WpfPalette16
                 })
             {
                 // The same stream is reused for every candidate, so each measurement has to rewind
@@ -155,7 +155,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             }
             // Reached only when no palette level fits maxWeight. The caller then falls through to
             // the external quantizer.
-            return PngFileCompressionInfo.Modes.Extreme;
+            return PngFileCompressionInfo.Modes.PngQuantPalette256;
         }
 
         #region Extreme Png Compress
@@ -246,7 +246,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             bool isModified = false;
             // Writes to a sibling temp file, because the source stays open for decoding until the
             // using block ends.
-            var outFile = file.FullName.ChangeFileName(FileExtensions.PredictData);
+            var outFile = file.FullName + ".predict";
             using (var imageStream = File.Open(file.FullName, FileMode.Open, FileAccess.Read))
             {
                 BitmapDecoder decoder = BitmapDecoder.Create(imageStream, BitmapCreateOptions.PreservePixelFormat,

@@ -4,8 +4,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
-using Ixviro.CoolTweak.Localization;
-
 using Ixviro.Cooltweak.Configuration;
 
 using Ixviro.Core.Enums;
@@ -27,14 +25,14 @@ namespace Ixviro.Cooltweak.Common.Engine
 
             switch (mode)
             {
-                case PngFileCompressionInfo.Modes.Png8:
+                case PngFileCompressionInfo.Modes.PngQuantPalette256:
                     pixelFormat = 256;
                     break;
-                case PngFileCompressionInfo.Modes.Colors16:
-                case PngFileCompressionInfo.Modes.Colors32:
-                case PngFileCompressionInfo.Modes.Colors64:
-                case PngFileCompressionInfo.Modes.Colors128:
-                case PngFileCompressionInfo.Modes.Colors256:
+                case PngFileCompressionInfo.Modes.WpfPalette16:
+                case PngFileCompressionInfo.Modes.WpfPalette32:
+                case PngFileCompressionInfo.Modes.WpfPalette64:
+                case PngFileCompressionInfo.Modes.WpfPalette128:
+                case PngFileCompressionInfo.Modes.WpfPalette256:
                     // These modes use their enum value directly as the colour count passed to
                     // ConvertToPng8.
                     pixelFormat = (int)mode;
@@ -94,7 +92,7 @@ namespace Ixviro.Cooltweak.Common.Engine
         {
             if (efile != null)
             {
-                if (efile.EngineType == null)
+                if (efile.File == null)
                 {
                     return false;
                 }
@@ -104,23 +102,21 @@ namespace Ixviro.Cooltweak.Common.Engine
                     return false;
                 }
 
-                if (efile.EngineType.FileFormats == null)
+                if (efile.File.Format == null)
                 {
-                    MessageBox.Show(Messages.baseinputfilesnotfound);
+                    ShowMessage(Properties.Resources.BaseInputFilesNotFound);
                     return false;
                 }
 
-                // With no base executables, the only requirement is that the entry holds at least
-                // one file.
-                if (command.BaseExecutableFileList.Count <= 0)
+                // With no operations, the only requirement is that the entry holds a file.
+                if (command.Operations.Count <= 0)
                 {
-                    return efile.Files.Count > 0;
+                    return efile.File.File != null;
                 }
 
-                // Only the first file format is checked; the command must match exactly one
-                // result.
-                if (command.FilterBy(new List<FileFormats>
-                    { efile.EngineType.FileFormats[0] }).Count != 1)
+                // The file's format is checked; every operation of the command must support it.
+                if (command.GetSupportedFormats(new List<FileFormats>
+                    { efile.File.Format.Format }).Count != 1)
                 {
                     return false;
                 }
@@ -129,6 +125,14 @@ namespace Ixviro.Cooltweak.Common.Engine
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// A message box on its own, so that the file checks above run where WPF does not.
+        /// </summary>
+        private static void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
         }
     }
 }

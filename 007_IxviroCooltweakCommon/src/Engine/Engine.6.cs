@@ -2,24 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SQLite;
 using System.Diagnostics;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Net.NetworkInformation;
-using Ixviro.Cooltweak.Common.Cooltura;
 using Ixviro.Cooltweak.Common.Engine;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Common.Helpers;
-using Ixviro.Cooltweak.Configuration.Events;
-using Ixviro.Cooltweak.Common.Helpers.FileNaming;
-using Ixviro.Cooltweak.Common.Helpers.Messages;
 using Ixviro.Cooltweak.Common.Engine.Operators;
-using Ixviro.Cooltweak.Common.Engine.Operators.OperationModels;
 using Ixviro.Cooltweak.Localization;
-using Ixviro.Cooltweak.Resources.Localizations;
 using Ixviro.Cooltweak.Web.Requests;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
@@ -27,15 +19,6 @@ using Ixviro.Core.Exceptions;
 using Ixviro.Media;
 using Ixviro.Media.IO;
 using Ixviro.Messaging;
-using Ixviro.Messaging.Channel;
-using Ixviro.Messaging.Manager;
-using Ixviro.Wpf.ToolWindows;
-using Ixviro.Web.Requests;
-using Ixviro.Web.Requests.Exceptions;
-using Image = Ixviro.Media.Image;
-using Action = Ixviro.Cooltweak.Configuration.Action;
-using Ixviro.Core.Extensions;
-using Ixviro.Cooltweak.Configuration.Constants;
 using Ixviro.Cooltweak.Web;
 using Ixviro.Cooltweak.Web.Requests.V3;
 
@@ -49,7 +32,7 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// </summary>
         public ActionResult ProcessActionAsync()
         {
-            var engineCommandInfo = new EngineCommandInfo(GetMainOutputDirectory(Action));
+            var engineCommandInfo = new EngineCommandInfo(GetFirstProcessableCommand(Action));
             var result = CreateActionResult();
             var multipleOperatorsDirectories = new Dictionary<Guid, String>();
 
@@ -59,12 +42,12 @@ namespace Ixviro.Cooltweak.Common.Engine
                 // collection's count with the file count.
                 asyncCommandResults.Clear();
 
-                State = EngineStates.Working;
+                State = EngineStates.Processing;
 
                 ValidateData();
 
                 #region step 1: preprocess
-                foreach (var operationInfo in GetAllOperations(GetMainOutputDirectory(Action)))
+                foreach (var operationInfo in GetAllOperations(GetFirstProcessableCommand(Action)))
                 {
                     var @operator = OperatorFactory.GetOperator(operationInfo);
 
@@ -72,16 +55,17 @@ namespace Ixviro.Cooltweak.Common.Engine
                     {
                         // Each multi-file operation gets its own directory keyed by operation Id.
                         // Per-file work writes there, and the postprocess step reads it back.
-                        var multipleOperatorDirectory = String.Format(kMultipleOperatorDirectoryFormat, UserWorkingDirectory, operationInfo.Id);
+                        var multipleOperatorDirectory = String.Format(kMultipleOperatorDirectoryFormat, UserWorkingDirectory, operationInfo.InternalId);
 
                         CreateDirectory(multipleOperatorDirectory);
 
                         // Dictionary.Add throws if two operations share an Id.
-                        multipleOperatorsDirectories.Add(operationInfo.Id, multipleOperatorDirectory);
+                        multipleOperatorsDirectories.Add(operationInfo.InternalId, multipleOperatorDirectory);
                     }
 
                     engineCommandInfo.Operators.Add(@operator);
                 }
+                State = EngineStates.Ready;
                 #endregion
 
                 CheckEngineAbortState();
@@ -95,7 +79,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 var processedFiles = new Dictionary<Int32, AsyncCommandInfo>();
                 Int32 fileIndex = 0;
 
-                OnBeforeProcessingEvent(engineCommandInfo, Action);
+                result.EventCommandBefore = OnBeforeProcessingEvent(engineCommandInfo, Action.Files);
 
                 foreach (var actionFile in Action.Files)
                 {
@@ -122,7 +106,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
                     catch (Exception ex)
                     {
-                        LogError(ex, kAsynchronousProcessing, Language.Error_FileCanNotBeProcessed, ErrorGravities.Critical);
+                        LogError(ex, kAsynchronousProcessing, Properties.Resources.Error_FileCanNotBeProcessed, ErrorGravities.Critical);
                     }
                 }
 
@@ -165,7 +149,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                                 Int64 operationCurrentTime;
                                 // The default limit is 30000 ms (30 s). An operation implementing
                                 // ITimeoutHandlingOperationInfo uses its own
-                                // DefaultOperationTimeout when IsTimeoutHandled is set, and
+                                // ProcessTimeout when IsTimeoutEnabled is set, and
                                 // 3600000 ms (one hour) otherwise.
                                 Int32 operationMaximumTime = 30000;
 
@@ -180,8 +164,8 @@ namespace Ixviro.Cooltweak.Common.Engine
                                     var timeoutHandlingOperation = executingOperator.Item as ITimeoutHandlingOperationInfo;
 
                                     if (timeoutHandlingOperation != null)
-                                        operationMaximumTime = timeoutHandlingOperation.IsTimeoutHandled
-                                            ? timeoutHandlingOperation.DefaultOperationTimeout
+                                        operationMaximumTime = timeoutHandlingOperation.IsTimeoutEnabled
+                                            ? timeoutHandlingOperation.ProcessTimeout
                                             : 3600000;
                                 }
 
@@ -202,7 +186,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                                         // Failures while aborting or logging are swallowed so the
                                         // remaining timed-out commands are still examined.
-                                        FileLogger.Append(String.Concat("Abort: ", Common.Helpers.Cool.GetShortFilePathName(op.File.File), ""));
+                                        Tracer.Info(String.Concat("Abort: ", op.File.FullName, ""));
                                     }
                                     catch
                                     { }
@@ -229,9 +213,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                 if (taskAddingException != null)
                     LogError(taskAddingException, kProcessingFiles, String.Concat("Error occured while processing files. Timeout count: ", totalTimeoutTime), ErrorGravities.Critical);
 
-                result.ExecutionState = ExecutionStates.Succeeded;
+                result.ExecutionState = ExecutionStates.Success;
 
-                OnAfterProcessingEvent(engineCommandInfo, result.Commands);
+                result.EventCommandAfter = OnAfterProcessingEvent(engineCommandInfo, asyncCommandResults.Select(c => c.File).ToList());
 
                 result.Duration = DateTime.UtcNow.Subtract(asyncStart);
 
@@ -240,7 +224,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                 ProcessingMessenger.SendProgressChangeMessage(100);
 
-                if (result.ExecutionState == ExecutionStates.Failed)
+                if (result.ExecutionState == ExecutionStates.Error)
                     return result;
 
                 IsInNoAbortExceptionArea = false;
@@ -266,7 +250,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                         foreach (var file in files)
                         {
-                            var format = file.GetFileFormatFormPath();
+                            var format = FileAnalyzer.GetFileFormatFormPath(file);
 
                             // Files whose format cannot be derived from the path are skipped
                             // rather than passed to the operator.
@@ -291,9 +275,9 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                             if (oldCommandResult != null)
                             {
-                                temporaryFile.File.MetaData = oldCommandResult.MetaData;
-                                temporaryFile.MetaDataOverrides = oldCommandResult.MetaDataOverrides;
-                                temporaryFile.OperationOverrides = oldCommandResult.OperationOverrides;
+                                temporaryFile.File.MetaData = oldCommandResult.File.MetaData;
+                                temporaryFile.MetaDataOverrides = oldCommandResult.File.MetaDataOverrides;
+                                temporaryFile.OperationOverrides = oldCommandResult.File.OperationOverrides;
                             }
 
                             temporaryFiles.Add(temporaryFile);
@@ -320,7 +304,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     {
                         // One failing multi-file operator marks the action failed, but the
                         // following operators still run.
-                        result.ExecutionState = ExecutionStates.Failed;
+                        result.ExecutionState = ExecutionStates.Error;
                         result.Error = ex;
                     }
                 }
@@ -330,7 +314,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                 // Only the custom directory output mode can go on to open the output folder. Every
                 // other mode returns here.
-                if (outputOptions.OutputMode != OutputInfo.OutputModes.CustomDirectory)
+                if (outputOptions.OutputMode != OutputInfo.OutputModes.Custom)
                     return result;
 
                 if (outputOptions.NewFileMoveRule != null && !String.IsNullOrEmpty(outputOptions.NewFileMoveRule.DirectoryPath))
@@ -367,7 +351,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 {
                     State = EngineStates.Stopped;
 
-                    result.ExecutionState = ExecutionStates.Canceled;
+                    result.ExecutionState = ExecutionStates.Aborted;
 
                     return result;
                 }

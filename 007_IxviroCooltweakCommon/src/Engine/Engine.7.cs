@@ -3,24 +3,12 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics.CodeAnalysis;
-using DBExtension;
-using DialogResult = Ixviro.Wpf.DialogResult;
-using Ixviro.Cooltweak.Services;
-using Ixviro.Cooltweak.Entity.Attributes;
-using Ixviro.Cooltweak.Entity.Base;
-using Ixviro.Cooltweak.Entity;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Security;
 using Ixviro.Medias.Tools;
-using Ixviro.Media.Imaging;
 using Ixviro.Media.Metadata;
 using Ixviro.Media;
-using Ixviro.Net;
-using Ixviro.Web;
-using Ixviro.Web.Social;
-using Ixviro.Net.Mail;
 using Ixviro.Wpf;
 using Microsoft.Win32;
 using Ixviro.Core;
@@ -68,13 +56,15 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
 
             // Each file is tried on its own, and any exception is ignored so removal never fails
-            // the caller.
+            // the caller. A path may also name a file's working folder, which goes with its content.
             if (files != null)
                 foreach (string file in files)
                     try
                     {
                         if (File.Exists(file))
                             File.Delete(file);
+                        else if (Directory.Exists(file))
+                            Directory.Delete(file, true);
                     }
                     catch (Exception ex) { }
         }
@@ -89,8 +79,8 @@ namespace Ixviro.Cooltweak.Common.Engine
 
             // The command runs only when it is configured and enabled; otherwise the result is
             // null.
-            if (output.CommandBefore != null && output.CommandBefore.IsEnabled)
-                return RunEventCommand(output.CommandBefore, files);
+            if (output.BeforeProcessingCommand != null && output.BeforeProcessingCommand.IsEnabled)
+                return RunEventCommand(output.BeforeProcessingCommand, files);
             else
                 return null;
         }
@@ -99,8 +89,8 @@ namespace Ixviro.Cooltweak.Common.Engine
         {
             OutputInfo output = GetOutputOptions(engineCommand, files.Count > 0);
 
-            if (output.CommandAfter != null && output.CommandAfter.IsEnabled)
-                return RunEventCommand(output.CommandAfter, files);
+            if (output.AfterProcessingCommand != null && output.AfterProcessingCommand.IsEnabled)
+                return RunEventCommand(output.AfterProcessingCommand, files);
             else
                 return null;
         }
@@ -111,11 +101,11 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// </summary>
         private OperationResult RunEventCommand(OutputEventCommandInfo eventCommand, IList<EngineFileMetaInfo> files)
         {
-            return new ScriptCommandOperator(eventCommand.ProgrammedCommand) {
+            return new ScriptCommandOperator(eventCommand.Command) {
                 ContentMacroResolver = (content, file, fileContext, tracer) => {
-                    // The macro resolver returns the content unchanged, so the command text runs
-                    // exactly as configured.
-                    return content;
+                    // The event command's own macros (the files, their folders and counts, the
+                    // path prefix, suffix and separator) are resolved against the whole list.
+                    return GetCommandArgumentLine(content, files, eventCommand, fileContext, tracer);
                 }
             }.ProcessFile(files.First(), new EngineContext());
         }

@@ -107,8 +107,8 @@ namespace Ixviro.Cooltweak.Common.Engine
             public EngineProcessedItemInfo(T item)
             {
                 Item = item;
-                // Every item starts as New, with no start or end time and a Duration of 0.
-                ProcessingState = ProcessingStates.New;
+                // Every item starts as Waiting, with no start or end time and a Duration of 0.
+                ProcessingState = ProcessingStates.Waiting;
             }
 
             /// <summary>

@@ -24,7 +24,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 			// least one file whose configuration is ImageFileMetaData. For example, a file of 4000
 			// by 3000 gives 12000000. Max weight is cast to int, so weights over int.MaxValue
 			// overflow.
-			StatsWorkflowRequestDataV3 wf = new StatsWorkflowRequestDataV3 {ServiceType= (int)op.OperationType,FileCount = temporaryFiles.Count,FileTotalWeight = temporaryFiles.Sum(f=>f.Weight),FileFormats = temporaryFiles.Where(f=>f.ImageFormatInfo!=null).Select(f=>f.ImageFormatInfo.ToString()).Distinct().ToList(),FileMaxSize = temporaryFiles.Where(f=>f.ImageConfigurationInfo is ImageFileMetaData).Max(f=>((ImageFileMetaData)f.ImageConfigurationInfo).Width * ((ImageFileMetaData)f.ImageConfigurationInfo).Height),FileMaxWeight= (int)temporaryFiles.Max(f=>f.Weight)};
+			StatsWorkflowRequestDataV3 wf = new StatsWorkflowRequestDataV3 {ServiceType= (int)op.OperationType,FileCount = temporaryFiles.Count,FileTotalWeight = temporaryFiles.Sum(f=>f.File.File.Length),FileFormats = temporaryFiles.Where(f=>f.Format!=null).Select(f=>f.Format.Format.ToString()).Distinct().ToList(),FileMaxSize = temporaryFiles.Where(f=>f.MetaData is ImageFileMetaData).Max(f=>((ImageFileMetaData)f.MetaData).Width * ((ImageFileMetaData)f.MetaData).Height),FileMaxWeight= (int)temporaryFiles.Max(f=>f.File.File.Length)};
 			report.Engine.AddWorkflow(wf);
 		}
 			
@@ -54,10 +54,10 @@ namespace Ixviro.Cooltweak.Common.Engine
 					switch (macro)
 					{
 
-						case OutputEventCommandInfo.MacroPatterns.ProgressTotalCount:
+						case OutputEventCommandInfo.MacroPatterns.FileCount:
 							keywords.Add(macro, files.Count.ToString());
 							break;
-						case OutputEventCommandInfo.MacroPatterns.ProgressTotalDirectoryCount:
+						case OutputEventCommandInfo.MacroPatterns.FileDirectoryCount:
 
 							List<string> directories = new List<string>();
 							foreach (EngineFileMetaInfo f in files)
@@ -74,13 +74,13 @@ namespace Ixviro.Cooltweak.Common.Engine
 							}
 							keywords.Add(macro, directories.Count.ToString());
 							break;
-						case OutputEventCommandInfo.MacroPatterns.ProductVersion:
+						case OutputEventCommandInfo.MacroPatterns.EngineVersion:
 							keywords.Add(macro, InstallSettings.ProductVersion);
 							break;
-						case OutputEventCommandInfo.MacroPatterns.ProductName:
+						case OutputEventCommandInfo.MacroPatterns.EngineLabel:
 							keywords.Add(macro, InstallSettings.ProductName);
 							break;
-						case OutputEventCommandInfo.MacroPatterns.AllDirectories:
+						case OutputEventCommandInfo.MacroPatterns.FileDirectoryPathes:
 							//tüm dizinleri yolla
 							List<string> directories2 = new List<string>();
 							List<string> visitedDirectories = new List<string>();
@@ -91,33 +91,34 @@ namespace Ixviro.Cooltweak.Common.Engine
 								if (!visitedDirectories.Contains(directory))
 								{
 									visitedDirectories.Add(directory);
-									// Output folders are the source folder plus the output suffix,
-									// keeping the original casing of the first file seen in each
-									// folder. Two folders that differ only by case count once.
-									directories2.Add(Configuration.ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(f.FullName) + EngineFileMetaInfoHelper.CoolTweakOutputSuffix, eventCommand.Command.MacroPathDelimiter));
+									// Output folders are the source folder plus the default new-files
+									// folder (the product name), keeping the original casing of the
+									// first file seen in each folder. Two folders that differ only by
+									// case count once.
+									directories2.Add(Configuration.ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(f.FullName) + "\\" + InstallSettings.ProductName, eventCommand.Command.MacroPathDelimiter));
 								}
 							}
 							// Sorted with the default culture comparer, so the order of paths in
 							// the command line is stable from run to run.
 							keywords.Add(macro, eventCommand.GetFormattedPathes(directories2.OrderBy(p => p).ToList()));
 							break;
-						case OutputEventCommandInfo.MacroPatterns.GeneratedFiles:
+						case OutputEventCommandInfo.MacroPatterns.FilePathes:
 							//üretilen dosyaları yolla
 							keywords.Add(macro, eventCommand.GetFormattedPathes(files.Select(f => f.FullName).OrderBy(f => f).ToList()));
 							break;
-						case OutputEventCommandInfo.MacroPatterns.FilePathPrefix:
+						case OutputEventCommandInfo.MacroPatterns.ParamPathPrefix:
 							//dosya ön ek
 							keywords.Add(macro, eventCommand.FilePathPrefix);
 							break;
-						case OutputEventCommandInfo.MacroPatterns.FilePathSuffix:
+						case OutputEventCommandInfo.MacroPatterns.ParamPathSuffix:
 							//dosya son ek
 							keywords.Add(macro, eventCommand.FilePathSuffix);
 							break;
-						case OutputEventCommandInfo.MacroPatterns.FilePathSeparator:
+						case OutputEventCommandInfo.MacroPatterns.ParamPathSeparator:
 							//dosya arası ayraç
 							keywords.Add(macro, eventCommand.FilePathSeparator);
 							break;
-						case OutputEventCommandInfo.MacroPatterns.FilePathDelimiter:
+						case OutputEventCommandInfo.MacroPatterns.ParamPathDelimiter:
 							//yol ayraç
 							keywords.Add(macro, Configuration.ScriptCommandOperationInfo.GetPathDelimiter(eventCommand.Command.MacroPathDelimiter));
 							break;

@@ -13,10 +13,11 @@ using Ixviro.Cooltweak.Common.Messaging;
 
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Extensions;
-using Ixviro.Converters;
 
+using Ixviro.Media;
 using Ixviro.Media.IO;
+using Ixviro.Media.IO.Parsers;
+using Ixviro.Media.Metadata;
 
 #endregion
 
@@ -31,16 +32,16 @@ namespace Ixviro.Cooltweak.Common.Engine
         {
             // Only a request made after pre-processing has completed changes the state, so an
             // abort issued earlier is not recorded for CheckEngineAbortState to see.
-            if (State == EngineStates.PreProcessFilesCompleted)
-                State = EngineStates.AbortRequested;
+            if (State == EngineStates.Ready)
+                State = EngineStates.Aborting;
 
             // Inside a no-abort area the state change is left for the next CheckEngineAbortState
             // call to act on; outside it the caller is unwound right away with a
             // ProcessAbortException.
             if (!IsInNoAbortExceptionArea)
                 throw new ProcessAbortException(
-                    MultilingualSupport.Global.GLOBAL,
-                    MultilingualSupport.Global.ABORTING_PROCESSING);
+                    Properties.Resources.Global,
+                    Properties.Resources.AbortingProcessing);
         }
         
         /// <summary>
@@ -63,14 +64,14 @@ namespace Ixviro.Cooltweak.Common.Engine
             EngineFileMetaInfo currentEngineFile;
 
             var cr = new CommandResult();
-            cr.SetFile(process.File);
+            cr.File = process.File;
 
             var sw = new Stopwatch();
             sw.Start();
 
             try
             {
-                Log.Debug(string.Format(MultilingualSupport.Global.PROCESSING_FILE_STARTED + ": \"{0}\" with command id \"{1}\"",
+                Tracer.Dbg(string.Format(Properties.Resources.ProcessingFileStarted + ": \"{0}\" with command id \"{1}\"",
                     GetFileName(process.File),
                     process.CommandState.Item.Id));
 
@@ -81,8 +82,8 @@ namespace Ixviro.Cooltweak.Common.Engine
                 // exception, so it counts as a finished result and not as an error.
                 if (!File.Exists(GetFileName(process.File)))
                 {
-                    SetResultState(cr, ExecutionStates.Invalid);
-                    process.CommandState.SetProcessingState(ProcessingStates.Invalid);
+                    SetResultState(cr, ExecutionStates.Skipped);
+                    process.CommandState.SetProcessingState(ProcessingStates.Skipped);
                 }
                 else
                 {
@@ -90,40 +91,34 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                     // The stream is disposed before the zip extraction further down reads the same
                     // path again.
-                    using (var fs = FileHelper.Open(GetFileName(process.File), FileMode.Open, FileAccess.Read))
+                    using (var fs = File.Open(GetFileName(process.File), FileMode.Open, FileAccess.Read))
                     {
-                        FileAnalyzer fa = new FileAnalyzer(fs, GetFileName(process.File));
+                        FileAnalyzer fa = FileAnalyzer.GetFileAnalyzerFromStream(fs, new FileInfo(GetFileName(process.File)));
 
                         if(fa != null)
-                            SetFileMetaInfo(process.File, fa.Info);
+                            SetFileMetaInfo(process.File, FileMetaDataParser.Parse(fs, fa.PhysicalInfo));
                         else
-                            SetFileMetaInfo(process.File, new FileInfo(GetFileName(process.File)).Info());
+                            SetFileMetaInfo(process.File, new UnknownFileMetaData(GetFileName(process.File)));
                     }
 
                     // The processable check runs on the meta info that was just set, so it must
                     // follow the analysis block above.
                     if (!IsProcessableFile(process.File, process.CommandState.Item.GetCommand()))
                     {
-                        SetResultState(cr, ExecutionStates.Invalid);
-                        process.CommandState.SetProcessingState(ProcessingStates.Invalid);
+                        SetResultState(cr, ExecutionStates.Skipped);
+                        process.CommandState.SetProcessingState(ProcessingStates.Skipped);
                     }
                     else
                     {
-                        // The identifier is taken from the original file before any change, and it
-                        // is copied into the extracted file's meta info below.
-                        SetFilePreviousIdentifier(process.File, FileHelper.GetIdentifier(GetFileName(process.File)));
-
                         var g = Guid.NewGuid();
 
                         // Processing output will be appended as a random folder to the
                         // user' working directory
-                        var randomFolder = Conversion.GuidToBase64String(g, "");
+                        var randomFolder = g.ToString("N");
                         // Each file gets its own folder under the working directory, named from a
                         // new Guid, so files in the same batch that share a name do not collide.
                         // This path is also what gets deleted if extraction or an operator fails.
                         tempFileName = Path.Combine(UserWorkingDirectory, randomFolder, GetFileNameWithoutExtension(process.File));
-
-                        SetFileSource(process.File, randomFolder);
 
                         // Determines the output
                         output = GetOutputOptions(process.CommandState.Item, process.Context.IsMultipleAction);
@@ -146,18 +141,18 @@ namespace Ixviro.Cooltweak.Common.Engine
                         // output is written.
                         try
                         {
-                            if (!context.DestinationDirectoryPath.IsNothing())
+                            if (!String.IsNullOrEmpty(context.DestinationDirectoryPath))
                             {
                                 if (!Directory.Exists(context.DestinationDirectoryPath))
                                 {
                                     // Create the destination path automatically
-                                    DirectoryEx.CreateDirectory(context.DestinationDirectoryPath);
+                                    Directory.CreateDirectory(context.DestinationDirectoryPath);
                                 }
                             }
                         }
                         catch (System.Exception e)
                         {
-                            Log.Error("This breaks the temporary check process.", e, false);
+                            Tracer.Error("This breaks the temporary check process.", e, false);
                         }
 
                         #endregion
@@ -171,12 +166,12 @@ namespace Ixviro.Cooltweak.Common.Engine
                             GetResultingFiles(cr).Add(tempFileName);
 
                             FileMetaInfo extractedFileMetaInfo = new FileMetaInfo();
-                            extractedFileMetaInfo.MimeType = FileHelper.GuessStream(tempFileName);
-                            extractedFileMetaInfo.Id = GetFileEntryId(process.File);
-                            extractedFileMetaInfo.Source = GetFileSource(process.File);
-                            extractedFileMetaInfo.PreviousIdentifier = GetFilePreviousIdentifier(process.File);
+                            extractedFileMetaInfo.File = new FileInfo(Path.Combine(tempFileName, process.File.Name));
+                            extractedFileMetaInfo.Format = process.File.Format;
+                            extractedFileMetaInfo.FileId = process.File.File.FileId;
+                            extractedFileMetaInfo.MetaData = process.File.MetaData;
 
-                            currentEngineFile = new EngineFileMetaInfo(extractedFileMetaInfo, GetFileEntryName(process.File), GetFileEntryDataName(process.File));
+                            currentEngineFile = new EngineFileMetaInfo(extractedFileMetaInfo, process.File.MetaDataOverrides, process.File.OperationOverrides);
 
                             var files = new List<EngineFileMetaInfo>()
                             {
@@ -193,11 +188,11 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                                 // The flag is kept in the shared context so that later steps know
                                 // the file was read-only and that the flag was switched off here.
-                                process.Context.IsReadOnlyFlag = FileHelper.IsReadOnly(GetFileName(currentEngineFile));
+                                process.Context.IsReadOnlyFlag = currentEngineFile.File.File.IsReadOnly;
                                 if (process.Context.IsReadOnlyFlag)
                                 {
                                     // Switch off the file's read-only state
-                                    FileHelper.SetReadOnlyFlag(GetFileName(currentEngineFile), false);
+                                    currentEngineFile.File.File.IsReadOnly = false;
                                 }
 
                                 #endregion
@@ -243,7 +238,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                                     }
                                     catch (ThreadAbortException)
                                     {
-                                        SetResultState(or, ExecutionStates.AbortRequested);
+                                        SetResultState(or, ExecutionStates.Aborted);
                                         // ThreadAbortException is rethrown so the async wrapper
                                         // can record the abort and call ResetAbort.
                                         throw;
@@ -273,22 +268,22 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                                 // Error wins over Cancelled, and Success is set only when neither
                                 // appears.
-                                int cancelled = cr.GetOperationResults().Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Cancelled);
+                                int cancelled = cr.Operations.Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Aborted);
 
-                                if (cr.GetOperationResults().Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Error) > 0)
+                                if (cr.Operations.Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Error) > 0)
                                 {
                                     SetResultState(cr, ExecutionStates.Error);
                                     process.CommandState.SetProcessingState(ProcessingStates.Error);
                                 }
                                 else if (cancelled > 0)
                                 {
-                                    SetResultState(cr, ExecutionStates.Cancelled);
-                                    process.CommandState.SetProcessingState(ProcessingStates.Cancelled);
+                                    SetResultState(cr, ExecutionStates.Aborted);
+                                    process.CommandState.SetProcessingState(ProcessingStates.Aborted);
                                 }
                                 else
                                 {
                                     SetResultState(cr, ExecutionStates.Success);
-                                    process.CommandState.SetProcessingState(ProcessingStates.Completed);
+                                    process.CommandState.SetProcessingState(ProcessingStates.Success);
                                     // The abort check sits after the state is set to Completed but
                                     // before output is written. A late abort therefore skips the
                                     // output and leaves the file reported as AbortRequested.
@@ -302,7 +297,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                         catch (Exception)
                         {
                             // Clear all temporary files those generated, in the error scale.
-                            FileHelper.Delete(tempFileName);
+                            if (Directory.Exists(tempFileName)) Directory.Delete(tempFileName, true);
                             throw;
                         }
                     }
@@ -310,12 +305,12 @@ namespace Ixviro.Cooltweak.Common.Engine
             }
             catch (ProcessAbortException)
             {
-                SetResultState(cr, ExecutionStates.AbortRequested);
-                process.CommandState.SetProcessingState(ProcessingStates.AbortRequested);
+                SetResultState(cr, ExecutionStates.Aborted);
+                process.CommandState.SetProcessingState(ProcessingStates.Aborted);
             }
             catch (System.Exception e)
             {
-                Log.Error("Processing of the file failed.", e, false);
+                Tracer.Error("Processing of the file failed.", e, false);
 
                 // The command and the file are attached to the exception's data so the error
                 // report can tell which pair failed.
@@ -334,7 +329,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
             SetResultDuration(cr, TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds));
 
-            Log.Debug(string.Format(MultilingualSupport.Global.PROCESSING_FILE_COMPLETED + ": \"{0}\" [in {1} ms] -> " + MultilingualSupport.Global.OPERATIONS_AFFECTED_CHANGED_STATE_F1,
+            Tracer.Dbg(string.Format(Properties.Resources.ProcessingFileCompleted + ": \"{0}\" [in {1} ms] -> " + Properties.Resources.OperationsAffectedChangedState,
                 GetFileName(process.File),
                 sw.ElapsedMilliseconds));
 
@@ -363,7 +358,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 // This null check runs on stateInfo itself; the "as" cast above returns null for
                 // any other type.
                 if (stateInfo == null)
-                    throw new ArgumentNullException("stateInfo", MultilingualSupport.Engine.ASYNCCOMMANDINFO_NULL_REFERENCE);
+                    throw new ArgumentNullException("stateInfo", Properties.Resources.AsyncCommandInfoNullReference);
 
                 CommandResult cr = null;
 
@@ -373,21 +368,21 @@ namespace Ixviro.Cooltweak.Common.Engine
                     // cleared in finally so a finished command no longer points at a pooled
                     // thread.
                     cmd.CurrentThread = Thread.CurrentThread;
-                    cmd.CommandState.SetProcessingState(ProcessingStates.ProcessInProgress);
+                    cmd.CommandState.SetProcessingState(ProcessingStates.Processing);
 
-                    Log.Debug("Processing async[starting] -> " + GetFileName(cmd.File) + ": " + Thread.CurrentThread.GetHashCode());
+                    Tracer.Dbg("Processing async[starting] -> " + GetFileName(cmd.File) + ": " + Thread.CurrentThread.GetHashCode());
 
                     // Invoke processing thread
                     cr = cmd.CurrentEngine.ProcessCommandOnFile(cmd);
                 }
                 catch (ThreadAbortException)
                 {
-                    cmd.CommandState.SetProcessingState(ProcessingStates.AbortRequested);
+                    cmd.CommandState.SetProcessingState(ProcessingStates.Aborted);
 
                     cr = new CommandResult();
 
-                    SetResultState(cr, ExecutionStates.AbortRequested);
-                    cr.SetFile(cmd.File);
+                    SetResultState(cr, ExecutionStates.Aborted);
+                    cr.File = cmd.File;
                     SetResultDuration(cr, TimeSpan.FromMilliseconds(cmd.CommandState.Duration));
 
                     // ResetAbort stops the thread abort from ending the worker, so the result is
@@ -401,7 +396,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     cr = new CommandResult();
 
                     SetResultState(cr, ExecutionStates.Error);
-                    cr.SetFile(cmd.File);
+                    cr.File = cmd.File;
                     SetResultDuration(cr, TimeSpan.FromMilliseconds(cmd.CommandState.Duration));
                     AddOperationResultError(cr, e);
                 }
@@ -419,7 +414,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                         // empty command list from dividing by zero.
                         asyncCommandResults.Add(cr);
                         progress = (asyncCommandResults.Count * 100 /
-                            Math.Max(1, Action.Commands.Count));
+                            Math.Max(1, Action.Files.Count));
                     }
 
                     // Invoke progress change messenger's progress completion event
@@ -428,18 +423,18 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                 // A state still at ProcessInProgress means nothing else set a final state, so it
                 // is reset to None.
-                if (cmd.CommandState.ProcessingState == ProcessingStates.ProcessInProgress)
+                if (cmd.CommandState.ProcessingState == ProcessingStates.Processing)
                 {
-                    cmd.CommandState.SetProcessingState(ProcessingStates.None);
+                    cmd.CommandState.SetProcessingState(ProcessingStates.Undefined);
                 }
             }
             catch (Exception e)
             {
                 // Failures outside the per-file handling, such as a null stateInfo, are raised to
                 // the application as a severe error instead of being lost on the worker thread.
-                ChangeAppState(e, 
-                    MultilingualSupport.Global.GLOBAL, 
-                    MultilingualSupport.Engine.ERROR_IN_PROCESSING_SOLUTION(ProcessingMessenger == null ? MultilingualSupport.Global.ASYNC : MultilingualSupport.Global.SYNC), 
+                ErrorManager.TraceErrorAsync(e, 
+                    Properties.Resources.Global, 
+                    String.Format(Properties.Resources.ErrorInProcessingSolution, ProcessingMessenger == null ? Properties.Resources.Async : Properties.Resources.Sync), 
                     ErrorGravities.Severe);
             }
         }
@@ -458,9 +453,9 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// </exception>
         protected void ValidateData()
         {
-            // ValidationStarted is set before the first processable command is chosen, so an
+            // ValidatingData is set before the first processable command is chosen, so an
             // exception thrown during validation leaves the engine in this state.
-            State = EngineStates.ValidationStarted;
+            State = EngineStates.ValidatingData;
 
             currentCommand = GetFirstProcessableCommand(Action);
 
@@ -468,7 +463,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             IList<GlobalValidator.FileValidationMessage> fileMessages = new List<GlobalValidator.FileValidationMessage>();
 
             GlobalValidator.EnginProcessValidationStates nextMessageState =
-                GlobalValidator.GetEngineActionState(currentCommand, Action.Commands, out cmdMessages, out fileMessages);
+                GlobalValidator.GetEngineActionState(currentCommand, Action.Files, out cmdMessages, out fileMessages);
 
             // Every command and file message code is gathered into a single exception, so all the
             // problems are reported together.
@@ -480,23 +475,23 @@ namespace Ixviro.Cooltweak.Common.Engine
                 if (fileMessages.Count > 0)
                     errorList.AddRange(fileMessages.Select(c => c.Code.ToString()));
 
-                throw new PreProcessException(MultilingualSupport.Global.GLOBAL, MultilingualSupport.Engine.FATAL_VALIDATION_ERROR_KEYS(errorList));
+                throw new Ixviro.Core.Exceptions.InvalidOperationException(Properties.Resources.Global, String.Format(Properties.Resources.FatalValidationErrorKeys, String.Join(", ", errorList)));
             }
             else if (nextMessageState == GlobalValidator.EnginProcessValidationStates.Skipped)
             {
-                throw new ArgumentNullException("Action", MultilingualSupport.Engine.COMMAND_CACHE_EMPTY);
+                throw new ArgumentNullException("Action", Properties.Resources.CommandCacheEmpty);
             }
         }
 
         /// <summary>
-        /// Throws a ProcessAbortException once AbortProcessing has set the state to AbortRequested.
+        /// Throws a ProcessAbortException once AbortProcessing has set the state to Aborting.
         /// It is called before the file is touched, before each operator and before output options
         /// are applied, so an abort lands between steps rather than in the middle of one.
         /// </summary>
         private void CheckEngineAbortState()
         {
-            if (State == EngineStates.AbortRequested)
-                throw new ProcessAbortException(MultilingualSupport.Global.GLOBAL, MultilingualSupport.Engine.USER_CANCELLED(Thread.CurrentThread.GetHashCode()));
+            if (State == EngineStates.Aborting)
+                throw new ProcessAbortException(Properties.Resources.Global, String.Format(Properties.Resources.UserCancelled, Thread.CurrentThread.GetHashCode()));
         }
 
 

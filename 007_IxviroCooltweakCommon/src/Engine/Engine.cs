@@ -49,12 +49,12 @@ namespace Ixviro.Cooltweak.Common.Engine
             {
                 // An empty or null user directory falls back to the application-wide one; a user
                 // value always wins when set.
-                if (string.IsNullOrEmpty(UserConfiguration.WorkingDirectory))
+                if (string.IsNullOrEmpty(UserConfiguration.Preferences.WorkingDirectory))
                 {
-                    return ApplicationConfiguration.WorkingDirectory;
+                    return ApplicationConfiguration.DefaultPreferences.WorkingDirectory;
                 }
 
-                return UserConfiguration.WorkingDirectory;
+                return UserConfiguration.Preferences.WorkingDirectory;
             }
         }
 
@@ -79,29 +79,29 @@ namespace Ixviro.Cooltweak.Common.Engine
         {
             if (appSettings == null)
             {
-                throw new ArgumentNullException(Localize.Text.NBException_ApplicationSettings_Null, "appSettings");
+                throw new ArgumentNullException(Properties.Resources.NBException_ApplicationSettings_Null, "appSettings");
             }
 
             if (usrSettings == null)
             {
-                throw new ArgumentNullException(Localize.Text.NBException_ProjectSettings_Null, "usrSettings");
+                throw new ArgumentNullException(Properties.Resources.NBException_ProjectSettings_Null, "usrSettings");
             }
 
             if (action == null)
             {
-                throw new ArgumentNullException(Localize.Text.NBException_ActionSettings_Null, "action");
+                throw new ArgumentNullException(Properties.Resources.NBException_ActionSettings_Null, "action");
             }
 			
             // An action without a command is rejected here, so later code can use Action.Command
             // without a null check.
             if (action.Command == null)
             {
-                throw new ArgumentNullException(Localize.Text.NBException_ActionSettings_CommandNull, "action");
+                throw new ArgumentNullException(Properties.Resources.NBException_ActionSettings_CommandNull, "action");
             }
 
             if (operatorFactory == null)
             {
-                throw new ArgumentNullException(Localize.Text.NBException_OperatorFactory_Null, "operatorFactory");
+                throw new ArgumentNullException(Properties.Resources.NBException_OperatorFactory_Null, "operatorFactory");
             }
 
 
@@ -110,7 +110,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             Action = action;
             // Setting State raises StateChange at once, but no handler can be attached yet during
             // construction, so this first state is never announced.
-            State = EngineStates.Initilialized;
+            State = EngineStates.Initialized;
             OperatorFactory = operatorFactory;
             // Passing null makes a fresh id for this run; a caller that passes one lets the
             // messenger and the state events share an id it already knows.
@@ -142,11 +142,11 @@ namespace Ixviro.Cooltweak.Common.Engine
             {
                 // A command with no options of its own gets defaults of the matching output type,
                 // so this never returns null.
-                output = command.MultipleFileOutputOptions ?? new OutputInfo(OutputInfo.OutputTypes.MultipleFile);
+                output = command.MultipleFileOutputOptions ?? CommandInfo.DefaultMultipleFileOutputOptions;
             }
             else
             {
-                output = command.SingleFileOutputOptions ?? new OutputInfo(OutputInfo.OutputTypes.SingleFile);
+                output = command.SingleFileOutputOptions ?? CommandInfo.DefaultSingleFileOutputOptions;
             }
             return output;
         }

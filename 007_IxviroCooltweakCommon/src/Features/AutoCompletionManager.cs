@@ -7,12 +7,10 @@ using System.Threading.Tasks;
 using Ixviro.Core;
 using Ixviro.Cooltweak.Common.MetaRepository;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Modules;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Enums;
 using Ixviro.Database.SQLite;
-using Ixviro.Media.Common;
 using Ixviro.Media.Metadata.Gps;
 using Ixviro.Wpf.Tools;
 
@@ -78,7 +76,7 @@ namespace Ixviro.Cooltweak.Common.Features
         private CultureInfo culture = CultureInfo.CurrentUICulture;
 
         private bool IsDatabaseEnabled { get; set; }
-        public string RepositoryDatabase { get { return InstallSettings.GetCurrentLocalUserDirectory() + InstallSettings.UserMetadataDatabaseName; } }
+        public string RepositoryDatabase { get { return InstallSettings.GetCurrentLocalUserDirectory(null) + InstallSettings.UserMetadataDatabaseName; } }
 
         public static AutoCompletionManager Current
         {

@@ -1,5 +1,4 @@
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Core.Text;
 using Ixviro.Media.Metadata;
 using Ixviro.Media.IO.Parsers;
 

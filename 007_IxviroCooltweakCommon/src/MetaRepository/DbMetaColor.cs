@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Media;
 using Ixviro.Database.SQLite;
+using SQLite;
 
 namespace Ixviro.Cooltweak.Common.MetaRepository
 {

@@ -1,5 +1,6 @@
 using System;
 using Ixviro.Database.SQLite;
+using SQLite;
 using System.Diagnostics;
 
 namespace Ixviro.Cooltweak.Common.MetaRepository

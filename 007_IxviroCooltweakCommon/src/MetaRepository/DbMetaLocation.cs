@@ -1,5 +1,6 @@
 using System;
 using Ixviro.Database.SQLite;
+using SQLite;
 using Ixviro.Media.Metadata.Gps;
 
 namespace Ixviro.Cooltweak.Common.MetaRepository

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Media;
 using Ixviro.Database.SQLite;
+using SQLite;
 using Ixviro.Media.Metadata.Gps;
 using Ixviro.Messaging;
 
@@ -171,7 +172,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             // All entries with this type and label are loaded, and any culture filter is applied
             // in memory.
             IList<DbMetaValue> entries = ExecuteRepositoryAction(() => (from m in Proxy.Connection.Table<DbMetaValue>()
-                                                                        where m.MetaType == (int)metaType && m.Label == label
+                                                                        where m.MetaType == metaType && m.Label == label
                                                                         select m).ToList(), RepositoryActions.Select);
 
             if(!string.IsNullOrEmpty(culture)) {
@@ -330,7 +331,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
                 return string.Format("CTXI.ItemId IN (SELECT ID FROM {0} WHERE {1})", colorTable, string.Join(" OR ", cond));
             };
 
-            return GetMetaValueByCriteria(metaType, getCriteria, word, excludedWords, culture, maxCount);
+            return GetMetaValueByCriteria(metaType, DbMetaContextItem.ItemTypes.Color, getCriteria, word, excludedWords, culture, maxCount);
         }
 
         /// <summary>
@@ -381,7 +382,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
                 return string.Format("CTXI.ItemId IN (SELECT ID FROM {0} WHERE {1})", tableName, string.Join(" OR ", cond));
             };
 
-            return GetMetaValueByCriteria(metaType, getCriteria, word, excludedWords, culture, maxCount);
+            return GetMetaValueByCriteria(metaType, DbMetaContextItem.ItemTypes.Location, getCriteria, word, excludedWords, culture, maxCount);
         }
 
         /// <summary>
@@ -395,7 +396,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
         private TableQuery<DbMetaValue> GetMetaValueByCriteria(MetaTypes metaType, string word, IList<string> excludedWords, string culture) {
             // All filters are combined with AND. The query is not executed here. It runs when the
             // caller enumerates it, outside ExecuteRepositoryAction.
-            TableQuery<DbMetaValue> query = Proxy.Connection.Table<DbMetaValue>().Where(e => e.MetaType == (int)metaType);
+            TableQuery<DbMetaValue> query = Proxy.Connection.Table<DbMetaValue>().Where(e => e.MetaType == metaType);
 
             if(!string.IsNullOrEmpty(word)) {
                 // Matches the word anywhere in the label. The raw SQL search below matches only a
@@ -432,12 +433,13 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
         /// Gets the list of <see cref="DbMetaValue"/> entries matching the <paramref name="word"/> value with criteria defined by <paramref name="getCriteria"/>. 
         /// </summary>
         /// <param name="metaType">An optional <see cref="MetaTypes"/> value to look for.</param>
+        /// <param name="itemType">The type of the context items that <paramref name="getCriteria"/> matches.</param>
         /// <param name="getCriteria">An optional method returning a SQL clause to use to define search criteria.</param>
         /// <param name="word">An optional word to query for.</param>
         /// <param name="excludedWords">A list of words that will exclude sub queries.</param>
         /// <param name="maxCount">The maximum number of records to return.</param>
         /// <returns>The resulting <see cref="DbMetaValue"/> entries or <c>null</c> when <paramref name="maxCount"/> is less than 1, <c>empty</c> if none were found.</returns>
-        private IList<DbMetaValue> GetMetaValueByCriteria(MetaTypes metaType, Func<string> getCriteria, string word, IList<string> excludedWords, string culture, int maxCount = 5) {
+        private IList<DbMetaValue> GetMetaValueByCriteria(MetaTypes metaType, DbMetaContextItem.ItemTypes itemType, Func<string> getCriteria, string word, IList<string> excludedWords, string culture, int maxCount = 5) {
             string metaValue = Proxy.Connection.GetMapping<DbMetaValue>().TableName;
             string metaContext = Proxy.Connection.GetMapping<DbMetaContext>().TableName;
             string metaContextItem = Proxy.Connection.GetMapping<DbMetaContextItem>().TableName;
@@ -447,10 +449,10 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
 
             // Placeholders: {0} is the METANODE alias, {1} the context item table aliased CTXI,
             // {2} the context table and {3} the value table. The text reads "SELECT METANODE.*
-            // FROM <values> METANODE WHERE METANODE.ID IN (SELECT <contexts>.MetadataValueId FROM
+            // FROM <values> METANODE WHERE METANODE.ID IN (SELECT <contexts>.MetaValueId FROM
             // <contexts> JOIN <items> CTXI ON <contexts>.ID = CTXI.ContextId WHERE ". The subquery
             // is left open for the conditions appended below.
-            StringBuilder sql = new StringBuilder(string.Format("SELECT {0}.* FROM {3} {0} WHERE {0}.ID IN (SELECT {2}.MetadataValueId FROM {2} JOIN {1} CTXI ON {2}.ID = CTXI.ContextId WHERE ", metaNode, metaContextItem, metaContext, metaValue));
+            StringBuilder sql = new StringBuilder(string.Format("SELECT {0}.* FROM {3} {0} WHERE {0}.ID IN (SELECT {2}.MetaValueId FROM {2} JOIN {1} CTXI ON {2}.ID = CTXI.ContextId WHERE ", metaNode, metaContextItem, metaContext, metaValue));
 
             IList<string> conditions = new List<string>();
 
@@ -471,9 +473,9 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             // writes the enum as its number, which matches the integer column.
             conditions.Add(string.Format("METANODE.MetaType = {0}", Enum.Format(typeof(MetaTypes), metaType, "d")));
 
-            // Every query built here limits CTXI to items of the Color type, whatever getCriteria
-            // adds.
-            conditions.Add(string.Format("CTXI.ItemType = {0}", DbMetaContextItem.ItemTypes.Color.ToString("d")));
+            // CTXI is limited to the items of the type that getCriteria searches (colors or
+            // locations), whose ids it matches.
+            conditions.Add(string.Format("CTXI.ItemType = {0}", itemType.ToString("d")));
 
             if(getCriteria != null) {
                 string criteria = getCriteria.Invoke();
@@ -618,7 +620,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
         /// </returns>
         public DbMetaContextItem GetMetaContextItem(int contextId, DbMetaContextItem.ItemTypes itemType, int itemId) {
             return ExecuteRepositoryAction(() => (from m in Proxy.Connection.Table<DbMetaContextItem>()
-                                                  where m.ContextId == contextId && m.ItemType == (int)itemType && m.ItemId == itemId
+                                                  where m.ContextId == contextId && m.ItemType == itemType && m.ItemId == itemId
                                                   select m).FirstOrDefault(), RepositoryActions.Select);
         }
 
@@ -1126,7 +1128,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             }
 
             IList<DbMetaLocalizedLabel> entries = ExecuteRepositoryAction(() => (from m in Proxy.Connection.Table<DbMetaLocalizedLabel>()
-                                                                                 where m.ItemType == (int)itemType && m.ItemId == itemId
+                                                                                 where m.ItemType == itemType && m.ItemId == itemId
                                                                                  select m).ToList(), RepositoryActions.Select);
 
             // The culture filter runs in memory. Without a culture, the first label of any culture
@@ -1156,7 +1158,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             }
 
             IList<DbMetaLocalizedLabel> entries = ExecuteRepositoryAction(() => (from m in Proxy.Connection.Table<DbMetaLocalizedLabel>()
-                                                                                 where m.ItemType == (int)itemType && m.Label == label
+                                                                                 where m.ItemType == itemType && m.Label == label
                                                                                  select m).ToList(), RepositoryActions.Select);
 
             if(!string.IsNullOrEmpty(culture)) {
@@ -1242,7 +1244,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             foreach(Type type in DataBaseTables) {
                 // Rows are removed but the tables remain, and the process-wide timing statistics
                 // are not reset.
-                Proxy.Connection.DeleteAll(type);
+                Proxy.Connection.DeleteAll(Proxy.Connection.GetMapping(type));
             }
         }
 

@@ -22,5 +22,9 @@ namespace Ixviro.Cooltweak.Common.Resources
 		/// The PngQuant pnglib zlib dll name
 		/// </summary>
 		public static readonly string PngQuantZLibFile = @"zlib1.dll";
+		/// <summary>
+		/// The folder, under the system's temporary folder, where tools are unpacked to run
+		/// </summary>
+		public static readonly string DownloaderTempPath = @"Cooltweak.Tools\";
 	}
 }

@@ -4,9 +4,7 @@ using Ixviro.Core.Enums;
 using System.Drawing.Imaging;
 using Ixviro.Core;
 using System.Linq;
-using Ixviro.Collections;
 using System.Diagnostics;
-using Ixviro.Core.Collections;
 
 namespace Ixviro.Media
 {
@@ -28,6 +26,11 @@ namespace Ixviro.Media
             foreach (FileFormats format in
                      Enum.GetValues(typeof (FileFormats)))
             {
+                // A value named twice in the enum (an alias such as Jpg for Jpeg) is listed once.
+                if (properties.ContainsKey(format))
+                {
+                    continue;
+                }
                 FileFormat prop = GetFormatProperties(format);
                 if (prop == null)
                 {
@@ -382,7 +385,7 @@ namespace Ixviro.Media
             p.IsIPTCEnabled = false;
             p.IsCompressionSupported = false;
             p.IsAlphaSupported = false;
-            p.MetaDataLocation = MetaDataSupports.Unknown;
+            p.MetaDataLocation = MetaDataSupports.None;
 
             p.Extensions = arr;
             p.MimeTypes = new string[0];

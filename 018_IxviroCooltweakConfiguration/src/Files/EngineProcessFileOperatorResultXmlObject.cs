@@ -2,10 +2,6 @@ using System;
 using System.Xml.Linq;
 using Ixviro.Core;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Serialization;
-using Ixviro.Cooltweak.Helper;
-using Ixviro.Cooltweak.Logic.Engines;
-using Ixviro.Cooltweak.Logic.Helper;
 
 namespace Ixviro.Cooltweak.Configuration.Files
 {

@@ -4,10 +4,6 @@ using System.Xml.Linq;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Serialization;
-using Ixviro.Cooltweak.Helper;
-using Ixviro.Cooltweak.Logic.Engines;
-using Ixviro.Cooltweak.Logic.Helper;
 
 namespace Ixviro.Cooltweak.Configuration.Files
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security;
 using Ixviro.Core;
 using System.Security.Cryptography;
-using Ixviro.Cooltweak.Configuration.ConfigurationManagement;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Core.Serializers;
 using Ixviro.Core.Exceptions;

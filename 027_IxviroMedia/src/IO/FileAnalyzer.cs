@@ -159,7 +159,7 @@ namespace Ixviro.Media.IO
             // FormatInfo.ByteEncoding sets the weight of each byte. With SmallEndian the bytes
             // 0x34 0x12 give 0x1234; otherwise the first byte is the most significant.
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (Int16)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (Int16)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -172,7 +172,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 4;
             Int32 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (Int32)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (Int32)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -185,7 +185,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 8;
             Int64 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (Int64)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (Int64)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -210,7 +210,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 2;
             UInt16 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (UInt16)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (UInt16)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -223,7 +223,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 4;
             UInt32 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (UInt32)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (UInt32)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -236,7 +236,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 8;
             UInt64 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (UInt64)(Math.Pow(256, FormatInfo.ByteEncoding == FileByteEncodings.SmallEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (UInt64)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
             return readingValue;
         }
 
@@ -347,7 +347,8 @@ namespace Ixviro.Media.IO
             // overlapping signatures.
             foreach (var formatInfo in FileFormat.SupportedFormats)
             {
-                if (formatInfo.Format == FileFormats.Unknown)
+                // A format based on another (Xap on Zip) is reached through its base format below.
+                if (formatInfo.Format == FileFormats.Undefined || formatInfo.BaseFormat != FileFormats.Undefined)
                     continue;
                 
                 analyzer.FormatInfo = formatInfo;
@@ -365,12 +366,18 @@ namespace Ixviro.Media.IO
                     {
                         foreach (var inheritance in inheritedFormats)
                         {
-                            // Analyzer constructors check the signature and throw when it fails. A
-                            // null result here only means the format has no case in
-                            // GetAnalyzerByFormatType.
-                            var targetAnalyzer = GetAnalyzerByFormatType(inheritance, stream, null);
-                            if (targetAnalyzer != null)
-                                return FileFormat.Get(inheritance);
+                            // Analyzer constructors check the signature and throw when it fails, and
+                            // the next candidate is tried. A null result here only means the format
+                            // has no case in GetAnalyzerByFormatType.
+                            try
+                            {
+                                var targetAnalyzer = GetAnalyzerByFormatType(inheritance, stream, null);
+                                if (targetAnalyzer != null)
+                                    return FileFormat.Get(inheritance);
+                            }
+                            catch (InvalidArgumentException)
+                            {
+                            }
                         }
 
                         //Else gets the ourselved.
@@ -418,7 +425,7 @@ namespace Ixviro.Media.IO
                     return new PngAnalyzer(stream, fileInfo);
                 case FileFormats.Gif:
                     return new GifAnalyzer(stream, fileInfo);
-                case FileFormats.Shockwave:
+                case FileFormats.Swf:
                     return new SwfAnalyzer(stream, fileInfo);
                 case FileFormats.Wmv:
                     return new WmvAnalyzer(stream, fileInfo);

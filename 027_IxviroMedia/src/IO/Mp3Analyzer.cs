@@ -31,12 +31,12 @@ namespace Ixviro.Media.IO
         #region Constructors
 
         public Mp3Analyzer(Stream stream)
-            : base(stream, FileFormat.Get(FileFormats.MP3))
+            : base(stream, FileFormat.Get(FileFormats.Mp3))
         {
         }
 
         public Mp3Analyzer(Stream stream, FileInfo info)
-            : base(stream, FileFormat.Get(FileFormats.MP3), info)
+            : base(stream, FileFormat.Get(FileFormats.Mp3), info)
         {
         }
 
@@ -160,7 +160,7 @@ namespace Ixviro.Media.IO
 
             try
             {
-                var fileAbstraction = new TagLib.File.StreamFileAbstraction((this.PhysicalInfo != null) ? this.PhysicalInfo.FullName : GLanguage.Tools.GetSentence("Msg.NotaValue"), FileStream);
+                var fileAbstraction = new StreamFileAbstraction((this.PhysicalInfo != null) ? this.PhysicalInfo.FullName : GLanguage.Tools.GetSentence("Msg.NotaValue"), FileStream);
                 // The first MIME type of the format picks the TagLib# reader; the cast yields null
                 // for any non-MPEG result.
                 using (var mpegFile = TagLib.File.Create(fileAbstraction, FormatInfo.MimeTypes.FirstOrDefault(), TagLib.ReadStyle.Average) as TagLib.Mpeg.AudioFile)

@@ -16,12 +16,12 @@ namespace Ixviro.Media.IO
         #region Constructors
 
         public WinExeAnalyzer(Stream stream)
-            : base(stream, FileFormat.Get(FileFormats.EXE))
+            : base(stream, FileFormat.Get(FileFormats.WinExe))
         {
         }
 
         public WinExeAnalyzer(Stream stream, FileInfo info)
-            : base(stream, FileFormat.Get(FileFormats.EXE), info)
+            : base(stream, FileFormat.Get(FileFormats.WinExe), info)
         {
         }
 

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Tools;
 using Ixviro.Medias.Tools;
 
 

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 
 using Ixviro.Media;
-using Ixviro.IO.Tools;
 using Ixviro.Core.Enums;
 using Ixviro.Medias.Tools;
 using Ixviro.Cooltweak.Configuration;
@@ -39,15 +38,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         {
             FileProcessingResults result = new FileProcessingResults();
 
-            // Only GIF, JPEG, PNG and JPG sources are handled; anything else is Skipped. A file
-            // already in the target format is also Skipped, but Jpeg and Jpg are distinct values,
-            // so a Jpg source with a Jpeg target is still re-encoded.
+            // Only GIF, JPEG and PNG sources are handled; anything else is Skipped. A file already
+            // in the target format is also Skipped (Jpg is the same value as Jpeg).
             switch (file.Format.Format)
             {
                 case FileFormats.Gif:
                 case FileFormats.Jpeg:
                 case FileFormats.PNG:
-                case FileFormats.Jpg:
                     if (file.Format.Format == Parameters.TargetFormat)
                     {
                         result.ExecutionState = ExecutionStates.Skipped;
@@ -66,11 +63,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             {
                 BitmapEncoder encoder = WpfBitmapTools.GetBitmapEncoder(Parameters.TargetFormat);
 
-                // Quality applies only when the target is Jpeg and a QualityLevel entry exists;
+                // Quality applies only when the target is Jpeg and a JpegQuality entry exists;
                 // the stored string is parsed as an integer and a non-numeric value throws.
-                if (Parameters.Parameters.Count > 0 && Parameters.TargetFormat == FileFormats.Jpeg && Parameters.Parameters.ContainsKey(ConvertOperationInfo.ParameterTypes.QualityLevel))
+                if (Parameters.Parameters.Count > 0 && Parameters.TargetFormat == FileFormats.Jpeg && Parameters.Parameters.ContainsKey(ConvertOperationInfo.ParameterTypes.JpegQuality))
                 {
-                    (encoder as JpegBitmapEncoder).QualityLevel = Int32.Parse(Parameters.Parameters[ConvertOperationInfo.ParameterTypes.QualityLevel]);
+                    (encoder as JpegBitmapEncoder).QualityLevel = Int32.Parse(Parameters.Parameters[ConvertOperationInfo.ParameterTypes.JpegQuality]);
                 }
 
                 // All frames are read and cloned while the source stream is open and before the

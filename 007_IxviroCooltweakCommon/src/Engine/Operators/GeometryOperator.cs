@@ -4,14 +4,12 @@ using System;
 using System.IO;
 
 using Ixviro.Media;
-using Ixviro.IO.Tools;
 using Ixviro.Core.Enums;
 using Ixviro.Medias.Tools;
 
 using System.Windows;
 using System.Windows.Media;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.CoolTweak.Localization;
 using System.Windows.Media.Imaging;
 
 #endregion
@@ -82,20 +80,20 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             GeometryInfo parameters = null;
 
             // Later matches override earlier ones: the orientation-specific entries take priority
-            // over AnyTime. A square frame counts as width-more-than-height.
-            if (Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.AnyTime))
+            // over Default. A square frame counts as horizontal.
+            if (Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.Default))
             {
-                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.AnyTime];
+                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.Default];
             }
 
-            if (frame.PixelWidth >= frame.PixelHeight && Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.WidthIsMoreThanHeight))
+            if (frame.PixelWidth >= frame.PixelHeight && Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.IsHorizontal))
             {
-                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.WidthIsMoreThanHeight];
+                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.IsHorizontal];
             }
 
-            if (frame.PixelWidth < frame.PixelHeight && Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.WidthIsLessThanHeigth))
+            if (frame.PixelWidth < frame.PixelHeight && Parameters.ConditionalParameters.ContainsKey(GeometryOperationInfo.GeometryConditions.IsVertical))
             {
-                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.WidthIsLessThanHeigth];
+                parameters = Parameters.ConditionalParameters[GeometryOperationInfo.GeometryConditions.IsVertical];
             }
 
             // A null result drops this frame from the output.
@@ -133,21 +131,21 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 // applied in mirrored coordinates.
                 switch (parameters.Axis)
                 {
-                    case GeometryInfo.SymmetryAxis.Horizontal:
+                    case GeometryInfo.SymmetryAxis.X:
                         drawingContext.PushTransform(new MatrixTransform(-1, 0, 0, 1, frame.PixelWidth, 0));
 
                         horizontalDirection = -1;
 
                         break;
 
-                    case GeometryInfo.SymmetryAxis.Vertical:
+                    case GeometryInfo.SymmetryAxis.Y:
                         drawingContext.PushTransform(new MatrixTransform(1, 0, 0, -1, 0, frame.PixelHeight));
 
                         verticalDirection = -1;
 
                         break;
 
-                    case GeometryInfo.SymmetryAxis.Central:
+                    case GeometryInfo.SymmetryAxis.XY:
                         drawingContext.PushTransform(new MatrixTransform(-1, 0, 0, -1, frame.PixelWidth, frame.PixelHeight));
 
                         horizontalDirection = -1;

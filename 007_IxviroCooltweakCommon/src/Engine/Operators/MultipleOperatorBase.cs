@@ -6,12 +6,9 @@ using System.Threading;
 using System.IO;
 using Ixviro.Core;
 using Ixviro.Media;
-using Ixviro.Web;
-using Ixviro.Web.Social;
 using Ixviro.Cooltweak.Web;
 using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.CoolTweak.Localization;
 using InvalidOperationException = Ixviro.Core.Exceptions.InvalidOperationException;
 
 namespace Ixviro.Cooltweak.Common.Engine.Operators
@@ -37,7 +34,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             // failed rather than throwing.
             if (string.IsNullOrEmpty(context.OperatorTemporaryDirectory))
             {
-                result.ExecutionState = ExecutionStates.Failed;
+                result.ExecutionState = ExecutionStates.Error;
                 return result;
             }
 
@@ -66,22 +63,22 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             // list. A null list and an empty list report the same reason key.
             if (Parameters == null)
             {
-                throw new InvalidOperationException(Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterNotSupplied"), Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterReason_ParametersNull"));
+                throw new InvalidOperationException(Translator.GetString("InvalidOperatorParameterNotSupplied"), Translator.GetString("InvalidOperatorParameterReason_ParametersNull"));
             }
 
             if (files == null)
             {
-                throw new InvalidOperationException(Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterNotSupplied"), Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterReason_EmptyFileList"));
+                throw new InvalidOperationException(Translator.GetString("InvalidOperatorParameterNotSupplied"), Translator.GetString("InvalidOperatorParameterReason_EmptyFileList"));
             }
 
             if (context == null)
             {
-                throw new InvalidOperationException(Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterNotSupplied"), Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterReason_FileProcessingContextNull"));
+                throw new InvalidOperationException(Translator.GetString("InvalidOperatorParameterNotSupplied"), Translator.GetString("InvalidOperatorParameterReason_FileProcessingContextNull"));
             }
 
             if (files.Count == 0)
             {
-                throw new InvalidOperationException(Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterNotSupplied"), Common.Localizer.GetValue("Exceptions", "InvalidOperatorParameterReason_EmptyFileList"));
+                throw new InvalidOperationException(Translator.GetString("InvalidOperatorParameterNotSupplied"), Translator.GetString("InvalidOperatorParameterReason_EmptyFileList"));
             }
 
             var temporaryResults = new List<OperationResult>();
@@ -98,7 +95,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 {
                     OperationResult result = new OperationResult();
                     result.File = file;
-                    result.ExecutionState = ExecutionStates.Failed;
+                    result.ExecutionState = ExecutionStates.Error;
                     result.Parameters = Parameters;
                     temporaryResults.Add(result);
                     continue;

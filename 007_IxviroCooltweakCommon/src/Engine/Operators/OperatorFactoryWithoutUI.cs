@@ -1,7 +1,6 @@
 using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration;
 
-using Res = Ixviro.Cooltweak.Localization.Resources.LocalizationResources;
 
 namespace Ixviro.Cooltweak.Common.Engine.Operators
 {
@@ -16,7 +15,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             switch (operationInfo.OperationType)
             {
-                case OperationTypes.ConvertFormat:
+                case OperationTypes.Conversion:
                     // The "as" casts give a null argument when the info's runtime type does not
                     // match its OperationType, so each operator receives null parameters in that
                     // case.
@@ -31,7 +30,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 case OperationTypes.Resize:
                     return new ResizeOperator(operationInfo as ResizeOperationInfo);
 
-                case OperationTypes.Script:
+                case OperationTypes.ScriptCommand:
                     return new ScriptCommandOperator(operationInfo as ScriptCommandOperationInfo);
 
                 case OperationTypes.None:
@@ -40,13 +39,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 case OperationTypes.ResourceExtraction:
                     return new ResourceExtractionOperator(operationInfo as ResourceExtractionOperationInfo);
 
-                case OperationTypes.Wartermark:
+                case OperationTypes.Watermark:
                     return new WatermarkOperator(operationInfo as WatermarkOperationInfo);
 
                 // Any type not listed here throws, so a new OperationTypes value needs its own
                 // case.
                 default:
-                    throw new InvalidArgumentException(Res.SR_INVALID_PARAMETER_TYPE, string.Format(Res.SR_INVALID_OPERATION_TYPE_EXC_DESC, operationInfo.OperationType));
+                    throw new InvalidArgumentException(Translator.GetString("SR_INVALID_PARAMETER_TYPE"), string.Format(Translator.GetString("SR_INVALID_OPERATION_TYPE_EXC_DESC"), operationInfo.OperationType));
             }
         }
     }

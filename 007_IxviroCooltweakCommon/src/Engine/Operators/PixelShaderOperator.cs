@@ -74,7 +74,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 			// TIFF or PNG.
 			file.File.Format = FileFormat.Get(outputFormatEncoder);
 			
-			result.ExecutionState = ExecutionStates.Processing;
+			result.ExecutionState = ExecutionStates.Success;
 				
 			return result;
 		}

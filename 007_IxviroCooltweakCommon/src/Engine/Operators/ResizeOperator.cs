@@ -184,7 +184,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                               double viewportHeight = newFrameSize.Value.Height;
                               WICRect outputRectangle = null;
 
-                              if (Parameters.ResizingMode == ResizeOperationInfo.ResizingModes.Max)
+                              if (Parameters.ResizingMode == ResizeOperationInfo.ResizingModes.OuterFramed)
                               {
                                   // In cover mode the encoded frame takes the box size, while the
                                   // scaler still produces the larger cover size; the rectangle
@@ -309,7 +309,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                     BitmapFrame outFrame;
 
-                    if (Parameters.ResizingMode == ResizeOperationInfo.ResizingModes.Max)
+                    if (Parameters.ResizingMode == ResizeOperationInfo.ResizingModes.OuterFramed)
                     {
                         // Clamped to one pixel here, unlike the WIC path, which uses the raw box
                         // values.
@@ -379,7 +379,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         protected WICBitmapInterpolationMode GetWICBitmapInterpolationMode(ResizeOperationInfo.InterpolationModes interpolation)
         {
             // LowQuality maps to Fant; every other mode uses cubic interpolation.
-            if (interpolation == ResizeOperationInfo.InterpolationModes.LowQuality) return WICBitmapInterpolationMode.WICBitmapInterpolationModeFant;
+            if (interpolation == ResizeOperationInfo.InterpolationModes.Fant) return WICBitmapInterpolationMode.WICBitmapInterpolationModeFant;
             return WICBitmapInterpolationMode.WICBitmapInterpolationModeCubic;
         }
 
@@ -402,7 +402,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             // Check settings
             scalingOption = Parameters.ScalingOption;
-            if (scalingOption == ResizeOperationInfo.ScalingOptions.OnlyDownscaling)
+            if (scalingOption == ResizeOperationInfo.ScalingOptions.DownOnly)
             {
                 pixelWidth = Parameters.GetPixelWidth();
                 pixelHeight = Parameters.GetPixelHeight();
@@ -410,7 +410,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 // We cannot use the image, since upscaling is not allowed
                 if (pixelWidth > frameSize.Width && pixelHeight > frameSize.Height) return null;
             }
-            else if (scalingOption == ResizeOperationInfo.ScalingOptions.OnlyUpscaling)
+            else if (scalingOption == ResizeOperationInfo.ScalingOptions.UpOnly)
             {
                 pixelWidth = Parameters.GetPixelWidth();
                 pixelHeight = Parameters.GetPixelHeight();
@@ -421,7 +421,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             switch (Parameters.ResizingMode)
             {
-                case ResizeOperationInfo.ResizingModes.Exact:
+                case ResizeOperationInfo.ResizingModes.Fixed:
                     // Both dimensions must be set; the exact size ignores the aspect ratio of the
                     // source.
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("width", "The width and height must be specified in this resizing mode.");
@@ -430,7 +430,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     height = Parameters.GetPixelHeight();
                     break;
 
-                case ResizeOperationInfo.ResizingModes.Fit:
+                case ResizeOperationInfo.ResizingModes.InnerFramed:
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("size", "The width and height must be specified to fit the image.");
 
                     pixelWidth = Parameters.GetPixelWidth();
@@ -448,7 +448,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     height = (Int32)ratioSize.Height;
                     break;
 
-                case ResizeOperationInfo.ResizingModes.Max:
+                case ResizeOperationInfo.ResizingModes.OuterFramed:
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("height", "The width and height must be specified in this resizing mode.");
 
                     pixelWidth = Parameters.GetPixelWidth();
@@ -480,7 +480,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         {
             // A crop origin only makes sense in cover mode, where the scaled frame is larger than
             // the box.
-            if (Parameters.ResizingMode != ResizeOperationInfo.ResizingModes.Max)
+            if (Parameters.ResizingMode != ResizeOperationInfo.ResizingModes.OuterFramed)
             {
                 throw new InvalidArgumentException("resizingMode", "You can't use this mechanics for predited sizes");
             }
@@ -489,16 +489,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             switch (imageCropLocation)
             {
-                case ResizeOperationInfo.CropLocations.Middle:
+                case ResizeOperationInfo.CropLocations.Center:
                     // The origin is the offset of the viewport inside the scaled frame. Example: a
                     // 1333x1000 frame and a 1000x1000 viewport give (166.5, 0); callers truncate
                     // this to whole pixels.
                     return new Point((frameSize.Width - viewportSize.Width) / 2.0, (frameSize.Height - viewportSize.Height) / 2.0);
-                case ResizeOperationInfo.CropLocations.Bottom:
+                case ResizeOperationInfo.CropLocations.End:
                     // Aligns the viewport to the bottom-right corner of the scaled frame, so the
                     // offset is the full overhang on each axis.
                     return new Point((frameSize.Width - viewportSize.Width), (frameSize.Height - viewportSize.Height));
-                case ResizeOperationInfo.CropLocations.Top:
+                case ResizeOperationInfo.CropLocations.Start:
                     return new Point(0, 0);
                 default:
                     throw new InvalidArgumentException(nameof(imageCropLocation), $"Invalid argument: {Parameters.CropLocation}");

@@ -18,5 +18,14 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
       : base(operationInfo)
     {
     }
+
+    /// <summary>
+    /// Extraction has no per-file step of its own: the engine skips extraction operators in its
+    /// operator loop, so a direct call leaves the file as it is and reports it skipped.
+    /// </summary>
+    protected override FileProcessingResults ProcessFileInternal(EngineFileMetaInfo file, EngineContext context)
+    {
+      return new FileProcessingResults { ExecutionState = ExecutionStates.Skipped };
+    }
   }
 }

@@ -279,7 +279,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 								switch (Parameters.ScriptCommandType)
 								{
-									case ScriptCommandOperationInfo.ScriptCommandTypes.PowershellScript:
+									case ScriptCommandOperationInfo.ScriptCommandTypes.Powershell:
 										line = line.Replace("\r", "");
 										break;
 								}
@@ -310,7 +310,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 								switch (Parameters.ScriptCommandType)
 								{
-									case ScriptCommandOperationInfo.ScriptCommandTypes.PowershellScript:
+									case ScriptCommandOperationInfo.ScriptCommandTypes.Powershell:
 										line = line.Replace("\r", "");
 										break;
 								}
@@ -453,13 +453,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 						switch (Parameters.FileReloadMode)
 						{
-							case ScriptCommandOperationInfo.FileReloadModes.ReloadMainFile:
+							case ScriptCommandOperationInfo.FileReloadModes.CurrentPath:
 								reloadPath = file.FullName;
 								break;
-							case ScriptCommandOperationInfo.FileReloadModes.ReloadOutputPath:
+							case ScriptCommandOperationInfo.FileReloadModes.CommandOutputString:
 								reloadPath = (stdoutContent ?? "").Trim().Replace("\r", "").Replace("\n", "").Replace("\"", "");
 								break;
-							case ScriptCommandOperationInfo.FileReloadModes.ReloadCustomPath:
+							case ScriptCommandOperationInfo.FileReloadModes.CustomPath:
 								reloadPath = resolvedContents.FileReloadCustomPath;
 								break;
 						}
@@ -504,7 +504,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 					#endregion
 
-					results.ExecutionState = ExecutionStates.Successful;
+					results.ExecutionState = ExecutionStates.Success;
 				}
 				catch (Exception ex)
 				{
@@ -526,7 +526,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 					Trace(String.Format("CommandExecution Stats: {0}", sw.Elapsed.GetFormatedDuration((IList<string>)null)), false,
 					      file, context);
 
-					results.ExecutionState = Parameters.IsErrorIgnored ? ExecutionStates.Warning : ExecutionStates.Failed;
+					results.ExecutionState = Parameters.IsErrorIgnored ? ExecutionStates.DoneWithWarning : ExecutionStates.Error;
 				}
 
 				#endregion
@@ -601,7 +601,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 			switch (Parameters.ScriptCommandType)
 			{
-				case ScriptCommandOperationInfo.ScriptCommandTypes.Process:
+				case ScriptCommandOperationInfo.ScriptCommandTypes.Executable:
+				case ScriptCommandOperationInfo.ScriptCommandTypes.DosCommand:
 					startInfo.FileName = fileName;
 					break;
 				case ScriptCommandOperationInfo.ScriptCommandTypes.PowershellExpression:
@@ -666,7 +667,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 						                                    	: " " + startInfo.Arguments);
 						break;
 					}
-				case ScriptCommandOperationInfo.ScriptCommandTypes.PowershellScript:
+				case ScriptCommandOperationInfo.ScriptCommandTypes.Powershell:
 					{
 						startInfo.FileName = "powershell.exe";
 						startInfo.Arguments = String.Format("-ExecutionPolicy Bypass -File \"{0}\"{1}",
@@ -706,8 +707,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 				if (directoryPath != null && directoryPath.PathType == PathTypes.Relative)
 				{
 					var baseDirectoryPath = String.IsNullOrEmpty(context.DestinationDirectoryPath)
-					                        	? ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.OriginalFileDirectory)
-					                        	: ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.DestinationDirectoryPath);
+					                        	? ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.OriginalFileDirectoryPath)
+					                        	: ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.OutputFileDirectoryPath);
 
 					result.LogFilePath = Path.Combine(baseDirectoryPath, result.LogFilePath);
 				}
@@ -715,7 +716,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 				#endregion
 			}
 
-			if (Parameters.FileReloadMode == ScriptCommandOperationInfo.FileReloadModes.ReloadCustomPath &&
+			if (Parameters.FileReloadMode == ScriptCommandOperationInfo.FileReloadModes.CustomPath &&
 			    !String.IsNullOrEmpty(result.FileReloadCustomPath) &&
 			    !ScriptCommandOperationInfo.ExtractPatterns(result.FileReloadCustomPath).Any(
 			    	p => ScriptCommandOperationInfo.PathDelimiterSensitiveMacros.Contains(p)))
@@ -726,7 +727,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 				if (customDirectoryPath != null && customDirectoryPath.PathType == PathTypes.Relative)
 				{
-					result.FileReloadCustomPath = ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.OriginalFileDirectory) +
+					result.FileReloadCustomPath = ScriptCommandOperationInfo.GetPatternMarkup(MacroPatterns.OriginalFileDirectoryPath) +
 					                              result.FileReloadCustomPath;
 				}
 
@@ -765,7 +766,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 					}
 				}
 
-				if (Parameters.FileReloadMode == ScriptCommandOperationInfo.FileReloadModes.ReloadCustomPath)
+				if (Parameters.FileReloadMode == ScriptCommandOperationInfo.FileReloadModes.CustomPath)
 				{
 					foreach (var macro in ScriptCommandOperationInfo.ExtractPatterns(contents.FileReloadCustomPath))
 					{
@@ -855,12 +856,12 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 							values.Add(macro, Path.GetFileNameWithoutExtension(file.Name));
 							break;
 						}
-					case MacroPatterns.FileExtension:
+					case MacroPatterns.FileNameExtension:
 						{
 							values.Add(macro, Path.GetExtension(file.Name));
 							break;
 						}
-					case MacroPatterns.FileDirectory:
+					case MacroPatterns.FileDirectoryPath:
 						{
 							values.Add(macro,
 							           ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(file.FullName) + "\\",
@@ -902,27 +903,27 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 							values.Add(macro, ((OperationInfo)Parameters).InternalId.ToString());
 							break;
 						}
-					case MacroPatterns.LogFilePath:
+					case MacroPatterns.ParamLogFilePath:
 						{
 							values.Add(macro, ScriptCommandOperationInfo.GetFormattedPath(Parameters.LogFilePath, Parameters.MacroPathDelimiter));
 							break;
 						}
-					case MacroPatterns.IsAsyncProcess:
+					case MacroPatterns.ParamIsAsync:
 						{
 							values.Add(macro, Parameters.IsAsyncProcess.ToString().ToLowerInvariant());
 							break;
 						}
-					case MacroPatterns.IsRunAsAdmin:
+					case MacroPatterns.ParamIsAdminMode:
 						{
 							values.Add(macro, Parameters.IsRunAsAdminMode.ToString().ToLowerInvariant());
 							break;
 						}
-					case MacroPatterns.PathDelimiter:
+					case MacroPatterns.ParamPathDelimiter:
 						{
 							values.Add(macro, ScriptCommandOperationInfo.GetPathDelimiter(Parameters.MacroPathDelimiter));
 							break;
 						}
-					case MacroPatterns.DestinationFilePath:
+					case MacroPatterns.OutputFilePath:
 						{
 							values.Add(macro,
 							           ScriptCommandOperationInfo.GetFormattedPath(
@@ -930,22 +931,22 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 							           	Parameters.MacroPathDelimiter));
 							break;
 						}
-					case MacroPatterns.DestinationFileName:
+					case MacroPatterns.OutputFileName:
 						{
 							values.Add(macro, context.DestinationFileName);
 							break;
 						}
-					case MacroPatterns.DestinationFileNameWithoutExtension:
+					case MacroPatterns.OutputFileNameWithoutExtension:
 						{
 							values.Add(macro, Path.GetFileNameWithoutExtension(context.DestinationFileName ?? ""));
 							break;
 						}
-					case MacroPatterns.DestinationExtension:
+					case MacroPatterns.OutputFileNameExtension:
 						{
 							values.Add(macro, Path.GetExtension(context.DestinationFileName ?? ""));
 							break;
 						}
-					case MacroPatterns.DestinationDirectoryPath:
+					case MacroPatterns.OutputFileDirectoryPath:
 						{
 							values.Add(macro,
 							           String.IsNullOrEmpty(context.DestinationDirectoryPath)
@@ -974,12 +975,12 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 							values.Add(macro, file.MetaData == null || String.IsNullOrEmpty(file.MetaData.OriginalPath) ? "" : Path.GetFileNameWithoutExtension(file.MetaData.OriginalPath));
 							break;
 						}
-					case MacroPatterns.OriginalFileExtension:
+					case MacroPatterns.OriginalFileNameExtension:
 						{
 							values.Add(macro, file.MetaData == null || String.IsNullOrEmpty(file.MetaData.OriginalPath) ? "" : Path.GetExtension(file.MetaData.OriginalPath));
 							break;
 						}
-					case MacroPatterns.OriginalFileDirectory:
+					case MacroPatterns.OriginalFileDirectoryPath:
 						{
 							values.Add(macro,
 							           file.MetaData == null || String.IsNullOrEmpty(file.MetaData.OriginalPath)
@@ -987,132 +988,96 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 							           	: ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(file.MetaData.OriginalPath) + "\\", Parameters.MacroPathDelimiter));
 							break;
 						}
-					case MacroPatterns.ProductName:
+					case MacroPatterns.EngineLabel:
 						{
 							values.Add(macro, InstallSettings.ProductName);
 							break;
 						}
-					case MacroPatterns.ProductVersion:
+					case MacroPatterns.EngineVersion:
 						{
 							values.Add(macro, InstallSettings.ProductVersion);
 							break;
 						}
-					case MacroPatterns.FileWidth:
+					case MacroPatterns.ImageWidth:
 						{
 							values.Add(macro, metaData == null ? "" : metaData.Width.ToString());
 							break;
 						}
-					case MacroPatterns.FileHeight:
+					case MacroPatterns.ImageHeight:
 						{
 							values.Add(macro, metaData == null ? "" : metaData.Height.ToString());
 							break;
 						}
-					case MacroPatterns.FileHorizontalResolution:
+					case MacroPatterns.ImageHorizontalResolution:
 						{
 							values.Add(macro, metaData == null ? "" : metaData.HorizontalResolution.ToString());
 							break;
 						}
-					case MacroPatterns.FileVerticalResolution:
+					case MacroPatterns.ImageVerticalResolution:
 						{
 							values.Add(macro, metaData == null ? "" : metaData.VerticalResolution.ToString());
 							break;
 						}
-					case MacroPatterns.FileFrameCount:
+					case MacroPatterns.ImageFrameCount:
 						{
 							values.Add(macro, metaData == null ? "" : metaData.FrameCount.ToString());
 							break;
 						}
-					case MacroPatterns.FileTitle:
+					case MacroPatterns.ImageMetaTitle:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Title);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileCameraMaker:
+					case MacroPatterns.ImageMetaCameraMaker:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.CameraMaker);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileCameraModel:
+					case MacroPatterns.ImageMetaCameraModel:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.CameraModel);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileSubject:
+					case MacroPatterns.ImageMetaSubject:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Subject);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileAuthor:
+					case MacroPatterns.ImageMetaAuthors:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Author);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileCopyright:
+					case MacroPatterns.ImageMetaCopyright:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Copyright);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileKeywords:
+					case MacroPatterns.ImageMetaKeywords:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Keywords);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileDescription:
-						{
-							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Description);
-							values.Add(macro, value == null ? "" : value.ToValueString());
-							break;
-						}
-					case MacroPatterns.FileComment:
+					case MacroPatterns.ImageMetaComment:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Comment);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileCreationTime:
-						{
-							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.CreationDateTime);
-							values.Add(macro, value == null ? "" : value.ToValueString());
-							break;
-						}
-					case MacroPatterns.FileEncodingTime:
-						{
-							var value = metaData == null
-							            	? null
-							            	: metaData.GetMetadataItemValue(MetaCommonProperties.EncodingDate);
-							values.Add(macro, value == null ? "" : value.ToValueString());
-							break;
-						}
-					case MacroPatterns.FileLastAccessTime:
-						{
-							var value = metaData == null
-							            	? null
-							            	: metaData.GetMetadataItemValue(MetaCommonProperties.LastAccessDate);
-							values.Add(macro, value == null ? "" : value.ToValueString());
-							break;
-						}
-					case MacroPatterns.FileLastModifyTime:
-						{
-							var value = metaData == null
-							            	? null
-							            	: metaData.GetMetadataItemValue(MetaCommonProperties.LastModifyDate);
-							values.Add(macro, value == null ? "" : value.ToValueString());
-							break;
-						}
-					case MacroPatterns.FileRating:
+					case MacroPatterns.ImageMetaRating:
 						{
 							var value = metaData == null ? null : metaData.GetMetadataItemValue(MetaCommonProperties.Rating);
 							values.Add(macro, value == null ? "" : value.ToValueString());
 							break;
 						}
-					case MacroPatterns.FileGeoLocationLatitude:
+					case MacroPatterns.ImageMetaGpsLatitude:
 						{
 							var value = metaData == null ? null : metaData.GetGpsLocation();
 
@@ -1122,7 +1087,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 								values.Add(macro, "");
 							break;
 						}
-					case MacroPatterns.FileGeoLocationLongitude:
+					case MacroPatterns.ImageMetaGpsLongitude:
 						{
 							var value = metaData == null ? null : metaData.GetGpsLocation();
 

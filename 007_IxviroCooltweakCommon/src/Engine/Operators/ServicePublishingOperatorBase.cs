@@ -34,7 +34,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
       // before anything is touched.
       if (string.IsNullOrEmpty(context.OperatorTemporaryDirectory))
       {
-        result.ExecutionState = ExecutionStates.InStateError;
+        result.ExecutionState = ExecutionStates.Error;
         return result;
       }
 
@@ -102,7 +102,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         });
       }
 
-      result.ExecutionState = ExecutionStates.InStateCompleted;
+      result.ExecutionState = ExecutionStates.Success;
       return result;
     }
   }

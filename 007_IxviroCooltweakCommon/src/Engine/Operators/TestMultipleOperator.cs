@@ -24,7 +24,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       if (string.IsNullOrEmpty(context.OperatorTemporaryDirectory))
       {
-        result.ExecutionState = ExecutionStates.InStateError;
+        result.ExecutionState = ExecutionStates.Error;
         return result;
       }
 
@@ -32,13 +32,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       File.Copy(file.FullName, temporarilySaveToFile);
 
-      result.ExecutionState = ExecutionStates.InStateCompleted;
+      result.ExecutionState = ExecutionStates.Success;
       return result;
     }
 
     protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
     {
-      // An empty string is passed as the context and is read back as the message in the worker.
+      // An empty string is passed as the job data and is read back as the message in the worker.
       return this.ProcessFilesInternalAsync<string>(files, context, "");
     }
 
@@ -47,7 +47,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
       // A null or wrong data type makes the "as" cast yield null, and the next line then throws.
       ProcessFilesInternalAsyncData asyncProcessData = data as ProcessFilesInternalAsyncData;
       IList<EngineFileMetaInfo> files = asyncProcessData.Files;
-      string message = asyncProcessData.Context as string;
+      string message = (asyncProcessData as ProcessFilesInternalAsyncData<string>).Data;
       BackgroundWorker worker = asyncProcessData.Worker;
       int fileCounter = 0;
 

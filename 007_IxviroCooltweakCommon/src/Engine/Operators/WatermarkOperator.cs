@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 
 namespace Ixviro.Cooltweak.Common.Engine.Operators
 {
-    using Ixviro.Cooltweak.Localization.CommonResources;
     using Ixviro.Core.Exceptions;
     using Ixviro.Wpf;
 
@@ -53,26 +52,27 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 if (string.IsNullOrEmpty(inputString)) return null;
                 source = GetBitmapImageFromText(inputString, size);
             }
-            else if (Parameters.WatermarkSource == WatermarkOperationInfo.WatermarkSources.Image)
+            else if (Parameters.WatermarkSource == WatermarkOperationInfo.WatermarkSources.Bitmap)
             {
                 source = new BitmapImage(new Uri(Parameters.BitmapPath));
 
                 // Normalising the DPI makes the pixel size match the drawing units used for
                 // placement.
                 if (source.DpiX != WpfBitmapTools.WpfWorkingDPI || source.DpiY != WpfBitmapTools.WpfWorkingDPI)
-                    source = source.GetClone(WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI);
+                    source = WpfBitmapTools.GetClone(source, WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI);
 
                 Size bitmapSize = GetApplicableBitmapSize(size, new Size(source.PixelWidth, source.PixelHeight));
 
                 if (bitmapSize.Width != source.PixelWidth || bitmapSize.Height != source.PixelHeight)
-                    source = source.Resize((int)bitmapSize.Width, (int)bitmapSize.Height, BitmapScalingMode.HighQuality);
+                    source = WpfBitmapTools.Resize(source, (int)bitmapSize.Width, (int)bitmapSize.Height, BitmapScalingMode.HighQuality);
             }
 
             DrawingVisualFx visual = GetWatermarkDrawingVisual(size, source, null, file.MetaData);
 
             // The visual is rendered into a bitmap of the requested size at the working DPI.
-            return new RenderTargetBitmap((int)size.Width, (int)size.Height, WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI, System.Windows.Media.PixelFormats.Default)
-                .EvalSelf(x => x.Render(visual));
+            var bitmap = new RenderTargetBitmap((int)size.Width, (int)size.Height, WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI, System.Windows.Media.PixelFormats.Default);
+            bitmap.Render(visual);
+            return bitmap;
         }
         #endregion
         #region protected
@@ -84,13 +84,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             // Zero opacity would draw nothing, so the file is left untouched and not re-encoded.
             if (Parameters.Opacity == 0)
             {
-                result.ExecutionState = ExecutionStates.HasNoEffect;
+                result.ExecutionState = ExecutionStates.Skipped;
                 return result;
             }
             // TIFF input stays TIFF; every other format is written as PNG. Line 143 records the
             // new format on the file.
             var fileFormat = GetOutputFormatEncoder(file.Format.Format);
-            var encoder = fileFormat.GetBitmapEncoder();
+            var encoder = WpfBitmapTools.GetBitmapEncoder(fileFormat);
             // Every frame is rendered while the source stream is open. The same path is reopened
             // with FileMode.Create only after this block has closed it.
             using (var sourceStream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read))
@@ -100,7 +100,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 // it is.
                 if (fileDecoder.Frames.Count == 0)
                 {
-                    result.ExecutionState = ExecutionStates.HasNoEffect;
+                    result.ExecutionState = ExecutionStates.Skipped;
                     return result;
                 }
 
@@ -112,25 +112,25 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     var inputString = RenameOutputRule.GetResolvedString(Parameters.Text, new RenameOutputRule.FileContextInfo(file, context.FileIndex));
                     if (string.IsNullOrEmpty(inputString))
                     {
-                        result.ExecutionState = ExecutionStates.HasNoEffect;
+                        result.ExecutionState = ExecutionStates.Skipped;
                         return result;
                     }
                     // The text bitmap is sized against the first frame and reused for every frame.
                     watermarkBitmap = GetBitmapImageFromText(inputString, new Size(fileDecoder.Frames[0].PixelWidth, fileDecoder.Frames[0].PixelHeight));
                     if (watermarkBitmap == null)
                     {
-                        result.ExecutionState = ExecutionStates.HasNoEffect;
+                        result.ExecutionState = ExecutionStates.Skipped;
                         return result;
                     }
                 }
-                else if (watermarkSource == WatermarkOperationInfo.WatermarkSources.Image)
+                else if (watermarkSource == WatermarkOperationInfo.WatermarkSources.Bitmap)
                 {
                     watermarkBitmap = new BitmapImage(new Uri(Parameters.BitmapPath));
 
                     // Normalising the DPI makes the pixel size match the drawing units used for
                     // docking and tiling.
                     if (watermarkBitmap.DpiX != WpfBitmapTools.WpfWorkingDPI || watermarkBitmap.DpiY != WpfBitmapTools.WpfWorkingDPI)
-                        watermarkBitmap = watermarkBitmap.GetClone(WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI);
+                        watermarkBitmap = WpfBitmapTools.GetClone(watermarkBitmap, WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI);
 
                     // Picture sizing uses the first frame's pixel size as the target for all
                     // frames.
@@ -139,7 +139,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                         new Size(watermarkBitmap.PixelWidth, watermarkBitmap.PixelHeight));
 
                     if (bitmapSize.Width != watermarkBitmap.PixelWidth || bitmapSize.Height != watermarkBitmap.PixelHeight)
-                        watermarkBitmap = watermarkBitmap.Resize(
+                        watermarkBitmap = WpfBitmapTools.Resize(
+                            watermarkBitmap,
                             (int)bitmapSize.Width,
                             (int)bitmapSize.Height,
                             BitmapScalingMode.HighQuality);
@@ -151,7 +152,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             if (encoder.Frames.Count == 0)
             {
-                result.ExecutionState = ExecutionStates.HasNoEffect;
+                result.ExecutionState = ExecutionStates.Skipped;
                 return result;
             }
 
@@ -162,7 +163,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
             file.File.Format = FileFormat.Get(fileFormat);
 
-            result.ExecutionState = ExecutionStates.Processed;
+            result.ExecutionState = ExecutionStates.Success;
             return result;
         }
 
@@ -194,7 +195,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             var temp = Parameters.BitmapSize.Value;
             switch (Parameters.BitmapSizingMode)
             {
-                case WatermarkOperationInfo.BitmapSizingModes.FitWidth:
+                case WatermarkOperationInfo.BitmapSizingModes.FixedWidth:
                     // Absolute units are converted to pixels. Percent is taken from the target
                     // width.
                     if (Parameters.BitmapSize.Unit != SizeUnits.Percent)
@@ -208,7 +209,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                         bitmapSize.Height = bitmapSize.Width / bitmapAspectRatio;
                     }
                     break;
-                case WatermarkOperationInfo.BitmapSizingModes.FitHeight:
+                case WatermarkOperationInfo.BitmapSizingModes.FixedHeight:
                     // Absolute units are converted to pixels. Percent is taken from the target
                     // height.
                     if (Parameters.BitmapSize.Unit != SizeUnits.Percent)
@@ -222,7 +223,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                         bitmapSize.Width = bitmapAspectRatio * size;
                     }
                     break;
-                case WatermarkOperationInfo.BitmapSizingModes.Fit:
+                case WatermarkOperationInfo.BitmapSizingModes.FixedArea:
                     var area = destinationSize.Width * destinationSize.Height * temp.Value / 100.0;
                     // In Fit mode the mark covers the given percent of the target area and keeps
                     // its aspect ratio. For example, a 1000x800 target at 10% gives area 80000; a
@@ -327,11 +328,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             // An unresolvable font stops the file with an argument error rather than drawing with
             // some default font.
             if (fontFamily == null)
-                throw new InvalidArgumentException(MsgResources.Error1, CommandResources.Error1);
+                throw new InvalidArgumentException(WatermarkOperationInfo.ErrorCodes.InvalidFontPath.ToString(), Properties.Resources.WatermarkFontNotFound);
 
             var typefaces = fontFamily.GetTypefaces();
             if (typefaces == null || typefaces.Count == 0)
-                throw new InvalidArgumentException(MsgResources.Error1, CommandResources.Error1);
+                throw new InvalidArgumentException(WatermarkOperationInfo.ErrorCodes.InvalidFontPath.ToString(), Properties.Resources.WatermarkFontNotFound);
 
             if (!string.IsNullOrEmpty(Parameters.TextFont.TypeFaceName))
             {
@@ -548,7 +549,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 // and Angle 0 with PortraitMirrored stays at -90.
                 orientationRotation = (Parameters.Angle + orientationRotationDegree) % 360;
 
-                if (Parameters.WatermarkPosition == WatermarkOperationInfo.WatermarkPositions.Stretched)
+                if (Parameters.WatermarkPosition == WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     double temp = orientationRotation % 360 * 2 * Math.PI / 360;
 
@@ -561,42 +562,42 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     switch (dockLocation)
                     {
                         // Pattern docks like NW: at the margins from the top-left corner.
-                        case WatermarkOperationInfo.DockLocations.Pattern:
-                        case WatermarkOperationInfo.DockLocations.NW:
+                        case WatermarkOperationInfo.DockLocations.Absolute:
+                        case WatermarkOperationInfo.DockLocations.TopLeft:
                             x = xMargin;
                             y = yMargin;
                             break;
-                        case WatermarkOperationInfo.DockLocations.N:
+                        case WatermarkOperationInfo.DockLocations.Top:
                             x = xMargin + (size.Width - bitmapWidth) / (2);
                             y = yMargin;
                             break;
-                        case WatermarkOperationInfo.DockLocations.NE:
+                        case WatermarkOperationInfo.DockLocations.TopRight:
                             // On right and bottom docks the margin is added to the far-edge
                             // offset, so its sign chooses the direction of the shift.
                             x = size.Width - bitmapWidth + xMargin;
                             y = yMargin;
                             break;
-                        case WatermarkOperationInfo.DockLocations.W:
+                        case WatermarkOperationInfo.DockLocations.Left:
                             x = xMargin;
                             y = yMargin + (size.Height - bitmapHeight) / 2;
                             break;
-                        case WatermarkOperationInfo.DockLocations.C:
+                        case WatermarkOperationInfo.DockLocations.Center:
                             x = xMargin + (size.Width - bitmapWidth) / 2;
                             y = yMargin + (size.Height - bitmapHeight) / 2;
                             break;
-                        case WatermarkOperationInfo.DockLocations.E:
+                        case WatermarkOperationInfo.DockLocations.Right:
                             x = size.Width - bitmapWidth + xMargin;
                             y = yMargin + (size.Height - bitmapHeight) / 2;
                             break;
-                        case WatermarkOperationInfo.DockLocations.SW:
+                        case WatermarkOperationInfo.DockLocations.BottomLeft:
                             x = xMargin;
                             y = size.Height - bitmapHeight + yMargin;
                             break;
-                        case WatermarkOperationInfo.DockLocations.S:
+                        case WatermarkOperationInfo.DockLocations.Bottom:
                             x = xMargin + (size.Width - bitmapWidth) / (2);
                             y = size.Height - bitmapHeight + yMargin;
                             break;
-                        case WatermarkOperationInfo.DockLocations.SE:
+                        case WatermarkOperationInfo.DockLocations.BottomRight:
                             x = size.Width - bitmapWidth + xMargin;
                             y = size.Height - bitmapHeight + yMargin;
                             break;
@@ -604,16 +605,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 }
                 else if (Parameters.WatermarkPosition == WatermarkOperationInfo.WatermarkPositions.Tile)
                 {
-                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Horizontal
-                        || Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Both)
+                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileX
+                        || Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                     {
                         // Tile viewports are fractions of the target. For example, a 200 px mark
                         // with a 20 px margin on a 1000 px wide image gives 0.22, one tile every
                         // 220 px.
                         viewport.Width = (bitmapWidth + xMargin) / size.Width;
                     }
-                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Vertical
-                        || Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Both)
+                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileY
+                        || Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                     {
                         viewport.Height = (bitmapHeight + yMargin) / size.Height;
                     }
@@ -621,11 +622,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     // A horizontal-only band sits at the bottom for S, at the top for N, and is
                     // vertically centred otherwise. The margin then moves it as a fraction of the
                     // height.
-                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Horizontal)
+                    if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileX)
                     {
-                        if (dockLocation == WatermarkOperationInfo.DockLocations.S)
+                        if (dockLocation == WatermarkOperationInfo.DockLocations.Bottom)
                             viewport.Y = (size.Height - bitmapHeight) / size.Height;
-                        else if (dockLocation == WatermarkOperationInfo.DockLocations.N)
+                        else if (dockLocation == WatermarkOperationInfo.DockLocations.Top)
                             viewport.Y = 0;
                         else
                             viewport.Y = (size.Height - bitmapHeight) / (2 * size.Height);
@@ -636,11 +637,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                             viewport.Y += dy;
                         }
                     }
-                    else if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.Vertical)
+                    else if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileY)
                     {
-                        if (dockLocation == WatermarkOperationInfo.DockLocations.W)
+                        if (dockLocation == WatermarkOperationInfo.DockLocations.Left)
                             viewport.X = 0;
-                        else if (dockLocation == WatermarkOperationInfo.DockLocations.E)
+                        else if (dockLocation == WatermarkOperationInfo.DockLocations.Right)
                             viewport.X = (size.Width - bitmapWidth) / size.Width;
                         else
                             viewport.X = (size.Width - bitmapWidth) / (2 * size.Width);
@@ -662,7 +663,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     Viewport = viewport
                 };
 
-                if (Parameters.WatermarkPosition == WatermarkOperationInfo.WatermarkPositions.Stretched)
+                if (Parameters.WatermarkPosition == WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     brush.AlignmentX = System.Windows.Media.AlignmentX.Center;
                     brush.AlignmentY = System.Windows.Media.AlignmentY.Center;

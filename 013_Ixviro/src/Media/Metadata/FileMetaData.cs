@@ -389,7 +389,7 @@ namespace Ixviro.Media.Metadata
 
             // The cached position is always updated. The stored GPS tags are rewritten only for
             // the Iptc file format.
-            if (this.FileFormat != FileFormats.Iptc)
+            if (this.FileFormat != FileFormats.Jpeg)
             {
                 return;
             }
@@ -495,7 +495,7 @@ namespace Ixviro.Media.Metadata
             // Remove does nothing when the key is absent, so no existence check is needed.
             _concatenatedMetadata.Remove(GpsFullLocation);
 
-            if (this.FileFormat != FileFormats.Iptc)
+            if (this.FileFormat != FileFormats.Jpeg)
             {
                 return;
             }

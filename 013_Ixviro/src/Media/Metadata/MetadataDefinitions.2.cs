@@ -14,7 +14,7 @@ namespace Ixviro.Media.Metadata
         {
             // Each scheme comes back once even if listed more than once, and the list is empty
             // when no scheme carries the format.
-            return tr.Where(x => x.Value.Contains(format))
+            return _metadataMarkupSupport.Where(x => x.Value.Contains(format))
                 .Select(x => x.Key)
                 .Distinct()
                 .ToList();
@@ -30,7 +30,7 @@ namespace Ixviro.Media.Metadata
             var metadataDefinition = new Dictionary<MetaMarkupTypes, IDictionary<Enum, MetadataItemDefinition>>();
             // Without Distinct here, a scheme key listed twice would make the Add further down
             // throw ArgumentException.
-            var metadataTypes = tr.Where(x => x.Value.Contains(format))
+            var metadataTypes = _metadataMarkupSupport.Where(x => x.Value.Contains(format))
                 .Select(x => x.Key)
                 .ToList();
 
@@ -45,10 +45,10 @@ namespace Ixviro.Media.Metadata
 
                     // A scheme with no entry table is left out of the result rather than added
                     // with an empty dictionary.
-                    if (tt[metadataType] == null)
+                    if (_metaGroups[metadataType] == null)
                         continue;
 
-                    foreach (object item in tt[metadataType])
+                    foreach (object item in _metaGroups[metadataType])
                     {
                         // Entries are read through dynamic so any key/value pair type fits. Key
                         // must hold an Enum and Value a MetadataItemDefinition, or the cast throws
@@ -81,7 +81,7 @@ namespace Ixviro.Media.Metadata
             foreach (MetaMarkupTypes metadataType in Enum.GetValues(typeof(MetaMarkupTypes)))
             {
                 // For each metadata type's static properties
-                foreach (var item in tt[metadataType])
+                foreach (var item in _metaGroups[metadataType])
                 {
                     MetadataItemDefinition definition = (MetadataItemDefinition)((dynamic)item).Value;
 
@@ -100,7 +100,7 @@ namespace Ixviro.Media.Metadata
         public static MetaCommonDataTypes GetMetaCommonDataTypes(MetaCommonProperties property)
         {
             MetaCommonDataTypes result = MetaCommonDataTypes.String;
-            ts.TryGetValue(property, out result);
+            _metadataCommonItems.TryGetValue(property, out result);
             return result;
         }
 
@@ -109,7 +109,7 @@ namespace Ixviro.Media.Metadata
             IList<MetadataItemDefinition> result = new List<MetadataItemDefinition>();
 
             // For each metadata type's static properties
-            foreach (var item in tt[metaType])
+            foreach (var item in _metaGroups[metaType])
             {
                 MetadataItemDefinition definition = (MetadataItemDefinition)((dynamic)item).Value;
 
@@ -134,7 +134,7 @@ namespace Ixviro.Media.Metadata
             IList<MetadataItemDefinition> result = new List<MetadataItemDefinition>();
 
             // For each metadata type's static properties
-            foreach (var item in tt[MetaMarkupTypes.Gps])
+            foreach (var item in _metaGroups[MetaMarkupTypes.Gps])
             {
                 // Unboxing to GpsProperties requires every Gps definition's MetaProperty to be a
                 // GpsProperties value. A value of any other enum type throws InvalidCastException.

@@ -47,6 +47,20 @@ namespace Ixviro.Media.Metadata
         }
 
         /// <summary>
+        /// 	Sets the value from its native text form (the form MetadataSerializer.SerializeToNativeValue
+        /// 	gives for this definition), converted to the definition's object type.
+        /// </summary>
+        public void SetValueFromText(string text)
+        {
+            if (text == null)
+                this.Value = null;
+            else if (this.Definition.ObjectType == typeof(string[]))
+                this.Value = (MetadataSerializer.ParseStringArray(text) ?? new string[0]).ToArray();
+            else
+                this.Value = text.ConvertTo(this.Definition.ObjectType);
+        }
+
+        /// <summary>
         /// Formats by the definition's declared type first; any failure is logged and the raw
         /// ToString is used instead.
         /// </summary>

@@ -33,6 +33,14 @@ namespace Ixviro.Media.Metadata
         }
 
         /// <summary>
+        /// Walks the values by markup, as Values does.
+        /// </summary>
+        public IEnumerator<KeyValuePair<MetaMarkupTypes, IList<MetadataItemValue>>> GetEnumerator()
+        {
+            return this.values.GetEnumerator();
+        }
+
+        /// <summary>
         /// Reads one item. Dictionary and string-array definitions that resolve to a nested
         /// BitmapMetadata, or a string array to any non-string enumerable, come back as a
         /// MetadataItemDictionaryValue; everything else, including a missing query, falls through

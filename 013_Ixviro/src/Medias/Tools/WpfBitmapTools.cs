@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Ixviro.Core;
-using Ixviro.Core.Consts;
 using Ixviro.Core.Enums;
 using Ixviro.Media;
 using Ixviro.Media.Metadata;
@@ -18,6 +17,11 @@ namespace Ixviro.Medias.Tools
 
 
         #region Default
+
+        /// <summary>
+        /// Font paths are absolute file paths, read as file URIs.
+        /// </summary>
+        private const string MEDIA_FONTS = "file:///";
 
         /// <summary>
         /// Gets the font file.
@@ -170,7 +174,7 @@ namespace Ixviro.Medias.Tools
             Guid? guid;
             switch (format)
             {
-                case FileFormats.Bmp: return new BmpBitmapEncoder();
+                case FileFormats.Bitmap: return new BmpBitmapEncoder();
                 case FileFormats.Gif: return new GifBitmapEncoder();
                 // JPEG is always written at maximum quality.
                 case FileFormats.Jpeg: return new JpegBitmapEncoder { QualityLevel = 100 };
@@ -218,13 +222,13 @@ namespace Ixviro.Medias.Tools
 
                 try
                 {
-                    if (meta_location.HasFlag(MetaDataSupports.Main))
+                    if (meta_location.HasFlag(MetaDataSupports.Global))
                     {
                         // This replaces the container metadata with a fresh empty block for the
                         // format, or null when the format has none.
                         encoder.Metadata = GetBitmapMetadata(format);
                     }
-                    if (meta_location.HasFlag(MetaDataSupports.Frames))
+                    if (meta_location.HasFlag(MetaDataSupports.ByFrame))
                     {
                         var frames = new List<BitmapFrame>();
                         foreach (BitmapFrame frame in encoder.Frames)

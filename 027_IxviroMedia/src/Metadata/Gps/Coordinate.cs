@@ -41,6 +41,16 @@ namespace Ixviro.Media.Metadata.Gps
         /// <summary>
         /// Set by the caller from the hemisphere reference; the stored parts are always unsigned.
         /// </summary>
+        /// <summary>
+        /// Takes degrees, minutes and seconds as they are, each kept as an unsigned rational.
+        /// </summary>
+        public Coordinate(double degrees, double minutes, double seconds)
+        {
+            this.Degrees = new URational(degrees);
+            this.Minutes = new URational(minutes);
+            this.Secondes = new URational(seconds);
+        }
+
         public bool IsNegative
         {
             get { return this._negative; }

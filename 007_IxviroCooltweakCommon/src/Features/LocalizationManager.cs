@@ -8,15 +8,14 @@ using System.Windows;
 using System.Reflection;
 using Ixviro.Cooltweak.Localization;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Configuration.Tools;
-using Ixviro.Cooltweak.Configuration.Entities;
+using Ixviro.Cooltweak.Common.Data;
 using Ixviro.Core;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Enums;
-using Ixviro.Web.Social.CoolTweak.CooltweakProxy;
+using Ixviro.Cooltweak.Web.Responses;
 
 
-namespace Ixviro.Cooltweak.Editor
+namespace Ixviro.Cooltweak.Common.Features
 {
     [Serializable]
     public class LocalizationManager
@@ -174,7 +173,7 @@ namespace Ixviro.Cooltweak.Editor
                     }
                     catch(Exception e)
                     {
-                        ErrorManager.TraceErrorAsync(new WrappedErrorException("LocalizationManager_00001", "Erreur lors du chargement du pack de langue", e) { Data = { { "LocalizationManager.LoadLocalizedPackagesListInternal.file", foundLocalizedPackage } } });
+                        ErrorManager.TraceErrorAsync(new WrappedErrorException("LocalizationManager_00001", "Erreur lors du chargement du pack de langue", e) { Data = { { "LocalizationManager.LoadLocalizedPackagesListInternal.file", foundLocalizedPackage } } }, ErrorGravities.Error);
                     }
                 }
 
@@ -222,7 +221,7 @@ namespace Ixviro.Cooltweak.Editor
 
                 if (asm == null) return null;
 
-                var credentialCheck = CryptographyManager.CheckLocalizedPackageCredential(asm);
+                var credentialCheck = CheckLocalizedPackageCredential(asm);
                 if (!credentialCheck[0]) return null;
 
                 result.IsOfficial = credentialCheck[1];
@@ -252,6 +251,18 @@ namespace Ixviro.Cooltweak.Editor
                     }
                 }
                 return result;
+            }
+
+            /// <summary>
+            /// [0]: the pack can be loaded (it has an assembly name); [1]: the pack is official,
+            /// i.e. signed with the same public key as this product's own assembly. An unsigned
+            /// pack, or any pack while this product is unsigned, is never official.
+            /// </summary>
+            private static bool[] CheckLocalizedPackageCredential(Assembly asm)
+            {
+                var own = typeof(LocalizationManager).Assembly.GetName().GetPublicKeyToken() ?? new byte[0];
+                var pack = asm.GetName().GetPublicKeyToken() ?? new byte[0];
+                return new[] { true, own.Length > 0 && own.SequenceEqual(pack) };
             }
 
             private ResourceDictionary GetResourceDictionary(ILocalizedPackage package)
@@ -322,7 +333,7 @@ namespace Ixviro.Cooltweak.Editor
                 return result;
             }
 
-            public void LoadLocalizedDictionaries(CultureInfo culture)
+            public void LoadLocalizedDictionaries(CultureInfo culture, bool isForcedRefresh = false)
             {
                 for (int i = 0; i < Application.Current.Resources.MergedDictionaries.Count; i++)
                 {
@@ -330,7 +341,7 @@ namespace Ixviro.Cooltweak.Editor
                     if (!dictionary.Contains("Ixviro.Cooltweak.Locale")) continue;
 
                     string currentCultureCode = dictionary["Ixviro.Cooltweak.Locale"] + "";
-                    if (currentCultureCode == culture.ToString())
+                    if (currentCultureCode == culture.ToString() && !isForcedRefresh)
                     {
                         return;
                     }
@@ -343,7 +354,7 @@ namespace Ixviro.Cooltweak.Editor
                 }
                 catch (Exception e)
                 {
-                    ErrorManager.TraceErrorAsync(new WrappedErrorException("LocalizationManager_00002", "Erreur lors du chargement du contenu pack de langue", e) { Data = { { "LocalizationManager.LoadLocalizedDictionaries.culture", culture } } });
+                    ErrorManager.TraceErrorAsync(new WrappedErrorException("LocalizationManager_00002", "Erreur lors du chargement du contenu pack de langue", e) { Data = { { "LocalizationManager.LoadLocalizedDictionaries.culture", culture } } }, ErrorGravities.Error);
                     culture = new CultureInfo("en-US");
                     culturedResourceDictionary = GetResourceDictionary(culture);
                 }
@@ -409,7 +420,7 @@ namespace Ixviro.Cooltweak.Editor
                     wrappedException.Data.Add("LocalizationManager.ImportExternalLocalizedPackage.response",
                                               response.JSonSerialize(Ixviro.Core.Serializers.JSonSerializeOptions.NoMeta)
                                               );
-                    ErrorManager.TraceErrorAsync(wrappedException);
+                    ErrorManager.TraceErrorAsync(wrappedException, ErrorGravities.Error);
                 }
                 return false;
             }

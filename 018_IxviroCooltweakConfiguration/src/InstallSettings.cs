@@ -6,7 +6,7 @@ using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Media;
 
-namespace Ixviro.Tordalor.Configuration
+namespace Ixviro.Cooltweak.Configuration
 {
 	/// <summary>
 	/// An object representing the install settings.
@@ -110,9 +110,9 @@ namespace Ixviro.Tordalor.Configuration
 		public static readonly Guid ProductInstallCode = new Guid( "DBED4839-89BD-472E-BB45-F4714EBAE61E" );
 
 		/// <summary>
-		/// Represents the shell handler class id.
+		/// Represents the shell handler class id (the COM class id of the context menu Handler).
 		/// </summary>
-		public static readonly Guid ShellHandlerId = new Guid( "European Union;Company;IXVIRO" );
+		public static readonly Guid ShellHandlerId = new Guid( "33E12C16-0003-0003-0000-FF4694A6914B" );
 
 		/// <summary>
 		/// Represents the live editor command id.
