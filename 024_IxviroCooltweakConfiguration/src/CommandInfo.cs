@@ -82,7 +82,7 @@ namespace Ixviro.Cooltweak.Configuration
             Id = Guid.NewGuid();
 
             SingleFileOutputOptions = new OutputInfo();
-            MultipleFileOutputOptions = new OutputInfo();
+            MultipleFileOutputOptions = new OutputInfo { OutputType = OutputInfo.OutputTypes.Multiple };
         }
         /// <summary>
         /// The base constructor loads from XML. Only version 1 is accepted, and anything else
