@@ -728,9 +728,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             if (target == null)
             {
                 Tracer.Dbg("Retrieving string for command id: " + idCmd.ToUInt32());
-                // Assigning pszName replaces only the local reference and does not write into the
-                // caller's buffer; the same applies to the assignments below.
-                pszName = new StringBuilder("Unknown command");
+                pszName.Clear().Append("Unknown command");
                 return;
             }
 
@@ -753,7 +751,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
                             return;
                         }
 
-                        pszName = new StringBuilder(target.InternalLabel);
+                        pszName.Clear().Append(target.InternalLabel);
                         Tracer.Dbg("GetCommandString: " + target.InternalLabel);
 
                         return;
@@ -767,7 +765,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
                             return;
                         }
 
-                        pszName = new StringBuilder(target.InternalLabel);
+                        pszName.Clear().Append(target.InternalLabel);
                         Tracer.Dbg("GetHelpText: " + target.InternalLabel);
 
                         return;

@@ -132,9 +132,9 @@ namespace Ixviro.Cooltweak.Configuration
                 var files = root.Element("files");
                 if (files != null)
                 {
-                    // Only "file" children are read, in document order, and other elements under
+                    // Only "File" children (as FileMetaInfo writes them) are read, in document order, and other elements under
                     // "files" are ignored. A missing "files" element gives an empty list.
-                    foreach (var file in files.Elements("file"))
+                    foreach (var file in files.Elements("File"))
                     {
                         // adds the file.
                         ret.Files.Add(new FileMetaInfo(file, ret.Version));
