@@ -121,6 +121,16 @@ namespace Ixviro.Cooltweak.Install
 
         #region CustomParameters
 
+        /// <summary>
+        /// Reads the setup's custom parameters from the install context and keeps them in the
+        /// saved state under their parameter names.
+        /// </summary>
+        private void HandleCustomParameters(IDictionary stateSaver)
+        {
+            var parameters = new CustomParameters(Context);
+            stateSaver[CustomParameters.ApplicationDataParameterName] = parameters.ApplicationDataPath;
+        }
+
         protected class CustomParameters
         {
             public const string ApplicationDataParameterName = "ApplicationData";
@@ -128,6 +138,16 @@ namespace Ixviro.Cooltweak.Install
             private string applicationDataValue;
 
             public string ApplicationDataPath { get; private set; }
+
+            /// <summary>
+            /// The setup passes the user's application data folder as /ApplicationData="[ApplicationData]\";
+            /// the path is kept without the trailing separator.
+            /// </summary>
+            public CustomParameters(InstallContext context)
+            {
+                applicationDataValue = context.Parameters[ApplicationDataParameterName];
+                ApplicationDataPath = string.IsNullOrEmpty(applicationDataValue) ? null : applicationDataValue.TrimEnd('\\', '/');
+            }
         }
 
         #endregion
