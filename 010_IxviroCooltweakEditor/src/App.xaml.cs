@@ -11,11 +11,22 @@ using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Data;
 using Ixviro.Cooltweak.Configuration.Files;
 using Ixviro.Cooltweak.Configuration.Tools;
-using Ixviro.Cooltweak.Editor.Messaging;
-using Ixviro.Cooltweak.Editor.Windows;
-using Ixviro.Cooltweak.Editor.Windows.NotificationWindowVM;
+using Ixviro.Cooltweak.Common;
+using Ixviro.Cooltweak.Common.Data;
+using Ixviro.Cooltweak.Common.Features;
+using Ixviro.Cooltweak.Common.Messaging;
+using Ixviro.Cooltweak.UI;
+using Ixviro.Cooltweak.UI.Data;
+using Ixviro.Cooltweak.UI.Features;
+using Ixviro.Cooltweak.UI.Windows;
+using static Ixviro.Cooltweak.UI.Windows.NotificationWindowVM;
+using Ixviro.Cooltweak.Web;
+using Ixviro.Cooltweak.Web.Api;
+using Ixviro.Cooltweak.Web.Requests;
+using Ixviro.Cooltweak.Web.Requests.V3;
+using Ixviro.Cooltweak.Web.Responses;
+using Ixviro.Media;
 using Ixviro.Wpf;
-using Ixviro.Web.Social.CoolTweak;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -35,13 +46,18 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Security.Principal;
 using System.Globalization;
+using LicenceValidationStatus = Ixviro.Cooltweak.Web.Api.LicenceValidationStatus;
+using LiveSettingsWindow = Ixviro.Cooltweak.UI.Windows.LiveSettings.MainWindow;
+using LiveSettingsWindowVM = Ixviro.Cooltweak.UI.Windows.LiveSettings.MainWindowVM;
+using LiveSettingsActionContextInfo = Ixviro.Cooltweak.UI.Windows.LiveSettings.LiveSettingsActionContextInfo;
+using MenuEditorWindow = Ixviro.Cooltweak.UI.Windows.MenuEditor.MainWindow;
 
 namespace Ixviro.Cooltweak.Editor
 {
     /// <summary>
     /// Interaction logic for App.xaml
     /// </summary>
-    public partial class App : Application, IHostApplication, ILocalizedApplication, IUpgradableApplication, ILicencedApplication
+    public partial class App : ApplicationBase, IHostApplication, ILocalizedApplication, IUpgradableApplication, ILicencedApplication
     {
         #region Individual CRITICAL Sections (lock)
 
@@ -53,55 +69,6 @@ namespace Ixviro.Cooltweak.Editor
         #endregion
 
         #region Inner classes
-
-        /// <summary>
-        /// Types de notification possibles pour l'éditeur
-        /// </summary>
-        public enum CommonNotificationTypes
-        {
-            /// <summary>
-            /// Values passed on the command line to a notification process, and read back in the
-            /// Notification branch of Startup.
-            /// </summary>
-            None = 0,
-            ApplicationUpgrade = 1,
-            NoSupportedFile = 2,
-            NewsNotification = 3
-        }
-
-        /// <summary>
-        /// Liste des modes de lancement possibles de l'éditeur
-        /// </summary>
-        public enum EditorCommandArgumentNames
-        {
-            /// <summary>
-            /// The first launch argument. Values up to 3 open the main window. Values from 1000 on
-            /// run a task without the main editor, except where an install is started from a
-            /// notification.
-            /// </summary>
-            None = 0,
-            AfterInstall = 1,
-            AfterUpdate = 2,
-            AfterFailedInstall = 3,
-            Action = 1000,
-            Notification = 1001,
-            Ping = 1002,
-            ViewActionReport = 1003
-        }
-
-        /// <summary>
-        /// Liste des modes de lancement possibles du moteur
-        /// </summary>
-        public enum EngineCommandArgumentNames
-        {
-            /// <summary>
-            /// The first argument passed to the engine process, ahead of the quoted path of the
-            /// action file.
-            /// </summary>
-            None = 0,
-            Action = 1,
-            Ping = 2
-        }
 
         /// <summary>
         /// Classe de gestion des informations necessaires pour afficher la première visite guidée de l'utilisateur
@@ -139,29 +106,10 @@ namespace Ixviro.Cooltweak.Editor
             /// Obtient ou définit le chemin d'accès du fichier de sortie attendu
             /// </summary>
             public String OutputFilePath { get; set; }
-        }
-
-        /// <summary>
-        /// Résultat d'un test d'accès à internet et à l'API
-        /// </summary>
-        public class PingTestInfo
-        {
             /// <summary>
-            /// Obtient ou définit le statut d'accès à l'API
+            /// Identifies the run for AbortEngineOperatorSettingsProcess
             /// </summary>
-            public Int32 ApiAccessStatus { get; set; }
-            /// <summary>
-            /// Obtient ou définit le message d'erreur d'accès à l'API
-            /// </summary>
-            public String ApiErrorMessage { get; set; }
-            /// <summary>
-            /// Obtient ou définit le statut d'accès au réseau
-            /// </summary>
-            public Int32 NetworkAccessStatus { get; set; }
-            /// <summary>
-            /// Obtient ou définit le message d'erreur d'accès au réseau
-            /// </summary>
-            public String NetworkErrorMessage { get; set; }
+            public Guid RunId { get; set; }
         }
 
         #endregion
@@ -169,19 +117,9 @@ namespace Ixviro.Cooltweak.Editor
         #region Fields
 
         /// <summary>
-        /// Identifiant de l'instance courante de l'éditeur
-        /// </summary>
-        private Guid instanceId = Guid.NewGuid();
-
-        /// <summary>
         /// Horodatage au lancement de l'application
         /// </summary>
         private DateTime startDate = DateTime.UtcNow;
-
-        /// <summary>
-        /// Liste des dictionnaires additionnels
-        /// </summary>
-        private readonly IList<String> aditionnalDictionaries = new List<String>();
 
         /// <summary>
         /// Indicateur de sortie de l'application
@@ -194,9 +132,14 @@ namespace Ixviro.Cooltweak.Editor
         private bool isUpgradeMode;
 
         /// <summary>
+        /// Engine processes of the running operator previews, by run id
+        /// </summary>
+        private readonly Dictionary<Guid, Process> engineSettingTestProcesses = new Dictionary<Guid, Process>();
+
+        /// <summary>
         /// Écran de démarrage de l'application
         /// </summary>
-        private Windows.SplashWindow splashWindow;
+        private SplashWindow splashWindow;
 
         /// <summary>
         /// Mode d'utilisation de l'éditeur
@@ -235,80 +178,12 @@ namespace Ixviro.Cooltweak.Editor
         #endregion
 
         /// <summary>
-        /// Évènement de notification des changements de culture
+        /// The editor's statistics report is the menu editor's.
         /// </summary>
-        public event EventHandler<EventArgs<System.Globalization.CultureInfo>> CultureChanged;
-        /// <summary>
-        /// Déclenche l'évènement de notification de changement de culture
-        /// </summary>
-        /// <param name="culture">Culture actuelle de l'application</param>
-        protected void OnCultureChanged(CultureInfo culture)
+        public App()
+            : base(ApplicationStatistics.AppStatTargets.MenuEditor)
         {
-            if (CultureChanged != null)
-                CultureChanged(this, new EventArgs<CultureInfo>(culture));
         }
-
-        /// <summary>
-        /// Liste des dictionnaires additionnels à ajouter aux ressources de l'application.
-        /// </summary>
-        protected IList<String> AditionnalDictionaries
-        {
-            get { return aditionnalDictionaries; }
-        }
-
-        /// <summary>
-        /// Liste des suites linguistique localisées de l'application.
-        /// </summary>
-        public IDictionary<String, LocalizedPackageInfo> LocalizedPackages { get { return LocalizationManager.Current.LocalizedPackages; } }
-
-        /// <summary>
-        /// Libellé de l'application et de son édition
-        /// </summary>
-        public String ApplicationLabel { get { return InstallSettings.ProductName; } }
-
-        /// <summary>
-        /// Libellé de l'application, de son édition et de sa version.
-        /// </summary>
-        public String ApplicationVersionLabel
-        {
-            // The third part is empty for a non-beta build, so the label ends with a space. For
-            // example, "Product 2.1.0 ".
-            get { return String.Format("{0} {1} {2}", InstallSettings.ProductName, InstallSettings.ProductVersion, InstallSettings.IsBetaVersion ? "beta" : ""); }
-        }
-
-        /// <summary>
-        /// Version du logiciel.
-        /// </summary>
-        public String ApplicationVersion
-        {
-            get { return InstallSettings.ProductVersion; }
-        }
-
-        /// <summary>
-        /// Version courte du logiciel.
-        /// </summary>
-        public String ApplicationShortVersion
-        {
-            get { return ShortVersionInfo.FromVersion(InstallSettings.ProductVersion).ToShortString(); }
-        }
-
-        /// <summary>
-        /// Version courte du logiciel.
-        /// </summary>
-        public String ApplicationVersionSplashVersion
-        {
-            get
-            {
-                var version = ShortVersionInfo.FromVersion(InstallSettings.ProductVersion);
-                // Major and minor only. For example, 2.1.5 gives "2.1".
-                return String.Format("{0}.{1}", version.MajorVersion, version.MinorVersion);
-            }
-        }
-
-        /// <summary>
-        /// Indicateur de version béta de l'application.
-        /// </summary>
-        public Boolean ApplicationIsBeta { get { return InstallSettings.IsBetaVersion; } }
 
         #region Begin Section
 
@@ -404,7 +279,7 @@ namespace Ixviro.Cooltweak.Editor
                 IsSplashInitialized = false;
 
                 // instantiate splash
-                this.splashWindow = new Windows.SplashWindow();
+                this.splashWindow = new SplashWindow();
 
                 // show it
                 this.splashWindow.Show();
@@ -490,7 +365,7 @@ namespace Ixviro.Cooltweak.Editor
             Thread.CurrentThread.CurrentCulture = ConfigurationManager.Current.User.Preferences.Culture;
 
             // ajouter la culture de l'éditeur aux statistiques d'éditeur
-            ApplicationStatistics.Editor.EditorCulture = Thread.CurrentThread.CurrentUICulture.ToString();
+            ApplicationStatistics.ReportData.Application.Culture = Thread.CurrentThread.CurrentUICulture.ToString();
 
             #endregion
 
@@ -507,9 +382,10 @@ namespace Ixviro.Cooltweak.Editor
             // or news update from the first call is not lost.
             CooltweakProxy.LicenceStateUpdated += CooltweakProxy_LicenceStateUpdated;
             CooltweakProxy.LatestNewsIdUpdated += CooltweakProxy_LatestNewsIdUpdated;
+            CooltweakProxy.IsHttpsEnabledChanged += CooltweakProxy_IsHttpsEnabledChanged;
 
             // initialiser la partie cryptographique de l'application
-            CryptographyManager.Initialize();
+            ApplicationManager.ReloadLicence();
 
             // vérifier le mode de l'éditeur
             this.applicationMode = EditorCommandArgumentNames.None;
@@ -528,7 +404,7 @@ namespace Ixviro.Cooltweak.Editor
                 catch { }
 
                 // définir le mode d'exécution dans les statistiques
-                ApplicationStatistics.Editor.EditorApplicationMode = (uint)this.applicationMode;
+                ApplicationStatistics.ReportData.Application.Mode = (int)this.applicationMode;
 
                 // selon le mode de lancement ...
                 if (this.applicationMode == EditorCommandArgumentNames.Action)
@@ -556,15 +432,15 @@ namespace Ixviro.Cooltweak.Editor
                         if (command != null && command.Operations.Count > 0)
                         {
                             // ces opérateurs ne doivent pas ouvrir de fenêtre avant application car leurs paramètres sont déjà définis par la fenêtre de workflow
-                            foreach (OperationInfo o in command.Operations.Where(o => o.ParameterMode == OperationParametersDefinitionModes.BeforeApplication))
+                            foreach (OperationInfo o in command.Operations.Where(o => o.ParameterMode == OperationParametersDefinitionModes.Live))
                             {
                                 if (o.IsWorkflowWindowItem)
                                 {
                                     // These operations already got their parameters from the
-                                    // workflow window. Switching them to AnyWindow keeps the
+                                    // workflow window. Switching them to Static keeps the
                                     // engine from asking for the same parameters again before it
                                     // runs.
-                                    o.ParameterMode = OperationParametersDefinitionModes.AnyWindow;
+                                    o.ParameterMode = OperationParametersDefinitionModes.Static;
                                 }
                             }
 
@@ -674,7 +550,7 @@ namespace Ixviro.Cooltweak.Editor
                         {
                             // il semblerait que l'install à échoué !
                             var version = ShortVersionInfo.FromVersion(e.Args[1] ?? "");
-                            ConfigurationManager.AddUserAppInstallInfo(version, UserAppVersionInstallInfo.InstallStates.Failed, "Application upgrade failed");
+                            ConfigurationManager.AddUserAppInstallInfo(version, UserAppVersionInstallInfo.InstallStates.InstallError, "Application upgrade failed");
                         }
                         catch (Exception ex)
                         {
@@ -756,7 +632,7 @@ namespace Ixviro.Cooltweak.Editor
                         // Records the running product version as installed for both AfterInstall
                         // and AfterUpdate. A failure here is only logged and the editor still
                         // opens.
-                        ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(InstallSettings.ProductVersion), UserAppVersionInstallInfo.InstallStates.Installed,
+                        ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(InstallSettings.ProductVersion), UserAppVersionInstallInfo.InstallStates.Ok,
                                                                      this.applicationMode == EditorCommandArgumentNames.AfterInstall 
                                                                      ? "Application first install succeeded" : "Application upgrade succeeded");
                     }
@@ -799,13 +675,13 @@ namespace Ixviro.Cooltweak.Editor
                 try
                 {
                     // mettre à jour les statistiques du rapport
-                    ApplicationStatistics.UpdateEditorStatsFromUserSettings(ConfigurationManager.Current.User);
+                    ApplicationStatistics.Update(ConfigurationManager.Current.User);
 
                     // envoyer le rapport d'utilisation:
                     var proxy = ConfigurationManager.GetCooltweakProxy();
-                    proxy.SendStatsReportData(ApplicationStatistics.Editor);
+                    proxy.SendStatsReportData(ApplicationStatistics.ReportData);
                 }
-                catch (CooltweakProxy.ApiResponseException ex)
+                catch (ApiResponseException ex)
                 {
                     if (ex.IsReportableErrorType)
                         ErrorManager.TraceErrorAsync(ex, "Editor_00013", "Erreur lors de la soumission du rapport de statistiques (API)", ErrorGravities.Important);
@@ -887,33 +763,33 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="sender">Expéditeur de l'évènement.</param>
         /// <param name="e">Information complémentaire sur l'évènement.</param>
-        void CooltweakProxy_ActionRequested(object sender, EventArgs<CooltweakProxy.ApiResponseAction> e)
+        void CooltweakProxy_ActionRequested(object sender, EventArgs<ApiResponseAction> e)
         {
-            // Lock, unlock and broadcast are handled here. Any other action is ignored.
+            // Lock, unlock, broadcast and terminate are handled here. Any other action is ignored.
             if (e.Value == null) return;
 
             switch (e.Value.Action)
             {
                 // locked
-                case CooltweakProxy.ApiResponseActions.CoolTweakLocked:
+                case ApiResponseActions.CoolTweakLocked:
                     // Only persists the flag for the next launch. A running editor is not stopped
                     // here, because the lock is only checked at the start of Application_Startup.
                     SetApplicationLockState((int)e.Value.Action);
                     break;
 
                 // unlocked
-                case CooltweakProxy.ApiResponseActions.CoolTweakUnlocked:
+                case ApiResponseActions.CoolTweakUnlocked:
                     SetApplicationLockState((int)e.Value.Action);
                     break;
 
                 // message to user
-                case CooltweakProxy.ApiResponseActions.BroadcastMessage:
-                    var data = null as CooltweakProxy.ApiResponsePromptActionData;
+                case ApiResponseActions.BroadcastMessage:
+                    var data = null as ApiResponsePromptActionData;
                     try
                     {
                         // The broadcast payload is JSON with a title and a message. If it does not
                         // deserialize, no box is shown.
-                        data = e.Value.Data.JSonDeserialize<CooltweakProxy.ApiResponsePromptActionData>();
+                        data = e.Value.Data.JSonDeserialize<ApiResponsePromptActionData>();
                     }
                     catch
                     {
@@ -923,6 +799,12 @@ namespace Ixviro.Cooltweak.Editor
 
                     MessageBox.Show(data.Message, data.Title);
                     break;
+
+                // the server ends this run after telling the user why
+                case ApiResponseActions.Terminate:
+                    MessageBox.Show(e.Value.Data);
+                    ShutdownApplication(0);
+                    break;
             }
         }
 
@@ -931,10 +813,10 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="sender">Expéditeur de l'évènement.</param>
         /// <param name="e">Données supplémentaires sur l'évènement.</param>
-        void CooltweakProxy_LicenceStateUpdated(object sender, EventArgs<KeyValuePair<long, CooltweakProxy.LicenceValidationStatus>> e)
+        void CooltweakProxy_LicenceStateUpdated(object sender, EventArgs<KeyValuePair<long, LicenceValidationStatus>> e)
         {
             // Commencer par vérifier que la licence est bien associée à l'utilisateur courant et que l'état est différent de ce que nous connaissons déja la dernière fois
-            long? licenceId = CryptographyManager.GetLicenceId();
+            long? licenceId = ApplicationManager.GetLicenceId();
             // Ignores updates when no local licence exists or when they concern another licence.
             if (!licenceId.HasValue || e.Value.Key != licenceId.Value) return;
 
@@ -942,12 +824,20 @@ namespace Ixviro.Cooltweak.Editor
             String eye = e.Value.Key + "*" + e.Value.Value.ToString("d");
 
             // le serveur à mis le statut à jour ! On mémorise au mieux !
-            String coub = ConfigurationManager.GetUserSecuredEntry(ApplicationSettings.LicenceStatusEntryName, UserEntryScopes.CurrentUser);
+            String entryName = CryptographyUtils.GetValue(ApplicationSettings.p80d4aadcd051cbce195d4713cfb58aa8);
+            String coub = CryptographyUtils.GetValue(ConfigurationManager.GetUserSecuredEntry(entryName, UserEntryScopes.Application));
             // The stored value is "<licence id>*<status as integer>". For example, licence 42 with
             // status value 3 gives "42*3". It is written only when it differs from the stored one,
             // so repeated identical updates cause no write.
             if (eye != coub)
-                ConfigurationManager.SetUserSecuredEntry(ApplicationSettings.LicenceStatusEntryName, eye, UserEntryScopes.CurrentUser);
+                ConfigurationManager.SetUserSecuredEntry(entryName, eye.ToSecureString(), UserEntryScopes.Application);
+
+            // a licence the server forbids ends the editor
+            if (e.Value.Value == LicenceValidationStatus.Forbidden)
+            {
+                MessageBox.Show(e.Value.Value.ToString("G"));
+                ShutdownApplication(0);
+            }
         }
 
         /// <summary>
@@ -974,6 +864,14 @@ namespace Ixviro.Cooltweak.Editor
         }
 
         /// <summary>
+        /// The API tells whether it is reached over HTTPS; the next proxies follow it.
+        /// </summary>
+        void CooltweakProxy_IsHttpsEnabledChanged(object sender, EventArgs<bool> e)
+        {
+            ConfigurationManager.IsApiHttpsEnabled = e.Value;
+        }
+
+        /// <summary>
         /// Handler raised when the user click the apply button in the Live Settings window
         /// </summary>
         /// <param name="sender">Live window object</param>
@@ -984,7 +882,7 @@ namespace Ixviro.Cooltweak.Editor
             IList<CommandInfo.ValidationMessage> validationMessages = new List<CommandInfo.ValidationMessage>();
             // When the command fails validation, the handler returns and the live window stays
             // open for correction.
-            if (vm == null || e.Value == null || CommandInfo.GetOperatorsState(e.Value, out validationMessages) == CommandInfo.ValidationStates.NotValidated)
+            if (vm == null || e.Value == null || CommandInfo.GetOperatorsState(e.Value, out validationMessages) == CommandInfo.ValidationStates.Error)
                 return;
 
             // traiter les fichiers
@@ -1025,7 +923,7 @@ namespace Ixviro.Cooltweak.Editor
         {
             // instancier le singleton si nécessaire
             if (SingleAppMessenger == null)
-                SingleAppMessenger = new SingleEditorInstanceMessenger(instanceId);
+                SingleAppMessenger = new SingleEditorInstanceMessenger(AppInstanceId);
             
             // The handler is subscribed before messaging starts, so the first message received
             // already has a listener.
@@ -1061,7 +959,7 @@ namespace Ixviro.Cooltweak.Editor
             {
                 // Every instance receives its own broadcasts too. Messages are filtered by the
                 // instance Guid so an editor never answers or closes itself.
-                if (e.Value.InstanceId == instanceId)
+                if (e.Value.InstanceId == AppInstanceId)
                     return;
 
                 // Single-instance handshake. A starting editor announces itself with IsVisible
@@ -1153,11 +1051,11 @@ namespace Ixviro.Cooltweak.Editor
                     // chargement des composants de l'éditeur
                     try
                     {
-                        this.mainWindow = new Windows.MainWindow();
+                        this.mainWindow = new MenuEditorWindow();
                         // The quick-start handler is hooked only after an install or update
                         // launch, the only modes that create EditorQuickStartTourStartupInfo.
                         if (this.EditorQuickStartTourStartupInfo != null)
-                            ((Windows.MainWindow)this.mainWindow).Loaded += QuickStartToutHost_Loaded;
+                            ((MenuEditorWindow)this.mainWindow).Loaded += QuickStartToutHost_Loaded;
                     }
                     catch (Exception ex)
                     {
@@ -1221,7 +1119,7 @@ namespace Ixviro.Cooltweak.Editor
                     // Entries passed without a format are probed again from disk. If still no
                     // format is found, the entry is skipped.
                     FileMetaInfo fileMeta = mfile.Format == null
-                                                ? new FileMetaInfo(mfile.File.FullName, true)
+                                                ? new FileMetaInfo(mfile.File.FullName)
                                                 : mfile;
                     if (fileMeta.Format == null)
                         continue;
@@ -1239,7 +1137,7 @@ namespace Ixviro.Cooltweak.Editor
                             if ((fileAttributes & FileAttributes.Directory) == FileAttributes.Directory)
                                 continue;
 
-                            FileMetaInfo fileMetaInfo = new FileMetaInfo(fpath, true);
+                            FileMetaInfo fileMetaInfo = new FileMetaInfo(fpath);
                             if (fileMetaInfo.Format == null)
                                 continue;
 
@@ -1335,7 +1233,7 @@ namespace Ixviro.Cooltweak.Editor
             LocalizationManager.Current.LoadLocalizedDictionaries(Thread.CurrentThread.CurrentUICulture);
 
             // mettre à jour la langue courante dans les statistiques
-            ApplicationStatistics.Editor.EditorCulture = Thread.CurrentThread.CurrentUICulture.ToString();
+            ApplicationStatistics.ReportData.Application.Culture = Thread.CurrentThread.CurrentUICulture.ToString();
 
             String dictionary = "/Ixviro.Cooltweak.Editor;component/Dictionaries/References.x{0}.xaml";
             // The formatted result is
@@ -1376,7 +1274,7 @@ namespace Ixviro.Cooltweak.Editor
             // again later.
             if (this.EditorQuickStartTourStartupInfo == null) return;
 
-            this.mainWindow.ShowQuickStartTour(true, this.EditorQuickStartTourStartupInfo.IsUpdate, this.EditorQuickStartTourStartupInfo.NoTour);
+            this.mainWindow.ShowQuickStartTour(true, this.EditorQuickStartTourStartupInfo.IsUpdate, this.EditorQuickStartTourStartupInfo.NoTour, this.EditorQuickStartTourStartupInfo.PreviousVersion);
         }
 
         /// <summary>
@@ -1422,7 +1320,7 @@ namespace Ixviro.Cooltweak.Editor
                         var response = proxy.GetNewsList();
 
                         // récupérer la liste des news que l'utilisateur n'a jamais vu passer
-                        IList<CooltweakProxy.GetNewsListResponseData.NewsData> news
+                        IList<GetNewsListResponseData.NewsData> news
                             = response.NewsList.Where(n => ConfigurationManager.IsUserUnreadNews(n.Id))
                                                .OrderByDescending(n => n.Date)
                                                .ToList();
@@ -1431,7 +1329,7 @@ namespace Ixviro.Cooltweak.Editor
                         if (news.Count > 0)
                         {
                             // vérifier s'il y a une news a une importance spéciale !
-                            CooltweakProxy.GetNewsListResponseData.NewsData highPriorityNews = news.Where(n => n.GetImportance() == CooltweakProxy.NewsImportances.High).FirstOrDefault();
+                            GetNewsListResponseData.NewsData highPriorityNews = news.Where(n => n.GetImportance() == NewsImportances.High).FirstOrDefault();
                             // A high-importance news item wins. Otherwise the newest unread one is
                             // used, because the list is sorted by date in descending order.
                             if (highPriorityNews == null)
@@ -1441,7 +1339,7 @@ namespace Ixviro.Cooltweak.Editor
                             ConfigurationManager.UpdateUserReadNews(news.Select(n => n.Id).ToList());
 
                             // si l'utilisateur ne souhaite pas être notifié pour toutes les news, on sort !
-                            if(!ConfigurationManager.Current.User.Preferences.IsNewsNotificationEnabled && highPriorityNews.GetImportance() != CooltweakProxy.NewsImportances.High)
+                            if(!ConfigurationManager.Current.User.Preferences.IsNewsNotificationEnabled && highPriorityNews.GetImportance() != NewsImportances.High)
                             {
                                 // pas d'affichage
                                 ShutdownApplication(0);
@@ -1516,7 +1414,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="sender">Sender of the event (should be a NewsAvailableContentVM item)</param>
         /// <param name="e">Event Args</param>
-        protected void Notification_ReadNewsClick(object sender, EventArgs<CooltweakProxy.GetNewsListResponseData.NewsData> e)
+        protected void Notification_ReadNewsClick(object sender, EventArgs<GetNewsListResponseData.NewsData> e)
         {
             var vm = sender as NewsAvailableContentVM;
             if (vm == null) return;
@@ -1565,7 +1463,7 @@ namespace Ixviro.Cooltweak.Editor
         public void OnApplicationLoaded()
         {
             // ajouter la durée de chargement aux statistiques d'éditeur
-            ApplicationStatistics.Editor.EditorLoadDuration = (long)(DateTime.UtcNow - this.startDate).TotalMilliseconds;
+            ApplicationStatistics.NotifyApplicationLoaded();
 
             // Tache 1 - masquer le splash screen
             HideSplashScreen();
@@ -1581,7 +1479,7 @@ namespace Ixviro.Cooltweak.Editor
         /// <param name="color">Couleur de départ.</param>
         /// <param name="isAlphaEnabled">Indicateur d'activation de la transparence.</param>
         /// <returns>Le panneau modale créé.</returns>
-        public Controls.Dialogs.ColorPickerBox ShowModalColorPicker(Color color, bool isAlphaEnabled)
+        public UI.Controls.Dialogs.ColorPickerBox ShowModalColorPicker(Color color, bool isAlphaEnabled)
         {
             // configurer le mode de fonctionnement
             this.mainWindow.ColorPicker.ViewModel.IsAlphaEnabled = isAlphaEnabled;
@@ -1651,7 +1549,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="vm">Contexte du panneau modale.</param>
         /// <returns>Le panneau modale créé.</returns>
-        public Controls.Dialogs.FontPickerBox ShowModalFontPicker(Controls.Dialogs.FontPickerBoxVM vm)
+        public UI.Controls.Dialogs.FontPickerBox ShowModalFontPicker(UI.Controls.Dialogs.FontPickerBoxVM vm)
         {
             // assigner le contexte
             this.mainWindow.FontPicker.ViewModel = vm;
@@ -1689,7 +1587,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="sender">Expéditeur de l'évènement.</param>
         /// <param name="e">Données de l'évènement.</param>
-        protected void ModalFontPicker_FontSelected(object sender, EventArgs<Ixviro.Cooltweak.Editor.Controls.Dialogs.FontPickerBoxVM> e)
+        protected void ModalFontPicker_FontSelected(object sender, EventArgs<UI.Controls.Dialogs.FontPickerBoxVM> e)
         {
             UnbindModalFontPickerEvents();
             this.mainWindow.EditorViewModel.IsInModalMode = false;
@@ -1717,7 +1615,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="context">Contexte de sélection.</param>
         /// <returns>Le panneau modal de sélection d'opérations.</returns>
-        public Controls.Dialogs.TweakPickerBox ShowModalTweakPickerBox(Controls.Dialogs.TweakPickerBoxVM.PickContexts context)
+        public UI.Controls.Dialogs.TweakPickerBox ShowModalTweakPickerBox(UI.Controls.Dialogs.TweakPickerBoxVM.PickContexts context)
         {
             BindModalTweakPickerEvents();
             this.mainWindow.EditorViewModel.IsInModalMode = true;
@@ -1772,7 +1670,7 @@ namespace Ixviro.Cooltweak.Editor
         /// Afficher le panneau modale de gestion des préférences / paramètres utilisateurs.
         /// </summary>
         /// <returns>Le panneau modal des préférences utilisateurs.</returns>
-        public Controls.Dialogs.UserPreferencesBox ShowModalUserPreferences()
+        public UI.Controls.Dialogs.UserPreferencesBox ShowModalUserPreferences()
         {
             // initialiser le panneau
             this.mainWindow.UserPreferences.ViewModel.Initialize(ConfigurationManager.Current.User.Preferences, ConfigurationManager.Current.Application.Application);
@@ -1807,7 +1705,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="sender">Expéditeur de l'évènement.</param>
         /// <param name="e">Données de l'évènement.</param>
-        protected void ModalUserPreferences_Validate(object sender, EventArgs<Controls.Dialogs.UserPreferencesBoxVM> e)
+        protected void ModalUserPreferences_Validate(object sender, EventArgs<UI.Controls.Dialogs.UserPreferencesBoxVM> e)
         {
             // The comparisons below read the old preferences still held in ConfigurationManager.
             // They must run before the assignment that replaces those preferences.
@@ -1830,7 +1728,7 @@ namespace Ixviro.Cooltweak.Editor
 
             // découvrir si la langue de l'application UI doit être indiquée dans les statistiques
             if (pref.Culture.ToString() != ConfigurationManager.Current.User.Preferences.Culture.ToString())
-                ApplicationStatistics.Editor.UICultureChanged = true;
+                ApplicationStatistics.Update<IStatsPreferencesBoxRequestDataV3>(report => report.PreferencesBox.IsCultureChanged = true);
 
             // découvrir si la résolution des éléments de l'UI à changé pour l'indiquer dans les stats
             foreach (var res in pref.Resolutions)
@@ -1839,7 +1737,7 @@ namespace Ixviro.Cooltweak.Editor
                 // the first difference.
                 if (ConfigurationManager.Current.User.Preferences.Resolutions[res.Key] != res.Value)
                 {
-                    ApplicationStatistics.Editor.UIDPIChanged = true;
+                    ApplicationStatistics.Update<IStatsPreferencesBoxRequestDataV3>(report => report.PreferencesBox.IsDPIChanged = true);
                     break;
                 }
             }
@@ -1867,7 +1765,7 @@ namespace Ixviro.Cooltweak.Editor
         /// Afficher le panneau modale de vérification des communications réseau.
         /// </summary>
         /// <returns>Le panneau modal de vérification du réseau.</returns>
-        public Controls.Dialogs.NetworkCheckerBox ShowModalNetworkCheckerBox()
+        public UI.Controls.Dialogs.NetworkCheckerBox ShowModalNetworkCheckerBox()
         {
             BindModalNetworkCheckerBoxEvents();
             this.mainWindow.EditorViewModel.IsInModalMode = true;
@@ -1953,7 +1851,7 @@ namespace Ixviro.Cooltweak.Editor
                 // This is the same WorkingDirectory plus instance Guid folder that preview runs
                 // write to. Only that folder is removed, and any error is ignored so shutdown
                 // always goes on.
-                tempWorkingDir = String.Concat(tempWorkingDir, instanceId);
+                tempWorkingDir = String.Concat(tempWorkingDir, AppInstanceId);
                 if (Directory.Exists(tempWorkingDir))
                     Directory.Delete(tempWorkingDir, true);
             }
@@ -1984,7 +1882,7 @@ namespace Ixviro.Cooltweak.Editor
             if (mainWindow.EditorViewModel.HasUnsavedChanges)
             {
                 // demander la confirmation
-                MessageBoxResult msgResult = MessageBox.Show(Ixviro.Cooltweak.Editor.Translator.GetString("Application_UnsavedModificationWarning"),
+                MessageBoxResult msgResult = MessageBox.Show(Translator.GetString("Application_UnsavedModificationWarning"),
                                                 Translator.GetString("Common_Warning"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
 
                 // annuler la fermeture
@@ -2006,7 +1904,7 @@ namespace Ixviro.Cooltweak.Editor
         /// Afficher un message modale avec un message d'attente.
         /// </summary>
         /// <param name="message">Message à afficher.</param>
-        public void ShowModalWaitMessage(String message)
+        public void ShowModalWaitMessage(String message, Action onAbort)
         {
             // pas de modale sans fenêtre principale
             if (this.mainWindow == null) return;
@@ -2015,6 +1913,7 @@ namespace Ixviro.Cooltweak.Editor
             // before the editor exists.
             this.mainWindow.EditorViewModel.IsInModalMode = true;
             this.mainWindow.EditorViewModel.ModalWaitMessageText = message;
+            this.mainWindow.EditorViewModel.ModalWaitMessageAbortAction = onAbort;
             this.mainWindow.EditorViewModel.IsModalWaitMessageVisible = true;
         }
 
@@ -2060,7 +1959,7 @@ namespace Ixviro.Cooltweak.Editor
                 browserWindow.StartNavigation();
                 browserWindow.ShowDialog();
             }
-            catch (CooltweakProxy.ApiResponseException ex)
+            catch (ApiResponseException ex)
             {
                 if (ex.IsReportableErrorType)
                     ErrorManager.TraceErrorAsync(ex, "Editor_00011", "Erreur lors de l'affichage de la fenêtre avec le questionnaire (API)", ErrorGravities.Important);
@@ -2091,8 +1990,8 @@ namespace Ixviro.Cooltweak.Editor
             // ShowDialog blocks, so modal mode can be cleared right after it returns.
             var feedbackWindow = new FeedbackWindow();
             feedbackWindow.Owner = this.mainWindow.PhysicalWindow;
-            feedbackWindow.ViewModel.UIWindow = CooltweakProxy.FeedbackReportRequestData.UIWindows.Editor;
-            feedbackWindow.ViewModel.SelectedFeedbackType = CooltweakProxy.FeedbackReportRequestData.FeedbackTypes.Bug;
+            feedbackWindow.ViewModel.UIWindow = FeedbackReportRequestData.UIWindows.MenuEditor;
+            feedbackWindow.ViewModel.SelectedFeedbackType = FeedbackReportRequestData.FeedbackTypes.BugReport;
             feedbackWindow.ShowDialog();
             this.mainWindow.EditorViewModel.IsInModalMode = false;
         }
@@ -2107,6 +2006,18 @@ namespace Ixviro.Cooltweak.Editor
             aboutWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             aboutWindow.Owner = this.mainWindow.PhysicalWindow;
             aboutWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// Shows the licence features window for the feature the user asked for.
+        /// </summary>
+        public void ShowFeatureUnlockWindow(String feature)
+        {
+            var featureUnlockWindow = new FeatureUnlockWindow();
+            featureUnlockWindow.ViewModel.RequestedFeature = feature;
+            featureUnlockWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            featureUnlockWindow.Owner = this.mainWindow.PhysicalWindow;
+            featureUnlockWindow.ShowDialog();
         }
 
         /// <summary>
@@ -2225,8 +2136,9 @@ namespace Ixviro.Cooltweak.Editor
             // créer un proxy sur le service cooltweak
             var proxy = ConfigurationManager.GetCooltweakProxy();
 
-            // notifier l'API de l'initialisation
-            proxy.CheckUpdatesAsync(CheckForUpdatesAsync_Success, CheckForUpdatesAsync_Error);
+            // notifier l'API de l'initialisation, avec les assemblages chargés
+            var request = new UpdateCheckRequestDataV3(ApplicationManager.GetAppDomainLoadedAssemblies());
+            proxy.CheckUpdatesAsync(request, CheckForUpdatesAsync_Success, CheckForUpdatesAsync_Error);
         }
 
         /// <summary>
@@ -2234,37 +2146,29 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="response">Réponse reçue lors de la vérification des mises à jour.</param>
         /// <returns>Retourne un code de réussite de l'affichage de la fenêtre dee notification, ou non.</returns>
-        private bool CheckForUpdatesAsync_Success(CooltweakProxy.UpdateCheckResponseData response)
+        private bool CheckForUpdatesAsync_Success(UpdateCheckResponseDataV3 response)
         {
-            // Returning true ends the subscription. A version the user chose to ignore returns
-            // false, and no window is shown.
-            if (response != null && response.IsUpdateNeeded)
+            // Returning true ends the subscription. The update manager skips a version the user
+            // chose to ignore, and then shows no window.
+            if (response != null && response.IsUpdateAvailable)
             {
-                // contrôler s'il faut notifier l'utilisateur ou non de la mise à jour en fonction de sa liste de veto sur les versions
-                if (ConfigurationManager.Current.User.UserApplicationUpgrades.IsIgnoredUpgradeVersion(ShortVersionInfo.FromVersion(response.LatestVersion)))
-                    return false;
-
                 try
                 {
                     // afficher la fenêtre d'invitation à la mise à jour
-                    var updateWindow = new UpdateWindow(response);
-                    updateWindow.Topmost = true;
-                    updateWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    updateWindow.Owner = this.mainWindow.PhysicalWindow;
-                    updateWindow.Closed += UpdateBrowserWindow_Closed;
-                    this.mainWindow.EditorViewModel.IsInModalMode = true;
-                    updateWindow.ShowDialog();
+                    UpdateProcessInfo process = UpdateManager.Current.RegisterUpdate(response);
+                    if (process.IsEnabled)
+                        UpdateManager.Current.StartUpdateProcess(false);
                 }
                 catch (Exception ex)
                 {
-                    // A failure to show the update window is saved in the user's install history
+                    // A failure to start the update is saved in the user's install history
                     // with state Unknown. InvalidFileFormatException and InvalidOperationException
                     // are not saved.
                     ErrorManager.TraceErrorAsync(ex, "Editor_00006", "Erreur lors de l'affichage de la fenêtre de mise à jour du logiciel", ErrorGravities.Important);
                     
                     // on enregistre dans le profil de l'utilisateur l'échec de la version, sauf pour les erreurs de format ou d'opération invalide
                     if (!(ex is InvalidFileFormatException) && !(ex is Ixviro.Core.Exceptions.InvalidOperationException))
-                        ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(response.LatestVersion), UserAppVersionInstallInfo.InstallStates.Unknown, "An unhandled error occured", ex.ToString());
+                        ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(response.LatestVersion), UserAppVersionInstallInfo.InstallStates.UnHandledError, "An unhandled error occured", ex.ToString());
                 }
             }
 
@@ -2279,7 +2183,7 @@ namespace Ixviro.Cooltweak.Editor
         /// <returns>Retourne un code de réussite du traitement de l'alerte ou non.</returns>
         bool CheckForUpdatesAsync_Error(Exception error)
         {
-            CooltweakProxy.ApiResponseException apiException = error as CooltweakProxy.ApiResponseException;
+            ApiResponseException apiException = error as ApiResponseException;
             if (apiException != null)
             {
                 if (apiException.IsReportableErrorType)
@@ -2356,11 +2260,11 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="operation">Operation à tester.</param>
         /// <param name="filePath">Chemin d'accès du fichier à traiter.</param>
-        public void RunEngineOperatorSettingsAsync(OperationInfo operation, String filePath)
+        public Guid RunEngineOperatorSettingsAsync(OperationInfo operation, String filePath)
         {
             // contrôler l'opération
             if (operation == null || !operation.IsValid)
-                return;
+                return Guid.Empty;
 
             // charger le fichier de travail vers un "input" stream
             if (String.IsNullOrEmpty(filePath) || !File.Exists(filePath))
@@ -2374,26 +2278,26 @@ namespace Ixviro.Cooltweak.Editor
                 if (result.HasValue && result.Value)
                 {
                     if (String.IsNullOrEmpty(dlg.FileName) || !File.Exists(dlg.FileName))
-                        return;
+                        return Guid.Empty;
 
                     filePath = dlg.FileName;
                 }
                 else
                 {
-                    return;
+                    return Guid.Empty;
                 }
             }
 
-            FileMetaInfo metaInfo = new FileMetaInfo(filePath, true);
+            FileMetaInfo metaInfo = new FileMetaInfo(filePath);
 
             // vérifier que le format de fichier est supporté par ceux indiqués pour l'opération
-            if (metaInfo.Format == null) return;
+            if (metaInfo.Format == null) return Guid.Empty;
             // The file's own format must be among the operation's supported formats. Otherwise no
             // preview is run.
-            if (operation.GetSupportedFormats(new List<FileFormats> { metaInfo.Format.Format }).Count == 0) return;
+            if (operation.GetSupportedFormats(new List<FileFormats> { metaInfo.Format.Format }).Count == 0) return Guid.Empty;
 
             // le répertoire de la sortie
-            String outputDirPath = String.Format("{0}{1}", ConfigurationManager.Current.User.Preferences.WorkingDirectory, instanceId);
+            String outputDirPath = String.Format("{0}{1}", ConfigurationManager.Current.User.Preferences.WorkingDirectory, AppInstanceId);
             // The per-instance folder WorkingDirectory plus instance Guid is removed again by
             // ShutdownApplication.
             if (!Directory.Exists(outputDirPath)) Directory.CreateDirectory(outputDirPath);
@@ -2414,7 +2318,7 @@ namespace Ixviro.Cooltweak.Editor
             EngineActionSettings action = new EngineActionSettings();
             // The same output rules serve single and multiple files. The internal action carries
             // only the operation under test and one file.
-            action.EngineDisplayMode = EngineActionSettings.EngineDisplayModes.ShowAll;
+            action.EngineDisplayMode = EngineActionSettings.EngineDisplayModes.Normal;
             action.IsInternal = true;
             action.Command = new CommandInfo();
             action.Command.MultipleFileOutputOptions = output;
@@ -2427,21 +2331,40 @@ namespace Ixviro.Cooltweak.Editor
             // Same engine_<guid>.xml naming as StartEngine, in WorkingDirectory itself.
             action.SaveToXml().Save(tempFilePath, Encoding.Unicode);
 
+            // préparer les données à passer au processus externe
+            var workerData = new EngineSettingTestData();
+            workerData.RunId = Guid.NewGuid();
+
             // Créer un background worker pour executer le moteur en arrière plan. On attend le résultat de la prévisualisation !
             IHostApplication host = System.Windows.Application.Current as IHostApplication;
             if (host != null)
-                host.ShowModalWaitMessage(Translator.GetString("Editor_GeneratingPreview"));
+                host.ShowModalWaitMessage(Translator.GetString("Editor_GeneratingPreview"), () => AbortEngineOperatorSettingsProcess(workerData.RunId));
             // The wait message is shown before the worker starts. The worker is created on the UI
             // thread, so its completion handler runs there and can hide the message.
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler(TestSettingsWorker_DoWork);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TestSettingsWorker_RunWorkerCompleted);
-            // préparer les données à passer au processus externe
-            var workerData = new EngineSettingTestData();
             workerData.ActionFilePath = tempFilePath;
             workerData.OutputFilePath = String.Format("{0}{1}", outputDirPath, outputFilename);
             workerData.Settings = action;
             worker.RunWorkerAsync(workerData);
+            return workerData.RunId;
+        }
+
+        /// <summary>
+        /// Stops the engine process of a preview run started by RunEngineOperatorSettingsAsync.
+        /// </summary>
+        public void AbortEngineOperatorSettingsProcess(Guid guid)
+        {
+            Process engineProcess;
+            lock (this.engineSettingTestProcesses)
+            {
+                if (!this.engineSettingTestProcesses.TryGetValue(guid, out engineProcess))
+                    return;
+            }
+
+            if (!engineProcess.HasExited)
+                engineProcess.Kill();
         }
 
         /// <summary>
@@ -2457,7 +2380,7 @@ namespace Ixviro.Cooltweak.Editor
             try
             {
                 // executer le moteur pour remplir le rapport d'exécution
-                EngineProcessFile(data.ActionFilePath);
+                EngineProcessFile(data.ActionFilePath, data.RunId);
             }
             catch (Exception ex)
             {
@@ -2499,7 +2422,7 @@ namespace Ixviro.Cooltweak.Editor
         /// Gestion du parser du moteur - appeler le moteur avec une liste de fichiers xml à charger
         /// </summary>
         /// <param name="engineActionFilePath">Chemin d'accès du fichier de config pour le moteur.</param>
-        private void EngineProcessFile(String engineActionFilePath)
+        private void EngineProcessFile(String engineActionFilePath, Guid runId)
         {
             // lancer le moteur pour traiter le fichier
             ProcessStartInfo info = new ProcessStartInfo();
@@ -2513,6 +2436,8 @@ namespace Ixviro.Cooltweak.Editor
 
             // démarrer le moteur
             Process engineProcess = Process.Start(info);
+            lock (this.engineSettingTestProcesses)
+                this.engineSettingTestProcesses[runId] = engineProcess;
 
             // patienter au maximum X secondes
             engineProcess.WaitForExit(20000);
@@ -2520,6 +2445,8 @@ namespace Ixviro.Cooltweak.Editor
             // the preview counts as missing.
             if (!engineProcess.HasExited)
                 engineProcess.Kill();
+            lock (this.engineSettingTestProcesses)
+                this.engineSettingTestProcesses.Remove(runId);
         }
 
         #endregion
@@ -2530,7 +2457,7 @@ namespace Ixviro.Cooltweak.Editor
         /// Handler la commande distante reçue via le web.
         /// </summary>
         /// <param name="command">Commande à exécuter</param>
-        public void HandleRemoteCommand(CooltweakProxy.RemoteCommands command)
+        public void HandleRemoteCommand(RemoteCommands command)
         {
             // not anymore available !
         }
@@ -2546,7 +2473,7 @@ namespace Ixviro.Cooltweak.Editor
         /// <returns>Indication d'importation comme ayant réussi ou pas.</returns>
         public bool ImportLicence(XDocument licence)
         {
-            return CryptographyManager.ImportLicence(licence);
+            return ApplicationManager.ImportLicence(licence);
         }
 
         #endregion 
@@ -2557,11 +2484,11 @@ namespace Ixviro.Cooltweak.Editor
         /// Mettre à jour l'interface visuelle pour une nouvelle culture.
         /// </summary>
         /// <param name="culture">Culture à utiliser.</param>
-        public void UpdateUiCulture(CultureInfo culture)
+        public void UpdateUiCulture(CultureInfo culture, bool isForcedRefresh = false)
         {
             // The dictionaries load before CultureChanged is raised, so subscribers already see
             // the new strings.
-            LocalizationManager.Current.LoadLocalizedDictionaries(culture);
+            LocalizationManager.Current.LoadLocalizedDictionaries(culture, isForcedRefresh);
             OnCultureChanged(culture);
             this.mainWindow.EditorViewModel.Update(culture);
             this.mainWindow.TweakPicker.ViewModel.Update(culture);
@@ -2664,7 +2591,7 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="response">Objet de réponse de l'API.</param>
         /// <returns>Un indicateur de désabonnement du test de ping.</returns>
-        bool PingAsync_Done(CooltweakProxy.PingResponseData response)
+        bool PingAsync_Done(PingResponseData response)
         {
             // Both ping callbacks return false. The response and the error are not used.
             return false;
@@ -2693,7 +2620,7 @@ namespace Ixviro.Cooltweak.Editor
             // the locked action code stops the process at once. Application_Exit is unhooked first
             // so a locked start sends no statistics. Any other value, including -1 when the
             // registry read fails, lets startup continue.
-            if (GetApplicationLockState() == (int)CooltweakProxy.ApiResponseActions.CoolTweakLocked)
+            if (GetApplicationLockState() == (int)ApiResponseActions.CoolTweakLocked)
             {
                 // détacher les évènements en provenance des ressources de l'application
                 Exit -= Application_Exit;
@@ -2714,14 +2641,14 @@ namespace Ixviro.Cooltweak.Editor
         {
             try
             {
-                string path = ApplicationSettings.ApplicationApiRegistryKeyLocation;
+                string path = ApplicationSettings.Secured456fa8d63c8bca328a4d956fac4a6c4e;
                 RegistryKey regkey = Registry.CurrentUser.OpenSubKey(path);
                 if (regkey == null)
-                    return (Int32)CooltweakProxy.ApiResponseActions.None;
+                    return (Int32)ApiResponseActions.None;
 
                 // Throws when the value is missing or not an integer. The catch below turns that
                 // into -1, so a damaged entry never counts as locked.
-                return Int32.Parse(regkey.GetValue(ApplicationSettings.ApplicationApiRegistryValue).ToString());
+                return Int32.Parse(regkey.GetValue(ApplicationSettings.Secured456fa8d63c8bca328a4d956fac4a6c4f).ToString());
             }
             catch
             {
@@ -2739,12 +2666,12 @@ namespace Ixviro.Cooltweak.Editor
         {
             try
             {
-                string path = ApplicationSettings.ApplicationApiRegistryKeyLocation;
+                string path = ApplicationSettings.Secured456fa8d63c8bca328a4d956fac4a6c4e;
                 // CreateSubKey opens the key or creates it, so the first lock or unlock from the
                 // API also creates the entry. The stored integer is read back on the next launch
                 // by GetApplicationLockState.
                 RegistryKey regkey = Registry.CurrentUser.CreateSubKey(path);
-                regkey.SetValue(ApplicationSettings.ApplicationApiRegistryValue, i);
+                regkey.SetValue(ApplicationSettings.Secured456fa8d63c8bca328a4d956fac4a6c4f, i);
             }
             catch (Exception ex)
             {

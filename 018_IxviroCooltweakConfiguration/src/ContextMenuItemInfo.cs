@@ -11,6 +11,12 @@ namespace Ixviro.Cooltweak.Configuration {
         #region Felder
 
         /// <summary>
+        /// The characters a menu label may hold: every character but the control characters, which
+        /// the shell menu and the settings file can't carry.
+        /// </summary>
+        public static readonly ISet<char> ValidChars = new HashSet<char>(Enumerable.Range(0, char.MaxValue + 1).Select(i => (char)i).Where(c => !char.IsControl(c)));
+
+        /// <summary>
         /// A new value is created for every instance and is never written to XML, so an item loaded
         /// again from settings gets a different id and no longer equals the instance it was saved
         /// from.

@@ -80,6 +80,11 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>
         /// The operation is designated for Tumblr Publishing.
         /// </summary>
-        TumblrPublish
+        TumblrPublish,
+
+        /// <summary>
+        /// A sharing step that the live editor does not edit: it keeps it where it stands in a loaded command.
+        /// </summary>
+        Share = 300
     }
 }

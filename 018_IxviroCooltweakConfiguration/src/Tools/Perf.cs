@@ -15,6 +15,19 @@ namespace Ixviro.Cooltweak.Configuration.Tools
     /// </summary>
     public static class Perf
     {
+        // The licence features that the windows check (ApplicationManager.GetFeature) or offer to
+        // unlock, each named by its own identifier.
+        public const string CAN_USE_LIVE_EDITOR = "CAN_USE_LIVE_EDITOR";
+        public const string FeatureMetaWrite = "FeatureMetaWrite";
+
+        /// <summary>
+        /// Traces a file of a downloaded update with its size and signature.
+        /// </summary>
+        public static void TraceFile(PerfFile file)
+        {
+            Tracer.Dbg(string.Format("{0}: {1} bytes, key {2}, thumbprint {3}", file.Path, file.Length, file.Key, file.Thumb));
+        }
+
         public static PerfContext StartTimer(string context)
         {
             return new PerfContext(context);

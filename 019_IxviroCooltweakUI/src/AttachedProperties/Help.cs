@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Ixviro.Windows;
 
 namespace Ixviro.Cooltweak.UI.AttachedProperties
 {

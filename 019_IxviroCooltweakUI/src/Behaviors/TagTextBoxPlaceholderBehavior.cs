@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Interactivity;
 using System.Windows.Controls.Primitives;
 using Ixviro.Wpf.Controls;
-using Ixviro.Cooltweak.Common.Helpers;
 
 namespace Ixviro.Cooltweak.UI.Behaviors
 {

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Ixviro.Cooltweak.UI.Helpers;
 
 namespace Ixviro.Cooltweak.UI.Behaviors
 {

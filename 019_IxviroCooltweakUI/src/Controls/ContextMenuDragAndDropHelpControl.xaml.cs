@@ -1,5 +1,4 @@
 using Ixviro.Cooltweak.Localization;
-using Ixviro.Core.Extensions;
 using Ixviro.Core.Utils;
 using Ixviro.Wpf.ViewModels;
 using System;

@@ -8,10 +8,8 @@ using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Base;
 using Ixviro.Media.IO;
 using Ixviro.Wpf.ViewModels;
-using Ixviro.Core.Types;
 using System.CodeDom.Compiler;
 using Ixviro.Cooltweak.Common;
 

@@ -1,5 +1,4 @@
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Resources;
 using Ixviro.Wpf;
 using System;
 using System.Diagnostics;
@@ -75,14 +74,14 @@ namespace Ixviro.Cooltweak.UI.Controls
                 return;
 
             NetworkAccessStates state = e.Value;
-            // Connected hides the error panel and its test link. Unknown leaves both unchanged.
+            // Ok hides the error panel and its test link. NetworkAccessDenied leaves both unchanged.
             // Any other state shows them with the state in the text.
-            if(state == NetworkAccessStates.Connected)
+            if(state == NetworkAccessStates.Ok)
             {
                 ViewModel.IsErrorPanelOpened = false;
                 ViewModel.IsErrorPanelNetworkTestLinkVisible = false;
             }
-            else if (state == NetworkAccessStates.Unknown)
+            else if (state == NetworkAccessStates.NetworkAccessDenied)
             {
             }
             else
@@ -98,7 +97,7 @@ namespace Ixviro.Cooltweak.UI.Controls
         protected void TranslateLink_MouseDown(object sender, MouseButtonEventArgs e) 
         {
             // Uygulamanın yerelleştirmesinin yapıldığı link
-            string url = ApplicationSettings.UrlTranslate.GetValue();
+            string url = ApplicationSettings.TranslateProjectPageUrl;
             // The source language is fixed to English. For a German UI culture this appends
             // "?sl=en&tl=de" to the configured URL.
             Process.Start(url + "?sl=en&tl=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
@@ -106,24 +105,24 @@ namespace Ixviro.Cooltweak.UI.Controls
 
         private void DonateLink_MouseDown(object sender, MouseButtonEventArgs e) 
         {
-            Process.Start(ApplicationSettings.UrlDonate.GetValue());
+            Process.Start(ApplicationSettings.DonationPageUrl);
         }
 
         private void LnkCoolTweak_Click(object sender, RoutedEventArgs e) {
             // The UI culture's two-letter code becomes the lang parameter, e.g. "?lang=tr".
-            Process.Start(ApplicationSettings.UrlProduct.GetValue() + "?lang=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
+            Process.Start(ApplicationSettings.ProductSiteUrl + "?lang=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
         }
         private void LnkFacebook_Click(object sender, RoutedEventArgs e) 
         {
-            Process.Start(ApplicationSettings.UrlFacebook.GetValue());
+            Process.Start(ApplicationSettings.FacebookPageUrl);
         }
         private void LnkTwitter_Click(object sender, RoutedEventArgs e) 
         {
-            Process.Start(ApplicationSettings.UrlTwitter.GetValue());
+            Process.Start(ApplicationSettings.TwitterPageUrl);
         }
         private void LnkTumblr_Click(object sender, RoutedEventArgs e) 
         {
-            Process.Start(ApplicationSettings.UrlTumblr.GetValue());
+            Process.Start(ApplicationSettings.TumblrPageUrl);
         }
         private void LnkViewTutorial_Click(object sender, RoutedEventArgs e) {
             // The tutorial opens only when the hosting window implements IEditorWindow; otherwise
@@ -145,15 +144,15 @@ namespace Ixviro.Cooltweak.UI.Controls
         }
 
         private void LnkTranslate_Click(object sender, RoutedEventArgs e) {
-            string url = ApplicationSettings.UrlTranslate.GetValue();
+            string url = ApplicationSettings.TranslateProjectPageUrl;
             Process.Start(url + "?sl=en&tl=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
         }
         private void LnkDonate_Click(object sender, RoutedEventArgs e) {
-            Process.Start(ApplicationSettings.UrlDonate.GetValue());
+            Process.Start(ApplicationSettings.DonationPageUrl);
         }
 
         private void LnkAppSite_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
-            string url = ApplicationSettings.UrlProduct.GetValue();
+            string url = ApplicationSettings.ProductSiteUrl;
             Process.Start(url + "?lang=" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
         }
 

@@ -14,8 +14,6 @@ using Ixviro.Core.Enums;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Features;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Media.IO;
-using Ixviro.Cooltweak.UI.Base;
 using Ixviro.Media.IO;
 using Ixviro.Wpf.ViewModels;
 using Ixviro.Wpf;

@@ -28,6 +28,17 @@ namespace Ixviro.Cooltweak.UI.Controls
             private set { DataContext = value; }
         }
 
+        public QuickStartTourControl()
+        {
+            InitializeComponent();
+            ViewModel = new QuickStartTourControlVM();
+            // These four handlers are removed again in ViewModel_TourEnd.
+            ViewModel.HighlightRectangleResizeRequest += ViewModel_HighlightRectangleResizeRequest;
+            ViewModel.HighlightRectangleAnimationRequest += ViewModel_HighlightRectangleAnimationRequest;
+            ViewModel.StepChanged += ViewModel_StepChanged;
+            ViewModel.TourEnd += ViewModel_TourEnd;
+        }
+
         /// <summary>
         /// Runs once when the tour finishes, detaching every handler so the finished view model no
         /// longer drives this control, then emptying its steps.
@@ -78,7 +89,7 @@ namespace Ixviro.Cooltweak.UI.Controls
         {
             switch (e.Value.StepType)
             {
-                case QuickStartTourControlVM.QuickStartTourStep.StepTypes.Language:
+                case QuickStartTourControlVM.QuickStartTourStep.StepTypes.AfterInstall:
 
                     foreach (LocalizedPackageInfo localizedPackageinfo in LocalizationManager.Current.LocalizedPackages.Values)
                     {

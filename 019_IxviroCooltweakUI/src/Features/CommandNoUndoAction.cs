@@ -1,6 +1,5 @@
 using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Common;
-using Ixviro.Cooltweak.Configuration.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Common.Features;
 

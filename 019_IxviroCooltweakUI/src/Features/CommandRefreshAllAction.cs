@@ -4,7 +4,6 @@ using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using System.Xml.Linq;
 using Ixviro.Cooltweak.Common.Features;
-using Ixviro.Cooltweak.Configuration.Operators;
 
 namespace Ixviro.Cooltweak.UI.Features
 {

@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Web.Data;
 
 namespace Ixviro.Cooltweak.UI.Features
 {
@@ -17,11 +16,11 @@ namespace Ixviro.Cooltweak.UI.Features
 		/// Builds a dialog whose filter lists the formats of one document category, labelled with
 		/// the translated category name.
 		/// </summary>
-		public static OpenFileDialog GetOpenFileDialog( string title, DocumentCategories category )
+		public static OpenFileDialog GetOpenFileDialog( string title, DocumentCategories category = DocumentCategories.Undefined )
 		{
-			// None has no format list of its own, so the overload with no formats yields the
+			// Undefined has no format list of its own, so the overload with no formats yields the
 			// generic label filter.
-			if (category == DocumentCategories.None)
+			if (category == DocumentCategories.Undefined)
 			{
 				return GetOpenFileDialog(title, null, null);
 			}
@@ -42,7 +41,7 @@ namespace Ixviro.Cooltweak.UI.Features
 				// A list holding None is treated like no list at all and keeps the raw label.
 				if (!formats.Any(f => f == FileFormats.None))
 				{
-					DocumentCategory cat = DocumentCategory.GetCategory(DocumentCategories.None);
+					DocumentCategory cat = DocumentCategory.GetCategory(DocumentCategories.Undefined);
 
 					foreach (FileFormats f in formats)
 					{
@@ -74,9 +73,9 @@ namespace Ixviro.Cooltweak.UI.Features
 			{
 				ProcessStartInfo psi = new ProcessStartInfo();
 				psi.FileName = ConfigurationManager.Current.Application.Application.Editor.EditorPath;
-				// Arguments take the form "name:type data"; when data is null or empty a trailing
-				// space still follows the type.
-				psi.Arguments = string.Format("{0}:{1} {2}", EditorCommandArgumentNames.Notification, notificationType,
+				// Arguments take the form "name type data", as the editor and the engine read them;
+				// when data is null or empty a trailing space still follows the type.
+				psi.Arguments = string.Format("{0} {1} {2}", EditorCommandArgumentNames.Notification, notificationType,
 					string.IsNullOrEmpty(data) ? "" : "" + data); 
 				psi.RedirectStandardError = false;
 				psi.RedirectStandardOutput = false;

@@ -6,8 +6,6 @@ using System.Windows;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Wpf.Controls;
 
-using Herr  =  Ixviro.Wpf.Controls.Errors.ErrorContainer;
-using Error = Ixviro.Cooltweak.Common.Errors.ErrorReport;
 using System.ComponentModel;
 using Ixviro.Core.Exceptions;
 
@@ -91,11 +89,10 @@ namespace Ixviro.Cooltweak.UI.Features
         public static string BuildEngineCommandLine(Data.EngineCommandArgumentNames command, string filePath = null, string configDir = null)
         {
             var sb = new StringBuilder(command.ToString());
-            // Each option is written as name:value followed by a space, for example
-            // "--action-file:C:\a.xml ". The command name gets no separator, so it runs straight
-            // into the first option.
-            if (string.IsNullOrEmpty(filePath) == false) sb.AppendFormat("{0}:{1} ", CommandLineFilePath, filePath);
-            if (string.IsNullOrEmpty(configDir) == false) sb.AppendFormat("{0}:{1} ", CommandLineConfigurationDirectory, configDir);
+            // The file follows the command name as its own quoted argument, as the engine reads it,
+            // for example: Action "C:\a.xml".
+            if (string.IsNullOrEmpty(filePath) == false) sb.AppendFormat(" \"{0}\"", filePath);
+            if (string.IsNullOrEmpty(configDir) == false) sb.AppendFormat(" {0}:{1}", CommandLineConfigurationDirectory, configDir);
             return sb.ToString();
         }
 

@@ -694,7 +694,7 @@ namespace Ixviro.Cooltweak.UI.Features
 
                 using ( var fs = new FileStream(imagePath, FileMode.Open, FileAccess.Read) )
                 {
-                    var format = FileAnalyzer.GetFileFormatFromStream(fs, imagePath, null);
+                    var format = FileAnalyzer.GetFileFormatFromStream(fs);
 
                     // Early returns inside the try leave the action in its waiting state, since
                     // neither commit nor discard runs.
@@ -739,9 +739,9 @@ namespace Ixviro.Cooltweak.UI.Features
 
                 menu.IconUrl = newPath;
 
-                // Only a waiting action is committed, so an action already settled elsewhere is
+                // Only a registered action is committed, so an action already settled elsewhere is
                 // left alone.
-                if ( action.ActionState == UndoRedoActionBase.ActionStates.Waiting )
+                if ( action.ActionState == UndoRedoActionBase.ActionStates.Registered )
                 {
                     action.Commit();
                 }
@@ -759,7 +759,7 @@ namespace Ixviro.Cooltweak.UI.Features
             }
             catch ( Exception ex )
             {
-                if ( action.ActionState == UndoRedoActionBase.ActionStates.Waiting )
+                if ( action.ActionState == UndoRedoActionBase.ActionStates.Registered )
                 {
                     action.Discard();
                 }
@@ -904,7 +904,7 @@ namespace Ixviro.Cooltweak.UI.Features
 
             // Only the Invalid state blocks the paste; other states, such as warnings, still allow
             // it.
-            return GlobalValidator.GetCommandOperatorsState(command, out temp) != GlobalValidator.CommandValidationStates.Invalid;
+            return GlobalValidator.GetCommandOperatorsState(command, out temp) != GlobalValidator.CommandValidationStates.Error;
         }
 
         /// <summary>

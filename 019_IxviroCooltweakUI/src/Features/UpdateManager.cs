@@ -318,12 +318,12 @@ namespace Ixviro.Cooltweak.UI.Features
 								if( ConfigurationManager.Current.User.UserApplicationUpgrades.Upgrades.TryGetValue( updateVersion.ToString(), out userUpdateData ) &&
 										userUpdateData != null )
 								{
-										if( !userUpdateData.IsIgnored && userUpdateData.InstallState == UserAppVersionUpgradesInfo.VersionInstallStates.Installed )
+										if( !userUpdateData.IsIgnored && userUpdateData.InstallState == UserAppVersionUpgradesInfo.VersionInstallStates.Ok )
 												return info;
 
 										if( !data.IsMandatory && !data.IsPartialUpdate &&
 												ConfigurationManager.Current.User.Preferences.IsAutoUpdateInstallEnabled &&
-												userUpdateData.IsUserIgnored )
+												userUpdateData.IsIgnored )
 												return info;
 								}
 
@@ -486,7 +486,7 @@ namespace Ixviro.Cooltweak.UI.Features
 								{
 										ErrorManager.TraceErrorAsync( ex, "Opening Install Window Dialog", "Exception on user install acceptance.", Ixviro.Core.Enums.ErrorGravities.Warning );
 
-										ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.Error, "Decision to install", ex.ToString() );
+										ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.UnHandledError, "Decision to install", ex.ToString() );
 										this.EndUpdateWorkflow( UpdateProcessResults.FromError( Translator.GetString( "UPDATE_ERROR_ON_USER_DECISION_OF_INSTALL" ) ) );
 								}
 								#endregion
@@ -495,7 +495,7 @@ namespace Ixviro.Cooltweak.UI.Features
 						{
 								ErrorManager.TraceErrorAsync( ex, "StartUpdateProcess", "Exception on update process creation.", Ixviro.Core.Enums.ErrorGravities.Warning );
 
-								ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.Error, "Exception during file authentication", ex.ToString() );
+								ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.UnHandledError, "Exception during file authentication", ex.ToString() );
 								this.EndUpdateWorkflow( UpdateProcessResults.FromError( Translator.GetString( "UPDATE_ERROR_ON_UPDATE_PROCESS_CREATION" ) ) );
 						}
 				}
@@ -630,7 +630,7 @@ namespace Ixviro.Cooltweak.UI.Features
 								//if the user request downloading abort the update
 								if( downloadedFile.IsAborted )
 								{
-										ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.Aborted, "User cancelled", null );
+										ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.UserAbort, "User cancelled", null );
 										message = Translator.GetString( "UPDATE_INFO_CANCELLING_ACTIVE_PROCESS" );
 								}
 								else
@@ -680,7 +680,7 @@ namespace Ixviro.Cooltweak.UI.Features
 						string installMessage = string.Concat( downloadedFile.Data.IsFullPackage ? "Full Package Path" : "Incremental Package Path", ": ", downloadedFile.Data.LocalFilePath );
 						installMessage = string.Concat( tmpResults.IsUpdateDone ? "Installed. " : "Failed. ", installMessage );
 
-						ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, tmpResults.IsUpdateDone ? UserAppVersionInstallInfo.InstallStates.Installed : UserAppVersionInstallInfo.InstallStates.Failed, installMessage, null );
+						ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, tmpResults.IsUpdateDone ? UserAppVersionInstallInfo.InstallStates.Ok : UserAppVersionInstallInfo.InstallStates.InstallError, installMessage, null );
 						this.EndUpdateWorkflow( tmpResults );
 				}
 

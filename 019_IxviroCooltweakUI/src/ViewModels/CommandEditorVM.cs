@@ -547,7 +547,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 Operators.Load(commandInfo);
                 OutputOptions.Load(commandInfo.SingleFileOutputOptions, commandInfo.MultipleFileOutputOptions);
 
-                foreach (var fileFormatGroup in FileFormatGroupsInfo.GetGroupsFromFormats(commandInfo.GetSupportedFormats()))
+                foreach (var fileFormatGroup in FileFormatGroupsInfo.GetGroupsFromFormats(commandInfo.GetSupportedFormats(null)))
                     SupportedFileFormats.Add(fileFormatGroup);
 
                 SelectedTab = EditorTabs.Actions;
@@ -594,8 +594,8 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             var info = new CommandInfo();
 
             info.Id = this.CommandId;
-            info.MultipleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.MultipleFilesOutput);
-            info.SingleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.SingleFileOutput);
+            info.MultipleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.Multiple);
+            info.SingleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.Single);
 
             var command = info;
             foreach (OperatorBaseVM op in Operators.OperatorList)
@@ -611,7 +611,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             switch (action)
             {
                 case CommandActions.AddOperator:
-                    app = App.Current as IHostApplication;
+                    app = Application.Current as IHostApplication;
                     if (app == null)
                         return;
 
@@ -782,7 +782,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
 
                     SupportedFileFormats.Clear();
                     foreach (var fileFormatGroup in
-                                FileFormatGroupsInfo.GetGroupsFromFormats(CurrentCommand.GetSupportedFormats()))
+                                FileFormatGroupsInfo.GetGroupsFromFormats(CurrentCommand.GetSupportedFormats(null)))
                         SupportedFileFormats.Add(fileFormatGroup);
                 }
 

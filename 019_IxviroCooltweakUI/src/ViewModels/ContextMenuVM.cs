@@ -1,3 +1,4 @@
+using Ixviro.Cooltweak.Common;
 namespace Ixviro.Cooltweak.UI.ViewModels
 {
     #region Using Directives
@@ -12,7 +13,6 @@ namespace Ixviro.Cooltweak.UI.ViewModels
     using System.Linq;
     using System.Threading;
     using Core.Utils;
-    using Wpf.Utils;
     using Ixviro.Cooltweak.UI.Features;
     using p = Configuration.ConfigurationManager;
     using ApplicationClipboard = Features.ApplicationClipboard;
@@ -372,7 +372,10 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             // depth.
             foreach (var item in FindItemByPredicateRecursive(RootItem, m => m.CommandId == command.CommandId))
             {
-                item.CommandState = command.CommandState;
+                // The editor's validator state in the item's terms: Error and Fatal show as an
+                // error, Warning as a warning, anything else as no issue.
+                item.CommandState = command.CommandState == GlobalValidator.CommandValidationStates.Error || command.CommandState == GlobalValidator.CommandValidationStates.Fatal ? CommandInfo.ValidationStates.Error
+                    : command.CommandState == GlobalValidator.CommandValidationStates.Warning ? CommandInfo.ValidationStates.Warning : CommandInfo.ValidationStates.None;
                 item.IsLiveModeCommand = command.IsLiveMode;
             }
         }
@@ -489,8 +492,8 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             // Records the whole menu as it was before the paste, plus the pasted item, so the
             // paste can be undone as one step. The action must be built before CopyContextMenuItem
             // changes the tree, or the saved state would already hold the pasted item.
-            ContextMenuRefreshAllAction action = new ContextMenuRefreshAllAction(data.Context == ApplicationClipboard.ContextMenuItemData.Contexts.Cut ? ContextMenuActionBase.MenuActions.UC_CutDragDrop 
-                : ContextMenuActionBase.MenuActions.UC_CopyDragDrop,
+            ContextMenuRefreshAllAction action = new ContextMenuRefreshAllAction(data.Context == ApplicationClipboard.ContextMenuItemData.Contexts.Cut ? ContextMenuActionBase.MenuActions.MenuCutPaste 
+                : ContextMenuActionBase.MenuActions.MenuCopyPaste,
                 data.Item.ToContextMenuItemInfo(),
                 ToContextMenuInfo(),
                 p.Current.User.Commands);

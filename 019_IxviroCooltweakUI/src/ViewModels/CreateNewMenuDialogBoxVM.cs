@@ -11,6 +11,7 @@ using Ixviro.Cooltweak.UI.Controls.Dialogs;
 using Ixviro.Cooltweak.UI.Features;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Cooltweak.Common;
+using Ixviro.Core.Enums;
 
 namespace Ixviro.Cooltweak.UI.ViewModels
 {
@@ -229,7 +230,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 catch (Exception ex)
                 {
                     State = States.Error;
-                    ErrorManager.TraceErrorAsync(ex, "Could not create menu item", "Live Editor - Create New Menu Item");
+                    ErrorManager.TraceErrorAsync(ex, "Could not create menu item", "Live Editor - Create New Menu Item", ErrorGravities.Error);
 
                     ErrorMessage = Translator.GetString("An error occured and new menu could not be created");
                 }

@@ -183,7 +183,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 {
                     // The app is told not to refresh localizables. This view model and its items
                     // are refreshed through Update, which reaches UpdateInternal.
-                    app.UpdateUiCulture(selectedUiCulture.Culture, localizablesUpdate: false);
+                    app.UpdateUiCulture(selectedUiCulture.Culture, isForcedRefresh: false);
                     Update(selectedUiCulture.Culture);
 
                     // Preferences are saved only when the application implements

@@ -7,7 +7,7 @@ using System.Linq;
 using Ixviro.Core;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 using Ixviro.Wpf.ViewModels;
 using JetBrains.Annotations;
 
@@ -60,7 +60,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             get { return scriptCommandTypes; }
         }
 
-        protected ScriptCommandOperationInfo.ScriptCommandTypes selectedCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.RunProgram;
+        protected ScriptCommandOperationInfo.ScriptCommandTypes selectedCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable;
 
         [UsedImplicitly]
         [LocalizableProperty]
@@ -646,9 +646,9 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 ScriptArguments = null;
                 LogFilePath = null;
 
-                SelectedCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.RunMessage;
+                SelectedCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.DosCommand;
                 SelectedExecutableContentContainer = CommandExecutableContentContainers.ExternalFile;
-                SelectedMacroPathDelimiter = ScriptCommandOperationInfo.MacroPathDelimiters.BackSlash;
+                SelectedMacroPathDelimiter = ScriptCommandOperationInfo.MacroPathDelimiters.Backslash;
 
                 IsBlockingChecked = true;
 
@@ -826,13 +826,13 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 {
                     switch ((ScriptCommandOperationInfo.ErrorCodes)key)
                     {
-                        case ScriptCommandOperationInfo.ErrorCodes.ArgumentPath:
+                        case ScriptCommandOperationInfo.ErrorCodes.EmptyEmbeddedScriptContent:
                             IsScriptArgumentFieldValid = false;
                             break;
-                        case ScriptCommandOperationInfo.ErrorCodes.LogFilePath:
+                        case ScriptCommandOperationInfo.ErrorCodes.EmptyLogFilePath:
                             IsLogFilePathFieldValid = false;
                             break;
-                        case ScriptCommandOperationInfo.ErrorCodes.OperationPath:
+                        case ScriptCommandOperationInfo.ErrorCodes.InvalidScriptPath:
                             IsScriptPathFieldValid = false;
                             break;
                     }
@@ -843,7 +843,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             {
                 var logFilePath = DirectoryPathInfo.GetFromPath(LogFilePath);
 
-                if (logFilePath.PathType != PathTypes.Folder && logFilePath.PathType != PathTypes.File)
+                if (logFilePath.PathType != PathTypes.Absolute && logFilePath.PathType != PathTypes.Network)
                 {
                     IsLogFilePathFieldValid = false;
                 }
@@ -871,7 +871,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
 
             foreach (CommandExecutableContentContainers containerType in (CommandExecutableContentContainers[])(Enum.GetValues(typeof(CommandExecutableContentContainers))))
             {
-                if (SelectedCommandType == ScriptCommandOperationInfo.ScriptCommandTypes.RunProgram && containerType == CommandExecutableContentContainers.EmbeddedContent)
+                if (SelectedCommandType == ScriptCommandOperationInfo.ScriptCommandTypes.Executable && containerType == CommandExecutableContentContainers.EmbeddedContent)
                 {
                     continue;
                 }

@@ -18,7 +18,6 @@ using System.Threading;
 using Ixviro.Cooltweak.Common.Data;
 using Ixviro.Wpf;
 using Ixviro.Cooltweak.UI.Controls;
-using Ixviro.Cooltweak.Context;
 
 namespace Ixviro.Cooltweak.UI.Windows
 {
@@ -270,7 +269,7 @@ namespace Ixviro.Cooltweak.UI.Windows
             ApplicationStatistics.ReportData.Application.AddLink("TranslationPage");
             // The site URL gets the current two-letter UI language as a last path segment, e.g.
             // ".../fr".
-            Process.Start(ApplicationSettings.TranslationPageUrl.GetValue() + "/" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
+            Process.Start(ApplicationSettings.TranslateProjectPageUrl + "/" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
         }
         private void ContributorLink_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -315,7 +314,7 @@ namespace Ixviro.Cooltweak.UI.Windows
         private void DonateLink_MouseDown(object sender, MouseButtonEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("DonatePage");
-            Process.Start(ApplicationSettings.DonatePageUrl.GetValue());
+            Process.Start(ApplicationSettings.DonationPageUrl);
         }
         private void PrivacyLink_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -352,30 +351,30 @@ namespace Ixviro.Cooltweak.UI.Windows
         private void LnkCoolTweak_Click(object sender, RoutedEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("MainPage");
-            Process.Start(ApplicationSettings.WebsiteUrl.GetValue() + "/" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
+            Process.Start(ApplicationSettings.ProductSiteUrl + "/" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
         }
 
         private void LnkIxviro_Click(object sender, RoutedEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("TeamPage");
-            Process.Start(ApplicationSettings.TeamPageUrl.GetValue());
+            Process.Start(ApplicationSettings.CompanySiteUrl);
         }
 
         private void LnkFacebook_Click(object sender, RoutedEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("FBPage");
-            Process.Start(ApplicationSettings.FacebookPageUrl.GetValue());
+            Process.Start(ApplicationSettings.FacebookPageUrl);
         }
         private void LnkTwitter_Click(object sender, RoutedEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("TwitterPage");
-            Process.Start(ApplicationSettings.TwitterPageUrl.GetValue());
+            Process.Start(ApplicationSettings.TwitterPageUrl);
         }
 
         private void LnkTumblr_Click(object sender, RoutedEventArgs e)
         {
             ApplicationStatistics.ReportData.Application.AddLink("TumblrPage");
-            Process.Start(ApplicationSettings.TumblrPageUrl.GetValue());
+            Process.Start(ApplicationSettings.TumblrPageUrl);
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using Ixviro.Cooltweak.UI.Windows.ViewModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;

@@ -86,7 +86,7 @@ namespace Ixviro.Cooltweak.UI.Windows
             /// Warning counts as processed. With 3 Success, 1 Warning and 1 Skipped, the counts are
             /// Total 5, Processed 4, Skipped 1 and Error 0.
             /// </summary>
-            public int ProcessedFileCount { get { return this.Report.Results.Count(f => f.ExecutionState == ExecutionStates.Success || f.ExecutionState == ExecutionStates.Warning); } }
+            public int ProcessedFileCount { get { return this.Report.Results.Count(f => f.ExecutionState == ExecutionStates.Success || f.ExecutionState == ExecutionStates.DoneWithWarning); } }
             /// <summary>
             /// The plural key is used only for counts above 1, so a count of 0 takes the singular
             /// key.

@@ -2,15 +2,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Tools;
-using Ixviro.Cooltweak.Common.Files;
 using Ixviro.Cooltweak.Configuration.Files;
-using Ixviro.Cooltweak.Configuration.Operators;
-using Ixviro.Cooltweak.Configuration.Operators.Generic;
-using Ixviro.Cooltweak.Configuration.Operators.Specific;
 using System.Collections.Concurrent;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Wpf.ViewModels;
-using Ixviro.Cooltweak.Common.Xml;
 
 namespace Ixviro.Cooltweak.UI.Windows
 {

@@ -140,8 +140,8 @@ namespace Ixviro.Cooltweak.UI.Windows
         {
             get
             {
-                return SelectedFeedbackType == FeedbackReportRequestData.FeedbackTypes.ProblemReport ||
-                       SelectedFeedbackType == FeedbackReportRequestData.FeedbackTypes.QuestionRequest;
+                return SelectedFeedbackType == FeedbackReportRequestData.FeedbackTypes.BugReport ||
+                       SelectedFeedbackType == FeedbackReportRequestData.FeedbackTypes.Contact;
             }
         }
 

@@ -4,11 +4,8 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using Ixviro.Cooltweak.UI.Windows;
 using System.Windows.Media.Animation;
-using Ixviro.Wpf.Dialogs;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Wpf;
-using Ixviro.Cooltweak.Configuration.Programs;
-using Ixviro.Wpf.Media;
 using Ixviro.Media.IO;
 using Ixviro.Core.Utils;
 

@@ -1,4 +1,4 @@
-using Ixviro.Core.AsyncManager;
+using static Ixviro.Core.AsyncManager;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Media;

@@ -1,4 +1,3 @@
-using Ixviro.Core.Extensions;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Windows;

@@ -1,6 +1,5 @@
 namespace Ixviro.Cooltweak.UI.Windows
 {
-    using Ixviro.Cooltweak.UI.ViewModels.Windows;
     using System;
     using System.ComponentModel;
     using System.Threading;

@@ -363,15 +363,15 @@ namespace Ixviro.Cooltweak.UI.Windows
                         return 0;
                     }
                     else if (Results.Commands.All(c => c.ExecutionState == ExecutionStates.Skipped) &&
-                        (Results.EventCommandBefore != null && Results.EventCommandBefore.ExecutionState == ExecutionStates.Fail ||
-                        Results.EventCommandAfter != null && Results.EventCommandAfter.ExecutionState == ExecutionStates.Fail))
+                        (Results.EventCommandBefore != null && Results.EventCommandBefore.ExecutionState == ExecutionStates.Error ||
+                        Results.EventCommandAfter != null && Results.EventCommandAfter.ExecutionState == ExecutionStates.Error))
                     {
                         return TotalFileCount;
                     }
 
                     // Otherwise only files that ran count, whether they failed or succeeded;
                     // skipped files are left out.
-                    return Results.Commands.Count(c => c.ExecutionState == ExecutionStates.Fail || c.ExecutionState == ExecutionStates.Success);
+                    return Results.Commands.Count(c => c.ExecutionState == ExecutionStates.Error || c.ExecutionState == ExecutionStates.Success);
                 }
             }
             public string ProcessedFileLabel

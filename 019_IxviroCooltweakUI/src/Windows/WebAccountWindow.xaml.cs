@@ -50,6 +50,22 @@ namespace Ixviro.Cooltweak.UI.Windows
         }
 
     
+        private void BindViewmodel()
+        {
+            ViewModel.NavigateRequest += ViewModel_NavigateRequest;
+            ViewModel.LicenceImportRequest += ViewModel_LicenceImportRequest;
+            ViewModel.LicenceDownloadRequest += ViewModel_LicenceDownloadRequest;
+            ViewModel.Error += ViewModel_Error;
+        }
+
+        private void UnbindViewmodel()
+        {
+            ViewModel.NavigateRequest -= ViewModel_NavigateRequest;
+            ViewModel.LicenceImportRequest -= ViewModel_LicenceImportRequest;
+            ViewModel.LicenceDownloadRequest -= ViewModel_LicenceDownloadRequest;
+            ViewModel.Error -= ViewModel_Error;
+        }
+
         private void ViewModel_NavigateRequest(object sender, EventArgs<string> e)
         {
             if (e != null)

@@ -13,9 +13,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ixviro.Wpf.Extensions;
-using Ixviro.Cooltweak.UI.Controls.Help;
-using Ixviro.Cooltweak.UI.Properties;
 using System.Text;
 
 namespace Ixviro.Cooltweak.UI.Windows
@@ -297,7 +294,7 @@ namespace Ixviro.Cooltweak.UI.Windows
 			Workflow.IsInModalMode = true;
 			FeedbackWindow wnd = new FeedbackWindow();
 			wnd.Owner = this;
-			wnd.ViewModel.UIWindow = Ixviro.Cooltweak.Web.Requests.FeedbackReportRequestData.UIWindows.Export;
+			wnd.ViewModel.UIWindow = Ixviro.Cooltweak.Web.Requests.FeedbackReportRequestData.UIWindows.WorkflowWindow;
 			wnd.ShowDialog();
 			Workflow.IsInModalMode = false;
 		}

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Ixviro.Cooltweak.UI.ViewModels.Windows;
 
 #endregion // Using Directives
 

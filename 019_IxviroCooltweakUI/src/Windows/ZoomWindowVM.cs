@@ -74,8 +74,8 @@ namespace Ixviro.Cooltweak.UI.Windows
             get { return ImageBox.SelectedMouseInteractionMode == ZoomImageBoxVM.MouseInteractionModes.MoveViewport; }
             set
             {
-                // Setting false always selects ZoomBox, even if another mode was active.
-                ImageBox.SelectedMouseInteractionMode = value ? ZoomImageBoxVM.MouseInteractionModes.MoveViewport : ZoomImageBoxVM.MouseInteractionModes.ZoomBox;
+                // Setting false always selects Zoom, even if another mode was active.
+                ImageBox.SelectedMouseInteractionMode = value ? ZoomImageBoxVM.MouseInteractionModes.MoveViewport : ZoomImageBoxVM.MouseInteractionModes.Zoom;
                 OnPropertyChanged(Module.ia<string>(2261893972u));
             }
         }

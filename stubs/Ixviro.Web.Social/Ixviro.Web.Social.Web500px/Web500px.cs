@@ -79,6 +79,8 @@ namespace Ixviro.Web.Social.Web500px
         public string Firstname { get; set; }
         public string Lastname { get; set; }
         public string userpic_url { get; set; }
+        public int? upload_limit { get; set; }
+        public DateTime? UploadLimitRenewDate { get; set; }
     }
 
     public class Web500pxFileUploadData

@@ -57,7 +57,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
             {
                 // ViewProfileLabel is expected to hold one {0} placeholder that receives the
                 // translated service name.
-                return string.Format(Translator.GetString("ViewProfileLabel"), Translator.GetString(OnlineServices.Flickr));
+                return string.Format(Translator.GetString("ViewProfileLabel"), Translator.GetString(OnlineServices.FlickrApi));
             }
         }
 

@@ -9,7 +9,7 @@ using Ixviro.Core.Enums;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Wpf;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Controls.Dialogs
@@ -267,7 +267,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
             {
                 // Points are turned into pixels with a fixed factor of 1.8 and no DPI, e.g. 30 pt
                 // gives Math.Round(54.0) = 54 px.
-                if (SelectedTextUnit == SizeUnits.Point) return (int)Math.Round((FontSize * 180 / 100));
+                if (SelectedTextUnit == SizeUnits.Dot) return (int)Math.Round((FontSize * 180 / 100));
 
                 // The other units are converted using the user's inch DPI together with the DPI
                 // stored for the selected unit.
@@ -504,8 +504,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
             Units.Clear();
             Units.Add(SizeUnits.Inch);
             Units.Add(SizeUnits.Pixel);
-            Units.Add(SizeUnits.Centimeter);
-            Units.Add(SizeUnits.Point);
+            Units.Add(SizeUnits.Millimetre);
+            Units.Add(SizeUnits.Dot);
             // An initial unit outside this list falls back to Inch, the first entry.
             if (Units.Contains(InitialFontSizeUnit)) SelectedTextUnit = InitialFontSizeUnit;
             else SelectedTextUnit = Units.First();

@@ -17,6 +17,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
 {
     public class NetworkCheckerBoxVM : BaseVM, INotifyPropertyChanged
     {
+        /// <summary> Resource keys of the brushes that show a network state. </summary>
+        private static class Key
+        {
+            public const string BrushGreen = "BrushGreen";
+            public const string BrushRed = "BrushRed";
+        }
+
         #region Variables
 
         private bool isLoading;
@@ -91,8 +98,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
 
         public Brush EditorNetworkAccessStateBrush
         {
-            // Only NotBlocked is shown green; Blocked and Unknown both use the red brush.
-            get { return App.Current.FindResource(EditorNetworkAccessState == NetworkAccessStates.NotBlocked ? Key.BrushGreen : Key.BrushRed) as Brush; }
+            // Only Ok is shown green; ApiAccessError and NetworkAccessDenied both use the red brush.
+            get { return Application.Current.FindResource(EditorNetworkAccessState == NetworkAccessStates.Ok ? Key.BrushGreen : Key.BrushRed) as Brush; }
         }
 
         public string EngineNetworkTestLabel
@@ -107,7 +114,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
 
         public Brush EngineNetworkAccessStateBrush
         {
-            get { return App.Current.FindResource(EngineNetworkAccessState == NetworkAccessStates.NotBlocked ? Key.BrushGreen : Key.BrushRed) as Brush; }
+            get { return Application.Current.FindResource(EngineNetworkAccessState == NetworkAccessStates.Ok ? Key.BrushGreen : Key.BrushRed) as Brush; }
         }
 
         public string WarningPanelMessage
@@ -172,39 +179,39 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
             // parsed, because DoWork swallows those exceptions.
             if (_networkCheckResults.EditorResponse == null)
             {
-                EditorNetworkAccessState = NetworkAccessStates.Unknown;
+                EditorNetworkAccessState = NetworkAccessStates.NetworkAccessDenied;
             }
             else if (_networkCheckResults.EditorResponse.ApiAccessStatus == 200)
             {
-                EditorNetworkAccessState = NetworkAccessStates.NotBlocked;
+                EditorNetworkAccessState = NetworkAccessStates.Ok;
             }
             else
             {
                 // An API failure with a working general network means the service is reachable
-                // only at network level, so it counts as Blocked; if both fail, the cause can't be
-                // told apart and it stays Unknown.
-                EditorNetworkAccessState = _networkCheckResults.EditorResponse.NetworkAccessStatus == 200 ? NetworkAccessStates.Blocked : NetworkAccessStates.Unknown;
+                // only at network level, so it counts as ApiAccessError; if both fail, it counts as
+                // NetworkAccessDenied.
+                EditorNetworkAccessState = _networkCheckResults.EditorResponse.NetworkAccessStatus == 200 ? NetworkAccessStates.ApiAccessError : NetworkAccessStates.NetworkAccessDenied;
             }
 
             if (_networkCheckResults.EngineResponse == null)
             {
-                EngineNetworkAccessState = NetworkAccessStates.Unknown;
+                EngineNetworkAccessState = NetworkAccessStates.NetworkAccessDenied;
             }
             else if (_networkCheckResults.EngineResponse.ApiAccessStatus == 200)
             {
-                EngineNetworkAccessState = NetworkAccessStates.NotBlocked;
+                EngineNetworkAccessState = NetworkAccessStates.Ok;
             }
             else
             {
-                EngineNetworkAccessState = _networkCheckResults.EngineResponse.NetworkAccessStatus == 200 ? NetworkAccessStates.Blocked : NetworkAccessStates.Unknown;
+                EngineNetworkAccessState = _networkCheckResults.EngineResponse.NetworkAccessStatus == 200 ? NetworkAccessStates.ApiAccessError : NetworkAccessStates.NetworkAccessDenied;
             }
 
             List<string> _warningMessages = new List<string>();
-            NetworkAccessStates _networkAccessState = NetworkAccessStates.NotBlocked;
+            NetworkAccessStates _networkAccessState = NetworkAccessStates.Ok;
 
-            // Blocked outranks Unknown. The overall state stays NotBlocked only when neither
-            // helper is Blocked or Unknown.
-            if (EditorNetworkAccessState == NetworkAccessStates.Blocked || EngineNetworkAccessState == NetworkAccessStates.Blocked)
+            // ApiAccessError outranks NetworkAccessDenied. The overall state stays Ok only when
+            // neither helper has an error.
+            if (EditorNetworkAccessState == NetworkAccessStates.ApiAccessError || EngineNetworkAccessState == NetworkAccessStates.ApiAccessError)
             {
                 // A blocked result is blamed on the hosts file when the scheme-and-authority part
                 // of the API URL has no entry there; otherwise it is reported as a general network
@@ -218,13 +225,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
                     _warningMessages.Add(Translator.GetString(Strings.ui_networkCheckerBox_warning_networkBlocked));
                 }
 
-                _networkAccessState = NetworkAccessStates.Blocked;
+                _networkAccessState = NetworkAccessStates.ApiAccessError;
             }
-            else if (EditorNetworkAccessState == NetworkAccessStates.Unknown || EngineNetworkAccessState == NetworkAccessStates.Unknown)
+            else if (EditorNetworkAccessState == NetworkAccessStates.NetworkAccessDenied || EngineNetworkAccessState == NetworkAccessStates.NetworkAccessDenied)
             {
                 _warningMessages.Add(Translator.GetString(Strings.ui_networkCheckerBox_warning_editorUnableToConnect));
 
-                _networkAccessState = NetworkAccessStates.Unknown;
+                _networkAccessState = NetworkAccessStates.NetworkAccessDenied;
             }
 
             // Null rather than an empty string keeps IsWarningPanelVisible false when there is

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Input;
 
 using Ixviro.Cooltweak.Common;
-using Ixviro.Cooltweak.Common.Sound;
 using Ixviro.Cooltweak.Configuration;
 
 namespace Ixviro.Cooltweak.UI.Controls.Dialogs
@@ -56,7 +55,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
         {
             var selectionMode = this.ViewModel.SelectedSelectionMode;
 
-            if (selectionMode == TweakPickerBoxVM.TweakSelectionModes.ExistingTweak)
+            if (selectionMode == TweakPickerBoxVM.TweakSelectionModes.ChooseFromModel)
             {
                 CommandInfo selectedTweak = this.ViewModel.GetSelectedCommand();
                 if (selectedTweak == null) return;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Ixviro.Reflection;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Web;
@@ -233,12 +232,12 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
             #region Load Tweaks from configuration
             System.Collections.Generic.IList<Ixviro.Cooltweak.Configuration.CommandInfo> allCommands = ConfigurationManager.Current.Application.Templates.Commands;
             foreach (CommandCategoryInfo category in from c in ConfigurationManager.Current.Application.Templates.Categories
-                                                     where (c.CategoryType == CommandCategoryInfo.CategoryTypes.Preset)
-                                                           || (c.CategoryType == CommandCategoryInfo.CategoryTypes.Category)
+                                                     where (c.CategoryType == CommandCategoryInfo.CategoryTypes.StaticList)
+                                                           || (c.CategoryType == CommandCategoryInfo.CategoryTypes.UserCommands)
                                                      select c)
             {
                 CommandCategoryInfoVM categoryVM = new CommandCategoryInfoVM(category);
-                if (category.CategoryType == CommandCategoryInfo.CategoryTypes.Preset)
+                if (category.CategoryType == CommandCategoryInfo.CategoryTypes.StaticList)
                 {
                     foreach (Guid commandId in category.Commands)
                     {

@@ -1,5 +1,4 @@
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.ViewModel;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Controls.Dialogs

@@ -4,9 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Text;
 using Ixviro.Cooltweak.Common;
-using Ixviro.Cooltweak.UI.Helpers;
-using Ixviro.Cooltweak.UI.ViewModel;
-using Ixviro.Core.Extensions;
 using Ixviro.Core.Utils;
 using Ixviro.Wpf.ViewModels;
 

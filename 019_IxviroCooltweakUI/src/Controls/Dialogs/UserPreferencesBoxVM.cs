@@ -12,7 +12,6 @@ using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Data;
 using Ixviro.Cooltweak.Common.Features;
-using Ixviro.Cooltweak.Run;
 using Ixviro.Cooltweak.UI;
 using Ixviro.Cooltweak.UI.Controls;
 using Ixviro.Cooltweak.Web.Requests;
@@ -861,16 +860,16 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs {
             this.SavedAccounts.Clear();
 
             // Initialisation des préférences d'application
-            this.IsProgressWindowVisible = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.ProcessNoProgressWindow) != EngineActionSettings.EngineDisplayModes.ProcessNoProgressWindow);
-            // As above: the end-of-run window is shown as enabled when the ProcessEndWindow flag
+            this.IsProgressWindowVisible = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.NoProgress) != EngineActionSettings.EngineDisplayModes.NoProgress);
+            // As above: the end-of-run window is shown as enabled when the NoEndNotification flag
             // is not set.
-            this.IsProcessEndNotificationWindowEnabled = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.ProcessEndWindow) != EngineActionSettings.EngineDisplayModes.ProcessEndWindow);
+            this.IsProcessEndNotificationWindowEnabled = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.NoEndNotification) != EngineActionSettings.EngineDisplayModes.NoEndNotification);
             this.IsOnlyCoolTweakNews = userPreferences.IsCooltweakOnlyNews;
             this.UserWorkingDirectory = userPreferences.WorkingDirectory;
             this.IsAutoUpdateInstallEnabled = userPreferences.IsAutoUpdateInstallEnabled;
             // The balloon is assigned after IsProgressWindowVisible, so the stored flag decides
             // its final value even when the progress-window setter has just turned it off.
-            this.IsTrayIconBalloonEnabled = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.ProcessTrayIcon) != EngineActionSettings.EngineDisplayModes.ProcessTrayIcon);
+            this.IsTrayIconBalloonEnabled = ((userPreferences.EngineDisplayMode & EngineActionSettings.EngineDisplayModes.NoTrayBalloon) != EngineActionSettings.EngineDisplayModes.NoTrayBalloon);
             
             // Initialisation des préférences de comptes
             foreach (var account in this.LoadAllSavedAccounts()) {
@@ -927,9 +926,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs {
             userPreferences.IsTooltipEnabled = true;
             // Each option is stored inverted, because the flag means that the feature is off (see
             // Initialize).
-            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.ProcessNoProgressWindow, !this.IsProgressWindowVisible);
-            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.ProcessEndWindow, !this.IsProcessEndNotificationWindowEnabled);
-            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.ProcessTrayIcon, !this.IsTrayIconBalloonEnabled);
+            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.NoProgress, !this.IsProgressWindowVisible);
+            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.NoEndNotification, !this.IsProcessEndNotificationWindowEnabled);
+            userPreferences.SetEngineDisplayModeFlag(EngineActionSettings.EngineDisplayModes.NoTrayBalloon, !this.IsTrayIconBalloonEnabled);
             userPreferences.IsNewsNotificationEnabled = this.IsNewsNotificationEnabled;
             userPreferences.IsCooltweakOnlyNews = this.IsOnlyCoolTweakNews;
             userPreferences.IsCredentialStorageEnabled = this.IsIdSaveEnabled;

@@ -316,10 +316,10 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     break;
                 case FileSortOrders.RatingAsc: 
                     // A missing or non-numeric ranking counts as 0.
-                    sorted = Files.OrderBy(f => f.Get(CommonMetaFields.Ranking).ToInt(0)).ToList();
+                    sorted = Files.OrderBy(f => f.Get(CommonMetaFields.Rating).ToInt(0)).ToList();
                     break;
                 case FileSortOrders.RatingDesc: 
-                    sorted = Files.OrderByDescending(f => f.Get(CommonMetaFields.Ranking).ToInt(0)).ToList();
+                    sorted = Files.OrderByDescending(f => f.Get(CommonMetaFields.Rating).ToInt(0)).ToList();
                     break;
                 case FileSortOrders.SizeAsc: 
                     // Size sorts by pixel area, width times height, for example 4000 x 3000 gives

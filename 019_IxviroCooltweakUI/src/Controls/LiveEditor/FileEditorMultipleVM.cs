@@ -6,16 +6,12 @@ using Ixviro.Wpf.ViewModels;
 using System.ComponentModel;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Web.Social;
-using Ixviro.Core.Threading;
 using System.Globalization;
-using Ixviro.Wpf.MVVM;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Core.Utils;
-using Ixviro.Cooltweak.Errors;
 using Ixviro.Cooltweak.Web;
 using System.Collections;
 using Ixviro.Media;
-using Ixviro.Core.Text;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Cooltweak.Web.Requests;
 using Ixviro.Cooltweak.UI.Controls.LiveEditor;
@@ -124,7 +120,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 {
                     this.filePreviewHeight = newValue;
                     this.OnPropertyChanged("FilePreviewHeight");
-                    ApplicationStatistics.Update((report) =>
+                    ApplicationStatistics.Update<IStatsLiveEditorUIRequestDataV3>((report) =>
                     {
                         report.LiveEditor.MFTIsThumbSizeChanged = true;
                     });

@@ -269,12 +269,12 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             }
         }
 
-        public DateTime CreationDate
+        public System.DateTime CreationDate
         {
             get { return fileInfo.File.CreationTime; }
         }
 
-        public DateTime ModificationDate
+        public System.DateTime ModificationDate
         {
             get { return fileInfo.File.LastWriteTime; }
         }
@@ -488,7 +488,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
 
                     // GPS goes through its own setter. An empty serialized value passes null,
                     // which removes the location instead of writing an empty one.
-                    if (csField == CommonMetaFields.GPSLocation)
+                    if (csField == CommonMetaFields.GpsLocation)
                     {
                         if (string.IsNullOrEmpty(serializedMetaValue) == false)
                         {
@@ -587,7 +587,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     CommonMetaFields meta = (CommonMetaFields)csField;
                     var fieldDataType = MetadataReferential.GetCommonMetaDataTypes(meta);
 
-                    if (meta == CommonMetaFields.GPSLocation)
+                    if (meta == CommonMetaFields.GpsLocation)
                     {
                         GeoLocation gpsLocation = results.FileMeta.MetaData.GetGpsLocation();
                         // A missing location is stored as an empty string instead of null, which
@@ -641,10 +641,10 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                         // comes down to 64x64.
                         while (palettableSource.PixelWidth > 64 || palettableSource.PixelHeight > 64)
                         {
-                            palettableSource = palettableSource.Resize(64, 64, BitmapScalingMode.HighQuality);
+                            palettableSource = WpfBitmapTools.Resize(palettableSource, 64, 64, BitmapScalingMode.HighQuality);
                         }
 
-                        IList<Color> palette = palettableSource.GetColorPaletteFromFrame((c, p, r, g) => ImageTools.ColorPaletteDefaultFilter(c, p, r, g), 25, 5);
+                        IList<Color> palette = ImageTools.GetColorPaletteFromFrame(palettableSource, (c, p, r, g) => ImageTools.ColorPaletteDefaultFilter(c, p, r, g), 25, 5);
 
                         if (palette != null && palette.Count > 0)
                         {
@@ -903,11 +903,11 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     bool isError = false;
 
                     ResizeOperationInfo resizeInfo = new ResizeOperationInfo();
-                    resizeInfo.Width = new DimensionInfo("Width", asyncParams.ThumbSize.Width, SizeUnits.Pixels);
-                    resizeInfo.Height = new DimensionInfo("Height", asyncParams.ThumbSize.Height, SizeUnits.Pixels);
-                    resizeInfo.InterpolationMode = ResizeOperationInfo.InterpolationModes.Automatic;
-                    resizeInfo.ResizingMode = ResizeOperationInfo.ResizingModes.Automatic;
-                    resizeInfo.ScalingOption = ResizeOperationInfo.ScalingOptions.ConsiderDpi;
+                    resizeInfo.Width = new DimensionInfo("Width", asyncParams.ThumbSize.Width, SizeUnits.Pixel);
+                    resizeInfo.Height = new DimensionInfo("Height", asyncParams.ThumbSize.Height, SizeUnits.Pixel);
+                    resizeInfo.InterpolationMode = ResizeOperationInfo.InterpolationModes.Cubic;
+                    resizeInfo.ResizingMode = ResizeOperationInfo.ResizingModes.InnerFramed;
+                    resizeInfo.ScalingOption = ResizeOperationInfo.ScalingOptions.UpAndDown;
                     var resizeOp = new ResizeOperator(resizeInfo);
                     try
                     {

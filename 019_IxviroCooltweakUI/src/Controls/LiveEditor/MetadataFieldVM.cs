@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using Ixviro.Core;
 using Ixviro.Media.Metadata;
-using Ixviro.Wpf.Commands;
 using Ixviro.Wpf.ViewModels;
 using Ixviro.Cooltweak.Common;
 

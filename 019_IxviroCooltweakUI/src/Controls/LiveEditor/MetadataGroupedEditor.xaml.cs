@@ -230,9 +230,9 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
         {
             if (!ControlMapping.ContainsKey(field))
             {
-                if (field != CommonMetaFields.Gps) return;
+                if (field != CommonMetaFields.GpsLocation) return;
 
-                var mapField = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.Gps).FirstOrDefault();
+                var mapField = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.GpsLocation).FirstOrDefault();
                 if (mapField == null) return;
                 mapField.MetaValue = value;
                 ViewModel.UpdateGpsFieldLocation(string.IsNullOrEmpty(value) ? null : new GeoLocation(value));
@@ -420,7 +420,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 }
             }
 
-            var locations = ViewModel.MetaItems.Select(m => m.Get(CommonMetaFields.Gps)).Where(s => !string.IsNullOrEmpty(s)).ToList();
+            var locations = ViewModel.MetaItems.Select(m => m.Get(CommonMetaFields.GpsLocation)).Where(s => !string.IsNullOrEmpty(s)).ToList();
             foreach (var loc in locations)
             {
                 try
@@ -499,12 +499,12 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
         {
             if (ViewModel == null) return;
 
-            MetadataFieldVM gpsFieldVM = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.Gps).FirstOrDefault();
+            MetadataFieldVM gpsFieldVM = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.GpsLocation).FirstOrDefault();
             if (gpsFieldVM == null) return;
 
             // The Gps value is written only by this button. Rollover and the map request only edit
             // the field's view model.
-            ViewModel.SetFieldValue(CommonMetaFields.Gps, gpsFieldVM.MetaValue, null);
+            ViewModel.SetFieldValue(CommonMetaFields.GpsLocation, gpsFieldVM.MetaValue, null);
         }
 
         /// <summary>
@@ -580,35 +580,35 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     MetaValueContext groupTopValueContext = GetMetaValueContext(autoCompleteType.Value);
 
                     catResults = new MultipleAutoCompleteGroupVM("Suggestions", Translator.GetString("label.field.meta.autocomplete.group.suggestions"));
-                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.MetaFieldSuggestions, context.Text, new[] { field.Label }, 6))
+                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Suggestions, context.Text, new[] { field.Label }, 6))
                         catResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                     if (catResults.Items.Count > 0)
                         results.Add(catResults);
 
                     ctyResults = new MultipleAutoCompleteGroupVM("City", Translator.GetString("label.field.meta.autocomplete.group.city"));
-                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.City, context.Text, new[] { field.Label }, 6))
+                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Location, context.Text, new[] { field.Label }, 6))
                         ctyResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                     if (ctyResults.Items.Count > 0)
                         results.Add(ctyResults);
 
                     rgnResults = new MultipleAutoCompleteGroupVM("Region", Translator.GetString("label.field.meta.autocomplete.group.region"));
-                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Region, context.Text, new[] { field.Label }, 6))
+                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Color, context.Text, new[] { field.Label }, 6))
                         rgnResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                     if (rgnResults.Items.Count > 0)
                         results.Add(rgnResults);
 
                     ahpResults = new MultipleAutoCompleteGroupVM("Ahp", Translator.GetString("label.field.meta.autocomplete.group.ahp"));
-                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Ahp, context.Text, new[] { field.Label }, 6))
+                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.DateLastUse, context.Text, new[] { field.Label }, 6))
                         ahpResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                     if (ahpResults.Items.Count > 0)
                         results.Add(ahpResults);
 
                     iesResults = new MultipleAutoCompleteGroupVM("Ies", Translator.GetString("label.field.meta.autocomplete.group.ies"));
-                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.Ies, context.Text, new[] { field.Label }, 6))
+                    foreach (var item in AutoCompletionManager.Current.Get(groupTopValueContext, AutoCompletionManager.CompletionFilters.UseCount, context.Text, new[] { field.Label }, 6))
                         iesResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                     if (iesResults.Items.Count > 0)
@@ -701,35 +701,35 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 MetaValueContext topGroupValueContext = GetMetaValueContext(autoCompleteType.Value);
 
                 catResults = new MultipleAutoCompleteGroupVM("Suggestions", Translator.GetString("label.field.meta.autocomplete.group.suggestions"));
-                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.MetaFieldSuggestions, context.Text, context.Words, 6))
+                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Suggestions, context.Text, context.Words, 6))
                     catResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                 if (catResults.Items.Count > 0)
                     results.Add(catResults);
 
                 ctyResults = new MultipleAutoCompleteGroupVM("City", Translator.GetString("label.field.meta.autocomplete.group.city"));
-                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.City, context.Text, context.Words, 6))
+                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Location, context.Text, context.Words, 6))
                     ctyResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                 if (ctyResults.Items.Count > 0)
                     results.Add(ctyResults);
 
                 rgnResults = new MultipleAutoCompleteGroupVM("Region", Translator.GetString("label.field.meta.autocomplete.group.region"));
-                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Region, context.Text, context.Words, 6))
+                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Color, context.Text, context.Words, 6))
                     rgnResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                 if (rgnResults.Items.Count > 0)
                     results.Add(rgnResults);
 
                 ahpResults = new MultipleAutoCompleteGroupVM("Ahp", Translator.GetString("label.field.meta.autocomplete.group.ahp"));
-                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Ahp, context.Text, context.Words, 6))
+                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.DateLastUse, context.Text, context.Words, 6))
                     ahpResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                 if (ahpResults.Items.Count > 0)
                     results.Add(ahpResults);
 
                 iesResults = new MultipleAutoCompleteGroupVM("Ies", Translator.GetString("label.field.meta.autocomplete.group.ies"));
-                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.Ies, context.Text, context.Words, 6))
+                foreach (var item in AutoCompletionManager.Current.Get(topGroupValueContext, AutoCompletionManager.CompletionFilters.UseCount, context.Text, context.Words, 6))
                     iesResults.Items.Add(new MultipleAutoCompleteItemVM(item));
 
                 if (iesResults.Items.Count > 0)
@@ -750,7 +750,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             // The label joins tags with the control's display delimiter, while the value uses the
             // serializer's delimiter, which keeps the two formats separate.
             field.Label = string.Join(textControl.DefaultTagDelimiter.ToString(), tagList);
-            field.MetaValue = string.Join(MetadataSerializer.DefaultArrayDelimiter.ToString(), tagList);
+            field.MetaValue = string.Join(MetadataSerializer.ArrayDelimiters.First().ToString(), tagList);
         }
 
         private void TagTextBoxAutocompleteItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1018,7 +1018,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             ClearFocus();
 
             var location = new GeoLocation();
-            string fieldValue = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.Gps).Select(f => f.MetaValue).FirstOrDefault();
+            string fieldValue = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.GpsLocation).Select(f => f.MetaValue).FirstOrDefault();
             bool set = location.Set(fieldValue);
             OnGpsLocationEditRequest(set ? location : null);
         }

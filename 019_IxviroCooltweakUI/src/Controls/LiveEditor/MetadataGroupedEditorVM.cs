@@ -7,14 +7,14 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Ixviro.Core.AsyncManager;
+using static Ixviro.Core.AsyncManager;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Features;
 using Ixviro.Cooltweak.UI.Controls.Map;
 using Ixviro.Media.Metadata;
 using Ixviro.Media.Metadata.Gps;
 using Ixviro.Web.Social.Nominatim;
-using Ixviro.Wpf.Controls.DateTimeInput;
+using static Ixviro.Wpf.Controls.DateTimeInput;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
@@ -46,7 +46,6 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
 
                     switch (meta)
                     {
-                        case CommonMetaFields.Dimensions:
                         case CommonMetaFields.Keywords:
                             // Preview new value
                             NewDisplayValue = MetadataSerializer.GetLabelFromValue(MetaCommonDataTypes.Array, NewValue);

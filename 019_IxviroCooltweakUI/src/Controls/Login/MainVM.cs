@@ -174,7 +174,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         }
 
 
-        protected override void OnUserDialogResultInternal(DialogResultInfo results)
+        protected override void OnUserDialogResultInternal(InteractiveWorkflowVM.DialogResultInfo results)
         {
             var msgId = results.MessageId;
 

@@ -241,7 +241,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
                 object credential = BrowserLogin.Browser;
                 var authType = ViewModel.ServiceLogin.AuthenticationType;
 
-                if (authType == LoginBaseVM.AuthenticationTypes.Credential)
+                if (authType == LoginBaseVM.AuthenticationTypes.WebRequest)
                 {
                     // just autologin the user with the password
                     ViewModel.ServiceLogin.AuthenticateWithCredential(ViewModel.GetAccountEntry(account.Login), credential);

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Controls.WebBrowser.WebBrowserViewModels;
 using Ixviro.Wpf;
 using SHDocVw;
 
@@ -42,6 +41,16 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         }
 
         #endregion
+
+        private void BindViewmodel()
+        {
+            ViewModel.StartRequest += ViewModel_StartRequest;
+        }
+
+        private void UnbindViewmodel()
+        {
+            ViewModel.StartRequest -= ViewModel_StartRequest;
+        }
 
         void ViewModel_StartRequest(object sender, EventArgs e)
         {

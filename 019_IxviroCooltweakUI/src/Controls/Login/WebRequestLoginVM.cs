@@ -4,7 +4,7 @@ using System.Text;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration.Tools;
-using Ixviro.Core.AsyncManager;
+using static Ixviro.Core.AsyncManager;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core;
 

@@ -1,11 +1,6 @@
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Mvvm;
 using Ixviro.Messaging;
-using Ixviro.Wpf.Extensions;
-using Ixviro.Cooltweak.UI.Properties;
-using Ixviro.Wpf.Environment;
 using Microsoft.Win32;
-using Ixviro.Core.Extensions;
 using System.Windows.Controls;
 
 namespace Ixviro.Cooltweak.UI.Controls.Operators

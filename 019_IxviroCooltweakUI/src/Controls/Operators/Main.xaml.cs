@@ -10,7 +10,6 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
     using System.Windows.Media;
     using Ixviro.Cooltweak.UI.Controls;
     using Ixviro.Cooltweak.Common;
-    using Ixviro.Cooltweak.Communication;
     using Ixviro.Cooltweak.Configuration;
     using Ixviro.Cooltweak.UI.Controls.Dialogs;
     using Ixviro.Cooltweak.UI.Features;

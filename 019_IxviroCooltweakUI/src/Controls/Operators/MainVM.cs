@@ -126,12 +126,12 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
         public Boolean IsResizePanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.ResizeImage; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Resize; }
         }
 
         public Boolean IsWatermarkPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.AddWatermark; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Watermark; }
         }
 
         public Boolean IsScriptCommandPanelVisible
@@ -141,27 +141,27 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
         public Boolean IsTwitterPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Twitter; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.TwitterPublish; }
         }
 
         public Boolean IsFacebookPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Facebook; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.FacebookPublish; }
         }
 
         public Boolean IsPicasaPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Picasa; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.PicasaPublish; }
         }
 
         public Boolean IsFlickrPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Flickr; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.FlickrPublish; }
         }
 
         public Boolean IsWeb500pxPanelVisible
         {
-            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Web500px; }
+            get { return SelectedOperator != null && SelectedOperator.OperationType == OperationTypes.Web500pxPublish; }
         }
 
         public ObservableCollection<OperatorBaseVM> OperatorList
@@ -225,9 +225,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
                 parametersMode = SelectedOperator.SelectedParametersMode;
 
-                if (parametersMode == OperationParametersDefinitionModes.Expert)
+                if (parametersMode == OperationParametersDefinitionModes.Static)
                     label = Translator.GetString("SelectedOperator.Mode.Expert.Label");
-                else if (parametersMode == OperationParametersDefinitionModes.Suggested)
+                else if (parametersMode == OperationParametersDefinitionModes.Live)
                     label = Translator.GetString("SelectedOperator.Mode.Suggested.Label");
                 else
                     label = string.Empty;
@@ -806,9 +806,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 // When the library insert index equals the target's own position the drop is
                 // before the target; any other value is treated as after it.
                 if (insertIndex != dropInfo.InsertIndex)
-                    moveStrategy = GlobalManager.OperatorMoves.MoveToAfter;
+                    moveStrategy = GlobalManager.OperatorMoves.MoveAfter;
                 else
-                    moveStrategy = GlobalManager.OperatorMoves.MoveToBefore;
+                    moveStrategy = GlobalManager.OperatorMoves.MoveBefore;
 
                 if (!GlobalManager.IsOperatorMoveAvailable(this.ViewModel.OperatorList.ToList(), sourceOperatorVM, targetOperatorVM, moveStrategy).IsMoveAllowed)
                     return false;

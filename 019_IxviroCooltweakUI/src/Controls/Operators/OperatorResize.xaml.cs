@@ -1,11 +1,7 @@
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Mvvm;
-using Ixviro.Cooltweak.UI.Properties;
 using Ixviro.Media;
 using Ixviro.Messaging;
-using Ixviro.Wpf.Environment;
-using Ixviro.Wpf.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;

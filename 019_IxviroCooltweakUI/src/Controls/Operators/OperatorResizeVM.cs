@@ -264,28 +264,28 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
                 switch (SelectedResizingMode)
                 {
-                    case ResizeOperationInfo.ResizingModes.RescaleToFit:
+                    case ResizeOperationInfo.ResizingModes.InnerFramed:
                         imageName = "imgResizeRescaleToFit";
                         break;
 
-                    case ResizeOperationInfo.ResizingModes.RescaleWithoutKeepingRatio:
+                    case ResizeOperationInfo.ResizingModes.Fixed:
 
                         imageName = "imgResizeRescaleWithNoKeepingRatio";
                         break;
 
-                    case ResizeOperationInfo.ResizingModes.CropUsingYourSizeRatio:
+                    case ResizeOperationInfo.ResizingModes.OuterFramed:
 
                         switch (SelectedCropLocation)
                         {
-                            case ResizeOperationInfo.CropLocations.TopLeft:
+                            case ResizeOperationInfo.CropLocations.Start:
                                 imageName = "imgResizeCropTopLeft";
                                 break;
 
-                            case ResizeOperationInfo.CropLocations.TopRight:
+                            case ResizeOperationInfo.CropLocations.End:
                                 imageName = "imgResizeCropTopRight";
                                 break;
 
-                            case ResizeOperationInfo.CropLocations.TopCenter:
+                            case ResizeOperationInfo.CropLocations.Center:
                                 imageName = "imgResizeCropTopCenter";
                                 break;
                         }
@@ -310,25 +310,25 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 switch (SelectedResizingMode)
                 {
-                    case ResizeOperationInfo.ResizingModes.RescaleToFit:
+                    case ResizeOperationInfo.ResizingModes.InnerFramed:
                         return Translator.GetString("ResizeDescriptionRescaleToFit");
 
-                    case ResizeOperationInfo.ResizingModes.CropUsingYourSizeRatio:
+                    case ResizeOperationInfo.ResizingModes.OuterFramed:
                         
                         switch (SelectedCropLocation)
                         {
-                            case ResizeOperationInfo.CropLocations.TopLeft:
+                            case ResizeOperationInfo.CropLocations.Start:
                                 return Translator.GetString("ResizeDescriptionCropTopLeft");
 
-                            case ResizeOperationInfo.CropLocations.TopRight:
+                            case ResizeOperationInfo.CropLocations.End:
                                 return Translator.GetString("ResizeDescriptionCropTopRight");
 
-                            case ResizeOperationInfo.CropLocations.TopCenter:
+                            case ResizeOperationInfo.CropLocations.Center:
                                 return Translator.GetString("ResizeDescriptionCropTopCenter");
                         }
                         break;
 
-                    case ResizeOperationInfo.ResizingModes.RescaleWithoutKeepingRatio:
+                    case ResizeOperationInfo.ResizingModes.Fixed:
 
                         return Translator.GetString("ResizeDescriptionRescaleWithoutRatio");
                 }
@@ -344,7 +344,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         /// </summary>
         public bool IsCropLocationVisible
         {
-            get { return selectedResizingMode == ResizeOperationInfo.ResizingModes.CropUsingYourSizeRatio; }
+            get { return selectedResizingMode == ResizeOperationInfo.ResizingModes.OuterFramed; }
         }
 
         public OperatorResizeVM(OperationInfo operation) : 

@@ -6,12 +6,9 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using Ixviro.Core.Exceptions;
-using Ixviro.Cooltweak.Applications;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.ViewModels;
-using Ixviro.Cooltweak.UI.ViewModels.Operators;
-using Ixviro.Wpf.Extensions;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Controls.Operators
@@ -79,7 +76,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         }
         public bool IsFileReloadCustomPanelExpanded
         {
-            get { return SelectedFileReloadingMode == ScriptCommandOperationInfo.FileReloadModes.Custom; }
+            get { return SelectedFileReloadingMode == ScriptCommandOperationInfo.FileReloadModes.CustomPath; }
         }
         public bool IsFileReloadCustomPathMacroHelperPanelVisible
         {
@@ -181,9 +178,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             FileReloadCustomPath = null;
 
             IsFileReloadCustomPathMacroHelperPanelVisible = false;
-            // AtScriptBegin is the fallback mode when Operation is null; it is overwritten just
+            // None is the fallback mode when Operation is null; it is overwritten just
             // below otherwise. Each assignment re-runs ValidateData and OnChange.
-            SelectedFileReloadingMode = ScriptCommandOperationInfo.FileReloadModes.AtScriptBegin;
+            SelectedFileReloadingMode = ScriptCommandOperationInfo.FileReloadModes.None;
 
             if (Operation != null)
             {
@@ -279,7 +276,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
             foreach (var err in status.Errors.Keys)
             {
-                if (err == (int)ScriptCommandOperationInfo.ErrorCodes.InvalidFileReloadCustomPath)
+                if (err == (int)ScriptCommandOperationInfo.ErrorCodes.EmptyFileReloadCustomPath)
                     IsFileReloadCustomPathFieldValid = false;
             }
         }

@@ -1,6 +1,5 @@
 using Ixviro.Core.Exceptions;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.ViewModels.Operators.Twitter;
 
 namespace Ixviro.Cooltweak.UI.Controls.Operators
 {

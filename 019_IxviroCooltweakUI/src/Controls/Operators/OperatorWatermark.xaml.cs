@@ -10,7 +10,6 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators {
 	using Ixviro.Core.Utils;
 	using Ixviro.Cooltweak.Common;
 	using Ixviro.Cooltweak.Configuration;
-	using Ixviro.Cooltweak.Contracts;
 	using Ixviro.Cooltweak.UI.Controls.Dialogs;
 	using Ixviro.Cooltweak.UI.ViewModels;
 	using Ixviro.Media;
@@ -259,9 +258,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators {
 			}
 
 			using (var stream = new FileStream(info.FullName, FileMode.Open, FileAccess.Read)) {
-				// The format is decided from the stream content together with the path, not only
+				// The format is decided from the stream content, not only
 				// from the extension the filter allowed.
-				FileFormat format = FileAnalyzer.GetFileFormatFromStream(stream, info.FullName, null);
+				FileFormat format = FileAnalyzer.GetFileFormatFromStream(stream);
 
 				if (!WatermarkOperationInfo.GetSupportedBitmapFormats().Contains(format.Format)) {
 					message = Translator.GetString("Selected file is not one of supported bitmap file formats.");

@@ -11,13 +11,14 @@ using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.Controls.Dialogs;
 using Ixviro.Wpf;
 using Ixviro.Wpf.ViewModels;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Utils;
 using Ixviro.Media;
 using Ixviro.Media.IO;
+using Ixviro.Media.Interfaces;
 
 namespace Ixviro.Cooltweak.UI.Controls.Operators
 {
@@ -120,11 +121,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
         protected readonly ObservableCollection<WatermarkOperationInfo.WatermarkTileModes> tileModes = new ObservableCollection<WatermarkOperationInfo.WatermarkTileModes>();
 
-        protected WatermarkOperationInfo.WatermarkTileModes selectedTileMode = WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments;
+        protected WatermarkOperationInfo.WatermarkTileModes selectedTileMode = WatermarkOperationInfo.WatermarkTileModes.TileXY;
 
         protected readonly ObservableCollection<WatermarkOperationInfo.DockLocations> dockLocations = new ObservableCollection<WatermarkOperationInfo.DockLocations>();
 
-        protected WatermarkOperationInfo.DockLocations selectedDockLocation = WatermarkOperationInfo.DockLocations.LeftBottom;
+        protected WatermarkOperationInfo.DockLocations selectedDockLocation = WatermarkOperationInfo.DockLocations.BottomLeft;
 
         protected WatermarkOperationInfo.DockLocations selectedTileModeAlignment;
 
@@ -632,7 +633,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
                             // The raw media weight is converted into a number and unit suited to
                             // its size for display.
-                            var weightInfo = ((double)fileAnalyzer.MediaWeight).GetAdjustedSize();
+                            var weightInfo = ((double)fileAnalyzer.MediaWeight).GetAdjustedSize(WeightUnits.Byte);
 
                             elements.Add(fileAnalyzer.FormatInfo.Format.ToString());
                             if (sizableFileAnalyzer != null)
@@ -737,7 +738,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 // Limits apply to ExactSize in any unit, and to Normal or AutoScaling only when
                 // the size is in pixels.
-                return SelectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.ExactSize || ((selectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.Normal || selectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.AutoScaling) && SelectedBitmapSizeUnit == SizeUnits.Pixel);
+                return SelectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedArea || ((selectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedWidth || selectedBitmapResizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedHeight) && SelectedBitmapSizeUnit == SizeUnits.Pixel);
             }
         }
 
@@ -950,19 +951,19 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             get
             {
                 ObservableCollection<WatermarkOperationInfo.DockLocations> temp = null;
-                // TileWith2Alignments offers the left column (bottom, center, top).
-                // TileWith2EdgedAlignments offers the bottom row (left, center, right). Any other
-                // tile mode yields null.
-                if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments)
-                    temp = new ObservableCollection<WatermarkOperationInfo.DockLocations> { WatermarkOperationInfo.DockLocations.LeftBottom, WatermarkOperationInfo.DockLocations.LeftCenter, WatermarkOperationInfo.DockLocations.LeftTop };
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments)
-                    temp = new ObservableCollection<WatermarkOperationInfo.DockLocations> { WatermarkOperationInfo.DockLocations.LeftBottom, WatermarkOperationInfo.DockLocations.CenterBottom, WatermarkOperationInfo.DockLocations.RightBottom };
+                // TileX offers the band's height (bottom, center, top), the locations the engine
+                // reads for a horizontal band. TileY offers its side (left, center, right). Any
+                // other tile mode yields null.
+                if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileX)
+                    temp = new ObservableCollection<WatermarkOperationInfo.DockLocations> { WatermarkOperationInfo.DockLocations.Bottom, WatermarkOperationInfo.DockLocations.Center, WatermarkOperationInfo.DockLocations.Top };
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY)
+                    temp = new ObservableCollection<WatermarkOperationInfo.DockLocations> { WatermarkOperationInfo.DockLocations.Left, WatermarkOperationInfo.DockLocations.Center, WatermarkOperationInfo.DockLocations.Right };
                 if(temp != null)
                 {
                     // Reading this property also sets SelectedTileModeAlignment to the first entry
                     // of the new list, which raises all of that property's notifications and
                     // OnChange. IsTileAlignmentEnabled reads it too, so each such read resets the
-                    // alignment to the first entry. For TileWith4Alignments the list is null and
+                    // alignment to the first entry. For TileXY the list is null and
                     // the current alignment is left as it is.
                     SelectedTileModeAlignment = temp.First();
                 }
@@ -993,7 +994,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
         public bool IsTiledPattern
         {
-            get { return SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Tiled; }
+            get { return SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Tile; }
         }
 
         public bool IsTileAlignmentEnabled
@@ -1009,13 +1010,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             get
             {
                 // The alignment picker is shown only for the tiled modes that have alignment
-                // choices. TileWith4Alignments has none.
-                return IsTiledPattern && SelectedTileMode != WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments;
+                // choices. TileXY has none.
+                return IsTiledPattern && SelectedTileMode != WatermarkOperationInfo.WatermarkTileModes.TileXY;
             }
         }
         public bool IsLocationLabelVisible
         {
-            // The location caption is hidden only for TileWith4Alignments with the Tiled pattern.
+            // The location caption is hidden only for TileXY with the Tiled pattern.
             get { return IsTileAlignmentOptionVisible || !IsTiledPattern; }
         }
 
@@ -1030,42 +1031,42 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 // Maps the pattern, or for the docked pattern the dock location, to a style key.
                 // Only Tiled looks at the tile mode. Center ignores the dock location.
                 string p = null;
-                if (sp == WatermarkOperationInfo.WatermarkPositions.Center)
+                if (sp == WatermarkOperationInfo.WatermarkPositions.Dock)
                     p = "Position_Center_Center";
-                else if (sp == WatermarkOperationInfo.WatermarkPositions.Tiled)
+                else if (sp == WatermarkOperationInfo.WatermarkPositions.Tile)
                 {
                     switch (tm)
                     {
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileX:
                             p = "Position_Tiled_TileWith2Alignments";
                             break;
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileY:
                             p = "Position_Tiled_TileWith2EdgedAlignments";
                             break;
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileXY:
                         default:
                             p = "Position_Tiled_TileWith4Alignments";
                             break;
                     }
 
                 }
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.TopLeft)
                     p = "Position_LeftTop";
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftCenter)
+                else if (dl == WatermarkOperationInfo.DockLocations.Left)
                     p = "Position_LeftCenter";
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.BottomLeft)
                     p = "Position_LeftBottom";
-                else if (dl == WatermarkOperationInfo.DockLocations.CenterTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.Top)
                     p = "Position_CenterTop";
                 else if (dl == WatermarkOperationInfo.DockLocations.Center)
                     p = "Position_Center";
-                else if (dl == WatermarkOperationInfo.DockLocations.CenterBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.Bottom)
                     p = "Position_CenterBottom";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.TopRight)
                     p = "Position_RigthTop";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightCenter)
+                else if (dl == WatermarkOperationInfo.DockLocations.Right)
                     p = "Position_RightCenter";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.BottomRight)
                 {
                     p = "Position_RigthBottom";
                 }
@@ -1090,42 +1091,42 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 var tm = this.SelectedTileMode;
 
                 string p = null;
-                if (sp == WatermarkOperationInfo.WatermarkPositions.Center)
+                if (sp == WatermarkOperationInfo.WatermarkPositions.Dock)
                     p = "PositionDetailedDescription_Center_Center";
-                else if (sp == WatermarkOperationInfo.WatermarkPositions.Tiled)
+                else if (sp == WatermarkOperationInfo.WatermarkPositions.Tile)
                 {
                     switch (tm)
                     {
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileX:
                             p = "PositionDetailedDescription_Tiled_TileWith2Alignments";
                             break;
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileY:
                             p = "PositionDetailedDescription_Tiled_TileWith2EdgedAlignments";
                             break;
-                        case WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments:
+                        case WatermarkOperationInfo.WatermarkTileModes.TileXY:
                         default:
                             p = "PositionDetailedDescription_Tiled_TileWith4Alignments";
                             break;
                     }
 
                 }
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.TopLeft)
                     p = "PositionDetailedDescription_LeftTop";
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftCenter)
+                else if (dl == WatermarkOperationInfo.DockLocations.Left)
                     p = "PositionDetailedDescription_LeftCenter";
-                else if (dl == WatermarkOperationInfo.DockLocations.LeftBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.BottomLeft)
                     p = "PositionDetailedDescription_LeftBottom";
-                else if (dl == WatermarkOperationInfo.DockLocations.CenterTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.Top)
                     p = "PositionDetailedDescription_CenterTop";
                 else if (dl == WatermarkOperationInfo.DockLocations.Center)
                     p = "PositionDetailedDescription_Center";
-                else if (dl == WatermarkOperationInfo.DockLocations.CenterBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.Bottom)
                     p = "PositionDetailedDescription_CenterBottom";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightTop)
+                else if (dl == WatermarkOperationInfo.DockLocations.TopRight)
                     p = "PositionDetailedDescription_RigthTop";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightCenter)
+                else if (dl == WatermarkOperationInfo.DockLocations.Right)
                     p = "PositionDetailedDescription_RightCenter";
-                else if (dl == WatermarkOperationInfo.DockLocations.RightBottom)
+                else if (dl == WatermarkOperationInfo.DockLocations.BottomRight)
                 {
                     p = "PositionDetailedDescription_RigthBottom";
                 }
@@ -1203,7 +1204,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 // Margin limits for Center come from the dock location. For Tiled they come from
                 // the tile mode and tile alignment. The same split applies to the other three
                 // margin limit properties.
-                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     return WatermarkOperationInfo.GetUnitMinMarginValue(true, this.SelectedUnitX, this.SelectedTileMode, this.SelectedTileModeAlignment);
                 }
@@ -1223,7 +1224,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             get
             {
 
-                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     return WatermarkOperationInfo.GetUnitMaxMarginValue(true, this.SelectedUnitX, this.SelectedTileMode, this.SelectedTileModeAlignment);
                 }
@@ -1248,14 +1249,14 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 string s = null;
                 // For Center, a centred dock makes the horizontal margin unused ("Ignored");
-                // otherwise it is the distance to the left. TileWith2Alignments and
-                // TileWith4Alignments use a plain horizontal margin, and TileWith2EdgedAlignments
+                // otherwise it is the distance to the left. TileX and
+                // TileXY use a plain horizontal margin, and TileY
                 // measures to the right edge.
-                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Dock)
                     s = SelectedDockLocation == WatermarkOperationInfo.DockLocations.Center ? "Common_Ignored" : "Common_DistanceToLeft";
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileX || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                     s = "Scaling_HorizontalMargin";
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY)
                     s = "Common_DistanceToRight";
                 else
                 {
@@ -1274,11 +1275,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 // With the Tiled pattern and an unmatched tile mode, the format string is returned
                 // unformatted.
                 var path = Translator.GetString("WatermarkHorizontalHelpTileTileCommon");
-                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Dock)
                     path = String.Format(path, SelectedDockLocation == WatermarkOperationInfo.DockLocations.Center ? Translator.GetString("WatermarkHorizontalHelpLeftTile1OverlayingAll") : Translator.GetString("WatermarkHorizontalHelpLeftTile1Overlaying"));
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileX || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                     path = String.Format(path, Translator.GetString("WatermarkHorizontalHelpTile2OverlayingLeft"));
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY)
                     path = String.Format(path, Translator.GetString("WatermarkHorizontalHelpLeftTile1Overlaying"));
 
                 return path;
@@ -1303,7 +1304,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         {
             get
             {
-                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     return WatermarkOperationInfo.GetUnitMinMarginValue(false, this.SelectedUnitY, this.SelectedTileMode, this.SelectedTileModeAlignment);
                 }
@@ -1320,7 +1321,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         {
             get
             {
-                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     return WatermarkOperationInfo.GetUnitMaxMarginValue(false, this.SelectedUnitY, this.SelectedTileMode, this.SelectedTileModeAlignment);
                 }
@@ -1345,13 +1346,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 string s = null;
                 // Mirror of MarginXLabel. The vertical margin is plain spacing for
-                // TileWith2EdgedAlignments and TileWith4Alignments, and the distance to the bottom
-                // for TileWith2Alignments.
-                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Center)
+                // TileY and TileXY, and the distance to the bottom
+                // for TileX.
+                if (SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Dock)
                     s = SelectedDockLocation == WatermarkOperationInfo.DockLocations.Center ? "Common_Ignored" : "Common_DistanceToTop";
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                     s = "Scaling_VerticalMargin";
-                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments)
+                else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileX)
                     s = "Common_DistanceToBottom";
                 else
                 {
@@ -1369,11 +1370,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 var path = Translator.GetString("WatermarkVerticalHelpTileTileCommon");
                 // Same scheme as HorizontalHelpFilePath, but tested the other way round:
                 // non-Center first, then Center.
-                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Center)
+                if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
-                    if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2EdgedAlignments || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith4Alignments)
+                    if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
                         path = String.Format(path, Translator.GetString("WatermarkVerticalHelpTile2EdgedBottom"));
-                    else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileWith2Alignments)
+                    else if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileX)
                         path = String.Format(path, Translator.GetString("WatermarkVerticalHelpTile2OverlayingTopLeft"));
                 }
                 else
@@ -1497,13 +1498,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 // Unspecified is a placeholder value and is never offered as a choice; the same
                 // applies to the dock locations below.
-                if (tileMode != WatermarkOperationInfo.WatermarkTileModes.Unspecified)
+                if (tileMode != WatermarkOperationInfo.WatermarkTileModes.None)
                     TileModes.Add(tileMode);
             }
             DockLocations.Clear();
             foreach (WatermarkOperationInfo.DockLocations dockLocation in Enum.GetValues(typeof(WatermarkOperationInfo.DockLocations)))
             {
-                if (dockLocation != WatermarkOperationInfo.DockLocations.Unspecified)
+                if (dockLocation != WatermarkOperationInfo.DockLocations.None)
                     DockLocations.Add(dockLocation);
             }
             Units.Clear();
@@ -1696,30 +1697,30 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
                 // Error keys are cast to this operation's error codes. InvalidOrUnknownType and
                 // codes not listed below leave every field marked valid.
-                if (error == WatermarkOperationInfo.ErrorCodes.InvalidOrUnknownType)
+                if (error == WatermarkOperationInfo.ErrorCodes.InternalInconstistency)
                     continue;
 
                 switch (error)
                 {
                     // The three font-related errors all mark the single font field.
-                    case WatermarkOperationInfo.ErrorCodes.InvalidFontInfo:
-                    case WatermarkOperationInfo.ErrorCodes.InvalidFont:
-                    case WatermarkOperationInfo.ErrorCodes.InvalidFontSizeInfo:
+                    case WatermarkOperationInfo.ErrorCodes.NullTextFont:
+                    case WatermarkOperationInfo.ErrorCodes.InvalidFontPath:
+                    case WatermarkOperationInfo.ErrorCodes.InvalidFontSize:
                         IsTextFontFieldValid = false;
                         continue;
-                    case WatermarkOperationInfo.ErrorCodes.InvalidText:
+                    case WatermarkOperationInfo.ErrorCodes.EmptyText:
                         IsTextFieldValid = false;
                         continue;
-                    case WatermarkOperationInfo.ErrorCodes.InvalidColorInfo:
+                    case WatermarkOperationInfo.ErrorCodes.TransparentFontColor:
                         IsTextColorFieldValid = false;
                         continue;
-                    case WatermarkOperationInfo.ErrorCodes.InvalidBorderColorInfo:
+                    case WatermarkOperationInfo.ErrorCodes.TransparentTextBorderColor:
                         IsTextBorderColorFieldValid = false;
                         continue;
-                    case WatermarkOperationInfo.ErrorCodes.InvalidBackgroundColorInfo:
+                    case WatermarkOperationInfo.ErrorCodes.TransparentTextBackgroundColor:
                         IsTextBackgroundColorFieldValid = false;
                         continue;
-                    case WatermarkOperationInfo.ErrorCodes.BitmapPathIsEmpty:
+                    case WatermarkOperationInfo.ErrorCodes.InvalidImageFilePath:
                         IsImageFieldValid = false;
                         continue;
                     default:
@@ -1748,7 +1749,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             // For the Center pattern the chosen dock location is saved. For any other pattern the
             // tile alignment goes into the same DockLocation field, so the two choices share one
             // stored value.
-            watermarkOperation.DockLocation = SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Center ? SelectedDockLocation : this.SelectedTileModeAlignment;
+            watermarkOperation.DockLocation = SelectedPattern == WatermarkOperationInfo.WatermarkPositions.Dock ? SelectedDockLocation : this.SelectedTileModeAlignment;
 
             watermarkOperation.TileMode = SelectedTileMode;
 
@@ -1813,7 +1814,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             watermarkOperation.BitmapSizingMode = SelectedBitmapResizingMode;
             // Normal and AutoScaling keep the chosen unit. ExactSize always saves the value as
             // pixels, whatever unit is selected. Any other mode saves no size at all.
-            if (watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.AutoScaling || watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.Normal)
+            if (watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedHeight || watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedWidth)
             {
                 watermarkOperation.BitmapSize = new DimensionInfo()
                     {
@@ -1821,7 +1822,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                         Unit = SelectedBitmapSizeUnit
                     };
             }
-            else if (watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.ExactSize)
+            else if (watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedArea)
             {
                 // The unit selector is not used for ExactSize; the same number is written as a
                 // pixel value.

@@ -35,7 +35,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         {
             if (ViewModel == null) return;
 
-            OpenFileDialog ofd = DialogManager.GetOpenFileDialog(Translator.GetString("SelectScriptFileTitle"), DocumentCategories.SpecialDocs | DocumentCategories.LogFilesDocs);
+            OpenFileDialog ofd = DialogManager.GetOpenFileDialog(Translator.GetString("SelectScriptFileTitle"), DocumentCategories.Undefined);
             ofd.CheckFileExists = true;
             ofd.Multiselect = false;
             if (string.IsNullOrEmpty(ViewModel.CommonProperties.ScriptPath) == false && ViewModel.CommonProperties.ScriptPath.Contains(""))
@@ -58,7 +58,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         {
             if (ViewModel == null) return;
 
-            OpenFileDialog ofd = DialogManager.GetOpenFileDialog(Translator.GetString("SelectOutputLogFileTitle"), DocumentCategories.LogFilesDocs);
+            OpenFileDialog ofd = DialogManager.GetOpenFileDialog(Translator.GetString("SelectOutputLogFileTitle"), DocumentCategories.Undefined);
             // A log file may be new, so the dialog accepts names that do not exist yet.
             ofd.CheckFileExists = false;
             ofd.Multiselect = false;

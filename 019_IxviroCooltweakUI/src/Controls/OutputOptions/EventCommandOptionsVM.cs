@@ -7,7 +7,7 @@ using System.Windows;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.ViewModels;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 using Ixviro.Wpf.ViewModels;
 
 namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
@@ -224,7 +224,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
                 foreach (var keyword in (pattern.Value.Select(k => OutputEventCommandInfo.GetKeywordMarkup(k)).ToList() ?? new List<string>()))
                 {
                     // FindResource throws if the brush resource is missing.
-                    var keyValue = new KeywordStyleInfo() { FontWeight = FontWeights.Bold, Foreground = (System.Windows.Media.SolidColorBrush)(App.Current).FindResource("HighlightForeground7ScriptArgumentBrush"), Text = keyword };
+                    var keyValue = new KeywordStyleInfo() { FontWeight = FontWeights.Bold, Foreground = (System.Windows.Media.SolidColorBrush)(Application.Current).FindResource("HighlightForeground7ScriptArgumentBrush"), Text = keyword };
                     CommonProperties.ArgumentsMacros.Add(keyValue);
                 }
             }

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Wpf.ViewModels;
-using Ixviro.Wpf.Interfaces;
 using System.Globalization;
 
 namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
@@ -103,10 +102,10 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
 
 		protected override void UpdateStateInternal(OutputInfo outputOptions)
 		{
-			// IsValid is false only for Reject; any other status counts as valid, even when
+			// IsValid is false only for Error; any other status counts as valid, even when
 			// messages are returned.
 			var validationStatus = GlobalValidator.GetOutputOptionsEventCommandPanelState(outputOptions, out var validationMessageList);
-			IsValid = validationStatus != GlobalValidator.CommandValidationStates.Reject;
+			IsValid = validationStatus != GlobalValidator.CommandValidationStates.Error;
 			// This is false only when the panel is invalid and one of the messages reports an
 			// invalid processing path.
 			IsActionAfterProcessingCheckValid = IsValid || !validationMessageList.Any(m => m.Code == GlobalValidator.CommandValidationCodes.OutputOptionsProcessingPathIsInvalid);

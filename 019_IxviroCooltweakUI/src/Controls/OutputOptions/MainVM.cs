@@ -126,7 +126,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         {
             // Every panel collects the MultipleFiles form of the output, whichever type the caller
             // later asks for.
-            Func<OutputInfo> optionCollector = () => { return GetOutputInfo(OutputInfo.OutputTypes.MultipleFiles); };
+            Func<OutputInfo> optionCollector = () => { return GetOutputInfo(OutputInfo.OutputTypes.Multiple); };
 
             MoveRenamePanelViewmodel.OutputOptionCollector = optionCollector;
             QualityPropertiesPanelViewmodel.OutputOptionCollector = optionCollector;
@@ -166,7 +166,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         public void Load(OutputInfo singleFileOutput, OutputInfo multipleFileOutput)
         {
             if (multipleFileOutput == null)
-                multipleFileOutput = OutputInfo.GetDefault(OutputInfo.OutputTypes.MultipleFiles);
+                multipleFileOutput = OutputInfo.GetDefault(OutputInfo.OutputTypes.Multiple);
 
             MoveRenamePanelViewmodel.Load(singleFileOutput, multipleFileOutput);
             QualityPropertiesPanelViewmodel.Load(singleFileOutput, multipleFileOutput);

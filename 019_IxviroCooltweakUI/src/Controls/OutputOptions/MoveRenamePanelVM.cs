@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Media;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 
 namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
 {
@@ -21,7 +21,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
     public class MoveRenamePanelVM : OutputOptionPanelBaseVM
     {
         protected readonly ObservableCollection<OutputInfo.OutputModes> moveModeList = new ObservableCollection<OutputInfo.OutputModes>();
-        protected OutputInfo.OutputModes selectedMoveMode = OutputInfo.OutputModes.CustomRename;
+        protected OutputInfo.OutputModes selectedMoveMode = OutputInfo.OutputModes.Custom;
 
         protected readonly ObservableCollection<RenameKeywordVM> renameFileKeywords = new ObservableCollection<RenameKeywordVM>();
         protected readonly IList<KeywordStyleInfo> renameFileKeywordsStyles = new List<KeywordStyleInfo>();
@@ -98,12 +98,12 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             // directory with a new window opened there.
             var defaultOptions = new OutputInfo
                              {
-                                OutputType = OutputInfo.OutputTypes.File,
-                                OutputMode = OutputInfo.OutputModes.CustomRename,
+                                OutputType = OutputInfo.OutputTypes.Single,
+                                OutputMode = OutputInfo.OutputModes.Custom,
                                 NewFileMoveRule = new MoveOutputRule
                                                     {
                                                         IsNewWindowOpened = true,
-                                                        Target = MoveOutputRule.MoveTargets.CreatedFile,
+                                                        Target = MoveOutputRule.MoveTargets.New,
                                                         DirectoryPath = Environment.CurrentDirectory,
                                                     }
                             };
@@ -156,7 +156,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
                 // processed-file rule does.
                 outputOptions.OriginalFileMoveRule = new MoveOutputRule
                                                                     {
-                                                                        Target = MoveOutputRule.MoveTargets.OriginalFile,
+                                                                        Target = MoveOutputRule.MoveTargets.Original,
                                                                         DirectoryPath = MoveInitialFilePath,
                                                                     };
             }
@@ -169,7 +169,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             {
                 outputOptions.OriginalFileRenameRule = new RenameOutputRule
                                                                         {
-                                                                            Target = RenameOutputRule.RenameTargets.OriginalFile,
+                                                                            Target = RenameOutputRule.RenameTargets.Original,
                                                                             Pattern = RenameInitialFilePattern,
                                                                         };
             }
@@ -182,7 +182,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             {
                 outputOptions.NewFileMoveRule = new MoveOutputRule
                                                                 {
-                                                                    Target = MoveOutputRule.MoveTargets.CreatedFile,
+                                                                    Target = MoveOutputRule.MoveTargets.New,
                                                                     DirectoryPath = MoveProcessedFilePath,
                                                                     IsNewWindowOpened = IsOpenNewWindowAtDropLocationChecked
                                                                 };
@@ -196,7 +196,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             {
                 outputOptions.NewFileRenameRule = new RenameOutputRule
                                                             {
-                                                                Target = RenameOutputRule.RenameTargets.CreatedFile,
+                                                                Target = RenameOutputRule.RenameTargets.New,
                                                                 Pattern = RenameProcessedFilePattern,
                                                             };
             }
@@ -252,7 +252,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
                 }
             }
 
-            IsValid = state != GlobalValidator.CommandValidationStates.Invalid;
+            IsValid = state != GlobalValidator.CommandValidationStates.Error;
 
             // When the state is invalid but no general warning was collected, the warning counts
             // every message, field messages included. For example, three messages give
@@ -381,9 +381,9 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         /// <summary>
         /// Each flag is true for exactly one mode, and any other mode shows none of these panels.
         /// </summary>
-        public bool IsCustomModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.CustomRename; } }
-        public bool IsOverwriteModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.OverwriteFiles; } }
-        public bool IsAskModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.AskUserForEveryFile; } }
+        public bool IsCustomModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.Custom; } }
+        public bool IsOverwriteModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.Overwrite; } }
+        public bool IsAskModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.Ask; } }
         public bool IsNoOutputFileModePanelVisible { get { return SelectedMoveMode == OutputInfo.OutputModes.NoOutputFile; } }
 
         public ObservableCollection<RenameKeywordVM> RenameFileKeywords
@@ -623,7 +623,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             this.MoveModeList.Clear();
             foreach (OutputInfo.OutputModes mode in Enum.GetValues(typeof(OutputInfo.OutputModes)))
             {
-                if (!this.IsLiveMode || mode != OutputInfo.OutputModes.AskUserForEveryFile)
+                if (!this.IsLiveMode || mode != OutputInfo.OutputModes.Ask)
                     this.MoveModeList.Add(mode);
             }
 

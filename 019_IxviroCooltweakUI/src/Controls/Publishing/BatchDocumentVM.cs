@@ -298,7 +298,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             result.Error = Error;
             result.File = Document.File;
 
-            // Waiting and Processing both map to ExecutionStates.None, so a result taken before
+            // Waiting and Processing both map to ExecutionStates.Undefined, so a result taken before
             // processing ends carries no outcome.
             switch (State)
             {
@@ -306,7 +306,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     result.ExecutionState = ExecutionStates.Success;
                     break;
                 case States.Warning:
-                    result.ExecutionState = ExecutionStates.Warning;
+                    result.ExecutionState = ExecutionStates.DoneWithWarning;
                     break;
                 case States.Error:
                     result.ExecutionState = ExecutionStates.Error;
@@ -315,7 +315,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     result.ExecutionState = ExecutionStates.Aborted;
                     break;
                 default:
-                    result.ExecutionState = ExecutionStates.None;
+                    result.ExecutionState = ExecutionStates.Undefined;
                     break;
             }
 

@@ -21,6 +21,7 @@ using Ixviro.Web.Social;
 using Ixviro.Web.Social.Flickr;
 using Ixviro.Core;
 using Newtonsoft.Json;
+using Ixviro.Core.Enums;
 
 namespace Ixviro.Cooltweak.UI.Controls.Publishing
 {
@@ -214,12 +215,12 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                         {
                             this.ActionMessageText = Translator.GetString("MessageFacebookAppPrivacy");
                             this.ActionMessageType = Core.Enums.ErrorGravities.Warning;
-                            this.ShowUserDialog("FacebookAppPrivacyWarning.layout",
+                            this.ShowUserDialog(FacebookAppPrivacyWarningDialogBoxVM.DialogTemplateName,
                                 (host) => new FacebookAppPrivacyWarningDialogBoxVM(host),
                                 (vm, e) =>
                                 {
                                     // if I go to setting, show browser right now
-                                    if (e.Button.Action == "GoToSetting")
+                                    if (e.Button.Action == FacebookAppPrivacyWarningDialogBoxVM.ViewProfileAction)
                                     {
                                         this.IsWebBrowserVisible = true;
                                         this.OnWebBrowserRequest("http://www.facebook.com/settings/?tab=applications");
@@ -229,7 +230,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                                     if (vm.DontNotifyMeAgain)
                                     {
                                         // The preference is written only when the user asks not to
-                                        // be notified again; in every case except "GoToSetting"
+                                        // be notified again; in every case except ViewProfileAction
                                         // the message is removed.
                                         pref.IsChecked = true;
                                         this.UpdateMessagePreference(message, pref);
@@ -292,11 +293,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     {
                         this.ActionMessageText = Translator.GetString("MessageGeoSettings");
                         this.ActionMessageType = Core.Enums.ErrorGravities.Warning;
-                        this.ShowUserDialog("TwitterPreferencesWarning.layout",
+                        this.ShowUserDialog(TwitterPreferencesWarningDialogBoxVM.DialogTemplateName,
                             (host) => new TwitterPreferencesWarningDialogBoxVM(host),
                             (vm, e) =>
                             {
-                                if (e.Button.Action == "GoToSetting")
+                                if (e.Button.Action == TwitterPreferencesWarningDialogBoxVM.ViewProfileAction)
                                 {
                                     // user will update settings manually: open the browser
                                     this.IsWebBrowserVisible = true;
@@ -332,11 +333,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                         {
                             this.ActionMessageText = Translator.GetString("MessageGeoSettings");
                             this.ActionMessageType = Core.Enums.ErrorGravities.Warning;
-                            this.ShowUserDialog("FlickrPreferencesWarning.layout",
+                            this.ShowUserDialog(FlickrPreferencesWarningDialogBoxVM.DialogTemplateName,
                                 (host) => new FlickrPreferencesWarningDialogBoxVM(host),
                                 (vm, e) =>
                                 {
-                                    if (e.Button.Action == "GoToSetting")
+                                    if (e.Button.Action == FlickrPreferencesWarningDialogBoxVM.ViewProfileAction)
                                     {
                                         this.IsWebBrowserVisible = true;
                                         this.OnWebBrowserRequest(Flickr.BaseWebUri + "account/geo/privacy/");
@@ -450,7 +451,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             catch (Exception exc)
             {
                 // Failures are only traced, so the message stays current without a dialog.
-                ErrorManager.TraceErrorAsync(exc, "Publishing", "ShowFacebookAppPrivacyWarning");
+                ErrorManager.TraceErrorAsync(exc, "Publishing", "ShowFacebookAppPrivacyWarning", ErrorGravities.Low);
             }
         }
 

@@ -1,4 +1,3 @@
-using Ixviro.Cooltweak.Web.Social.Posts;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -74,9 +74,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         /// </summary>
         public class PrivacyVM : BaseVM, IEquatable<PrivacyVM>
         {
-            private Web.Social.FacebookPrivacies privacy;
+            private Ixviro.Web.Social.FacebookPrivacies privacy;
             
-            public Web.Social.FacebookPrivacies Privacy
+            public Ixviro.Web.Social.FacebookPrivacies Privacy
             {
                 get { return this.privacy; }
                 // Label and Icon are computed from the privacy, so both are raised together with
@@ -102,7 +102,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 get { return string.Format("Resources/Icons/Facebook/{0}.png", this.privacy); }
             }
             
-            public PrivacyVM(Web.Social.FacebookPrivacies privacy)
+            public PrivacyVM(Ixviro.Web.Social.FacebookPrivacies privacy)
             {
                 this.Privacy = privacy;
             }
@@ -113,7 +113,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             }
         }
 
-        private Web.Social.FacebookPrivacies selectedPrivacy;
+        private Ixviro.Web.Social.FacebookPrivacies selectedPrivacy;
         private FocusTargets selectedFocusTarget;
         private string description;
         private string descriptionPrefix;
@@ -125,8 +125,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         private bool isAutomaticallyPublished = true;
         private bool isSilentlyPublished;
 
-        private readonly ObservableCollection<Web.Social.FacebookPrivacies> 
-            privacies = new ObservableCollection<Web.Social.FacebookPrivacies>();
+        private readonly ObservableCollection<Ixviro.Web.Social.FacebookPrivacies> 
+            privacies = new ObservableCollection<Ixviro.Web.Social.FacebookPrivacies>();
 
         private readonly ObservableCollection<ActionVM> 
             descriptionActions = new ObservableCollection<ActionVM>(), 
@@ -208,11 +208,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             }
         }
 
-        public ObservableCollection<Web.Social.FacebookPrivacies> Privacies
+        public ObservableCollection<Ixviro.Web.Social.FacebookPrivacies> Privacies
         {
             get { return this.privacies; }
         }
-        public Web.Social.FacebookPrivacies SelectedPrivacy
+        public Ixviro.Web.Social.FacebookPrivacies SelectedPrivacy
         {
             get { return this.selectedPrivacy; }
             set
@@ -246,7 +246,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             {
                 // A null selection from the view falls back to EVERYONE rather than keeping the
                 // previous value, so clearing the selector resets privacy.
-                this.SelectedPrivacy = value == null ? Web.Social.FacebookPrivacies.EVERYONE : value.Privacy;
+                this.SelectedPrivacy = value == null ? Ixviro.Web.Social.FacebookPrivacies.EVERYONE : value.Privacy;
                 this.OnPropertyChanged("SelectedPrivacyBound");
             }
         }

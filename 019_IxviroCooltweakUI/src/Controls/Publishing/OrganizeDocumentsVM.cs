@@ -3,7 +3,6 @@ using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Serializers;
 using Ixviro.Core.Utils;
-using Ixviro.Cooltweak.Commands;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.Controls.Dialogs;
@@ -13,7 +12,7 @@ using Ixviro.Cooltweak.UI.Services;
 using Ixviro.Media.Metadata;
 using Ixviro.Media.Metadata.Gps;
 using Ixviro.Wpf;
-using Ixviro.Wpf.Controls.HighlightTextBox;
+using static Ixviro.Wpf.Controls.HighlightTextBox;
 using Ixviro.Wpf.DragDrop;
 using Ixviro.Wpf.ViewModels;
 using System;
@@ -815,11 +814,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
             // Names are only rebuilt when a checked prefix or suffix contains the sequence
             // pattern, since only that pattern depends on the indexes just changed.
-            if (IsGroupedEditionPrefixChecked && RenameOutputRule.ContainsPattern(GroupedEditionPrefix, RenameOutputRule.RenamePatterns.Sequence))
+            if (IsGroupedEditionPrefixChecked && RenameOutputRule.ContainsPattern(GroupedEditionPrefix, RenameOutputRule.RenamePatterns.Counter))
             {
                 UpdateDocumentGroupedText();
             }
-            else if (IsGroupedEditionSuffixChecked && RenameOutputRule.ContainsPattern(GroupedEditionSuffix, RenameOutputRule.RenamePatterns.Sequence))
+            else if (IsGroupedEditionSuffixChecked && RenameOutputRule.ContainsPattern(GroupedEditionSuffix, RenameOutputRule.RenamePatterns.Counter))
             {
                 UpdateDocumentGroupedText();
             }

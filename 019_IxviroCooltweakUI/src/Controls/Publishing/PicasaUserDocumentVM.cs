@@ -106,8 +106,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 			// lists are filled before this either way.
 			if (file.MetaData != null)
 			{
-				Summary = file.MetaData.GetProperty((MetaCommonProperties)MetaRefIdProperties.Summary);
-				Comment = file.MetaData.GetProperty((MetaCommonProperties)MetaRefIdProperties.Comment);
+				Summary = file.MetaData.GetProperty(MetaCommonProperties.Description);
+				Comment = file.MetaData.GetProperty(MetaCommonProperties.Comment);
 				GpsLocation = file.MetaData.GetGpsLocation();
 			}
 		}

@@ -105,19 +105,19 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         {
             // Any failure to open the link is swallowed so that a click can never crash the
             // summary screen. This covers an empty URL setting or having no default browser.
-            try { Process.Start(ApplicationSettings.UrlTwitter.GetValue()); }
+            try { Process.Start(ApplicationSettings.TwitterPageUrl); }
             catch {}
         }
 
         private void ButtonFacebook_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(ApplicationSettings.UrlFacebook.GetValue()); }
+            try { Process.Start(ApplicationSettings.FacebookPageUrl); }
             catch {}
         }
 
         private void ButtonTumblr_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(ApplicationSettings.UrlTumblr.GetValue()); }
+            try { Process.Start(ApplicationSettings.TumblrPageUrl); }
             catch {}
         }
 
@@ -154,19 +154,19 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         /// </summary>
         private void ButTranslate_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(ApplicationSettings.UrlTranslate.GetValue()); }
+            try { Process.Start(ApplicationSettings.TranslateProjectPageUrl); }
             catch { }
         }
 
         private void ButFeedback_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(ApplicationSettings.UrlContact.GetValue()); }
+            try { Process.Start(ApplicationSettings.ContactPageUrl); }
             catch { }
         }
 
         private void ButDonate_Click(object sender, RoutedEventArgs e)
         {
-            try { Process.Start(ApplicationSettings.UrlDonate.GetValue()); }
+            try { Process.Start(ApplicationSettings.DonationPageUrl); }
             catch { }
         }
 

@@ -11,6 +11,7 @@ using Ixviro.Cooltweak.UI.Services;
 using Ixviro.Cooltweak.UI.Controls.Dialogs;
 using Ixviro.Core;
 using Ixviro.Core.Utils;
+using static Ixviro.Core.AsyncManager;
 using Ixviro.Wpf.ViewModels;
 using Ixviro.Cooltweak.Common;
 using System.Windows;
@@ -88,7 +89,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             get
             {
                 // Zero and one both use the singular label.
-                return Translate(ProcessedDocumentCount < 2 ? "_BatchPublishDocumentsProcessedSingle" : "_BatchPublishDocumentsProcessedMultiple");
+                return Translator.GetString(ProcessedDocumentCount < 2 ? "_BatchPublishDocumentsProcessedSingle" : "_BatchPublishDocumentsProcessedMultiple");
             }
         }
 
@@ -246,7 +247,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return;
             }
 
-            UpdateLoadingStatus(true, Translate("_ProcessingLoadingProcessingList"));
+            UpdateLoadingStatus(true, Translator.GetString("_ProcessingLoadingProcessingList"));
             AsyncManager.StartAsync<AsyncMethodResults<IList<BatchDocumentVM>>>(
                 GetDocumentsAsync,
                 OnGetDocumentsAsyncDone);
@@ -384,7 +385,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                         return;
                     }
 
-                    dataTemplate = Application.Current.FindResource("PublishIsDocumentOrderImportanteDialogBoxView") as DataTemplate;
+                    dataTemplate = Application.Current.FindResource(PublishIsDocumentOrderImportantDialogBoxVM.DialogTemplateName) as DataTemplate;
 
                     if (dataTemplate == null)
                     {
@@ -493,7 +494,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                                             d.Document != null &&
                                             d.Document.File != null &&
                                             d.Document.File.File != null)
-                                .Sum(d => d.Document.File.File.Length);
+                                .Sum(d => d.Document.File.File.File.Length);
 
                             // Cast to int milliseconds; a run longer than about 24.8 days would
                             // overflow the int.
@@ -527,7 +528,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     {
                         Error = results.Error,
                         IsModal = true,
-                        Title = Translate("_ProcessingProcessingAbortedTitle"),
+                        Title = Translator.GetString("_ProcessingProcessingAbortedTitle"),
                         MessageButtons = UserMessageBoxVM.DialogButtons.Ok
                     };
 
@@ -564,11 +565,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             // even when some documents ended in Error or Waiting.
             if (Documents.Count(d => d.State == BatchDocumentVM.States.Aborted) > 0)
             {
-                ErrorPanelMessage = Translate("_BatchPublishDocumentsPartiallyProcessed");
+                ErrorPanelMessage = Translator.GetString("_BatchPublishDocumentsPartiallyProcessed");
             }
             else
             {
-                ErrorPanelMessage = Translate("_ProcessingCompletedSuccessfully");
+                ErrorPanelMessage = Translator.GetString("_ProcessingCompletedSuccessfully");
             }
         }
         #endregion DocumentsProcessing

@@ -416,7 +416,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 // Missing keywords become an empty string instead of null, and the stored tag
                 // delimiter is swapped for commas.
                 Tags = (file.MetaData.GetProperty(MetaCommonProperties.Keywords) ?? "").Replace(
-                    Core.Extensions.StringExtensions.TagDelimiter, ",");
+                    Ixviro.Media.Metadata.MetadataSerializer.ArrayDelimiters.First().ToString(), ",");
             }
         }
 

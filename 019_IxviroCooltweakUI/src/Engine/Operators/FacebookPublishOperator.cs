@@ -27,7 +27,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
         }
 
         /// <summary>
-        /// Every file starts as Unknown, so files the workflow never reports still get a result.
+        /// Every file starts as Undefined, so files the workflow never reports still get a result.
         /// </summary>
         protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
         {
@@ -40,7 +40,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
                 {
                     File = fileMeta,
                     Parameters = this.Parameters,
-                    ExecutionState = ExecutionStates.Unknown
+                    ExecutionState = ExecutionStates.Undefined
                 });
             }
 
@@ -54,7 +54,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
             // after the workflow is done.
             this.PublishWindow.ShowDialog();
             processSummary = workflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
-            // A missing summary or a null document list returns all files as Unknown.
+            // A missing summary or a null document list returns all files as Undefined.
             if (processSummary == null || processSummary.Provider.ProcessedDocuments == null) return results.Values.ToList();
 
             foreach (var fileResult in processSummary.Provider.ProcessedDocuments)

@@ -26,7 +26,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
         }
 
         /// <summary>
-        /// Each file gets an Unknown result first, so files the workflow leaves out are still
+        /// Each file gets an Undefined result first, so files the workflow leaves out are still
         /// reported.
         /// </summary>
         protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
@@ -40,7 +40,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
                 {
                     File = fileMeta,
                     Parameters = this.Parameters,
-                    ExecutionState = ExecutionStates.Unknown
+                    ExecutionState = ExecutionStates.Undefined
                 });
             }
 
@@ -53,12 +53,12 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
             // Blocks until the window closes; results are gathered only afterwards.
             this.PublishWindow.ShowDialog();
             processSummary = workflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
-            // With no summary or no processed list, every file stays Unknown.
+            // With no summary or no processed list, every file stays Undefined.
             if (processSummary == null || processSummary.Provider.ProcessedDocuments == null) return results.Values.ToList();
 
             foreach (var fileResult in processSummary.Provider.ProcessedDocuments)
             {
-                // Only reported files that match an input FullName replace the Unknown entry.
+                // Only reported files that match an input FullName replace the Undefined entry.
                 if (fileResult.File == null || fileResult.File.File == null || !results.ContainsKey(fileResult.File.FullName)) continue;
                 results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
             }

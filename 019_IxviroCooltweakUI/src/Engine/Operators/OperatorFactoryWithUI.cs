@@ -1,4 +1,3 @@
-using Ixviro.Cooltweak.Common.Configuration;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 
@@ -17,17 +16,17 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
 
             switch (operationInfo.OperationType)
             {
-                case OperationTypes.PostOnFacebook:
+                case OperationTypes.FacebookPublish:
                     // The as cast gives null when the info object has another type, and the
                     // operator is then built with null parameters.
                     return new FacebookPublishOperator(operationInfo as FacebookPublishOperationInfo);
-                case OperationTypes.PostOnPicasa:
+                case OperationTypes.PicasaPublish:
                     return new PicasaPublishOperator(operationInfo as PicasaPublishOperationInfo);
-                case OperationTypes.PostOnFlickr:
+                case OperationTypes.FlickrPublish:
                     return new FlickrPublishOperator(operationInfo as FlickrPublishOperationInfo);
-                case OperationTypes.PostOnTwitter:
+                case OperationTypes.TwitterPublish:
                     return new TwitterPublishOperator(operationInfo as TwitterPublishOperationInfo);
-                case OperationTypes.PostOnWeb500px:
+                case OperationTypes.Web500pxPublish:
                     return new Web500pxPublishOperator(operationInfo as Web500pxPublishOperationInfo);
                 default:
                     return base.GetOperator(operationInfo);

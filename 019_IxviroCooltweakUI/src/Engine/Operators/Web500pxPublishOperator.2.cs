@@ -40,7 +40,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
                 {
                     File = file,
                     Parameters = Parameters,
-                    ExecutionState = ExecutionStates.Failed
+                    ExecutionState = ExecutionStates.Error
                 });
             }
 

@@ -3,8 +3,6 @@ using Ixviro.Core.Utils;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.Controls.Login;
-using Ixviro.Cooltweak.UI.Services.Web;
-using Ixviro.Cooltweak.UI.Services.Web.Resources;
 using Ixviro.Cooltweak.UI.ViewModels;
 using Ixviro.Cooltweak.Web;
 using Ixviro.Web.Social;
@@ -29,6 +27,10 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
 
         private static readonly string LogoutUrl;
         private static readonly string AutorizationSuccessUrl;
+        private static readonly string AuthenticationFailurePage;
+        // The login dialog answers with an access token, in a page sized for a popup window.
+        private const string AuthenticationResponseType = "token";
+        private const string AuthenticationPageType = "popup";
 
         #endregion
 
@@ -81,10 +83,8 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
         {
             get
             {
-                // The application id is decrypted from the secure setting on every read, not
-                // cached.
-                SecureString secureApplicationId = ApplicationSettings.FacebookApplicationId;
-                string applicationId = Ixviro.Core.CryptographyUtils.GetValue(secureApplicationId);
+                // The application id is read from the secured setting on every read, not cached.
+                string applicationId = ApplicationSettings.Secured064bafd763c93ea73d3ea582646ce157;
                 return applicationId;
             }
         }
@@ -181,7 +181,7 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
             Tracer.Dbg("Calling: PrivacySettings");
             FacebookAppPrivacySettingsInfo privacySettings = this.Api.GetUserApplicationPrivacySettings();
 
-            FacebookUserInfo userInfo = new FacebookUserInfo(userProfile: userProfile, privacySettings: privacySettings)
+            FacebookUserInfo userInfo = new FacebookUserInfo(userProfile, privacySettings)
             {
                 ProfilePicture = pictureApi
             };

@@ -1,4 +1,3 @@
-using Ixviro.Cooltweak.UI.Controls.Common;
 using Ixviro.Cooltweak.UI.Controls.Publishing;
 
 namespace Ixviro.Cooltweak.UI.Services.Facebook

@@ -35,7 +35,7 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
 
 		#region methods - construction
 		public FacebookWebLoginVM(string startupUrl, string logoutUrl)
-			: base(startupUrl, logoutUrl, OnlineServices.Facebook)
+			: base(startupUrl, logoutUrl, OnlineServices.FacebookGraphApi)
 		{
 			ServiceLoginDescriptionKey = "service_login_desc_facebook";
 			// URLs to be ShellExec'ed.
@@ -63,9 +63,9 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
 				return null;
 			}
 			facebookOAuthResult = result;
-			// Authentication is reported for any parsed result, with failures mapped to Unknown
+			// Authentication is reported for any parsed result, with failures mapped to Undefined
 			// rather than to a failure status.
-			OnAuthenticationDone(new AuthenticationInfo(facebookOAuthResult.IsSuccess ? AuthenticationInfo.AuthenticationStatuses.Success : AuthenticationInfo.AuthenticationStatuses.Unknown) { Login = (credentials == null ? null : credentials.Login) });
+			OnAuthenticationDone(new AuthenticationInfo(facebookOAuthResult.IsSuccess ? AuthenticationInfo.AuthenticationStatuses.Success : AuthenticationInfo.AuthenticationStatuses.Undefined) { Login = (credentials == null ? null : credentials.Login) });
 			// Saving the login is only offered after success and when both a login and a non-empty
 			// password were captured.
 			if (credentials != null && facebookOAuthResult.IsSuccess)

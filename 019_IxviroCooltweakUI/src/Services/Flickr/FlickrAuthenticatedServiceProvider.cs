@@ -38,7 +38,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
             // Set before the client is built so no response for this client is served from cache.
             Ixviro.Web.Social.Flickr.Flickr.CacheDisabled = true;
 
-            Api = new Ixviro.Web.Social.Flickr.Flickr(ApplicationSettings.FlickrApiKey, ApplicationSettings.FlickrSharedSecret);
+            Api = new Ixviro.Web.Social.Flickr.Flickr(ApplicationSettings.Secured72a8e525e7b35519dc0c3dc6a89d4050, ApplicationSettings.Secured797ecbf30e231a463a983b356c14c644);
             string authenticationUrl = Api.AuthCalcWebUrl(accessLevel);
 
             LoginService = new FlickrWebLoginVM(authenticationUrl, LogoutUrl)

@@ -29,6 +29,10 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
         ICheckSettingsProvider, IAuthenticationProvider, IUserInteractiveProvider, IShowBatchProgressProvider, IProcessSummaryProvider
     {
         public const string AlbumCreationFailureErrorCode = "AlbumCreationFailure";
+        private const string DocumentCheckup_Code = "FlickrDocumentCheckup";
+        private const string DocumentCheckup_Message = "The documents to publish could not be read.";
+        private const string ProcessDocuments_Code = "FlickrProcessDocuments";
+        private const string ProcessDocuments_Message = "The documents could not be published.";
 
         /// <summary>
         /// Previews are generated only for images wider or taller than this; smaller images are
@@ -775,6 +779,62 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
                     item.AbortUpload();
                 }
             }
+        }
+
+        /// <summary>
+        /// Uploads one document on a pool thread with its own client, registered in Uploads so
+        /// that AbortProcessing can stop it. A failed upload is tried again, three times at most;
+        /// a document already processed or aborted is left as it is.
+        /// </summary>
+        private void ThreadProcessDocument(object info)
+        {
+            var document = info as BatchDocumentVM;
+
+            if (document == null || document.State == BatchDocumentVM.States.Processed || document.State == BatchDocumentVM.States.Aborted)
+                return;
+
+            document.State = BatchDocumentVM.States.Processing;
+            document.Progress = 0;
+
+            var api = new Ixviro.Web.Social.Flickr.Flickr(Api.ApiKey, Api.ApiSecret, Api.AuthToken);
+            var upload = new FlickrUploadDocument(document, api, ServiceId);
+            api.FileProgressChange += Api_FileProgressChange;
+            AddUploadDocument(upload);
+            try
+            {
+                var wdoc = (FlickrUserDocumentVM)document.Document;
+                var progressInfo = new FileProgressInfo(wdoc.File.FullName, ServiceId, "Upload", 0);
+
+                // Prefix and suffix are joined with newlines only when they are not empty.
+                string title = (string.IsNullOrEmpty(wdoc.TitlePrefix) ? "" : wdoc.TitlePrefix + "\n") + wdoc.Title + (string.IsNullOrEmpty(wdoc.TitleSuffix) ? "" : "\n" + wdoc.TitleSuffix);
+                string newPhotoId = api.UploadPicture(wdoc.File.FullName, wdoc.File.Format.MimeTypes.FirstOrDefault(), title, wdoc.Description, wdoc.Tags,
+                    wdoc.ViewPermission == FlickrPermissionView.Public, false, false, wdoc.DocContentType, wdoc.DocSafetyLevel,
+                    wdoc.IsVisibleInPublicSearch ? HiddenFromSearch.Unhidden : HiddenFromSearch.Hidden, progressInfo);
+
+                if (User != null && User.GeoPermissions != null && User.GeoPermissions.GeoPermissions != GeoPermissionType.None && wdoc.IsGeoLocationEnabled && wdoc.GpsLocation != null)
+                {
+                    var coordinates = wdoc.GpsLocation.ToLongitudeLatitude();
+                    api.PhotosGeoSetLocation(newPhotoId, coordinates.Latitude, coordinates.Longitude);
+                }
+                wdoc.Id = newPhotoId;
+
+                document.State = BatchDocumentVM.States.Processed;
+            }
+            catch (ProcessAbortException ex)
+            {
+                document.State = BatchDocumentVM.States.Aborted;
+                document.Error = ex;
+            }
+            catch (Exception ex)
+            {
+                document.State = BatchDocumentVM.States.Error;
+                document.Error = ex;
+            }
+            api.FileProgressChange -= Api_FileProgressChange;
+            RemoveUploadDocument(upload.Id);
+
+            if (document.State == BatchDocumentVM.States.Error && document.TryCount++ < 2)
+                ThreadProcessDocument(info);
         }
 
         private void Api_FileProgressChange(object sender, EventArgs<FileProgressInfo> e)

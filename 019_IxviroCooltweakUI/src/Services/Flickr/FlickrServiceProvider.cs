@@ -1,6 +1,4 @@
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Messages;
-using Ixviro.Cooltweak.UI.Controls.Common;
 using Ixviro.Cooltweak.UI.Controls.Login;
 using Ixviro.Cooltweak.UI.Controls.Publishing;
 using Ixviro.Cooltweak.Web;

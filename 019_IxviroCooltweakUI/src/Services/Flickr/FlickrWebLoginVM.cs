@@ -34,7 +34,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
             protected set {}
         }
 
-        public FlickrWebLoginVM(string startupUrl, string logoutUrl) : base(startupUrl, logoutUrl, OnlineServices.Flickr)
+        public FlickrWebLoginVM(string startupUrl, string logoutUrl) : base(startupUrl, logoutUrl, OnlineServices.FlickrApi)
         {
             // Addresses matching these patterns are added to NewWindowUrlList alongside the
             // sign-in pages.
@@ -61,7 +61,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
 					Frob = urlInfo.QueryString["frob"];
 					// Saving is offered only when checks are allowed and either no login was typed
 					// or a non-empty password exists.
-					if ((credentials != null) && ((IsCredentialCheckAllowed && (credentials.Login.IsNullOrEmpty() || (credentials.Password != null && credentials.Password.Length>0)))))
+					if ((credentials != null) && ((IsCredentialCheckAllowed && (string.IsNullOrEmpty(credentials.Login) || (credentials.Password != null && credentials.Password.Length>0)))))
 					{
 						OnSaveCredentialRequest(credentials);
 					}

@@ -27,9 +27,9 @@ namespace Ixviro.Cooltweak.UI.Services.Tumblr
 		
 		protected TumblrAuthenticatedServiceProvider(bool isCredentialCheckAllowed)
 		{
-			// Consumer key and secret come from settings through CryptographyUtils before the
+			// Consumer key and secret come from the secured settings before the
 			// OAuth client is built.
-			OAuth = new TumblrOAuth(CryptographyUtils.GetValue(ApplicationSettings.OAuthConsumerKey), CryptographyUtils.GetValue(ApplicationSettings.OAuthConsumerSecret));
+			OAuth = new TumblrOAuth(ApplicationSettings.Secured1a82f68e1de050c5ead8d3bc3a61de13, ApplicationSettings.Secured5f956ecc4360fc23ad79e045b4d8211c);
 
 			// The authorize URL redirects to AutorizationSuccessUrl, which the web login treats as
 			// the end of the authorization flow.

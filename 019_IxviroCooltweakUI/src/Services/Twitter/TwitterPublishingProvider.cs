@@ -67,7 +67,7 @@ namespace Ixviro.Cooltweak.UI.Services.Twitter
         {
             get
             {
-                return InstallSettings.ProductName + Engine.MainWindow + Title;
+                return InstallSettings.ProductName + Resources.TitleProductSeperator + Title;
             }
         }
 

@@ -437,7 +437,7 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px {
                     processTimer.Stop();
                     ProcessedDocuments = BatchDocuments.Select(d => d.ToFileExecutionResult()).ToList();
                     ProcessedFileCount = BatchDocuments.Count(d => d.State == BatchDocumentVM.States.Processed);
-                    ProcessedFileByteWeight = BatchDocuments.Where(d => d.State == BatchDocumentVM.States.Processed && d.Document != null && d.Document.File != null && d.Document.File.File != null).Sum(d => d.Document.File.File.Length);
+                    ProcessedFileByteWeight = BatchDocuments.Where(d => d.State == BatchDocumentVM.States.Processed && d.Document != null && d.Document.File != null && d.Document.File.File != null).Sum(d => d.Document.File.File.File.Length);
 
                     Api.FileProgressChange -= Api_FileProgressChange;
                     ProcessingDuration = TimeSpan.FromMilliseconds(processTimer.ElapsedMilliseconds);
@@ -473,6 +473,73 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px {
         /// </summary>
         /// <param name="sender"><see cref="Api"/></param>
         /// <param name="e">The <see cref="FileProgressInfo"/> as <see cref="EventArgs&lt;T&gt;.Value"/> instance containing the event data.</param>
+        /// <summary>
+        /// Uploads one document on a pool thread; a document already processed or aborted is left
+        /// as it is. Failures are kept in the document's State and Error, and a failed upload is
+        /// tried again, three times at most.
+        /// </summary>
+        private void ThreadProcessDocument(object info) {
+
+            var batch = info as BatchDocumentVM;
+            if (batch == null || batch.State == BatchDocumentVM.States.Processed || batch.State == BatchDocumentVM.States.Aborted) {
+                return;
+            }
+
+            batch.State = BatchDocumentVM.States.Processing;
+            batch.Progress = 0;
+
+            try {
+                var document = (Web500pxUserDocumentVM)batch.Document;
+
+                // Prefix and suffix are joined with newlines only when they are not empty.
+                var description = (String.IsNullOrEmpty(document.DescriptionPrefix) ? "" : document.DescriptionPrefix + "\n") +
+                    document.Description +
+                    (String.IsNullOrEmpty(document.DescriptionSuffix) ? "" : "\n" + document.DescriptionSuffix);
+
+                var data = new Web500pxFileUploadData(document.File.FullName) {
+                    Category = document.Category,
+                    Description = description,
+                    Privacy = document.Privacy,
+                    Title = document.Title,
+                    Tags = document.Tags
+                };
+
+                if (document.GpsLocation != null) {
+                    var coordinates = document.GpsLocation.ToLongitudeLatitude();
+                    data.Latitude = coordinates.Latitude;
+                    data.Longitude = coordinates.Longitude;
+                }
+
+                var uploadInfo = Api.UploadPhoto(data);
+                switch (uploadInfo.State) {
+                    case FileUploadInfo.States.Processed:
+                    case FileUploadInfo.States.Success:
+                    case FileUploadInfo.States.Finished:
+                        batch.State = BatchDocumentVM.States.Processed;
+                        break;
+                    case FileUploadInfo.States.Error:
+                        batch.State = BatchDocumentVM.States.Error;
+                        break;
+                    default:
+                        batch.State = BatchDocumentVM.States.Aborted;
+                        break;
+                }
+                batch.Error = uploadInfo.Error;
+            }
+            catch (ProcessAbortException ex) {
+                batch.State = BatchDocumentVM.States.Aborted;
+                batch.Error = ex;
+            }
+            catch (Exception ex) {
+                batch.State = BatchDocumentVM.States.Error;
+                batch.Error = ex;
+            }
+
+            if (batch.State == BatchDocumentVM.States.Error && batch.TryCount++ < 2) {
+                ThreadProcessDocument(info);
+            }
+        }
+
         private void Api_FileProgressChange(object sender, EventArgs<FileProgressInfo> e) {
             MultiThreadBatchProgressManager.HandleProgressNotification(BatchDocuments, e.Value, IsBatchOrderingEnabled);
         }

@@ -2,15 +2,12 @@
 
 using System;
 using System.Windows;
-using Ixviro.Cooltweak.UI.ViewModels.Windows.Binding;
 using Ixviro.Core.Utils;
 using Hardcodet.Wpf.TaskbarNotification;
 using System.Windows.Controls;
-using Ixviro.Cooltweak.Configuration.Setting;
 using Ixviro.Cooltweak.Web.Requests;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Web;
-using Ixviro.Cooltweak.Configuration.Social;
 
 #endregion // Using Directives
 
@@ -94,7 +91,9 @@ namespace Ixviro.Cooltweak.UI.Windows.Engine
 
             // The content is tied to this processing id. Dispose casts Content back to this type,
             // so replacing it with another type would make those casts return null and throw.
-            var content = new NotificationWindowVM.ProcessInProgressContentVM(processingId);
+            // The window is made before the job is read, so the file count is not known yet: 0 gives
+            // the plain title.
+            var content = new NotificationWindowVM.ProcessInProgressContentVM(processingId, 0);
             content.AbortClick += this.ProgressWindow_Abort;
             content.ProcessingFinished += this.ProgressWindow_ProcessingFinished;
             this.ProgressWindow.ViewModel.Content = content;

@@ -36,9 +36,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
          IList<SummaryTokenVM> line;
          Summary.Lines.Clear();
 
-         // Any mode other than Copy produces a single summary line and returns early. In that case
+         // Any mode other than Custom produces a single summary line and returns early. In that case
          // the move and rename options below are never listed, even when they are checked.
-         if (PanelViewModel.SelectedMoveMode != OutputInfo.OutputModes.Copy)
+         if (PanelViewModel.SelectedMoveMode != OutputInfo.OutputModes.Custom)
          {
             line = new List<SummaryTokenVM>();
             // The summary text key is the enum key of the mode followed by "Summary".
@@ -152,7 +152,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
          // An empty command is also treated as invalid, not only one with errors. A selected group
          // must therefore add at least one operation.
-         IsValid = state != GlobalValidator.CommandValidationStates.ErrorFound &&
+         IsValid = state != GlobalValidator.CommandValidationStates.Error &&
                    state != GlobalValidator.CommandValidationStates.Empty;
       }
 

@@ -23,16 +23,12 @@ using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.ViewModels;
 using Ixviro.Media.Metadata;
 using Ixviro.Media.Metadata.Gps;
-using Ixviro.Cooltweak.UI.ViewModels.Generics;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.UI.Features;
 using Ixviro.Core.Enums;
 using Ixviro.Cooltweak.Common.Engine;
 using Ixviro.Core.Exceptions;
 using Ixviro.Media.IO;
-using Ixviro.Media.Video;
-using Ixviro.Cooltweak.UI.Features.RendererContext;
-using Ixviro.Cooltweak.UI.Properties;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using CommandValidationStates = Ixviro.Cooltweak.Common.GlobalValidator.CommandValidationStates;
 using CommandValidationMessage = Ixviro.Cooltweak.Common.GlobalValidator.CommandValidationMessage;
@@ -50,7 +46,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             // The confirmation opens on the first window that is an IDialogHost, and the method
             // returns right away. The cancel then only happens if the user picks "ignoreChanges".
             // When no such host exists, cancel happens immediately.
-            foreach (var dialogHost in App.Current.Windows)
+            foreach (var dialogHost in Application.Current.Windows)
             {
                 if (dialogHost is IDialogHost)
                 {
@@ -310,9 +306,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
                 // The UI culture is applied before the preference is saved. A failure while saving
                 // does not undo the live change.
-                if (App.Current is ILocalizedApplication)
+                if (Application.Current is ILocalizedApplication)
                 {
-                    (App.Current as ILocalizedApplication).UpdateUiCulture(this.selectedUiCulture.Culture, false);
+                    (Application.Current as ILocalizedApplication).UpdateUiCulture(this.selectedUiCulture.Culture, false);
                 }
 
                 this.OnPropertyChanged("SelectedUiCulture");
@@ -602,7 +598,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
             switch (fileEditionMode)
             {
-                case FileEditorCommonVM.FileEditionModes.Single:
+                case FileEditorCommonVM.FileEditionModes.OneByOne:
                     selectedFile = EditorCommonView.Files.Where(f => f.IsSelected).FirstOrDefault();
 
                     if (selectedFile == null)
@@ -1284,9 +1280,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
             ResizeOptions.IsChecked = resizeOperation != null;
 
-            // Operations in Advanced parameter mode are not loaded into the panel. Resize stays
+            // Operations in Live parameter mode are not loaded into the panel. Resize stays
             // checked, but its settings are left as they were.
-            if (resizeOperation != null && resizeOperation.ParameterMode != OperationParametersDefinitionModes.Advanced)
+            if (resizeOperation != null && resizeOperation.ParameterMode != OperationParametersDefinitionModes.Live)
             {
                 ResizeOptions.ResizeSettings.Load(resizeOperation);
             }
@@ -1301,9 +1297,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
                 WatermarkOptions.WatermarkSettings.Clear();
 
-                // Advanced-mode watermarks are skipped. If none remain, one empty watermark is
+                // Live-mode watermarks are skipped. If none remain, one empty watermark is
                 // added so the checked tab always has an item to show.
-                foreach (var o in watermarkOperations.Where(o => o.ParameterMode != OperationParametersDefinitionModes.Advanced))
+                foreach (var o in watermarkOperations.Where(o => o.ParameterMode != OperationParametersDefinitionModes.Live))
                 {
                     WatermarkOptions.WatermarkSettings.Add(new WatermarkOperatorSettingsVM.WatermarkItemOptionVM(o));
                 }
@@ -1338,12 +1334,12 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             // the same object.
             if (GlobalValidator.GetOutputOptionsState(command.SingleFileOutputOptions, out messages) == CommandValidationStates.Warning)
             {
-                command.SingleFileOutputOptions = OutputInfo.GetDefault(OutputInfo.OutputTypes.SingleFile);
+                command.SingleFileOutputOptions = OutputInfo.GetDefault(OutputInfo.OutputTypes.Single);
             }
 
             if (GlobalValidator.GetOutputOptionsState(command.MultipleFileOutputOptions, out messages) == CommandValidationStates.Warning)
             {
-                command.MultipleFileOutputOptions = OutputInfo.GetDefault(OutputInfo.OutputTypes.MultipleFiles);
+                command.MultipleFileOutputOptions = OutputInfo.GetDefault(OutputInfo.OutputTypes.Multiple);
             }
 
             MoveRenameOptions.PanelViewModel.Load(command.SingleFileOutputOptions, command.MultipleFileOutputOptions);
@@ -1389,7 +1385,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     IDialogHost host = null;
                     // The first IDialogHost window is used. If none exists, the menu is silently
                     // not shown.
-                    foreach (var dialogHost in App.Current.Windows)
+                    foreach (var dialogHost in Application.Current.Windows)
                     {
                         if (dialogHost is IDialogHost)
                         {
@@ -1594,7 +1590,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             }
 
             var moveRenameOptionsOutput = new OutputInfo();
-            moveRenameOptionsOutput.OutputType = OutputInfo.OutputTypes.SingleFile;
+            moveRenameOptionsOutput.OutputType = OutputInfo.OutputTypes.Single;
 
             // Each settings panel receives the OutputInfo returned by the previous one, so all
             // three panels write into one chained object. The order is move/rename, then quality,
@@ -1610,7 +1606,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             // changed. Both modes therefore always carry the same move, rename, quality and event
             // settings.
             var multiModeOptions = moveRenameChainedSettings.Clone();
-            multiModeOptions.OutputType = OutputInfo.OutputTypes.MultipleFiles;
+            multiModeOptions.OutputType = OutputInfo.OutputTypes.Multiple;
 
             command.MultipleFileOutputOptions = multiModeOptions;
 
@@ -1634,18 +1630,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     {
                         var propertyValue = file.Get(p.Key);
 
-                        MetaCommonProperties property;
-
-                        // This field maps to AlbumArtists directly instead of going through the
-                        // referential lookup.
-                        if (p.Key == CommonMetaFields.TitleAlbumTagArtist)
-                        {
-                            property = MetaCommonProperties.AlbumArtists;
-                        }
-                        else
-                        {
-                            property = MetadataReferential.GetCommonProperty(p.Key);
-                        }
+                        MetaCommonProperties property = MetadataReferential.GetCommonProperty(p.Key);
 
 
                         try

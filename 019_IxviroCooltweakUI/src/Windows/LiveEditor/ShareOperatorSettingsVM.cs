@@ -60,11 +60,10 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
       // NewItems in the handler below.
       this.ShareSettings.CollectionChanged += ShareSettings_CollectionChanged;
 
-      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.OpenFacebook, @"Facebook"));
-      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.OpenTwitter, @"Twitter"));
-      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.OpenGooglePlus, @"Google Plus"));
-      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.OpenLinkedIn, @"LinkedIn"));
-      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.OpenRSS, @"RSS"));
+      // Each service shares through its publish operation; the program holds none for LinkedIn or RSS.
+      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.FacebookPublish, @"Facebook"));
+      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.TwitterPublish, @"Twitter"));
+      this.ShareSettings.Add(new ShareItemOptionVM(OperationTypes.PicasaPublish, @"Google Plus"));
 
       UpdateSummaryContents();
 
@@ -120,7 +119,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
     /// <summary>
     /// Builds one empty OperationInfo per selected service, in list order (Facebook, Twitter,
-    /// Google Plus, LinkedIn, RSS). With nothing selected, the list is empty.
+    /// Google Plus). With nothing selected, the list is empty.
     /// </summary>
     protected override IList<OperationInfo> GetOperations()
     {
@@ -214,7 +213,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
       public string ImagePath
       {
-        // Uses the lowercased enum name as the file name, e.g. OpenRSS gives openrss.png.
+        // Uses the lowercased enum name as the file name, e.g. TwitterPublish gives twitterpublish.png.
         get { return string.Format(@"../../59_Operators/Resources/Images/Share/Light/{0}.png", OperationType.ToString().ToLowerInvariant()); }
       }
 

@@ -174,7 +174,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
                     var source = WatermarkSettings.SelectedSource;
 
-                    if (source == WatermarkOperationInfo.WatermarkSources.BitmapFile)
+                    if (source == WatermarkOperationInfo.WatermarkSources.Bitmap)
                     {
                         label = "WATERMARK".S();
                     }
@@ -207,7 +207,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                         // prompt is shown instead.
                         label = !String.IsNullOrEmpty(WatermarkSettings.Text) ? WatermarkSettings.Text : "ADD_TEXT_WATERMARK_ON_TOP_OF_THE_IMAGE".S();
                     }
-                    else if (source == WatermarkOperationInfo.WatermarkSources.BitmapFile)
+                    else if (source == WatermarkOperationInfo.WatermarkSources.Bitmap)
                     {
                         if (!String.IsNullOrEmpty(WatermarkSettings.BitmapFilePath))
                         {

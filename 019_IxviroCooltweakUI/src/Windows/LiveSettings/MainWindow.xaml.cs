@@ -185,9 +185,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveSettings
             {
                 if (ViewModel != null)
                 {
-                    // Leaving before the Finished step needs a Yes; No is the default answer and
+                    // Leaving before the workflow ends (step None) needs a Yes; No is the default answer and
                     // keeps the window open.
-                    if (ViewModel.SelectedStep != MainWindowVM.Steps.Finished)
+                    if (ViewModel.SelectedStep != MainWindowVM.Steps.None)
                     {
                         if (MessageBox.Show(Translator.GetString("COOLTWEAKLIVE-CANCEL-QUESTION"), Translator.GetString("GENERIC-QUESTION"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                         {
@@ -270,7 +270,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveSettings
             {
                 var fbw = new FeedbackWindow();
                 fbw.Owner = this;
-                fbw.ViewModel.UIWindow = Web.Requests.FeedbackReportRequestData.UIWindows.LiveSettings;
+                fbw.ViewModel.UIWindow = Web.Requests.FeedbackReportRequestData.UIWindows.MenuLiveEditor;
                 fbw.ShowDialog();
             }
 

@@ -330,9 +330,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveSettings
 
                 foreach (var o in commandInfo.Operations)
                 {
-                    // Every incoming operation is switched to Specifiable mode before the editors
+                    // Every incoming operation is switched to Live mode before the editors
                     // load it. This changes the caller's CommandInfo in place.
-                    o.ParameterMode = OperationParametersDefinitionModes.Specifiable;
+                    o.ParameterMode = OperationParametersDefinitionModes.Live;
                 }
 
                 Operators.Load(commandInfo);
@@ -366,8 +366,8 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveSettings
             // content is unchanged.
             var commandInfo = new CommandInfo {Id = Guid.NewGuid()};
 
-            commandInfo.MultipleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.MultipleFile);
-            commandInfo.SingleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.SingleFile);
+            commandInfo.MultipleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.Multiple);
+            commandInfo.SingleFileOutputOptions = OutputOptions.GetOutputInfo(OutputInfo.OutputTypes.Single);
             
             foreach (var operationViewModel in Operations)
             {

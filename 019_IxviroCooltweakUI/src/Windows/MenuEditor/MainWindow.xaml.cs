@@ -14,8 +14,6 @@ using Ixviro.Core.Data;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Features;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Controls.Windows;
-using Ixviro.Cooltweak.Resources.Interfaces;
 using Ixviro.Cooltweak.UI.Controls;
 using Ixviro.Cooltweak.UI.Controls.Dialogs;
 using Ixviro.Cooltweak.UI.Features;
@@ -351,9 +349,9 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
                 if (e.WidthChanged)
                 {
                     // Width levels switch at 810 pixels of right-panel width: below that the
-                    // editor stretches, at 810 or more it uses the wide layout.
+                    // editor is compact, at 810 or more it uses the wide layout.
                     ViewModel.CurrentCommandEditorWidth = RightPanelPlaceHolder.ActualWidth;
-                    ViewModel.EditorWidthLevel = RightPanelPlaceHolder.ActualWidth < 810 ? MainWindowVM.ContentWidthLevels.Stretch : MainWindowVM.ContentWidthLevels.Wide;
+                    ViewModel.EditorWidthLevel = RightPanelPlaceHolder.ActualWidth < 810 ? MainWindowVM.ContentWidthLevels.Compact : MainWindowVM.ContentWidthLevels.Wide;
                 }
 
                 // Content height.
@@ -818,7 +816,7 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
                 var undoRedoActionBase = UndoRedoContextMenuManager.Current.GetLastActionByType(ContextMenuActionBase.MenuActions.MenuMove);
                 if (undoRedoActionBase != null)
                 {
-                    if (undoRedoActionBase.ActionState != UndoRedoActionBase.ActionStates.Committed)
+                    if (undoRedoActionBase.ActionState != UndoRedoActionBase.ActionStates.Achieved)
                     {
                         undoRedoActionBase.Discard();
                     }
@@ -1568,13 +1566,13 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
                     command.IsLabelLocalized = true;
                     command.Label = Strings.MenuEditorNewCommandLabel;
 
-                    command.MultipleFileOutputOptions = new OutputInfo { NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.SourceDirectory, DirectoryPath = Strings.MenuEditorQuickStartTourOutputDirectory }, OutputMode = OutputInfo.OutputModes.Move };
-                    command.SingleFileOutputOptions = new OutputInfo { NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.SourceDirectory, DirectoryPath = Strings.MenuEditorQuickStartTourOutputDirectory }, OutputMode = OutputInfo.OutputModes.Move };
+                    command.MultipleFileOutputOptions = new OutputInfo { NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.New, DirectoryPath = Strings.MenuEditorQuickStartTourOutputDirectory }, OutputMode = OutputInfo.OutputModes.Custom };
+                    command.SingleFileOutputOptions = new OutputInfo { NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.New, DirectoryPath = Strings.MenuEditorQuickStartTourOutputDirectory }, OutputMode = OutputInfo.OutputModes.Custom };
 
                     var resizeOperation = new ResizeOperationInfo();
-                    resizeOperation.Height = new DimensionInfo(Strings.MenuEditorQuickStartTourDimensionLabel, 500, SizeUnits.Pixels);
-                    resizeOperation.ParameterMode = OperationParametersDefinitionModes.Synchronously;
-                    resizeOperation.Width = new DimensionInfo(Strings.MenuEditorQuickStartTourDimensionLabel, 500, SizeUnits.Pixels);
+                    resizeOperation.Height = new DimensionInfo(Strings.MenuEditorQuickStartTourDimensionLabel, 500, SizeUnits.Pixel);
+                    resizeOperation.ParameterMode = OperationParametersDefinitionModes.Static;
+                    resizeOperation.Width = new DimensionInfo(Strings.MenuEditorQuickStartTourDimensionLabel, 500, SizeUnits.Pixel);
 
                     command.Operations.Add(resizeOperation);
 

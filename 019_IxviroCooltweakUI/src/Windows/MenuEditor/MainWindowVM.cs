@@ -25,7 +25,6 @@ using Ixviro.Cooltweak.Configuration;
 
 using Ixviro.Cooltweak.Web;
 using Ixviro.Cooltweak.UI.Controls;
-using Ixviro.Cooltweak.UI.Windows.Common;
 using Ixviro.Cooltweak.UI.Features;
 
 namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
@@ -451,9 +450,9 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
             // window as changed.
             switch (e.ItemChangeType)
             {
-                case ContextMenuVM.ItemChangeTypes.ItemAdd:
+                case ContextMenuVM.ItemChangeTypes.ItemCreation:
                     break;
-                case ContextMenuVM.ItemChangeTypes.ItemDelete:
+                case ContextMenuVM.ItemChangeTypes.ItemDeletion:
                     break;
                 case ContextMenuVM.ItemChangeTypes.ItemUpdate:
                     // A different command editor is built only when none is shown or the item
@@ -515,9 +514,9 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
         void ConfigurationManager_NetworkAccessStateChanged(object sender, EventArgs<NetworkAccessStates> e)
         {
-            // Online menus are offered only while network access goes through a proxy; any other
-            // state hides them.
-            IsOnlinePageMenuAvailable = (e.Value == NetworkAccessStates.Proxy);
+            // Online menus are offered only while the network access is fine; any other state
+            // hides them.
+            IsOnlinePageMenuAvailable = (e.Value == NetworkAccessStates.Ok);
         }
 
         void UndoRedoContextMenuManager_ActionAdded(object sender, EventArgs<ContextMenuActionBase> e)

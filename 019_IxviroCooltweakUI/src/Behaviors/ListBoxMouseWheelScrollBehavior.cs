@@ -1,0 +1,130 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interactivity;
+using Ixviro.Wpf;
+
+namespace Ixviro.Cooltweak.UI.Behaviors
+{
+    /// <summary>
+    /// Turns each wheel notch on the attached ListBox into one item step or one page step, chosen
+    /// by ScrollStep.
+    /// </summary>
+    public class ListBoxMouseWheelScrollBehavior : Behavior<ListBox>
+    {
+        public enum ScrollSteps
+        {
+            ByItem,
+            ByPage
+        }
+
+        public ScrollSteps ScrollStep
+        {
+            get { return (ScrollSteps)GetValue(ScrollStepProperty); }
+            set { SetValue(ScrollStepProperty, value); }
+        }
+
+        public static readonly DependencyProperty ScrollStepProperty =
+            DependencyProperty.Register(
+                "ScrollStep",
+                typeof(ScrollSteps),
+                typeof(ScrollViewerScrollBindBehavior));
+
+        #region Overrides
+
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            // Uses the preview (tunnelling) event so this runs before the ListBox's own
+            // ScrollViewer sees the wheel.
+            this.AssociatedObject.PreviewMouseWheel += AssociatedObject_PreviewMouseWheel;
+        }
+
+        protected override void OnDetaching()
+        {
+            base.OnDetaching();
+            this.AssociatedObject.PreviewMouseWheel -= AssociatedObject_PreviewMouseWheel;
+        }
+
+        #endregion
+
+        #region Event Handling
+
+        private void AssociatedObject_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            //Find ScrollViewer
+            var listbox = sender as ListBox;
+            if (listbox == null) return;
+            // A ListBox without a ScrollViewer in its template leaves the event untouched.
+            var scrollViewer = listbox.GetFirstChildOfType<ScrollViewer>();
+            if (scrollViewer == null) return;
+
+            //Scroll ByPage
+            if (ScrollStep == ScrollSteps.ByPage)
+            {
+                //Scroll vertically
+                if (scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
+                {
+                    // A negative Delta is the wheel turned toward the user. A zero Delta scrolls
+                    // nothing but still returns.
+                    if (e.Delta < 0)
+                        scrollViewer.PageDown();
+                    else if (e.Delta > 0)
+                        scrollViewer.PageUp();
+
+                    // Returning here leaves e.Handled false, so the wheel event keeps routing
+                    // after this step.
+                    return;
+                }
+
+                //Scroll horizontally
+                if (scrollViewer.ComputedHorizontalScrollBarVisibility == Visibility.Visible)
+                {
+                    if (e.Delta < 0)
+                        scrollViewer.PageRight();
+                    else if (e.Delta > 0)
+                        scrollViewer.PageLeft();
+
+                    // Horizontal paging is only tried when no vertical scrollbar shows.
+                    return;
+                }
+            }
+
+            //Scroll ByItem
+            else if (ScrollStep == ScrollSteps.ByItem)
+            {
+                //Scroll Vertically
+                if (scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
+                {
+                    if (e.Delta < 0)
+                        scrollViewer.LineDown();
+
+                    else if (e.Delta > 0)
+                        scrollViewer.LineUp();
+
+                    // The item branch follows the same rule as the page branch: return without
+                    // marking the event handled.
+                    return;
+                }
+
+                //Scroll Horizontally
+                if (scrollViewer.ComputedHorizontalScrollBarVisibility == Visibility.Visible)
+                {
+                    if (e.Delta < 0)
+                        scrollViewer.LineLeft();
+
+                    else if (e.Delta > 0)
+                        scrollViewer.LineRight();
+
+                    // The event is marked handled below only when neither scrollbar is visible.
+                    return;
+                }
+            }
+
+            //Prevent real scrool --> we always scroll the whole item!
+            e.Handled = true;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using Ixviro.Cooltweak.Common;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Wpf.ViewModels;
+
+namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
+{
+    /// <summary>
+    /// The quality and properties panel of the output options: how the created files are
+    /// compressed, and whether they keep the initial file's attributes, dates and metadata.
+    /// </summary>
+    public class QualityPropertiesPanelVM : OutputOptionPanelBaseVM
+    {
+        private readonly ObservableCollection<FileOutputCompressionInfo.CompressionOptions> compressionOptions = new ObservableCollection<FileOutputCompressionInfo.CompressionOptions>();
+        private FileOutputCompressionInfo.CompressionOptions selectedCompressionOption;
+        private long weight;
+        private bool isInitialFilePropertiesPreservedChecked;
+        private bool isInitialFileDatePreservedChecked;
+        private bool isInitialFileMetaPreservedChecked;
+        // The loaded compression settings, kept so their encoders are saved back as they were.
+        private FileOutputCompressionInfo loadedCompression;
+
+        public QualityPropertiesPanelVM() : base(MainVM.OutputOptionsCategories.QualityAndProperties)
+        {
+            foreach (FileOutputCompressionInfo.CompressionOptions option in Enum.GetValues(typeof(FileOutputCompressionInfo.CompressionOptions)))
+                compressionOptions.Add(option);
+            IsLoading = false;
+        }
+
+        public ObservableCollection<FileOutputCompressionInfo.CompressionOptions> CompressionOptions
+        {
+            get { return compressionOptions; }
+        }
+
+        public FileOutputCompressionInfo.CompressionOptions SelectedCompressionOption
+        {
+            get { return selectedCompressionOption; }
+            set
+            {
+                selectedCompressionOption = value;
+                OnPropertyChanged("SelectedCompressionOption");
+                OnPropertyChanged("CompressionSummaryLabel");
+                OnChange();
+            }
+        }
+
+        /// <summary> The size in bytes aimed at with the Weight compression option. </summary>
+        public long Weight
+        {
+            get { return weight; }
+            set
+            {
+                weight = value;
+                OnPropertyChanged("Weight");
+                OnPropertyChanged("CompressionSummaryLabel");
+                OnChange();
+            }
+        }
+
+        public bool IsInitialFilePropertiesPreservedChecked
+        {
+            get { return isInitialFilePropertiesPreservedChecked; }
+            set { isInitialFilePropertiesPreservedChecked = value; OnPropertyChanged("IsInitialFilePropertiesPreservedChecked"); OnChange(); }
+        }
+
+        public bool IsInitialFileDatePreservedChecked
+        {
+            get { return isInitialFileDatePreservedChecked; }
+            set { isInitialFileDatePreservedChecked = value; OnPropertyChanged("IsInitialFileDatePreservedChecked"); OnChange(); }
+        }
+
+        public bool IsInitialFileMetaPreservedChecked
+        {
+            get { return isInitialFileMetaPreservedChecked; }
+            set { isInitialFileMetaPreservedChecked = value; OnPropertyChanged("IsInitialFileMetaPreservedChecked"); OnChange(); }
+        }
+
+        /// <summary> The chosen compression in words; with Weight, the size aimed at follows. </summary>
+        [LocalizableProperty]
+        public string CompressionSummaryLabel
+        {
+            get
+            {
+                var label = Translator.GetString(SelectedCompressionOption);
+                return SelectedCompressionOption == FileOutputCompressionInfo.CompressionOptions.Weight
+                    ? label + " " + Ixviro.Core.FormattingExtensions.GetFormatedSize(Weight) : label;
+            }
+        }
+
+        protected override void LoadInternal(OutputInfo outputOptions)
+        {
+            loadedCompression = outputOptions.CompressionOptions;
+            SelectedCompressionOption = loadedCompression == null ? FileOutputCompressionInfo.CompressionOptions.Auto : loadedCompression.CompressionOption;
+            Weight = loadedCompression == null ? 0 : loadedCompression.Weight;
+            IsInitialFilePropertiesPreservedChecked = outputOptions.IsFileAttributePreserved;
+            IsInitialFileDatePreservedChecked = outputOptions.IsFileDatePreserved;
+            IsInitialFileMetaPreservedChecked = outputOptions.IsMetaDataPreserved;
+        }
+
+        protected override OutputInfo SaveToInternal(OutputInfo outputOptions)
+        {
+            var compression = loadedCompression ?? new FileOutputCompressionInfo();
+            compression.CompressionOption = SelectedCompressionOption;
+            compression.Weight = Weight;
+            outputOptions.CompressionOptions = compression;
+            outputOptions.IsFileAttributePreserved = IsInitialFilePropertiesPreservedChecked;
+            outputOptions.IsFileDatePreserved = IsInitialFileDatePreservedChecked;
+            outputOptions.IsMetaDataPreserved = IsInitialFileMetaPreservedChecked;
+            return outputOptions;
+        }
+
+        /// <summary>
+        /// A size must be given to compress by weight. The count of modifications is the number of
+        /// settings that differ from the defaults (automatic compression, nothing preserved).
+        /// </summary>
+        protected override void UpdateStateInternal(OutputInfo outputOptions)
+        {
+            var compression = outputOptions.CompressionOptions;
+            IsValid = compression == null || compression.CompressionOption != FileOutputCompressionInfo.CompressionOptions.Weight || compression.Weight > 0;
+            WarningMessage = IsValid ? null : Translator.GetString("SingleValidationMessage");
+
+            int count = 0;
+            if (compression != null && compression.CompressionOption != FileOutputCompressionInfo.CompressionOptions.Auto) count++;
+            if (outputOptions.IsFileAttributePreserved) count++;
+            if (outputOptions.IsFileDatePreserved) count++;
+            if (outputOptions.IsMetaDataPreserved) count++;
+            ModificationCount = count;
+        }
+
+        protected override void UpdateInternal(CultureInfo culture)
+        {
+            base.UpdateInternal(culture);
+            OnPropertyChanged("CompressionSummaryLabel");
+        }
+    }
+}
