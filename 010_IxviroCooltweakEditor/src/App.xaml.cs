@@ -1,14 +1,10 @@
 using Ixviro.Core;
 using Ixviro.Core.Data;
-using Ixviro.Core.Diagnostics;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 using Ixviro.Core.Serializers;
 using Ixviro.Core.Utils;
-using Ixviro.Core.Utils.Tasks;
-using Ixviro.Core.Utils.UI;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Configuration.Data;
 using Ixviro.Cooltweak.Configuration.Files;
 using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Cooltweak.Common;
@@ -178,11 +174,12 @@ namespace Ixviro.Cooltweak.Editor
         #endregion
 
         /// <summary>
-        /// The editor's statistics report is the menu editor's.
+        /// The editor's statistics report is the menu editor's, timed from here to the exit.
         /// </summary>
         public App()
             : base(ApplicationStatistics.AppStatTargets.MenuEditor)
         {
+            ApplicationStatistics.NotifyAppConstructor();
         }
 
         #region Begin Section
@@ -266,6 +263,7 @@ namespace Ixviro.Cooltweak.Editor
             SplashThread.IsBackground = true;
             SplashThread.Name = "Splash Screen";
             SplashThread.Start();
+            ApplicationStatistics.NotifySplashScreenShow();
         }
 
         /// <summary>
@@ -327,6 +325,7 @@ namespace Ixviro.Cooltweak.Editor
 
             // free splash ref on parent thread
             this.splashWindow = null;
+            ApplicationStatistics.NotifySplashScreenHide();
         }
 
         #endregion
@@ -343,6 +342,8 @@ namespace Ixviro.Cooltweak.Editor
             // vérifier que l'éditeur a bien le droit de démarrer
             if (!CheckApplicationLockState())
                 return;
+            ApplicationStatistics.NotifyApplicationStartup();
+            ApplicationStatistics.ReportData.Application.Args = e.Args;
 
             #region Init Trace
 
@@ -374,7 +375,7 @@ namespace Ixviro.Cooltweak.Editor
 
             // ajouter les dictionnaires spécifiques de l'éditeur
 
-            LoadExternalDictionaries();
+            ApplicationStatistics.ReportData.Application.LocalizedCultureFileLoadDuration = (int)Perf.GetExecutionTime(LoadExternalDictionaries);
 
             // attacher l'évènement déclanché lors du retour d'une action de l'API
             CooltweakProxy.ActionRequested += CooltweakProxy_ActionRequested;
@@ -398,8 +399,9 @@ namespace Ixviro.Cooltweak.Editor
                 try
                 {
                     // Any first argument that does not convert leaves the mode at None, so an
-                    // unknown switch opens the full editor.
-                    this.applicationMode = e.Args[0].ConvertTo<EditorCommandArgumentNames>();
+                    // unknown switch opens the full editor. The shell menu handler starts the
+                    // editor with -k "<action file>" #0: the Action mode.
+                    this.applicationMode = e.Args[0] == "-k" ? EditorCommandArgumentNames.Action : e.Args[0].ConvertTo<EditorCommandArgumentNames>();
                 }
                 catch { }
 
@@ -658,6 +660,7 @@ namespace Ixviro.Cooltweak.Editor
         private void Application_Exit(object sender, ExitEventArgs e)
         {
             // envoyer le rapport d'utilisation au serveur cool-tweak
+            ApplicationStatistics.NotifyApplicationExit();
             bool statsNeeded = ConfigurationManager.Current.User.Preferences.IsStatsReportEnabled;
             if (statsNeeded)
             {
@@ -1146,7 +1149,7 @@ namespace Ixviro.Cooltweak.Editor
                             if (command.GetSupportedFormats(new List<FileFormats> { fileMetaInfo.Format.Format }).Count != 1)
                                 continue;
 
-                            engineAction.Files.Add(fileMetaInfo);
+                            engineAction.Files.Add(new EngineFileMetaInfo(fileMetaInfo));
                         }
                         // prendre en compte le prochain fichier
                         continue;
@@ -1157,7 +1160,7 @@ namespace Ixviro.Cooltweak.Editor
                         continue;
 
                     // ajouter le fichier à la liste des fichiers à traiter
-                    engineAction.Files.Add(fileMeta);
+                    engineAction.Files.Add(new EngineFileMetaInfo(fileMeta));
                 }
                 catch (IOException)
                 {
@@ -1190,13 +1193,13 @@ namespace Ixviro.Cooltweak.Editor
 
                 // si la mise à jour des operateurs n'est pas activée on demande explicitement au moteur de ne pas faire de check local sur la mise à jour de relation entre les table local et le serveur
                 if(ConfigurationManager.Current.User.Preferences.IsUpdateCheckEnabled)
-                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) & ~((short)EngineActionSettings.EngineDisplayModes.SkipOperatorsUpdateCheck));
+                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) & ~((short)EngineActionSettings.EngineDisplayModes.NoUpdateWindow));
                 else
-                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) | ((short)EngineActionSettings.EngineDisplayModes.SkipOperatorsUpdateCheck));
+                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) | ((short)EngineActionSettings.EngineDisplayModes.NoUpdateWindow));
 
-                // The user's display mode is copied, and only the SkipOperatorsUpdateCheck bit is
-                // changed. It is cleared when update checks are enabled and set when they are
-                // disabled, whatever the saved preference holds.
+                // The user's display mode is copied, and only the NoUpdateWindow bit (the engine's
+                // update check) is changed. It is cleared when update checks are enabled and set
+                // when they are disabled, whatever the saved preference holds.
                 engineAction.EngineDisplayMode = mode;
 
                 // préparer le chemin d'accès unique pour le fichier xml des instructions d'actions à transmettre au moteur.
@@ -1302,6 +1305,14 @@ namespace Ixviro.Cooltweak.Editor
                     var notificationContent1 = new AppUpdateAvailableContentVM(version);
                     notificationContent1.InstallClick += Notification_InstallClick;
                     notificationWindowContent = notificationContent1;
+                    break;
+
+                case CommonNotificationTypes.ApplicationUpgradeEnd:
+                    // The update manager sends "<version>END_OF_UPDATE_INFO_NOTIFIER_ADDITION_RECORD<done>",
+                    // done being 1 when the update is done, else 0.
+                    String[] updateEnd = (data ?? "").Split(new[] { "END_OF_UPDATE_INFO_NOTIFIER_ADDITION_RECORD" }, StringSplitOptions.None);
+                    notificationWindowContent = new AppUpdateStatusContentVM(String.IsNullOrEmpty(updateEnd[0]) ? null : ShortVersionInfo.FromVersion(updateEnd[0]),
+                                                                             updateEnd.Length > 1 && updateEnd[1] == "1");
                     break;
 
                 case CommonNotificationTypes.NoSupportedFile:
@@ -1431,8 +1442,9 @@ namespace Ixviro.Cooltweak.Editor
             }
 
             // With a single unread news item that has a link, the link opens directly (above).
-            // Otherwise the news page opens, with the item id as "nid" when one is given.
-            UrlBuilder targetUrl = new UrlBuilder(ApplicationSettings.NewsPageUrl);
+            // Otherwise the site's news page (news/read under the API endpoint) opens, with the
+            // item id as "nid" when one is given.
+            UrlBuilder targetUrl = new UrlBuilder(CooltweakProxy.ApiEndpointUrl.TrimEnd('/') + "/news/read");
             if (e.Value != null)
                 targetUrl.AddQueryStringItem("nid", e.Value.Id.ToString());
             Process.Start(targetUrl.Url);
@@ -2308,11 +2320,11 @@ namespace Ixviro.Cooltweak.Editor
 
             // paramètres de sortie
             OutputInfo output = new OutputInfo();
-            output.NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.NewDirectory, IsNewWindowOpened = false, DirectoryPath = outputDirPath };
+            output.NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.New, IsNewWindowOpened = false, DirectoryPath = outputDirPath };
             // The output name is a new Guid plus the first extension of the input format, for
             // example "<guid>.jpg". The completion handler looks for exactly that file.
-            output.NewFileRenameRule = new RenameOutputRule { Target = RenameOutputRule.RenameTargets.File, Pattern = outputFilename };
-            output.OutputMode = OutputInfo.OutputModes.New;
+            output.NewFileRenameRule = new RenameOutputRule { Target = RenameOutputRule.RenameTargets.New, Pattern = outputFilename };
+            output.OutputMode = OutputInfo.OutputModes.Custom;
 
             // construire le contexte d'action du moteur
             EngineActionSettings action = new EngineActionSettings();
@@ -2324,7 +2336,7 @@ namespace Ixviro.Cooltweak.Editor
             action.Command.MultipleFileOutputOptions = output;
             action.Command.SingleFileOutputOptions = output;
             action.Command.Operations.Add(operation);
-            action.Files.Add(metaInfo);
+            action.Files.Add(new EngineFileMetaInfo(metaInfo));
 
             // Sauvegarde du contexte de l'action (sérialisation XML) dans un fichier temporaire
             string tempFilePath = String.Format("{0}engine_{1}.xml", ConfigurationManager.Current.User.Preferences.WorkingDirectory, Guid.NewGuid());
