@@ -32,6 +32,19 @@ namespace Ixviro.Cooltweak.Configuration
             TraceErrorAsync(ex, severity, isAsync: true);
         }
 
+        /// <summary>
+        /// An error handed on without a code or a gravity is reported with the gravity it carries:
+        /// a library error keeps its own, any other is wrapped as Error.
+        /// </summary>
+        public static void TraceErrorAsync(Exception ex)
+        {
+            if (ex == null)
+                return;
+
+            var wrapped = new WrappedErrorException(ex);
+            TraceErrorAsync(wrapped, wrapped.Gravity);
+        }
+
         public static void TraceErrorAsync(Exception ex, string code, string message, ErrorGravities severity)
         {
             if (ex == null)

@@ -21,6 +21,43 @@ namespace Ixviro.Cooltweak.Configuration.Tools
         public const string FeatureMetaWrite = "FeatureMetaWrite";
 
         /// <summary>
+        /// Initializes the cryptographic part of the application: loads the user's licence, which
+        /// the feature checks read.
+        /// </summary>
+        public static void Initialize()
+        {
+            ApplicationManager.ReloadLicence();
+        }
+
+        /// <summary>
+        /// Runs a trace check at once and gives its answer; a check that throws is traced and
+        /// answers false, so tracing cannot stop the caller.
+        /// </summary>
+        public static bool DataBind(Func<bool> check)
+        {
+            try
+            {
+                return check();
+            }
+            catch (Exception ex)
+            {
+                Tracer.Error("Perf.DataBind", ex, true);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Runs the action and gives how long it took, in milliseconds.
+        /// </summary>
+        public static long GetExecutionTime(Action action)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            action();
+            watch.Stop();
+            return watch.ElapsedMilliseconds;
+        }
+
+        /// <summary>
         /// Traces a file of a downloaded update with its size and signature.
         /// </summary>
         public static void TraceFile(PerfFile file)

@@ -6,7 +6,7 @@ namespace Ixviro.Cooltweak.Engine {
     /// <summary>
     /// App
     /// </summary>
-    public class App : Ixviro.Cooltweak.Common.ApplicationBase, Ixviro.Cooltweak.UI.ILocalizedApplication, Ixviro.Cooltweak.UI.IUpgradableApplication {
+    public partial class App : Ixviro.Cooltweak.Common.ApplicationBase, Ixviro.Cooltweak.UI.ILocalizedApplication, Ixviro.Cooltweak.UI.IUpgradableApplication {
         internal static System.Delegate CombineDelegates(System.Delegate first, System.Delegate second) {
             return System.Delegate.Combine(first, second);
         }

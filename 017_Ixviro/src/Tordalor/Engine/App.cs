@@ -13,24 +13,30 @@ using Ixviro.Core;
 using Ixviro.Core.Data;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Reflection;
 using Ixviro.Core.Serializers;
 using Ixviro.Core.Utils;
-using Ixviro.Tordalor.Configuration;
-using Ixviro.Tordalor.Configuration.Files;
-using Ixviro.Tordalor.Configuration.Tools;
-using Ixviro.Tordalor.Editor;
-using Ixviro.Tordalor.Editor.Windows;
-using Ixviro.Tordalor.Editor.Windows.NotificationWindowVM;
-using Ixviro.Tordalor.Engine.Windows;
-using Ixviro.Web.Social.TordaLor;
+using Ixviro.Cooltweak.Common;
+using Ixviro.Cooltweak.Common.Features;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.Configuration.Files;
+using Ixviro.Cooltweak.Configuration.Tools;
+using Ixviro.Cooltweak.UI;
+using Ixviro.Cooltweak.UI.Engine.Operators;
+using Ixviro.Cooltweak.UI.Features;
+using Ixviro.Cooltweak.UI.Windows;
+using static Ixviro.Cooltweak.UI.Windows.NotificationWindowVM;
+using Ixviro.Cooltweak.UI.Windows.Engine;
+using Ixviro.Cooltweak.Web;
+using Ixviro.Cooltweak.Web.Requests.V3;
+using Ixviro.Cooltweak.Web.Responses;
 using Ixviro.Wpf;
-using ConfigurationInstance = Ixviro.Tordalor.Configuration.ConfigurationInstance;
-using EngineCommandArgumentNames = Ixviro.Tordalor.Editor.App.EngineCommandArgumentNames;
-using EditorCommandArgumentNames = Ixviro.Tordalor.Editor.App.EditorCommandArgumentNames;
-using CommonNotificationTypes = Ixviro.Tordalor.Editor.App.CommonNotificationTypes;
+using ConfigurationInstance = Ixviro.Cooltweak.Configuration.ConfigurationInstance;
+using EngineCommandArgumentNames = Ixviro.Cooltweak.UI.Data.EngineCommandArgumentNames;
+using EditorCommandArgumentNames = Ixviro.Cooltweak.UI.Data.EditorCommandArgumentNames;
+using CommonNotificationTypes = Ixviro.Cooltweak.UI.Data.CommonNotificationTypes;
+using EngineDisplayModes = Ixviro.Cooltweak.Configuration.EngineActionSettings.EngineDisplayModes;
 
-namespace Ixviro.Tordalor.Engine
+namespace Ixviro.Cooltweak.Engine
 {
     /// <summary>
     /// Interaction logic for App.xaml
@@ -38,10 +44,9 @@ namespace Ixviro.Tordalor.Engine
     public sealed partial class App : ILocalizedApplication, IUpgradableApplication
     {
         private EventHandler _cultureChanged;
-        private EventHandler<EventArgs<CultureInfo>> _cultureChanged2;
 
         /// <summary>
-        /// This is set only in OptimizeSystem mode. Cleanup deletes the file at this path.
+        /// This is set only in Action mode. Cleanup deletes the file at this path.
         /// </summary>
         private string _jobFilePath;
 
@@ -57,11 +62,17 @@ namespace Ixviro.Tordalor.Engine
 
         private bool _isClosed;
 
-        private TordalorProxy.UpdateCheckResponseData _updatesResponse;
+        private UpdateCheckResponseDataV3 _updatesResponse;
 
         private EngineActionSettings _engineActionSettings;
 
+        /// <summary>
+        /// The engine of the running job; the main window's abort request is handed to it.
+        /// </summary>
+        private Ixviro.Cooltweak.Common.Engine.Engine _demeaner;
+
         public App()
+            : base(ApplicationStatistics.AppStatTargets.Engine)
         {
         }
 
@@ -104,56 +115,19 @@ namespace Ixviro.Tordalor.Engine
             }
         }
 
-        /// <summary>
-        /// The accessors use the same lock-free compare-exchange pattern as the methods above.
-        /// </summary>
-        public event EventHandler<EventArgs<CultureInfo>> CultureChanged
-        {
-            add
-            {
-                EventHandler<EventArgs<CultureInfo>> original, current;
-                original = _cultureChanged2;
-                do
-                {
-                    current = original;
-                    EventHandler<EventArgs<CultureInfo>> updated = (EventHandler<EventArgs<CultureInfo>>)Delegate.Combine(current, value);
-                    original = Interlocked.CompareExchange(ref _cultureChanged2, updated, current);
-                } while (original != current);
-            }
-            remove 
-            {
-                EventHandler<EventArgs<CultureInfo>> original, current;
-                original = _cultureChanged2;
-                do
-                {
-                    current = original;
-                    EventHandler<EventArgs<CultureInfo>> updated = (EventHandler<EventArgs<CultureInfo>>)Delegate.Remove(current, value);
-                    original = Interlocked.CompareExchange(ref _cultureChanged2, updated, current);
-                } while (original != current);
-            }
-        }
-
-        protected void OnCultureChanged(CultureInfo info)
-        {
-            if (_cultureChanged2 != null)
-            {
-                _cultureChanged2(this, new EventArgs<CultureInfo>(info));
-            }
-        }
-
         public Guid GetAppGuid()
         {
             return _guid;
         }
 
         public 
-            TordalorProxy.UpdateCheckResponseData GetUpdateRepsonse()
+            UpdateCheckResponseDataV3 GetUpdateRepsonse()
         {
  	        return _updatesResponse;
         }
 
         private 
-            void SetUpdateResponse(TordalorProxy.UpdateCheckResponseData updatesResponse)
+            void SetUpdateResponse(UpdateCheckResponseDataV3 updatesResponse)
         {
             _updatesResponse = updatesResponse;
         }
@@ -171,11 +145,6 @@ namespace Ixviro.Tordalor.Engine
         protected void SetEngineActionSettings(EngineActionSettings value)
         {
             _engineActionSettings = value;
-        }
-
-        public IDictionary<string, LocalizedPackageInfo> LocalizedPackages
-        {
-            get { return LocalizationManager.Current.LocalizedPackages; }
         }
 
         protected IList<string> GetSelectedPackagesList()
@@ -197,11 +166,12 @@ namespace Ixviro.Tordalor.Engine
             Thread.CurrentThread.CurrentCulture = ConfigurationManager.Current.User.Preferences.Culture;
 
             LocalizationManager.Current.LoadLocalizedPackagesList();
-            LocalizationManager.Current.LoadLocalizedDictionaries(Thread.CurrentThread.CurrentUICulture);
+            LocalizationManager.Current.LoadLocalizedDictionaries(Thread.CurrentThread.CurrentUICulture, false);
 
             // Both windows must exist before Run, because Run raises Startup and AppStartup uses
-            // them.
-            _mainWindow = new MainWindow();
+            // them. The window's progress view listens to the engine under this instance id.
+            _mainWindow = new MainWindow(AppInstanceId);
+            _mainWindow.AbortProcessing += MainWindowAbortProcessing;
 
             _notifyWindow = new NotificationWindow();
 
@@ -243,11 +213,11 @@ namespace Ixviro.Tordalor.Engine
 
                 LoadApplicationResources();
 
-                ApplicationStatistics.Engine.EngineApplicationMode = (uint)_appMode;
+                ApplicationStatistics.ReportData.Application.Mode = (int)_appMode;
 
                 switch (_appMode)
                 {
-                    case EngineCommandArgumentNames.OptimizeSystem:
+                    case EngineCommandArgumentNames.Action:
 
                         // This mode needs exactly two arguments, the mode and the job file path.
                         if (e.Args.Length != 2 || String.IsNullOrEmpty(e.Args[1]))
@@ -276,15 +246,15 @@ namespace Ixviro.Tordalor.Engine
                             return;
                         }
 
-                        CryptographyManager.Initialize();
+                        Perf.Initialize();
 
-                        ApplicationStatistics.Engine.EngineDisplayMode = (uint)GetEngineActionSettings().EngineDisplayMode;
-                        ApplicationStatistics.UpdateEngineStatsFromActionSettings(GetEngineActionSettings());
+                        ApplicationStatistics.Update<IStatsEngineRequestDataV3>(report => report.Engine.EngineDisplayMode = (int)GetEngineActionSettings().EngineDisplayMode);
+                        ApplicationStatistics.Update(GetEngineActionSettings());
 
                         // The update check is started early so its response can arrive while the
                         // engine runs. If it has not arrived, GetUpdateRepsonse returns null and
                         // no prompt is shown.
-                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.SuppressTordaLorUrlRequests))
+                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.NoUpdateWindow))
                         {
                             CheckForUpdatesAsync();
                         }
@@ -292,26 +262,26 @@ namespace Ixviro.Tordalor.Engine
                         ActionResult operationResult = null;
 
                         // The progress count is set even when the progress info stays hidden.
-                        _mainWindow.InitializeProgressInfo(GetEngineActionSettings().Files.Count);
-                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.SuppressActionProgressInfo))
+                        _mainWindow.UpdateFileCount(GetEngineActionSettings().Files.Count);
+                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.NoProgress))
                         {
-                            _mainWindow.ShowActionProgressInfo();
+                            _mainWindow.ShowProgressWindow();
                         }
                         _mainWindow.Show();
 
-                        // GodMode takes precedence over SuppressProgressDisplay.
-                        if (GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.GodMode))
+                        // NoTrayIcon takes precedence over NoTrayBalloon.
+                        if (GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.NoTrayIcon))
                         {
-                            _mainWindow.ShowProgressDialog();
+                            _mainWindow.HideTrayIcon();
                         }
-                        else if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.SuppressProgressDisplay))
+                        else if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.NoTrayBalloon))
                         {
-                            _mainWindow.InitProgress(Translator.GetString("TORDALOR_demeanerProcessDescTitle"), String.Format(Translator.GetString("TORDALOR_demeanerProcessDescDesc"), GetEngineActionSettings().Files.Count));
+                            _mainWindow.ShowBallonTooltip(Translator.GetString("TORDALOR_demeanerProcessDescTitle"), String.Format(Translator.GetString("TORDALOR_demeanerProcessDescDesc"), GetEngineActionSettings().Files.Count));
                         }
                             
-                        using (Engine _demeaner = new Engine(ConfigurationManager.Current.Application, ConfigurationManager.Current.User, GetEngineActionSettings()))
+                        using (_demeaner = new Ixviro.Cooltweak.Common.Engine.Engine(ConfigurationManager.Current.Application, ConfigurationManager.Current.User, GetEngineActionSettings(), new OperatorFactoryWithUI(), AppInstanceId))
                         {
-                            operationResult = _demeaner.Demeanor();
+                            operationResult = _demeaner.ProcessActionAsync();
                         }
 
 
@@ -324,18 +294,18 @@ namespace Ixviro.Tordalor.Engine
                             return;
                         }
 
-                        ApplicationStatistics.UpdateEngineStatsFromActionResult(operationResult);
+                        ApplicationStatistics.Update(operationResult);
 
-                        ConfigurationManager.IncrementUserSecuredEntry(ApplicationSettings.TotalUserTweaksPerformedCount, 1);
+                        ConfigurationManager.IncrementUserSecuredEntry(CryptographyUtils.GetValue(ApplicationSettings.pf576b5c72d5b732da321d24ef0ff1e36), 1);
                         // Tweaks grow by 1 per run. Operations count only commands that ended as
-                        // Success or AlreadyDone, so a result of 3 Success, 1 AlreadyDone and 2
-                        // failed adds 4.
-                        ConfigurationManager.IncrementUserSecuredEntry(ApplicationSettings.TotalUserOperationsPerformedCount, operationResult.Commands.Count(r => r.ExecutionState == ExecutionStates.Success || r.ExecutionState == ExecutionStates.AlreadyDone));
+                        // Success or DoneWithWarning, so a result of 3 Success, 1 DoneWithWarning
+                        // and 2 failed adds 4.
+                        ConfigurationManager.IncrementUserSecuredEntry(CryptographyUtils.GetValue(ApplicationSettings.p8c46ca8890facba9933d989c401b5a33), operationResult.Commands.Count(r => r.ExecutionState == ExecutionStates.Success || r.ExecutionState == ExecutionStates.DoneWithWarning));
 
 
-                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.SuppressNotification))
+                        if (!GetEngineActionSettings().EngineDisplayMode.HasFlag(EngineDisplayModes.NoEndNotification))
                         {
-                            _mainWindow.HideProgressInfo();
+                            _mainWindow.HideProgressWindow();
 
                             // The delay is in milliseconds, so 6000 hides the notice after 6
                             // seconds.
@@ -358,10 +328,10 @@ namespace Ixviro.Tordalor.Engine
                         }
                         break;
 
-                    case EngineCommandArgumentNames.GetConnectionStatus:
+                    case EngineCommandArgumentNames.Ping:
                         
                         // The JSON goes to standard output for a caller that reads it.
-                        Console.WriteLine(Ixviro.Tordalor.Editor.App.PingTest().JSonSerialize(JSonSerializeOptions.NoMeta));
+                        Console.WriteLine(PingManager.PingTest().JSonSerialize(JSonSerializeOptions.NoMeta));
 
                         Application.Current.Shutdown(0);
 
@@ -387,11 +357,25 @@ namespace Ixviro.Tordalor.Engine
             }
         }
 
+        private void MainWindowAbortProcessing(object sender, EventArgs e)
+        {
+            // The engine answers with a ProcessAbortException, which AppDispatcherUnhandledException
+            // turns into a normal exit with code 0.
+            if (_demeaner != null)
+            {
+                _demeaner.AbortProcessing();
+            }
+        }
+
         void AppDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             // This is set first so that AppStartup stops after the engine returns instead of
             // reporting the run as finished.
             _isAppDispatcherExceptionHandled = true;
+
+            // Handled, so the dispatcher does not throw the exception on and the shutdown below
+            // ends the run with its exit code.
+            e.Handled = true;
 
             // An abort is a normal exit with code 0, and the workflow is not marked as failed.
             if(e.Exception is ProcessAbortException)
@@ -411,11 +395,10 @@ namespace Ixviro.Tordalor.Engine
 
             // Marking the last workflow as failed makes the stats report sent during cleanup carry
             // the failure.
-            TordalorProxy.WorkflowStatsReportRequestDataV2 engineWorkflow = ApplicationStatistics.Engine.Workflows.LastOrDefault();
-            if(engineWorkflow != null)
+            ApplicationStatistics.Update<IStatsEngineRequestDataV3>(report => report.Engine.UpdateCurrentWorkflow(engineWorkflow =>
             {
-                engineWorkflow.WorkflowStatus = (uint)WorkflowStates.Failed;
-            }
+                engineWorkflow.WorkflowStatus = (int)WorkflowStates.Failed;
+            }));
 
             ErrorManager.TraceError(e.Exception, "Host application terminated unexpectedly.", "", ErrorGravities.Error);
 
@@ -432,9 +415,9 @@ namespace Ixviro.Tordalor.Engine
         private void AppExit(object sender, ExitEventArgs e)
         {
             // The exit code is stored before cleanup because cleanup sends
-            // ApplicationStatistics.Engine. The codes used are 0 for a finished run, 1 for a
+            // ApplicationStatistics.ReportData. The codes used are 0 for a finished run, 1 for a
             // startup failure, 2 for an unhandled dispatcher exception and 3 for an empty job.
-            ApplicationStatistics.Engine.EngineStatus = (uint)e.ApplicationExitCode;
+            ApplicationStatistics.ReportData.Application.ExitStatus = e.ApplicationExitCode;
 
             CleanUpApplicationResources();
         }
@@ -460,7 +443,7 @@ namespace Ixviro.Tordalor.Engine
             var psi = new ProcessStartInfo
             {
                 FileName = ConfigurationManager.Current.Application.Application.Editor.EditorPath,
-                Arguments = String.Format("{0} \"{1}\"", EditorCommandArgumentNames.OperationDetailsView,
+                Arguments = String.Format("{0} \"{1}\"", EditorCommandArgumentNames.ViewActionReport,
                     processDetailsFile),
                 RedirectStandardError = false,
                 RedirectStandardOutput = false,
@@ -489,16 +472,16 @@ namespace Ixviro.Tordalor.Engine
             // query, a job was loaded and the job is not internal. Any send failure is swallowed
             // so that exit still completes, and only API errors flagged as reportable are traced.
             if (ConfigurationManager.Current.User.Preferences.IsStatsReportEnabled &&
-                _appMode != EngineCommandArgumentNames.GetConnectionStatus && GetEngineActionSettings() != null
+                _appMode != EngineCommandArgumentNames.Ping && GetEngineActionSettings() != null
                 && !GetEngineActionSettings().IsInternal)
             {
                 try
                 {
-                    TordalorProxy proxy = ConfigurationManager.GetTordalorProxy();
+                    CooltweakProxy proxy = ConfigurationManager.GetCooltweakProxy();
 
-                    proxy.SendStatsReportData(ApplicationStatistics.Engine);
+                    proxy.SendStatsReportData(ApplicationStatistics.ReportData);
                 }
-                catch(TordalorProxy.ApiResponseException apiResponseEx)
+                catch(ApiResponseException apiResponseEx)
                 {
                     if (apiResponseEx.IsReportableErrorType)
                     {
@@ -519,25 +502,25 @@ namespace Ixviro.Tordalor.Engine
         protected void LoadApplicationResources()
         {
             // The path is a pack-style component path inside the engine assembly.
-            String packedStyleResourcesPath = "Ixviro.Tordalor.Engine;component/Resources/Engine.xaml";
+            String packedStyleResourcesPath = "Ixviro.Cooltweak.Engine;component/Resources/Engine.xaml";
             packedStyleResourcesPath = String.Format(packedStyleResourcesPath, "Light");
 
             this.AddDictionaryFromPath(packedStyleResourcesPath);
         }
 
-        public void UpdateUiCulture(CultureInfo culture)
+        public void UpdateUiCulture(CultureInfo culture, bool isForcedRefresh = false)
         {
-            LocalizationManager.Current.LoadLocalizedDictionaries(culture);            
+            LocalizationManager.Current.LoadLocalizedDictionaries(culture, isForcedRefresh);            
         }
 
         public void CheckForUpdatesAsync()
         {
-            TordalorProxy proxy = ConfigurationManager.GetTordalorProxy();
+            CooltweakProxy proxy = ConfigurationManager.GetCooltweakProxy();
 
-            proxy.CheckUpdatesAsync(TordalorProxyCheckUpdatesResponseAction, TordalorProxyUpdatesResponseExceptionHandler);
+            proxy.CheckUpdatesAsync(new UpdateCheckRequestDataV3(ApplicationManager.GetAppDomainLoadedAssemblies(ApplicationManager.OnlyCoolTweakAssembliesFilter)), TordalorProxyCheckUpdatesResponseAction, TordalorProxyUpdatesResponseExceptionHandler);
         }
 
-        private bool TordalorProxyCheckUpdatesResponseAction(TordalorProxy.UpdateCheckResponseData updateResponse)
+        private bool TordalorProxyCheckUpdatesResponseAction(UpdateCheckResponseDataV3 updateResponse)
         {
             SetUpdateResponse(updateResponse);
 
@@ -546,7 +529,7 @@ namespace Ixviro.Tordalor.Engine
 
         private bool TordalorProxyUpdatesResponseExceptionHandler(Exception ex)
         {
-            TordalorProxy.ApiResponseException apiResponseEx = ex as TordalorProxy.ApiResponseException;
+            ApiResponseException apiResponseEx = ex as ApiResponseException;
 
             if (apiResponseEx != null)
             {
@@ -582,9 +565,9 @@ namespace Ixviro.Tordalor.Engine
             Process.Start(psi);
         }
 
-        private void ProcessResponseAndPromptToUpdateNeedsToUserAsyncIfNeeded(TordalorProxy.UpdateCheckResponseData updateResponse)
+        private void ProcessResponseAndPromptToUpdateNeedsToUserAsyncIfNeeded(UpdateCheckResponseDataV3 updateResponse)
         {
-            if(updateResponse != null && updateResponse.IsUpdateNeeded)
+            if(updateResponse != null && updateResponse.IsUpdateAvailable)
             {
                 // A version the user chose to ignore produces no prompt at all.
                 if(ConfigurationManager.Current.User.UserApplicationUpgrades.IsIgnoredUpgradeVersion(ShortVersionInfo.FromVersion(updateResponse.LatestVersion)))
@@ -602,27 +585,29 @@ namespace Ixviro.Tordalor.Engine
 
                 try
                 {
-                    // The window is modal and owned by the main window, so this call blocks until
-                    // the update dialog closes.
-                    UpdateWindow updateWindow = new UpdateWindow(updateResponse) { Topmost = true, WindowStartupLocation = WindowStartupLocation.CenterScreen, Owner = _mainWindow };
-                    updateWindow.ShowDialog();
+                    // The update manager's window is modal and owned by the main window, so this
+                    // call blocks until the update dialog closes.
+                    if (UpdateManager.Current.RegisterUpdate(updateResponse).IsEnabled)
+                    {
+                        UpdateManager.Current.StartUpdateProcess(true);
+                    }
                 }
                 catch(Exception ex)
                 {
                     ErrorManager.TraceErrorAsync(ex, "An unexpected error has been occured while updating Tordalor app.", "", ErrorGravities.Warning);
 
                     // A bad file format is traced but not recorded as a failed install. Every
-                    // other error records the latest version as Failed.
+                    // other error records the latest version as InstallError.
                     if(ex is InvalidFileFormatException)
                     {
                         return;
                     }
-                    ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(updateResponse.LatestVersion), UserAppVersionInstallInfo.InstallStates.Failed, "Installation Error", ex.ToString());
+                    ConfigurationManager.AddUserAppInstallInfo(ShortVersionInfo.FromVersion(updateResponse.LatestVersion), UserAppVersionInstallInfo.InstallStates.InstallError, "Installation Error", ex.ToString());
                 }
             }
         }
 
-        private void ProcessMyManualUpdateRequestAsync(TordalorProxy.UpdateCheckResponseData updateResponse)
+        private void ProcessMyManualUpdateRequestAsync(UpdateCheckResponseDataV3 updateResponse)
         {
             // Quotes and backslashes are removed so the version cannot end the quoted argument
             // early. For example, 1.2"3 becomes "1.2" + "3" quoted as one value, and a null
@@ -634,8 +619,8 @@ namespace Ixviro.Tordalor.Engine
             var psi = new ProcessStartInfo
             {
                 FileName = ConfigurationManager.Current.Application.Application.Editor.EditorPath,
-                Arguments = String.Format("{0} {1} \"{2}\"", EditorCommandArgumentNames.CommonNotificationView, 
-                    CommonNotificationTypes.UpdateInfo, latestVersion),
+                Arguments = String.Format("{0} {1} \"{2}\"", EditorCommandArgumentNames.Notification, 
+                    CommonNotificationTypes.ApplicationUpgrade, latestVersion),
                 RedirectStandardError = false,
                 RedirectStandardOutput = false,
                 RedirectStandardInput = false,

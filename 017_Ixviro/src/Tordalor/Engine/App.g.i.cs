@@ -1,4 +1,4 @@
-using Ixviro.Tordalor.Engine;
+using Ixviro.Cooltweak.Engine;
 using System;
 using System.Diagnostics;
 using System.Windows;
@@ -14,11 +14,13 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Shell;
 
 
-namespace Ixviro.Tordalor.Engine {
+namespace Ixviro.Cooltweak.Engine {
     /// <summary>
     /// App
     /// </summary>
-    public sealed partial class App : System.Windows.Application {
+    public sealed partial class App : Ixviro.Cooltweak.Common.ApplicationBase {
+
+        private bool _contentLoaded;
 
         /// <summary>
         /// InitializeComponent
@@ -32,7 +34,7 @@ namespace Ixviro.Tordalor.Engine {
             _contentLoaded = true;
             this.Startup += new System.Windows.StartupEventHandler(this.AppStartup);
             this.Exit += new System.Windows.ExitEventHandler(this.AppExit);
-            System.Uri resourceLocater = new System.Uri("/Ixviro.Tordalor.Engine;component/app.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Ixviro.Cooltweak.Engine;component/app.xaml", System.UriKind.Relative);
             
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
@@ -44,7 +46,7 @@ namespace Ixviro.Tordalor.Engine {
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.STAThreadAttribute()]
         public static void Main() {
-            Ixviro.Tordalor.Engine.App app = new Ixviro.Tordalor.Engine.App();
+            Ixviro.Cooltweak.Engine.App app = new Ixviro.Cooltweak.Engine.App();
             app.InitializeComponent();
             app.StartApplication();
         }
