@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -13,28 +14,30 @@ namespace Install.Web.Tests
 	public class ApiProxyTests
 	{
 		// Points the OnlineWebHandlerUrl setting at a listener on this machine that answers one request with the given body.
+		// The port stays held from the start, so no other test process can take it in between.
 		private static Task<string> ServeOnce(Func<string, string> answer)
 		{
 			var tcp = new TcpListener(IPAddress.Loopback, 0);
 			tcp.Start();
-			int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-			tcp.Stop();
-			string url = string.Format("http://127.0.0.1:{0}/WebInstall.ashx/", port);
-			var listener = new HttpListener();
-			listener.Prefixes.Add(url);
-			listener.Start();
 			var settings = (ApplicationSettingsBase)typeof(ApiProxy).Assembly
 				.GetType("Ixviro.Cooltweak.Install.Web.Properties.Settings").GetProperty("Default").GetValue(null);
-			settings["OnlineWebHandlerUrl"] = url.TrimEnd('/');
+			settings["OnlineWebHandlerUrl"] = string.Format("http://127.0.0.1:{0}/WebInstall.ashx", ((IPEndPoint)tcp.LocalEndpoint).Port);
 			return Task.Run(() =>
 			{
-				var context = listener.GetContext();
-				string query = context.Request.Url.Query;
-				byte[] body = Encoding.UTF8.GetBytes(answer(query));
-				context.Response.ContentLength64 = body.Length;
-				context.Response.OutputStream.Write(body, 0, body.Length);
-				context.Response.Close();
-				listener.Stop();
+				string query;
+				using (var client = tcp.AcceptTcpClient())
+				using (var stream = client.GetStream())
+				{
+					var reader = new StreamReader(stream, Encoding.ASCII);
+					string target = reader.ReadLine().Split(' ')[1];
+					while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+					query = target.Substring(target.IndexOf('?'));
+					byte[] body = Encoding.UTF8.GetBytes(answer(query));
+					byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 200 OK\r\nContent-Length: {0}\r\nConnection: close\r\n\r\n", body.Length));
+					stream.Write(head, 0, head.Length);
+					stream.Write(body, 0, body.Length);
+				}
+				tcp.Stop();
 				return query;
 			});
 		}
