@@ -47,6 +47,9 @@ using LiveSettingsWindow = Ixviro.Cooltweak.UI.Windows.LiveSettings.MainWindow;
 using LiveSettingsWindowVM = Ixviro.Cooltweak.UI.Windows.LiveSettings.MainWindowVM;
 using LiveSettingsActionContextInfo = Ixviro.Cooltweak.UI.Windows.LiveSettings.LiveSettingsActionContextInfo;
 using MenuEditorWindow = Ixviro.Cooltweak.UI.Windows.MenuEditor.MainWindow;
+using LiveEditorWindow = Ixviro.Cooltweak.UI.Windows.LiveEditor.MainWindow;
+using ProcessValidationInfo = Ixviro.Cooltweak.UI.Windows.LiveEditor.ProcessValidationInfo;
+using FilePreviewVM = Ixviro.Cooltweak.UI.Controls.LiveEditor.FilePreviewVM;
 
 namespace Ixviro.Cooltweak.Editor
 {
@@ -428,6 +431,22 @@ namespace Ixviro.Cooltweak.Editor
                             command = ConfigurationManager.Current.User.Commands
                                 .Where(c => c.Id == action.CommandId)
                                 .FirstOrDefault();
+
+                        // The shell menu's "Customize" entry names the live editor: it opens on the
+                        // action's files, with the command found (none gives an empty one).
+                        if (action.CommandId == InstallSettings.LiveEditorCommandId)
+                        {
+                            var liveEditor = new LiveEditorWindow();
+                            foreach (FileMetaInfo file in action.Files)
+                                liveEditor.ViewModel.EditorCommonView.Files.Add(new FilePreviewVM(file.File.FullName));
+                            liveEditor.ViewModel.SetCommand(command);
+                            File.Delete(filePath);
+                            this.mainWindow = liveEditor;
+                            liveEditor.ViewModel.Cancel += LiveWindow_Cancel;
+                            liveEditor.ViewModel.Validate += LiveEditor_Validate;
+                            liveEditor.Show();
+                            return;
+                        }
 
                         // Needs a known command id and at least one operation. Otherwise neither
                         // the live window nor the engine is started.
@@ -907,6 +926,27 @@ namespace Ixviro.Cooltweak.Editor
         }
 
         /// <summary>
+        /// Handler raised when the user starts the job from the live editor: the engine runs the
+        /// edited command on the files, with the metadata edited in the editor.
+        /// </summary>
+        protected void LiveEditor_Validate(object sender, EventArgs<ProcessValidationInfo> e)
+        {
+            bool succeeded = false;
+            try
+            {
+                succeeded = StartEngine(e.Value.Command, e.Value.Files.Select(f => f.File).ToList(), e.Value.Files);
+            }
+            catch (Exception ex)
+            {
+                ErrorManager.TraceError(ex, "Editor_00003", "Erreur lors de la prépartion et du lancement des traitements du moteur", ErrorGravities.Blocking);
+            }
+
+            // quitter l'application si le moteur a été lancé avec succès.
+            if (succeeded)
+                ShutdownApplication(0);
+        }
+
+        /// <summary>
         /// Handler raised when the user click the cancel button in the Live Settings window
         /// </summary>
         /// <param name="sender">Live window object</param>
@@ -1107,8 +1147,9 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         /// <param name="command">Commande d'exécution.</param>
         /// <param name="files">Liste des fichiers à prendre en compte pour l'activation du moteur.</param>
+        /// <param name="liveFiles">The same files as the live editor hands them, with their edited metadata.</param>
         /// <returns>False si l'opération ne peut pas démarrer, True si tout se passe bien.</returns>
-        bool StartEngine(CommandInfo command, IList<FileMetaInfo> files)
+        bool StartEngine(CommandInfo command, IList<FileMetaInfo> files, IList<EngineFileMetaInfo> liveFiles = null)
         {
             // paramètres de l'action
             EngineActionSettings engineAction = new EngineActionSettings();
@@ -1159,8 +1200,9 @@ namespace Ixviro.Cooltweak.Editor
                     if (command.GetSupportedFormats(new List<FileFormats> { fileMeta.Format.Format }).Count != 1)
                         continue;
 
-                    // ajouter le fichier à la liste des fichiers à traiter
-                    engineAction.Files.Add(new EngineFileMetaInfo(fileMeta));
+                    // ajouter le fichier à la liste des fichiers à traiter; a file handed by the
+                    // live editor keeps the metadata edited there.
+                    engineAction.Files.Add((liveFiles ?? new List<EngineFileMetaInfo>()).FirstOrDefault(f => f.File == mfile) ?? new EngineFileMetaInfo(fileMeta));
                 }
                 catch (IOException)
                 {

@@ -234,6 +234,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     this.SelectedOperationTypeGroup = OperationTypeGroups.None;
                     this.MoveRenameOptions.IsSelected = (value == OutputOptionsTypeGroups.MoveAndRename);
                     this.QualityPropertiesOptions.IsSelected = (value == OutputOptionsTypeGroups.QualityProperties);
+                    this.EventCommandsOptions.IsSelected = (value == OutputOptionsTypeGroups.EventCommands);
                 }
             }
         }

@@ -170,6 +170,8 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
       List<string> serviceNames = this.ShareSettings.Where(o => o.IsSelected).Select(o => o.ServiceName).ToList();
       IList<SummaryTokenVM> line = new List<SummaryTokenVM>();
 
+      this.Summary.Lines.Clear();
+
       if (serviceNames.Count > 0)
       {
         line.Add(new SummaryTokenVM(Translator.GetString(@"When you hit OK, it will share the user on"), false));
@@ -186,8 +188,6 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
         
         this.Summary.Lines.Add(line);
       }
-      else
-        this.Summary.Lines.Clear();
     }
 
     #endregion
