@@ -1,0 +1,119 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Ixviro.Core.Enums;
+using Ixviro.Core.Exceptions;
+using Ixviro.Media.Interfaces;
+using Ixviro.Media.IO;
+using Xunit;
+
+namespace Ixviro.Media.Tests
+{
+    // The analyzers read headers through streams only. FileMetaDataParser and FileMetaData are
+    // not run here: they load WPF imaging (PresentationCore), which Mono does not have.
+    public class AnalyzerTests
+    {
+        [Theory]
+        [InlineData("png", FileFormats.Png, typeof(PngAnalyzer))]
+        [InlineData("jpeg", FileFormats.Jpeg, typeof(JpegAnalyzer))]
+        [InlineData("gif", FileFormats.Gif, typeof(GifAnalyzer))]
+        [InlineData("bmp", FileFormats.Bitmap, typeof(BitmapAnalyzer))]
+        public void ImageIsRecognisedAndSized(string kind, FileFormats format, Type analyzerType)
+        {
+            var bytes = kind == "png" ? MediaFiles.Png(300, 200)
+                      : kind == "jpeg" ? MediaFiles.Jpeg(300, 200)
+                      : kind == "gif" ? MediaFiles.Gif(300, 200)
+                      : MediaFiles.Bmp(300, 200);
+
+            var analyzer = FileAnalyzer.GetFileAnalyzerFromStream(new MemoryStream(bytes));
+
+            Assert.IsType(analyzerType, analyzer);
+            Assert.Equal(format, analyzer.FormatInfo.Format);
+            Assert.Equal(MediaTypes.Image, analyzer.FormatInfo.MediaType);
+            Assert.Equal(new Size(300, 200), ((ISizableFileAnalyzer)analyzer).MediaSize);
+        }
+
+        [Fact]
+        public void TiffIsRecognisedButItsSizeIsNotRead()
+        {
+            var stream = new MemoryStream(MediaFiles.Tiff());
+
+            Assert.Equal(FileFormats.Tiff, FileAnalyzer.GetFileFormatFromStream(stream).Format);
+            Assert.Throws<NotImplementedException>(() => new TiffAnalyzer(stream).GetSize());
+        }
+
+        [Fact]
+        public void XapIsFoundThroughItsZipBaseAndReadsItsManifest()
+        {
+            var manifest = "<Deployment RuntimeVersion=\"5.1.50918.0\" EntryPointAssembly=\"App\" EntryPointType=\"App.Main\" />";
+            var xap = new MemoryStream(MediaFiles.Zip("AppManifest.xaml", manifest));
+            var zip = new MemoryStream(MediaFiles.Zip("readme.txt", "plain archive"));
+
+            var analyzer = Assert.IsType<XapAnalyzer>(FileAnalyzer.GetFileAnalyzerFromStream(xap));
+            Assert.Equal("5.1.50918.0", analyzer.RuntimeVersion);
+            Assert.Equal("App", analyzer.EntryPointAssembly);
+            Assert.Equal("App.Main", analyzer.EntryPointType);
+            Assert.Equal(FileFormats.Zip, FileAnalyzer.GetFileFormatFromStream(zip).Format);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SwfHeaderGivesStageSizeFrameRateAndFrameCount(bool compressed)
+        {
+            var stream = new MemoryStream(MediaFiles.Swf(compressed, 550, 400, 24, 120));
+
+            var analyzer = Assert.IsType<SwfAnalyzer>(FileAnalyzer.GetFileAnalyzerFromStream(stream));
+
+            Assert.Equal(compressed, analyzer.IsCompressed);
+            Assert.Equal(10, analyzer.RuntimeVersion);
+            Assert.Equal(new Size(550, 400), analyzer.MediaSize);
+            Assert.Equal(24f, analyzer.FrameRate);
+            Assert.Equal(120, analyzer.FrameCount);
+        }
+
+        [Fact]
+        public void Mp3TagsAreRead()
+        {
+            var path = MediaFiles.Mp3("Song", "Record", "Singer");
+            try
+            {
+                using (var stream = File.OpenRead(path))
+                {
+                    var analyzer = Assert.IsType<Mp3Analyzer>(FileAnalyzer.GetFileAnalyzerFromStream(stream, new FileInfo(path)));
+
+                    Assert.Equal("Song", analyzer.Title);
+                    Assert.Equal("Record", analyzer.AlbumName);
+                    Assert.Equal(new[] { "Singer" }, analyzer.Artists);
+                    Assert.Equal(44100, analyzer.AudioSampleRate);
+                    Assert.True(analyzer.Duration > 0);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void PdfIsRecognisedAsADocument()
+        {
+            // Only the signature is checked: PdfAnalyzer's own page parsing does not finish (see
+            // the report of issue 3), so it is not constructed here.
+            var format = FileAnalyzer.GetFileFormatFromStream(new MemoryStream(MediaFiles.Pdf()));
+
+            Assert.Equal(FileFormats.Pdf, format.Format);
+            Assert.Equal(MediaTypes.Document, format.MediaType);
+        }
+
+        [Fact]
+        public void BrokenOrForeignStreamsTakeTheErrorPath()
+        {
+            var garbage = new MemoryStream(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 });
+
+            Assert.Null(FileAnalyzer.GetFileAnalyzerFromStream(garbage));
+            Assert.Throws<InvalidArgumentException>(() => new PngAnalyzer(garbage));
+            Assert.Throws<InvalidArgumentException>(() => FileAnalyzer.GetFileFormatFromStream(null));
+        }
+    }
+}
