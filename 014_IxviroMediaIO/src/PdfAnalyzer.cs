@@ -86,11 +86,14 @@ namespace Ixviro.Media.IO
                 MoveTo(5);
                 _version = Encoding.Default.GetString(new[] { ReadByte(), ReadByte(), ReadByte() });
 
+                // The page count is the /Count of the page tree, after its "/Type /Pages", read up to
+                // the next "/", line end or ">". Past the end ReadByte gives 0, which ends the read,
+                // and the empty count fails to parse.
                 GoToLocation("/Type /Page");
+                GoToLocation("/Count");
                 MoveTo(1);
-                sample = "/MediaBox";
                 var end = ReadByte();
-                while (end != 47 && end != 10)
+                while (end != 47 && end != 10 && end != 62 && end != 0)
                 {
                     sample = sample + Encoding.Default.GetString(new[] { end });
                     end = ReadByte();
@@ -104,22 +107,21 @@ namespace Ixviro.Media.IO
                 if (DocumentBoxes.Count > 0)
                     DocumentBoxes.Clear();
 
-                // Adds one box per counted page. Each pass searches for the next "/Kids" from
-                // wherever the previous pass stopped.
-                while (index < _pageCount)
+                // Adds one box per counted page. Each pass searches for the next "/MediaBox" from
+                // wherever the previous pass stopped; pages that inherit their box have none.
+                while (index < _pageCount && GoToLocation("/MediaBox"))
                 {
-                    GoToLocation("/Kids");
                     var content = "";
                     end = ReadByte();
-                    while (end != 93)
+                    while (end != 93 && end != 0)
                     {
                         content = content + Encoding.Default.GetString(new[] { end });
                         end = ReadByte();
                     }
 
                     content = content + Encoding.Default.GetString(new[] { end });
-                    // Keeps the text after the first "/", up to the closing bracket.
-                    content = content.Substring(content.IndexOf("/") + 1, content.IndexOf("]") - 2);
+                    // Keeps the text between the brackets.
+                    content = content.Substring(content.IndexOf("[") + 1, content.IndexOf("]") - content.IndexOf("[") - 1);
 
                     string[] strArray = content.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     var num2 = 0;

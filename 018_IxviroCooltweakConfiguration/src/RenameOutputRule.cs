@@ -256,23 +256,23 @@ namespace Ixviro.Cooltweak.Configuration {
                         case RenamePatterns.DateTaken: {
                                 // The parsed date is written as yyyy-MM-dd in the invariant
                                 // culture. If it cannot be read as a date, the raw
-                                // DateTimeOriginal property text is used instead.
-                                var dt = fileContext.File.MetaData.GetDateProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTimeOriginal);
+                                // DateTaken property text is used instead.
+                                var dt = fileContext.File.MetaData.GetDateProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTaken);
                                 if(dt != null)
                                     v = dt.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 else
-                                    v = fileContext.File.MetaData.GetProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTimeOriginal);
+                                    v = fileContext.File.MetaData.GetProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTaken);
                             }
                             break;
                         case RenamePatterns.TimeTaken: {
                                 // The time is formatted with hh-mm-ss in the invariant culture,
                                 // because ':' cannot appear in file names. It falls back to the
                                 // raw property text, as the date does.
-                                var dt = fileContext.File.MetaData.GetTimeProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTimeOriginal);
+                                var dt = fileContext.File.MetaData.GetTimeProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTaken);
                                 if(dt != null)
                                     v = dt.Value.ToString("hh-mm-ss", System.Globalization.CultureInfo.InvariantCulture);
                                 else
-                                    v = fileContext.File.MetaData.GetProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTimeOriginal);
+                                    v = fileContext.File.MetaData.GetProperty(Ixviro.Media.Metadata.MetaCommonProperties.DateTaken);
                             }
                             break;
                         case RenamePatterns.Copyright: {

@@ -96,14 +96,19 @@ namespace Ixviro.Media.Tests
         }
 
         [Fact]
-        public void PdfIsRecognisedAsADocument()
+        public void PdfIsRecognisedAsADocumentAndItsPagesCounted()
         {
-            // Only the signature is checked: PdfAnalyzer's own page parsing does not finish (see
-            // the report of issue 3), so it is not constructed here.
-            var format = FileAnalyzer.GetFileFormatFromStream(new MemoryStream(MediaFiles.Pdf()));
+            var analyzer = (PdfAnalyzer)FileAnalyzer.GetFileAnalyzerFromStream(new MemoryStream(MediaFiles.Pdf()));
 
-            Assert.Equal(FileFormats.Pdf, format.Format);
-            Assert.Equal(MediaTypes.Document, format.MediaType);
+            Assert.Equal(FileFormats.Pdf, analyzer.FormatInfo.Format);
+            Assert.Equal(MediaTypes.Document, analyzer.FormatInfo.MediaType);
+            Assert.Equal("1.4", analyzer.Version);
+            Assert.Equal(2, analyzer.PageCount);
+            Assert.Equal(new Size(612, 792), analyzer.MediaSize);
+            Assert.Equal(new Rectangle(0, 0, 595, 841), analyzer.DocumentBoxes[1]);
+            // A PDF without a page tree ends the search at the end of the stream and takes the
+            // analyzer's wrapped error.
+            Assert.Throws<WrappedErrorException>(() => new PdfAnalyzer(new MemoryStream(MediaFiles.Pdf(false))));
         }
 
         [Fact]

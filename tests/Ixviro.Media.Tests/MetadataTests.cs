@@ -1,4 +1,7 @@
+using System.Linq;
+using Ixviro.Core.Enums;
 using Ixviro.Media.Metadata;
+using Ixviro.Media.Metadata.Exif;
 using Ixviro.Media.Metadata.Gps;
 using Xunit;
 
@@ -17,6 +20,44 @@ namespace Ixviro.Media.Tests
             Assert.Equal("a,b,c", MetadataSerializer.Serialize(MetaCommonDataTypes.Keywords, "a; b ;;c"));
             Assert.Equal("-1", MetadataSerializer.Serialize(MetaCommonDataTypes.Rating, "many"));
             Assert.Equal(3, MetadataSerializer.Deserialize(MetaCommonDataTypes.Rating, "3"));
+        }
+
+        [Fact]
+        public void DefinitionTablesGiveEachFormatItsMarkupsAndQueries()
+        {
+            var jpeg = MetadataDefinitions.GetMetadataFromFormat(FileFormats.Jpeg);
+
+            Assert.True(new[] { MetaMarkupTypes.Exif, MetaMarkupTypes.Gps, MetaMarkupTypes.Iptc, MetaMarkupTypes.XmpDublinCore, MetaMarkupTypes.MetadataPoliciesProperties }.All(jpeg.ContainsKey));
+            Assert.False(jpeg.ContainsKey(MetaMarkupTypes.tEXt));
+            var exposure = jpeg[MetaMarkupTypes.Exif][MetadataDefinitions.ExifProperties.ImageExposureTime];
+            Assert.Equal("/app1/ifd/exif/{ushort=33434}", exposure.Query);
+            Assert.Equal(typeof(URational), exposure.ObjectType);
+            Assert.Equal(new[] { MetaMarkupTypes.tEXt, MetaMarkupTypes.MetadataPoliciesProperties }, MetadataDefinitions.GetMetaMarkupTypesFromFormat(FileFormats.Png));
+            Assert.Empty(MetadataDefinitions.GetMetadataFromFormat(FileFormats.Pdf));
+            Assert.Equal("/app1/ifd/{ushort=274}", MetadataDefinitions.GetPropertyDefinitions(MetaMarkupTypes.Exif, MetadataDefinitions.ExifProperties.Orientation).Single().Query);
+
+            // The four position fields, the coordinates as three rationals.
+            var gps = MetadataDefinitions.GetGpsPropertyDefinitions();
+            Assert.Equal(4, gps.Count);
+            Assert.Equal(typeof(Coordinate), gps.Single(d => d.CommonProperty == MetaCommonProperties.GpsLatitude).ObjectType);
+            Assert.Equal("/app1/ifd/gps/{ushort=2}", gps.Single(d => d.CommonProperty == MetaCommonProperties.GpsLatitude).Query);
+        }
+
+        [Fact]
+        public void CommonPropertiesFindTheirDefinitionsAndDataTypes()
+        {
+            Assert.Equal(new[] { "/app1/ifd/{ushort=40094}", "/app13/irb/8bimiptc/iptc/Keywords", "/xmp/dc:subject", "System.Keywords" },
+                MetadataDefinitions.GetPropertyDefinitions(MetaCommonProperties.Keywords).Select(d => d.Query));
+            // A policy is preferred, then Exif, then whatever maps the property.
+            Assert.Equal("System.Keywords", MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.Keywords).Single().Query);
+            Assert.Equal("/app1/ifd/exif/{ushort=36867}", MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.DateTaken).Single().Query);
+            Assert.Equal(new[] { "/app13/irb/8bimiptc/iptc/Date Created", "/xmp/xmp:CreateDate", "/xmp/photoshop:DateCreated" },
+                MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.DateCreated).Select(d => d.Query));
+            Assert.Null(MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.ProductName));
+
+            Assert.Equal(MetaCommonDataTypes.DateTime, MetadataDefinitions.GetMetaCommonDataTypes(MetaCommonProperties.DateTaken));
+            Assert.Equal(MetaCommonDataTypes.Keywords, MetadataDefinitions.GetMetaCommonDataTypes(MetaCommonProperties.Keywords));
+            Assert.Equal(MetaCommonDataTypes.String, MetadataDefinitions.GetMetaCommonDataTypes(MetaCommonProperties.Title));
         }
 
         [Fact]

@@ -111,16 +111,18 @@ namespace Ixviro.Media.Metadata
         Rating,
         GpsLocation,
         Array,
-        ByteValue,
-        DateITem,
-        Double,
+        Double = 8,
         GPSCoordinates,
         Int,
-        SetStrings,
-        SingleString,
-        Str,
+        Str = 13,
         Text,
-        ValueList
+        ValueList,
+
+        // The names 007's MetadataReferential gives the same kinds of value.
+        ByteValue = Rating,
+        DateITem = DateTime,
+        SetStrings = Keywords,
+        SingleString = String
     }
 
     /// <summary>

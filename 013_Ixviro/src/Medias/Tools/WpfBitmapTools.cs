@@ -346,15 +346,16 @@ namespace Ixviro.Medias.Tools
 
         public static BitmapMetadata GetBitmapMetadata(FileFormats fileFormat)
         {
-            // Each format gets a metadata block rooted at a query path it accepts. Other formats
-            // have no block, so null is returned.
+            // Each format gets an empty metadata block of its container (WIC's short name), under
+            // which the definitions' queries are written. Other formats have no block, so null is
+            // returned.
             var wmt = "";
             switch (fileFormat)
             {
-                case FileFormats.Gif: wmt = "/ApplicationBlockGIF_FFD8"; break;
-                case FileFormats.Jpeg: wmt = "/ifd/exif"; break;
-                case FileFormats.Png: wmt = "/TEXtEntry"; break;
-                case FileFormats.Tiff: wmt = "/TypMetadata"; break;
+                case FileFormats.Gif: wmt = "gif"; break;
+                case FileFormats.Jpeg: wmt = "jpg"; break;
+                case FileFormats.Png: wmt = "png"; break;
+                case FileFormats.Tiff: wmt = "tiff"; break;
                 default: return null;
             }
             return new BitmapMetadata(wmt);
