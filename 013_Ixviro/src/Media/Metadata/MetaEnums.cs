@@ -110,19 +110,20 @@ namespace Ixviro.Media.Metadata
         Keywords,
         Rating,
         GpsLocation,
-        Array,
-        Double = 8,
-        GPSCoordinates,
-        Int,
-        Str = 13,
-        Text,
         ValueList,
 
-        // The names 007's MetadataReferential gives the same kinds of value.
-        ByteValue = Rating,
+        // The names other callers give the same kinds of value: 007's MetadataReferential, the
+        // live editor's metadata view and view model.
+        SingleString = String,
+        Str = String,
+        Text = String,
         DateITem = DateTime,
         SetStrings = Keywords,
-        SingleString = String
+        Array = Keywords,
+        Int = Keywords,
+        ByteValue = Rating,
+        Double = Rating,
+        GPSCoordinates = GpsLocation
     }
 
     /// <summary>
