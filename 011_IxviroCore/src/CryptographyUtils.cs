@@ -341,11 +341,6 @@ namespace Ixviro.Core
         }
 
 
-        /// <summary>
-        /// Gets the securely-packed string value of a SecureString object.
-        /// </summary>
-        /// <param name="securedString">SecureString object.</param>
-        /// <returns>Securely packaged text data of SecureString object</returns>
         public static SecureString ToSecureString(this string value)
         {
             if (value == null) return null;
@@ -356,6 +351,11 @@ namespace Ixviro.Core
             return securedString;
         }
 
+        /// <summary>
+        /// Gets the securely-packed string value of a SecureString object.
+        /// </summary>
+        /// <param name="securedString">SecureString object.</param>
+        /// <returns>Securely packaged text data of SecureString object</returns>
         public static string GetValue(this SecureString securedString)
         {
             if (securedString == null) return null;

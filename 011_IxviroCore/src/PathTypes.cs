@@ -8,7 +8,5 @@ namespace Ixviro.Core
         Relative,
         Absolute,
         Network,
-        Folder,
-        File,
     }
 }

@@ -68,3 +68,13 @@ namespace Ixviro.Cooltweak.Configuration
         public static System.Security.SecureString pc41cc0a6ff654f1c0e1fcee7ca84be5d { get { return HiddenName("pc41cc0a6ff654f1c0e1fcee7ca84be5d"); } }
     }
 }
+
+namespace Ixviro.Cooltweak.Configuration.Tools
+{
+    // Stand-in for the hidden feature name (Perf.p<hash>) that the multiple-file editor asks to
+    // unlock: decodes nothing. The name is the member's own identifier.
+    public static partial class Perf
+    {
+        public static string p78c391e6bf52e9379ef31ccc12df139c { get { return "p78c391e6bf52e9379ef31ccc12df139c"; } }
+    }
+}

@@ -69,8 +69,6 @@ namespace CooltweakApiServer
 
         public int FeedbackReportCount { get { lock (feedbackReports) return feedbackReports.Count; } }
 
-        public int ErrorReportCount { get { lock (errorReports) return errorReports.Count; } }
-
         public int StatsReportCount { get { lock (statsReports) return statsReports.Count; } }
 
         public IList<JObject> ErrorReports { get { lock (errorReports) return errorReports.ToList(); } }
@@ -288,7 +286,7 @@ namespace CooltweakApiServer
         }
 
         /// <summary>
-        /// One answer read as either form of update check response (the first form's and V3's)
+        /// The V3 update check response, with the full package of the latest version
         /// </summary>
         private object UpdateCheck(JObject request, JObject data)
         {
@@ -302,14 +300,12 @@ namespace CooltweakApiServer
                 FormWidth = 800,
                 FormHeight = 600
             };
-            JObject answer = JObject.FromObject(package);
-            answer.Merge(JObject.FromObject(new UpdateCheckResponseDataV3
+            return new UpdateCheckResponseDataV3
             {
                 IsUpdateAvailable = isNeeded,
                 LatestVersion = version.ToString(),
                 FullPackage = package
-            }));
-            return answer;
+            };
         }
 
         /// <summary>

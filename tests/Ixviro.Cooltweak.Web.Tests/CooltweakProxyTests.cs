@@ -98,11 +98,9 @@ namespace Ixviro.Cooltweak.Web.Tests
             var v3 = Await<UpdateCheckResponseDataV3>((ok, ko) => proxy.CheckUpdatesAsync(new UpdateCheckRequestDataV3(), ok, ko), out error);
             Assert.True(v3.IsUpdateAvailable);
             Assert.Equal("2.1.0", v3.LatestVersion);
-            Assert.True(Await<UpdateCheckResponseData>(proxy.CheckUpdatesAsync, out error).IsUpdateNeeded);
 
             proxy.ApplicationVersion = "2.1.0";
             Assert.False(Await<UpdateCheckResponseDataV3>((ok, ko) => proxy.CheckUpdatesAsync(new UpdateCheckRequestDataV3(), ok, ko), out error).IsUpdateAvailable);
-            Assert.False(Await<UpdateCheckResponseData>(proxy.CheckUpdatesAsync, out error).IsUpdateNeeded);
         }
 
         [Fact]

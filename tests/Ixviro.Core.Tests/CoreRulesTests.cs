@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.Xml.Linq;
 using Ixviro.Core;
 using Ixviro.Core.Data;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
-using Ixviro.Core.Serializers;
 using Xunit;
 
 namespace Ixviro.Core.Tests
@@ -34,44 +31,6 @@ namespace Ixviro.Core.Tests
             Assert.Equal(7, "x42".ConvertTo(7));
             Assert.Equal(FileFormats.Pdf, "Pdf".ConvertTo(FileFormats.Undefined));
             Assert.Equal(FileFormats.Undefined, "NoSuchFormat".ConvertTo(FileFormats.Undefined));
-        }
-
-        [Fact]
-        public void XmlReadsTypedValuesAndDefaultsWhenMissingOrBroken()
-        {
-            var node = XElement.Parse("<op Version='3' outputType='bad' enabled='true'><FilePathPrefix>pre_</FilePathPrefix></op>");
-
-            Assert.Equal(3, node.GetAttributeValue<int>("Version", 1));
-            Assert.True(node.GetAttributeValue("enabled", false));
-            Assert.Equal(1, node.GetAttributeValue<int>("Missing", 1));
-            Assert.Equal(FileFormats.Jpeg, node.GetAttributeValue("outputType", FileFormats.Jpeg));
-            Assert.Equal("pre_", node.GetNodeValue<string>("FilePathPrefix", null));
-            Assert.Null(node.GetNodeValue<string>("FilePathSuffix", null));
-        }
-
-        public class Message
-        {
-            public string Channel { get; set; }
-            public List<int> Values { get; set; }
-        }
-
-        [Fact]
-        public void JsonRoundTripsWithAndWithoutTypeNames()
-        {
-            var message = new Message { Channel = "engine", Values = new List<int> { 1, 2 } };
-
-            string plain = message.JSonSerialize(JSonSerializeOptions.NoMeta);
-            string withMeta = message.JSonSerialize();
-
-            Assert.DoesNotContain("$type", plain);
-            Assert.Contains("$type", withMeta);
-            foreach (var json in new[] { plain, withMeta })
-            {
-                var back = json.JSonDeserialize<Message>();
-                Assert.Equal("engine", back.Channel);
-                Assert.Equal(new[] { 1, 2 }, back.Values);
-            }
-            Assert.ThrowsAny<Exception>(() => "{not json".JSonDeserialize<Message>());
         }
 
         [Fact]

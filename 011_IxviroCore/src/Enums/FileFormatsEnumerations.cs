@@ -78,7 +78,6 @@ namespace Ixviro.Core.Enums
         Bmp = Bitmap,
         BMP = Bitmap,
         Jpg = Jpeg,
-        JPG = Jpeg,
         JPEG = Jpeg,
         GIF = Gif,
         PNG = Png,
@@ -93,12 +92,9 @@ namespace Ixviro.Core.Enums
         Mpeg1 = Mpeg,
         QuickTime = Mov,
         Qt = Mov,
-        MP3 = Mp3,
         WinExecutable = WinExe,
-        EXE = WinExe,
         SWF = Swf,
         XAP = Xap,
-        SilverlightApplication = Xap,
         PDF = Pdf,
         Any = All,
         AllTypes = All,
@@ -127,6 +123,5 @@ namespace Ixviro.Core.Enums
         /* The names the callers of the other versions use. */
         NONE = Undefined,
         Unknown = Undefined,
-        Unsupported = Undefined,
     }
 }

@@ -18,10 +18,7 @@ namespace Ixviro.Core.Enums
         ByFrame = 2,
 
         /* The names the callers of the other versions use. */
-        Unknown = None,
-        Main = Global,
         NativeEmbeded = Global,
-        Frames = ByFrame,
     }
 
     /// <summary>

@@ -45,10 +45,13 @@ namespace Ixviro.Core.Utils
         /// </summary>
         public static UserAccountInfo GetProcessOwnerByProcessName(string processName)
         {
-            using (var searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Process WHERE Name = '{0}'", processName.Replace("'", "''"))))
+            // The name is compared here rather than put into the query text.
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process"))
             {
                 foreach (ManagementObject process in searcher.Get().Cast<ManagementObject>())
                 {
+                    if (!string.Equals(process["Name"] as string, processName, System.StringComparison.OrdinalIgnoreCase))
+                        continue;
                     var owner = new object[2];
                     if (System.Convert.ToInt32(process.InvokeMethod("GetOwner", owner)) == 0 && owner[0] != null)
                         return new UserAccountInfo { UserName = owner[0].ToString() };

@@ -13,7 +13,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
     /// Timing and tracing of the licence and feature checks, the machine and instance identities
     /// they compare against, and the encoders of the secured entries.
     /// </summary>
-    public static class Perf
+    public static partial class Perf
     {
         // The licence features that the windows check (ApplicationManager.GetFeature) or offer to
         // unlock, each named by its own identifier.

@@ -902,7 +902,7 @@ namespace Ixviro.Cooltweak.UI.Features
 
             IList<GlobalValidator.CommandValidationMessage> temp = new List<GlobalValidator.CommandValidationMessage>();
 
-            // Only the Invalid state blocks the paste; other states, such as warnings, still allow
+            // Only the Error state blocks the paste; other states, such as warnings, still allow
             // it.
             return GlobalValidator.GetCommandOperatorsState(command, out temp) != GlobalValidator.CommandValidationStates.Error;
         }

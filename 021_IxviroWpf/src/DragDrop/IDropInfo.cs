@@ -38,7 +38,6 @@ namespace Ixviro.Wpf.DragDrop {
     /// </summary>
     public enum DropTargetAdorners {
         None,
-        Highlight,
         Insert
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the maker's Ixviro.Web.Social Google Photos client (not served by any registry):
 // the service 010's PicasaRequestLoginVM signs in with and 019's album view model checks names
 // with. No network: a user name and password can't be checked here, so the service answers
-// "not signed in" until a test's own call gives it a token.
+// "not signed in": no token is ever set on it.
 using System.Collections.Generic;
 using Ixviro.Web.Social.Google.Client;
 
@@ -41,12 +41,6 @@ namespace Ixviro.Web.Social.Google.Photos
         public void setUserCredentials(string userName, string password)
         {
             this.UserName = userName;
-        }
-
-        /// <summary>Signs the service in, as a sign-in page would.</summary>
-        public void SetAuthenticationToken(string token)
-        {
-            this.Token = token;
         }
 
         /// <summary>Runs a query for the signed-in user; throws while not signed in.</summary>

@@ -11,7 +11,6 @@ namespace Ixviro.Media.Metadata
         ApplicationName,
         Album,
         AlbumArtist,
-        AlbumArtists,
         Aperture,
         Artist,
         Author,

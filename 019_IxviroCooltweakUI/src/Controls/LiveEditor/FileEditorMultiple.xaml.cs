@@ -272,7 +272,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
 
         private void LinkUnlockMetaWriteFeature_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (Application.Current is IHostApplication) ((IHostApplication)Application.Current).ShowFeatureUnlockWindow(Ixviro.Cooltweak.Configuration.Tools.Perf.FeatureMetaWrite);
+            if (Application.Current is IHostApplication) ((IHostApplication)Application.Current).ShowFeatureUnlockWindow(Ixviro.Cooltweak.Configuration.Tools.Perf.p78c391e6bf52e9379ef31ccc12df139c);
         }
         private void MultiSelectListViewItemInViewportNotifyBehavior_ItemViewportVisibilityChanged(object sender, Core.Utils.EventArgs<Ixviro.Cooltweak.UI.Behaviors.ListBoxItemInViewportNotifyBehavior.ItemViewportVisibilityChangeInfo> e)
         {

@@ -469,11 +469,6 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px {
         }
 
         /// <summary>
-        /// Occurs when file processing progress
-        /// </summary>
-        /// <param name="sender"><see cref="Api"/></param>
-        /// <param name="e">The <see cref="FileProgressInfo"/> as <see cref="EventArgs&lt;T&gt;.Value"/> instance containing the event data.</param>
-        /// <summary>
         /// Uploads one document on a pool thread; a document already processed or aborted is left
         /// as it is. Failures are kept in the document's State and Error, and a failed upload is
         /// tried again, three times at most.
@@ -540,6 +535,11 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px {
             }
         }
 
+        /// <summary>
+        /// Occurs when file processing progress
+        /// </summary>
+        /// <param name="sender"><see cref="Api"/></param>
+        /// <param name="e">The <see cref="FileProgressInfo"/> as <see cref="EventArgs&lt;T&gt;.Value"/> instance containing the event data.</param>
         private void Api_FileProgressChange(object sender, EventArgs<FileProgressInfo> e) {
             MultiThreadBatchProgressManager.HandleProgressNotification(BatchDocuments, e.Value, IsBatchOrderingEnabled);
         }

@@ -39,9 +39,6 @@ namespace Ixviro.Media.Metadata.Gps
         }
 
         /// <summary>
-        /// Set by the caller from the hemisphere reference; the stored parts are always unsigned.
-        /// </summary>
-        /// <summary>
         /// Takes degrees, minutes and seconds as they are, each kept as an unsigned rational.
         /// </summary>
         public Coordinate(double degrees, double minutes, double seconds)
@@ -51,6 +48,9 @@ namespace Ixviro.Media.Metadata.Gps
             this.Secondes = new URational(seconds);
         }
 
+        /// <summary>
+        /// Set by the caller from the hemisphere reference; the stored parts are always unsigned.
+        /// </summary>
         public bool IsNegative
         {
             get { return this._negative; }

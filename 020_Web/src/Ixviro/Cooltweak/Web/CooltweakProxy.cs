@@ -14,7 +14,6 @@ using Ixviro.Core.Utils;
 
 using Ixviro.Cooltweak.Web.Api;
 using Ixviro.Cooltweak.Web.Requests;
-using Ixviro.Cooltweak.Web.Requests.V2;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Cooltweak.Web.Responses;
 
@@ -213,14 +212,6 @@ namespace Ixviro.Cooltweak.Web
         }
 
         /// <summary>
-        /// Update check of the application's version
-        /// </summary>
-        public void CheckUpdatesAsync(Func<UpdateCheckResponseData, bool> callback, Func<Exception, bool> errorCallback)
-        {
-            StartAsync(() => Send<UpdateCheckResponseData>(ApiActions.UpdateCheck, null, null), callback, errorCallback, "CheckUpdatesAsync");
-        }
-
-        /// <summary>
         /// Update check of the given assemblies
         /// </summary>
         public void CheckUpdatesAsync(UpdateCheckRequestDataV3 request, Func<UpdateCheckResponseDataV3, bool> callback, Func<Exception, bool> errorCallback)
@@ -264,11 +255,6 @@ namespace Ixviro.Cooltweak.Web
         }
 
         public StatsReportResponseData SendStatsReportData(StatsReportRequestDataV3 reportData)
-        {
-            return Send<StatsReportResponseData>(ApiActions.StatsReport, reportData, null);
-        }
-
-        public StatsReportResponseData SendStatsReportData(StatsReportRequestDataV2 reportData)
         {
             return Send<StatsReportResponseData>(ApiActions.StatsReport, reportData, null);
         }
