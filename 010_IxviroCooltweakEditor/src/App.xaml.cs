@@ -854,8 +854,9 @@ namespace Ixviro.Cooltweak.Editor
             if (eye != coub)
                 ConfigurationManager.SetUserSecuredEntry(entryName, eye.ToSecureString(), UserEntryScopes.Application);
 
-            // a licence the server forbids ends the editor
-            if (e.Value.Value == LicenceValidationStatus.Forbidden)
+            // a licence the server forbids ends the editor; Forbidden is tested as a flag, so it
+            // ends it even when combined with other statuses
+            if (e.Value.Value.HasFlag(LicenceValidationStatus.Forbidden))
             {
                 MessageBox.Show(e.Value.Value.ToString("G"));
                 ShutdownApplication(0);
@@ -2216,7 +2217,7 @@ namespace Ixviro.Cooltweak.Editor
                 catch (Exception ex)
                 {
                     // A failure to start the update is saved in the user's install history
-                    // with state Unknown. InvalidFileFormatException and InvalidOperationException
+                    // with state UnHandledError. InvalidFileFormatException and InvalidOperationException
                     // are not saved.
                     ErrorManager.TraceErrorAsync(ex, "Editor_00006", "Erreur lors de l'affichage de la fenêtre de mise à jour du logiciel", ErrorGravities.Important);
                     

@@ -402,7 +402,7 @@ namespace Ixviro.Cooltweak.Common.Engine {
             }
             else {
                 // On cancel the working file is deleted and the whole result is marked
-                // Cancelled.
+                // Aborted.
                 File.Delete(currentFile.FullName);
                 commandResults.ExecutionState = ExecutionStates.Aborted;
             }

@@ -203,7 +203,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             public AsyncCommandInfo(int id, Engine engine, EngineCommandInfo command, EngineFileMetaInfo file,
                 ActionContext context)
             {
-                // The command state is created as New; this class never changes it.
+                // The command state is created as Waiting; this class never changes it.
                 CommandState = new EngineProcessedItemInfo<EngineCommandInfo>(command);
 
                 Id = id;
@@ -213,7 +213,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 File = file;
                 Context = context;
 
-                // One state per operator, in operator order and all starting as New, built from
+                // One state per operator, in operator order and all starting as Waiting, built from
                 // the operators present at construction; operators added later get no state.
                 foreach (IOperator o in Command.Operators)
                 {

@@ -76,9 +76,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                     process.CommandState.Item.Id));
 
                 // The abort state is checked before any file access, so a file picked up after
-                // cancellation is reported as AbortRequested and never opened.
+                // cancellation is reported as Aborted and never opened.
                 CheckEngineAbortState();
-                // A missing source file is marked Invalid and processing ends for it without an
+                // A missing source file is marked Skipped and processing ends for it without an
                 // exception, so it counts as a finished result and not as an error.
                 if (!File.Exists(GetFileName(process.File)))
                 {
@@ -266,7 +266,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                                 #region Completion Check
 
-                                // Error wins over Cancelled, and Success is set only when neither
+                                // Error wins over Aborted, and Success is set only when neither
                                 // appears.
                                 int cancelled = cr.Operations.Count(o => OperationOutcome_GetExecutionState(o) == ExecutionStates.Aborted);
 
@@ -284,9 +284,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                                 {
                                     SetResultState(cr, ExecutionStates.Success);
                                     process.CommandState.SetProcessingState(ProcessingStates.Success);
-                                    // The abort check sits after the state is set to Completed but
+                                    // The abort check sits after the state is set to Success but
                                     // before output is written. A late abort therefore skips the
-                                    // output and leaves the file reported as AbortRequested.
+                                    // output and leaves the file reported as Aborted.
                                     CheckEngineAbortState();
                                     ApplyFileOutputOptions(process.File, currentEngineFile, cr, output, process.Context);
                                 }
@@ -324,7 +324,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 AddOperationResultError(cr, wee);
             }
 
-            // The duration covers every outcome, including invalid, aborted and failed files.
+            // The duration covers every outcome, including skipped, aborted and failed files.
             sw.Stop();
 
             SetResultDuration(cr, TimeSpan.FromMilliseconds(sw.ElapsedMilliseconds));
@@ -409,9 +409,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                     lock (AsyncCommandResultsLock)
                     {
                         // The lock keeps the add and the count together when several workers
-                        // finish at the same time. For example, 3 results out of 8 commands gives
+                        // finish at the same time. For example, 3 results out of 8 files gives
                         // 3*100/8 = 37, because integer division rounds down. Math.Max keeps an
-                        // empty command list from dividing by zero.
+                        // empty file list from dividing by zero.
                         asyncCommandResults.Add(cr);
                         progress = (asyncCommandResults.Count * 100 /
                             Math.Max(1, Action.Files.Count));
@@ -421,8 +421,8 @@ namespace Ixviro.Cooltweak.Common.Engine
                     ProcessingMessenger.SendProgressChangeMessage(progress);
                 }
 
-                // A state still at ProcessInProgress means nothing else set a final state, so it
-                // is reset to None.
+                // A state still at Processing means nothing else set a final state, so it
+                // is reset to Undefined.
                 if (cmd.CommandState.ProcessingState == ProcessingStates.Processing)
                 {
                     cmd.CommandState.SetProcessingState(ProcessingStates.Undefined);

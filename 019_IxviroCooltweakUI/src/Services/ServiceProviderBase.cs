@@ -29,7 +29,7 @@ namespace Ixviro.Cooltweak.UI.Services
 
         /// <summary>
         /// Returns ex itself when it is already a ProviderWebException. Returns null when ex is
-        /// null or its error type is Unknown. Otherwise wraps ex with code and message. Callers
+        /// null or its error type is Undefined. Otherwise wraps ex with code and message. Callers
         /// must handle null as "not a web error".
         /// </summary>
         protected virtual ProviderWebException WrapWebError(string code, string message, Exception ex)

@@ -32,6 +32,11 @@ namespace Ixviro.Web.Social.Web500px
 
         public string ConsumerKey { get; private set; }
 
+        public string GetOAuthAutorizeUrl(string callbackUrl)
+        {
+            return "https://api.500px.com/v1/oauth/authorize?oauth_callback=" + Uri.EscapeDataString(callbackUrl ?? "");
+        }
+
         /// <summary>Reads the authorized request token from the sign-in page's callback address.</summary>
         public bool TryParse(string url, out OAuthAuthorizedRequestToken requestToken)
         {

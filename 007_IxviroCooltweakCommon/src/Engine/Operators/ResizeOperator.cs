@@ -378,7 +378,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         /// <returns>WIC interpolation mode</returns>
         protected WICBitmapInterpolationMode GetWICBitmapInterpolationMode(ResizeOperationInfo.InterpolationModes interpolation)
         {
-            // LowQuality maps to Fant; every other mode uses cubic interpolation.
+            // Fant maps to WIC's Fant mode; every other mode uses cubic interpolation.
             if (interpolation == ResizeOperationInfo.InterpolationModes.Fant) return WICBitmapInterpolationMode.WICBitmapInterpolationModeFant;
             return WICBitmapInterpolationMode.WICBitmapInterpolationModeCubic;
         }
@@ -438,7 +438,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                     // The image must fit into the specified dimensions
                     ratioSize = GetRatioSizeByWidth(frameSize, pixelWidth);
-                    // Fit rule: the scaled frame must stay inside both box edges. Example:
+                    // InnerFramed rule: the scaled frame must stay inside both box edges. Example:
                     // 4000x3000 into 1000x1000, by width gives 1000x750, which already fits; a
                     // 3000x4000 frame gives 1000x1333 by width, so it is redone by height to
                     // 750x1000.

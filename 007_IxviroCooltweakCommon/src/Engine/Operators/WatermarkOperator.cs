@@ -225,7 +225,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     break;
                 case WatermarkOperationInfo.BitmapSizingModes.FixedArea:
                     var area = destinationSize.Width * destinationSize.Height * temp.Value / 100.0;
-                    // In Fit mode the mark covers the given percent of the target area and keeps
+                    // In FixedArea mode the mark covers the given percent of the target area and keeps
                     // its aspect ratio. For example, a 1000x800 target at 10% gives area 80000; a
                     // 400x200 bitmap then gets height √(200·80000/400) = 200 and width 400.
                     bitmapSize.Height = Math.Sqrt(bitmapOriginalSize.Height * area / Math.Max(1, bitmapOriginalSize.Width));
@@ -561,7 +561,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                     switch (dockLocation)
                     {
-                        // Pattern docks like NW: at the margins from the top-left corner.
+                        // Absolute docks like TopLeft: at the margins from the top-left corner.
                         case WatermarkOperationInfo.DockLocations.Absolute:
                         case WatermarkOperationInfo.DockLocations.TopLeft:
                             x = xMargin;
@@ -619,7 +619,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                         viewport.Height = (bitmapHeight + yMargin) / size.Height;
                     }
 
-                    // A horizontal-only band sits at the bottom for S, at the top for N, and is
+                    // A horizontal-only band sits at the bottom for a Bottom dock, at the top for Top, and is
                     // vertically centred otherwise. The margin then moves it as a fraction of the
                     // height.
                     if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileX)

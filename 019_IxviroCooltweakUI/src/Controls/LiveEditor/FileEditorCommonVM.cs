@@ -315,7 +315,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     sorted = Files.OrderByDescending(f => f.Get(CommonMetaFields.Title)).ToList();
                     break;
                 case FileSortOrders.RatingAsc: 
-                    // A missing or non-numeric ranking counts as 0.
+                    // A missing or non-numeric rating counts as 0.
                     sorted = Files.OrderBy(f => f.Get(CommonMetaFields.Rating).ToInt(0)).ToList();
                     break;
                 case FileSortOrders.RatingDesc: 

@@ -1248,7 +1248,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             get
             {
                 string s = null;
-                // For Center, a centred dock makes the horizontal margin unused ("Ignored");
+                // For Dock, a centred dock makes the horizontal margin unused ("Ignored");
                 // otherwise it is the distance to the left. TileX and
                 // TileXY use a plain horizontal margin, and TileY
                 // measures to the right edge.
@@ -1369,7 +1369,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             {
                 var path = Translator.GetString("WatermarkVerticalHelpTileTileCommon");
                 // Same scheme as HorizontalHelpFilePath, but tested the other way round:
-                // non-Center first, then Center.
+                // non-Dock first, then Dock.
                 if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
                 {
                     if (SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileY || SelectedTileMode == WatermarkOperationInfo.WatermarkTileModes.TileXY)
@@ -1496,7 +1496,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             TileModes.Clear();
             foreach (WatermarkOperationInfo.WatermarkTileModes tileMode in Enum.GetValues(typeof(WatermarkOperationInfo.WatermarkTileModes)))
             {
-                // Unspecified is a placeholder value and is never offered as a choice; the same
+                // None is a placeholder value and is never offered as a choice; the same
                 // applies to the dock locations below.
                 if (tileMode != WatermarkOperationInfo.WatermarkTileModes.None)
                     TileModes.Add(tileMode);
@@ -1824,7 +1824,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             }
             else if (watermarkOperation.BitmapSizingMode == WatermarkOperationInfo.BitmapSizingModes.FixedArea)
             {
-                // The unit selector is not used for ExactSize; the same number is written as a
+                // The unit selector is not used for FixedArea; the same number is written as a
                 // pixel value.
                 watermarkOperation.BitmapSize = new DimensionInfo()
                     {

@@ -12,8 +12,8 @@ using Ixviro.Cooltweak.Common;
 namespace Ixviro.Cooltweak.UI.Services.Picasa
 {
     /// <summary>
-    /// Login view model whose authentication token is the PicasaService itself. It is stored under
-    /// SecuredKeyName.
+    /// Login view model whose authentication token is the PicasaService itself. Saved accounts are
+    /// kept under OnlineServices.GoogleApi.
     /// </summary>
     public class PicasaRequestLoginVM : WebRequestLoginVM
     {

@@ -15,8 +15,8 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px
     public abstract class Web500pxAuthenticatedServiceProvider
         : Web500pxServiceProvider, IAuthenticationProvider
     {
-        private static readonly string AutorizationSuccessUrl = "http://app.example/Authentication/?FBServiceId={0}&userId=[CT_FB-PROFILE_ID]";
-        private static readonly string LogoutUrl = null;
+        private static readonly string AutorizationSuccessUrl = "http://www.photo-publisher.example/Internal/OAuth.aspx?oan=500pxOAuth";
+        private static readonly string LogoutUrl = "http://500px.com/logout";
 
         private LoginBaseVM loginService;
         public LoginBaseVM LoginService
@@ -37,7 +37,9 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px
             // exchanged here.
             OAuth = new Web500pxOAuth(ApplicationSettings.Securedf94e36b25bc5deaa1f0473498f1797ac, ApplicationSettings.Secured56fb6746227a77035436c9ac6cc73562);
 
-            LoginService = new Web500pxWebLoginVM(AutorizationSuccessUrl, LogoutUrl, OAuth)
+            // The login opens on the authorize page, which sends the browser to AutorizationSuccessUrl
+            // once the user grants access.
+            LoginService = new Web500pxWebLoginVM(OAuth.GetOAuthAutorizeUrl(AutorizationSuccessUrl), LogoutUrl, OAuth)
             {
                 IsCredentialCheckAllowed = isCredentialCheckAllowed,
                 RequestTimeout = 15000,
