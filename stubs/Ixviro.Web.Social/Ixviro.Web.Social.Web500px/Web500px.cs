@@ -3,7 +3,6 @@
 // token can't be had from the sign-in page here, so the API is signed in only with a token a
 // test makes; its uploads are kept in memory.
 using System;
-using Ixviro.Web.Social.Exceptions;
 
 namespace Ixviro.Web.Social.Web500px
 {
@@ -23,56 +22,11 @@ namespace Ixviro.Web.Social.Web500px
         Private
     }
 
-    public class Web500pxOAuth
+    public class Web500pxOAuth : OAuthClient
     {
         public Web500pxOAuth(string consumerKey, string consumerSecret)
+            : base(consumerKey, "https://api.500px.com/v1/oauth/authorize", "500px")
         {
-            this.ConsumerKey = consumerKey;
-        }
-
-        public string ConsumerKey { get; private set; }
-
-        public string GetOAuthAutorizeUrl(string callbackUrl)
-        {
-            return "https://api.500px.com/v1/oauth/authorize?oauth_callback=" + Uri.EscapeDataString(callbackUrl ?? "");
-        }
-
-        /// <summary>Reads the authorized request token from the sign-in page's callback address.</summary>
-        public bool TryParse(string url, out OAuthAuthorizedRequestToken requestToken)
-        {
-            string token, verifier;
-            requestToken = OAuthCallback.TryRead(url, out token, out verifier) ? new OAuthAuthorizedRequestToken(token, verifier) : null;
-            return requestToken != null;
-        }
-
-        /// <summary>No server can exchange the request token here: not signed in.</summary>
-        public OAuthAccessToken GetAccessToken(OAuthAuthorizedRequestToken requestToken)
-        {
-            throw new NotSignedInException("500px");
-        }
-
-        public class OAuthAuthorizedRequestToken
-        {
-            public OAuthAuthorizedRequestToken(string token, string verifier)
-            {
-                this.Token = token;
-                this.Verifier = verifier;
-            }
-
-            public string Token { get; private set; }
-            public string Verifier { get; private set; }
-        }
-
-        public class OAuthAccessToken
-        {
-            public OAuthAccessToken(string token, string tokenSecret)
-            {
-                this.Token = token;
-                this.TokenSecret = tokenSecret;
-            }
-
-            public string Token { get; private set; }
-            public string TokenSecret { get; private set; }
         }
     }
 
