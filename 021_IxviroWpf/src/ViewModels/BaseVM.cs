@@ -10,7 +10,7 @@ namespace Ixviro.Wpf.ViewModels {
   /// <summary>
   /// Base model object for view models
   /// </summary>
-  public abstract class BaseVM {
+  public abstract class BaseVM : INotifyPropertyChanged {
     /// <summary>
     /// PropertyChanged event handler
     /// </summary>
