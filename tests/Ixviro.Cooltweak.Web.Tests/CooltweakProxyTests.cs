@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -83,6 +84,43 @@ namespace Ixviro.Cooltweak.Web.Tests
                 var report = server.ErrorReports.Single();
                 Assert.Equal("E42", (string)report["Data"]["Error"]["ErrorCode"]);
                 Assert.Equal(session.ToString(), (string)report["Request"]["ApplicationSessionId"]);
+            }
+            finally
+            {
+                CooltweakProxy.LicenceStateUpdated -= onLicence;
+            }
+        }
+
+        /// <summary>A thread's context that runs what is posted to it when the thread pumps.</summary>
+        sealed class QueueContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) { Queue.Add(() => d(state)); }
+        }
+
+        [Fact]
+        public void An_async_call_raises_the_licence_state_and_its_callback_on_the_callers_context()
+        {
+            int caller = 0, licenceThread = -1, callbackThread = -1;
+            EventHandler<CooltweakProxy.ProxyEventArgs<KeyValuePair<long, LicenceValidationStatus>>> onLicence = (s, e) => licenceThread = Thread.CurrentThread.ManagedThreadId;
+            CooltweakProxy.LicenceStateUpdated += onLicence;
+            try
+            {
+                proxy.LicenceId = 42;
+                var thread = new Thread(() =>
+                {
+                    var context = new QueueContext();
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    caller = Thread.CurrentThread.ManagedThreadId;
+                    proxy.PingAsync(r => { callbackThread = Thread.CurrentThread.ManagedThreadId; return true; }, e => { callbackThread = 0; return true; });
+                    Action posted;
+                    while (callbackThread < 0 && context.Queue.TryTake(out posted, 30000))
+                        posted();
+                });
+                thread.Start();
+                thread.Join();
+                Assert.Equal(caller, callbackThread);
+                Assert.Equal(caller, licenceThread);
             }
             finally
             {

@@ -67,6 +67,12 @@ namespace Ixviro.Cooltweak.Web
         private static long latestNewsId;
 
         /// <summary>
+        /// Synchronization context of the thread that started the async call running on this thread
+        /// </summary>
+        [ThreadStatic]
+        private static SynchronizationContext callerContext;
+
+        /// <summary>
         /// Root address of the web site and of its API; a setting, set by the configuration
         /// </summary>
         public static string ApiEndpointUrl
@@ -367,21 +373,32 @@ namespace Ixviro.Cooltweak.Web
             }
         }
 
+        /// <summary>
+        /// Raises the event on the thread of the call, or, in an async call, on the synchronization
+        /// context of the thread that started it
+        /// </summary>
         private void Raise<T>(EventHandler<ProxyEventArgs<T>> handler, T value)
         {
-            if (handler != null)
-                handler(this, new ProxyEventArgs<T>(value));
+            if (handler == null)
+                return;
+            ProxyEventArgs<T> args = new ProxyEventArgs<T>(value);
+            if (callerContext != null)
+                callerContext.Post(state => handler(this, args), null);
+            else
+                handler(this, args);
         }
 
         /// <summary>
-        /// Runs the call in the background; the callbacks run on the caller's synchronization
-        /// context. An error that no callback handles is logged.
+        /// Runs the call in the background; the events that it raises and the callbacks run on the
+        /// caller's synchronization context. An error that no callback handles is logged.
         /// </summary>
         private static void StartAsync<T>(Func<T> call, Func<T, bool> callback, Func<Exception, bool> errorCallback, string code) where T : class
         {
+            SynchronizationContext context = SynchronizationContext.Current;
             AsyncManager.StartAsync<AsyncManager.AsyncMethodResults<T>>(
                 () =>
                 {
+                    callerContext = context;
                     try
                     {
                         return new AsyncManager.AsyncMethodResults<T>(call()) { IsSuccess = true };
@@ -389,6 +406,10 @@ namespace Ixviro.Cooltweak.Web
                     catch (Exception ex)
                     {
                         return new AsyncManager.AsyncMethodResults<T>(null) { Error = ex };
+                    }
+                    finally
+                    {
+                        callerContext = null;
                     }
                 },
                 result =>
