@@ -234,9 +234,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
                 Tracer.Error(string.Format(@"Unable to write LocalMachine\{0}", keyPath1), ex);
             }
 
-            // keyPath3 is logged, but the write below targets keyPath2; keyPath3 is built without
-            // being written.
-            Tracer.Dbg("Root: " + keyPath3);
+            Tracer.Dbg("Root: " + keyPath2);
 
             try
             {
@@ -245,6 +243,17 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             catch (Exception ex)
             {
                 Tracer.Error(string.Format("Unable to write LocalMachine\\{0}", keyPath2), ex);
+            }
+
+            Tracer.Dbg("Root: " + keyPath3);
+
+            try
+            {
+                RegistryManager.ReplaceEntryKeyValue(Registry.ClassesRoot, keyPath3, "", InstallSettings.ShellHandlerId.ToString("B"));
+            }
+            catch (Exception ex)
+            {
+                Tracer.Error(string.Format("Unable to write LocalMachine\\{0}", keyPath3), ex);
             }
 
             Tracer.Dbg(@"Root: " + toolbarKeyPath + @"\" + InstallSettings.ShellHandlerId.ToString("B"));
@@ -298,6 +307,17 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             catch (Exception ex)
             {
                 Tracer.Error(string.Format("Unable to delete LocalMachine\\{0}", keyPath2), ex);
+            }
+
+            Tracer.Dbg("Root: " + keyPath3);
+
+            try
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree(keyPath3);
+            }
+            catch (Exception ex)
+            {
+                Tracer.Error(string.Format("Unable to delete LocalMachine\\{0}", keyPath3), ex);
             }
 
             Tracer.Dbg(@"Root: " + keyPath4 + @"\" + InstallSettings.ShellHandlerId.ToString("B"));
