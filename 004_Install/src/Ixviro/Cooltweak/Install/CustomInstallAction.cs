@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.IO;
 using System.Runtime;
 using System.Security.Principal;
 using Microsoft.Win32;
@@ -101,7 +102,24 @@ namespace Ixviro.Cooltweak.Install
             // Custom parameters are handled before base.Install, so their values are already in
             // stateSaver when the base installer and its nested installers run.
             HandleCustomParameters(stateSaver);
+            SaveApplicationSettings();
             base.Install(stateSaver);
+        }
+
+        /// <summary>
+        /// Builds the application settings from the install folder (the folder of this assembly,
+        /// which setup passes as "assemblypath") and saves them where ConfigurationManager reads
+        /// them, with the global settings that name them.
+        /// </summary>
+        private void SaveApplicationSettings()
+        {
+            var installDirectory = Path.GetDirectoryName(Context.Parameters["assemblypath"]) + Path.DirectorySeparatorChar;
+            var version = ConfigurationManager.GetInstalledApplicationVersion();
+            var applicationConfigPath = InstallSettings.DefaultInstallApplicationConfigPath;
+
+            Directory.CreateDirectory(Path.GetDirectoryName(applicationConfigPath));
+            ApplicationSettings.BuildFromInstaller(installDirectory, version, InstallSettings.ProductInstallCode, Is64BitOperatingSystem).SaveToXml().Save(applicationConfigPath);
+            new CooltweakSettings { ApplicationVersion = version.ToString(), ApplicationConfigurationFilePath = applicationConfigPath }.SaveToXml().Save(InstallSettings.GlobalApplicationConfigPath);
         }
 
         /// <summary>
