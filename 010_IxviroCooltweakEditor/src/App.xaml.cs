@@ -1891,6 +1891,9 @@ namespace Ixviro.Cooltweak.Editor
         /// </summary>
         public void ShowMyLicenceWindow()
         {
+            // The account window, opened as ShowMyAccountWindow opens it, goes on to its licence page.
+            ShowMyAccountWindow();
+            userAccountWindow.ViewModel.GoToLicencePage();
         }
                 
         /// <summary>

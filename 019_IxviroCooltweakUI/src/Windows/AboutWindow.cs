@@ -201,7 +201,7 @@ namespace Ixviro.Cooltweak.UI.Windows
             if (ApplicationSettings.AppExpirationDate.HasValue)
                 this.LabelExpiration.Text = string.Format(Translator.GetString("RGS_ABOUT_EXPIRATINDATE_STR"), ApplicationSettings.AppExpirationDate.Value.ToShortDateString());
             this.BorderExpirationDate.Visibility = ApplicationSettings.AppExpirationDate.HasValue ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            this.LblCopyright.Text = String.Format("RGS_LBL_COPYRIGHT", copyrightStr, Translator.GetString("RGS_CONTACT"));
+            this.LblCopyright.Text = String.Format(Translator.GetString("RGS_LBL_COPYRIGHT"), copyrightStr, Translator.GetString("RGS_CONTACT"));
             this.LblJoinTranslation.Text = Translator.GetString("RGS_ABOUT_JOIN_US_FIRST_SENTENCE").ToLowerInvariant();
         }
 

@@ -73,10 +73,8 @@ namespace Ixviro.Cooltweak.UI.Windows
                 if (!string.IsNullOrEmpty(e.Value))
                 {
                     var builder = new StringBuilder();
-                    // The format string uses only {0} and {1}. So "Cooltweak" fills {0} and the
-                    // version fills {1}, and the trailing Environment.NewLine is never used. The
-                    // header sent is "Cooltweakx User-Agent: <version>Cooltweak".
-                    builder.AppendFormat("{0}x User-Agent: {1}{0}", "Cooltweak", Ixviro.Cooltweak.Configuration.ConfigurationManager.GetActualApplicationVersion(), Environment.NewLine);
+                    // The signature line below starts with the CRLF that ends this one.
+                    builder.AppendFormat("User-Agent: {0}/{1}", "Cooltweak", Ixviro.Cooltweak.Configuration.ConfigurationManager.GetActualApplicationVersion());
                     // Each header line must end in CRLF, and the block ends with an empty line.
                     // The signature is the instance XML without formatting whitespace, then
                     // Base64, so it fits on one header line.
@@ -89,6 +87,8 @@ namespace Ixviro.Cooltweak.UI.Windows
 
         private void ViewModel_LicenceImportRequest(object sender, EventArgs<System.Xml.Linq.XDocument> e)
         {
+            // Nothing to do here: right after this event the view model hands the document to the
+            // application's ImportLicence (the configuration's licence import, whose check decides).
         }
 
         private void ViewModel_LicenceDownloadRequest(object sender, EventArgs<XDocument> e)

@@ -146,6 +146,14 @@ namespace Ixviro.Cooltweak.UI.Windows
             OnNavigateRequest(Cooltweak.Web.CooltweakProxy.WebUserAccountUrl);
         }
 
+        /// <summary>
+        /// The account site's page that gets this machine's licence (see OnBrowserNavigated).
+        /// </summary>
+        public void GoToLicencePage()
+        {
+            OnNavigateRequest(Cooltweak.Web.CooltweakProxy.WebUserAccountUrl.TrimEnd('/') + "/machinelicence/getkey");
+        }
+
         public void OnBrowserNavigated(System.Windows.Forms.WebBrowser browser, Uri url)
         {
             UrlBuilder urlBuilder = new UrlBuilder(url.ToString().ToLowerInvariant());
