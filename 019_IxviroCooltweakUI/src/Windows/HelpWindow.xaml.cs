@@ -30,6 +30,15 @@ namespace Ixviro.Cooltweak.UI.Windows
             // with the "about" scheme, which the Navigating handler treats as internal links.
             if (e.PropertyName == "Html")
                 Browser.NavigateToString(ViewModel.Html);
+
+            // The hosts show and hide the panel through the view model's IsVisible.
+            if (e.PropertyName == "IsVisible")
+            {
+                if (ViewModel.IsVisible)
+                    Show();
+                else
+                    Hide();
+            }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -310,6 +310,9 @@ namespace Ixviro.Cooltweak.UI.Windows
             this.HidePopup();
         }
 
+        /// <summary>
+        /// The button shows only for a content that sets IsSettingsButtonVisible, which none does.
+        /// </summary>
         private void ButtonSettings_Click(object sender, RoutedEventArgs e)
         {
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Navigation;
 
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Web;
@@ -36,6 +38,17 @@ namespace Ixviro.Cooltweak.UI.Windows
             // requested exactly as the proxy built it; passing null as the target frame loads it
             // in this browser.
             Browser.Navigate(data.Url, null, data.PostData, data.AdditionnalHeaders);
+        }
+
+        /// <summary>
+        /// The page ends on its finish address (EndUrl, e.g. the survey's): the window closes there,
+        /// once the browser's event is over.
+        /// </summary>
+        private void Browser_Navigated(object sender, NavigationEventArgs e)
+        {
+            if (e.Uri != null && !string.IsNullOrEmpty(ViewModel.EndUrl)
+                && e.Uri.AbsoluteUri.StartsWith(ViewModel.EndUrl, StringComparison.OrdinalIgnoreCase))
+                Dispatcher.BeginInvoke(new Action(Close));
         }
     }
 }
