@@ -334,7 +334,9 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             // Parse document and create application licence object
             try
             {
-                new AppLicenceXmlDocumentObject(licence).Loaded +=
+                // Loading raises Loaded, so the document is loaded once the handler is attached.
+                var documentObject = new AppLicenceXmlDocumentObject(null);
+                documentObject.Loaded +=
                     (sender, e) =>
                     {
                         var loadedLicence = e.Value as AppLicenceXmlObject;
@@ -347,6 +349,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                         foreach (var feature in ApplicationManager._appLimitations)
                             ApplicationManager._appFeatures[feature] = loadedLicence.Limitations.Features.Contains(feature);
                     };
+                documentObject.LoadFromXmlDocument(licence);
 
                 if ((_licence == null) || (_licence.LicenceId == 0L))
                     _licence = new AppLicenceXmlObject(licence.Root, 1);

@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Xml.Linq;
+using CooltweakApiServer;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.Configuration.Tools;
+using Ixviro.Cooltweak.UI.Windows;
+using Ixviro.Cooltweak.Web;
+using Xunit;
+using FeedbackTypes = Ixviro.Cooltweak.Web.Requests.FeedbackReportRequestData.FeedbackTypes;
+
+namespace Ixviro.Cooltweak.UI.Tests
+{
+    /// <summary>
+    /// The feedback window's form and the account window's licence import; the user's folders
+    /// are pointed at a temporary folder first.
+    /// </summary>
+    public class FeedbackAndLicenceImportTests
+    {
+        static FeedbackAndLicenceImportTests()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("HOME", root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+            ConfigurationManager.CheckUserWorkspaceAvailablity();
+        }
+
+        [Fact]
+        public void FeedbackIsSentToTheApiOnlyOnceTheFormIsValid()
+        {
+            using (var server = new ApiServer("2.1.0", null).Start())
+            {
+                CooltweakProxy.ApiEndpointUrl = server.Url;
+                // As the program sets it once the API says it serves plain HTTP.
+                ConfigurationManager.IsApiHttpsEnabled = false;
+                // A message must be longer than ten characters; a bug report needs a valid mail.
+                var form = new FeedbackWindowVM { SelectedFeedbackType = FeedbackTypes.Suggestion, UserMessage = "0123456789" };
+                Assert.False(form.IsFeedbackFormValid);
+                form.UserMessage = "It crashes on big photos.";
+                Assert.True(form.IsFeedbackFormValid);
+                form.SelectedFeedbackType = FeedbackTypes.BugReport;
+                form.UserMail = "me@example";
+                form.SendMessageAsync();
+                Assert.False(form.IsSending);
+
+                form.UserMail = "me@example.org";
+                form.SendMessageAsync();
+                var watch = Stopwatch.StartNew();
+                while (form.FeedbackStep != FeedbackWindowVM.FeedbackSteps.Greetings && watch.ElapsedMilliseconds < 30000)
+                    Thread.Sleep(50);
+
+                Assert.Equal(1, server.FeedbackReportCount);
+                Assert.Equal(FeedbackWindowVM.FeedbackSteps.Greetings, form.FeedbackStep);
+                Assert.Null(form.UserMessage);
+            }
+        }
+
+        // A licence that is not a signed licence document is refused, and nothing opens.
+        [Fact]
+        public void LicenceImportRefusesAnUnsignedLicence()
+        {
+            var licence = XDocument.Parse("<licence id=\"1\" token=\"t\" application_id=\"" + Guid.NewGuid()
+                                          + "\"><generate_event /><limits /></licence>");
+
+            Assert.False(ApplicationManager.ImportLicence(licence));
+            Assert.Equal(LicenceValidationStatus.NoLicence, ApplicationManager.GetLicenceStatus());
+            Assert.Null(ApplicationManager.GetLicenceId());
+            Assert.True(string.IsNullOrEmpty(ConfigurationManager.Current.User.UserApplication.LicencePath));
+        }
+    }
+}
