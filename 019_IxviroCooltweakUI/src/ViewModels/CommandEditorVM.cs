@@ -173,6 +173,8 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             // stale value.
             this.commandState = null;
             this.isLiveMode = null;
+            // The command menu offers Empty only while there are operators, so it is read again.
+            OnPropertyChanged("CommandMenuActions");
 
             if (StateChange != null)
                 StateChange(this, new Utils.EventArgs<CommandEditorVM>(this));

@@ -172,6 +172,9 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             QualityPropertiesPanelViewmodel.Load(singleFileOutput, multipleFileOutput);
             EventCommandPanelViewmodel.Load(singleFileOutput, multipleFileOutput);
 
+            // Each panel's load built the cached output while the others still held the previous
+            // command, so the cache is dropped and the panels' state worked out again.
+            UpdatePanelsState();
             // Tabs and totals are refreshed once after all panels have loaded.
             UpdateState();
         }
