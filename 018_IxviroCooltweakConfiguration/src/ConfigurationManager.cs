@@ -28,7 +28,7 @@ namespace Ixviro.Cooltweak.Configuration
         private static readonly object SyncRoot = new object();
         private static readonly CultureInfo nativeSystemCulture = CultureInfo.InstalledUICulture;
         private static ConfigurationInstance current;
-        private static bool isApiHttpsEnabled = true;
+        private static bool isApiHttpsEnabled;
 
         #region Events
 
@@ -575,7 +575,7 @@ namespace Ixviro.Cooltweak.Configuration
             return match ?? (useFallback ? cultures.FirstOrDefault() : null);
         }
 
-        /// <summary>Whether the API is called over HTTPS.</summary>
+        /// <summary>Whether the API is called over HTTPS: false until the API says it is ready for it.</summary>
         public static bool IsApiHttpsEnabled
         {
             get { return isApiHttpsEnabled; }

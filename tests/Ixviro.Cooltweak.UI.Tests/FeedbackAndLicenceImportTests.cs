@@ -34,8 +34,6 @@ namespace Ixviro.Cooltweak.UI.Tests
             using (var server = new ApiServer("2.1.0", null).Start())
             {
                 CooltweakProxy.ApiEndpointUrl = server.Url;
-                // As the program sets it once the API says it serves plain HTTP.
-                ConfigurationManager.IsApiHttpsEnabled = false;
                 // A message must be longer than ten characters; a bug report needs a valid mail.
                 var form = new FeedbackWindowVM { SelectedFeedbackType = FeedbackTypes.Suggestion, UserMessage = "0123456789" };
                 Assert.False(form.IsFeedbackFormValid);
