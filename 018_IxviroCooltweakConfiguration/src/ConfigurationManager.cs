@@ -120,7 +120,9 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>
         /// Makes sure a user settings file exists at userLocalConfigFilePath (the current user's
         /// file when null), making one from the application's default preferences, and returns the
-        /// user settings. The roaming file is copied to the local one when only it exists.
+        /// user settings. The roaming file is copied to the local one when only it exists. When
+        /// the file is the current configuration's and that configuration holds no user settings
+        /// yet, the current configuration is loaded again, so Current.User holds them.
         /// </summary>
         public static UserSettings CheckUserWorkspaceAvailablity(ApplicationSettings applicationSettings, string userLocalConfigFilePath, string userRoamingConfigFilePath)
         {
@@ -133,23 +135,34 @@ namespace Ixviro.Cooltweak.Configuration
                 File.Copy(roamingPath, localPath);
             }
 
+            UserSettings settings;
             if (File.Exists(localPath))
-                return LoadUserSettings(localPath, true);
-
-            var settings = new UserSettings();
-            if (applicationSettings != null)
+                settings = LoadUserSettings(localPath, true);
+            else
             {
-                if (applicationSettings.DefaultPreferences != null)
-                    settings.Preferences = applicationSettings.DefaultPreferences.Clone();
-                if (applicationSettings.Templates != null)
+                settings = new UserSettings();
+                if (applicationSettings != null)
                 {
-                    foreach (var command in applicationSettings.Templates.Commands)
-                        settings.Commands.Add(command);
-                    foreach (var menu in applicationSettings.Templates.ContextMenus)
-                        settings.ContextMenus.Add(menu);
+                    if (applicationSettings.DefaultPreferences != null)
+                        settings.Preferences = applicationSettings.DefaultPreferences.Clone();
+                    if (applicationSettings.Templates != null)
+                    {
+                        foreach (var command in applicationSettings.Templates.Commands)
+                            settings.Commands.Add(command);
+                        foreach (var menu in applicationSettings.Templates.ContextMenus)
+                            settings.ContextMenus.Add(menu);
+                    }
                 }
+                // The menu editor, the shell menu and the statistics work on the user's first
+                // (main) menu: a workspace without menu templates starts with an empty one.
+                if (settings.ContextMenus.Count == 0)
+                    settings.ContextMenus.Add(new ContextMenuInfo());
+                SaveUserSettings(settings, localPath, true);
             }
-            SaveUserSettings(settings, localPath, true);
+
+            var instance = current;
+            if (instance != null && instance.User == null && string.Equals(localPath, instance.UserLocalConfigFilePath, StringComparison.OrdinalIgnoreCase))
+                instance.Reload();
             return settings;
         }
 

@@ -16,7 +16,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
     /// The user's folders come from the environment: they are pointed at a temporary folder
     /// before the configuration is first used.
     /// </summary>
-    public class SettingsTests
+    public partial class SettingsTests
     {
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "cfgtests-" + Guid.NewGuid().ToString("N"));
 
