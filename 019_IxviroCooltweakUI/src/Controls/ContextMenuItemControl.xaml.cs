@@ -149,6 +149,9 @@ namespace Ixviro.Cooltweak.UI.Controls
         private void ButtonWheel_Click(object sender, RoutedEventArgs e)
         {
             Button button = sender as Button;
+            // The actions depend on the item's place, its children and the clipboard: the list is
+            // read again at each opening.
+            button.ContextMenu.GetBindingExpression(ItemsControl.ItemsSourceProperty).UpdateTarget();
             // A menu opened through IsOpen is placed against PlacementTarget, so the wheel button
             // is set as its anchor here.
             button.ContextMenu.PlacementTarget = button;

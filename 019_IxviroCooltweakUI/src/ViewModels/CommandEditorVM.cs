@@ -250,6 +250,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 OnPropertyChanged("ContextMenuItem");
                 OnPropertyChanged("MenuDescription");
                 OnPropertyChanged("MenuName");
+                OnPropertyChanged("MenuActions");
                 OnPropertyChanged("IsEmptyPanelVisible");
             }
         }

@@ -209,7 +209,17 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             {
                 rootItem = value;
                 OnPropertyChanged("RootItem");
+                OnPropertyChanged("Items");
             }
+        }
+
+        /// <summary>
+        /// The top level of the editor's menu tree: the root item alone (none before a menu is
+        /// loaded), the menu's items being its children.
+        /// </summary>
+        public IList<ContextMenuItemControlVM> Items
+        {
+            get { return RootItem == null ? new List<ContextMenuItemControlVM>() : new List<ContextMenuItemControlVM> { RootItem }; }
         }
 
         protected string Tag

@@ -240,26 +240,25 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
             userSettings.ContextMenus.Clear();
 
             // Working the selected context menu in.
-            var menuIndex = 0;
+            var menuIndex = -1;
             foreach (var menu in ConfigurationManager.Current.User.ContextMenus)
             {
                 if (menu.Tag == selectedContextMenu.Tag)
                 {
+                    // One menu is written per menu in memory, so the count so far is the matching
+                    // menu's index there.
+                    menuIndex = userSettings.ContextMenus.Count;
                     userSettings.ContextMenus.Add(selectedContextMenu);
                 }
                 else
                 {
                     userSettings.ContextMenus.Add(menu);
-                    // menuIndex counts only the menus before and after the match that were not
-                    // replaced. With three menus and the match in the middle it ends at 2, so the
-                    // in-memory list entry at index 2 is overwritten, not the matched one.
-                    menuIndex++;
                 }
             }
 
-            // The bound check keeps the indexed write inside the list; when no menu matches,
-            // menuIndex equals Count and nothing is written.
-            if (menuIndex < ConfigurationManager.Current.User.ContextMenus.Count)
+            // The matching menu is replaced in memory too; when no menu matches, nothing is
+            // written.
+            if (menuIndex >= 0)
             {
                 ConfigurationManager.Current.User.ContextMenus[menuIndex] = selectedContextMenu;
             }
@@ -1298,6 +1297,9 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
                 TreeViewContextMenu.GiveFeedback -= treeviewFeedback;
                 IsTreeviewItemDragged = false;
+                // The drop strips over the items take the mouse only while the flag is set: a
+                // drag cancelled or dropped outside the window clears it as well.
+                ViewModel.IsContextMenuDragAndDropHelpVisible = false;
             }
         }
 

@@ -61,11 +61,8 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
             set
             {
-                // The changed event is raised with the outgoing menu, before the new value is
-                // stored, and only when there was one, so a first assignment raises nothing.
                 if (selectedContextMenu != null)
                 {
-                    OnSelectedContextMenuChanged(selectedContextMenu);
                     // Handlers are detached from the outgoing menu so its later edits no longer
                     // mark this window as changed.
                     selectedContextMenu.Change -= SelectedContextMenu_Change;
@@ -75,11 +72,14 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
                 selectedContextMenu = value;
 
+                // The changed event is raised with the incoming menu, once it is stored, and only
+                // when there is one.
                 if (selectedContextMenu != null)
                 {
                     selectedContextMenu.Change += SelectedContextMenu_Change;
                     selectedContextMenu.ItemChange += SelectedContextMenu_ItemChange;
                     selectedContextMenu.ItemCommandChange += SelectedContextMenu_ItemCommandChange;
+                    OnSelectedContextMenuChanged(selectedContextMenu);
                 }
 
                 this.OnPropertyChanged("SelectedContextMenu");
