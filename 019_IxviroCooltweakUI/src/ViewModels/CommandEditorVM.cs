@@ -252,6 +252,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 OnPropertyChanged("ContextMenuItem");
                 OnPropertyChanged("MenuDescription");
                 OnPropertyChanged("MenuName");
+                OnPropertyChanged("MenuActions");
                 OnPropertyChanged("IsEmptyPanelVisible");
             }
         }
