@@ -670,19 +670,19 @@ namespace Ixviro.Cooltweak.Configuration
                 Update<IStatsPreferencesBoxRequestDataV3>(data =>
                     {
                         data.PreferencesBox.IsAutoUpdateInstall = settings.Preferences.IsAutoUpdateInstallEnabled;
-                        // True when the NoEndNotification bit is set in EngineDisplayMode, checked
-                        // with a flag mask so other bits do not affect it.
+                        // True when the NoEndNotification bit is not set in EngineDisplayMode,
+                        // checked with a flag mask so other bits do not affect it.
                         data.PreferencesBox.IsEndNotificationVisible = (settings.Preferences.EngineDisplayMode &
                                                                         EngineActionSettings.EngineDisplayModes.
-                                                                                             NoEndNotification) ==
+                                                                                             NoEndNotification) !=
                                                                        EngineActionSettings.EngineDisplayModes.
                                                                        NoEndNotification;
 
                         data.PreferencesBox.IsNewsDisplay = settings.Preferences.IsNewsNotificationEnabled;
-                        // True when the NoProgress bit is set in EngineDisplayMode.
+                        // True when the NoProgress bit is not set in EngineDisplayMode.
                         data.PreferencesBox.IsProcessProgressVisible =
                             (settings.Preferences.EngineDisplayMode &
-                             EngineActionSettings.EngineDisplayModes.NoProgress) ==
+                             EngineActionSettings.EngineDisplayModes.NoProgress) !=
                             EngineActionSettings.EngineDisplayModes.NoProgress;
                     });
 

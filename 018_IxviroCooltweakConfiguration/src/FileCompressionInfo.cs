@@ -75,9 +75,8 @@ namespace Ixviro.Cooltweak.Configuration
         {
             if (version == 1)
             {
-                // Elements are named "format", while FileOutputCompressionInfo reads child
-                // elements named "encoder".
-                return new XElement(XName.Get("format"),
+                // Named "encoder", the child elements that FileOutputCompressionInfo reads.
+                return new XElement(XName.Get("encoder"),
                                     new XAttribute(XName.Get("name"), this.Format.ToString()));
             }
             else

@@ -95,9 +95,8 @@ namespace Ixviro.Cooltweak.Configuration
             switch (Version)
             {
                 case 1:
-                    // In Live mode a missing ProfileName is accepted. In other modes it is an
-                    // error.
-                    if (node.Element(XName.Get("ProfileName")) == null && ParameterMode != OperationParametersDefinitionModes.Live)
+                    // In Live mode a missing Mapping is accepted. In other modes it is an error.
+                    if (node.Element(XName.Get("Mapping")) == null && ParameterMode != OperationParametersDefinitionModes.Live)
                         throw new InvalidArgumentException("ProfileName", "Argument must not be null");
 
                     break;

@@ -28,7 +28,6 @@ namespace Ixviro.Cooltweak.Configuration
 
         public FontInfo(XElement node, int version) : base(node, version)
         {
-            fontSize = new DimensionInfo { Name = "FontSize" };
         }
 
         protected override void LoadFromXmlNodeInternal(XElement node, int version)
@@ -62,7 +61,7 @@ namespace Ixviro.Cooltweak.Configuration
                     // line 246, or the typeface is lost on reload.
                     TypeFaceName = node.GetNodeValue<string>("TypFaceName", null);
 
-                    var colorNode = node.Element(XName.Get("FontColor"));
+                    var colorNode = node.Element(XName.Get("dim"));
                     if (colorNode != null)
                     {
                         var fontSizeNode = new DimensionInfo(colorNode, version);

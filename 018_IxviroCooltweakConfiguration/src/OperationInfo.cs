@@ -230,8 +230,9 @@ namespace Ixviro.Cooltweak.Configuration {
                     // yields null.
                     operation = GetEmptyOperationInfo(typeAttribute.Value.ConvertTo<OperationTypes>(OperationTypes.None));
                     if (operation != null) {
-                        operation.LoadFromXmlNodeInternal(node, version);
+                        // Read first: a step's load accepts missing parameters in Live mode.
                         operation.ParameterMode = node.GetAttributeValue<OperationParametersDefinitionModes>("Parameters", OperationParametersDefinitionModes.Static);
+                        operation.LoadFromXmlNodeInternal(node, version);
                         // The saved Version is read and then replaced at once by
                         // LatestEncodingVersion, so the loaded object always reports the latest
                         // version.

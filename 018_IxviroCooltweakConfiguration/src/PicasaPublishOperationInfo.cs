@@ -100,9 +100,9 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
 
-                    // In Live mode a missing AlbumId element is accepted. In other modes it is an
+                    // In Live mode a missing Mapping element is accepted. In other modes it is an
                     // error.
-                    if (node.Element(XName.Get("AlbumId")) == null && ParameterMode != OperationParametersDefinitionModes.Live)
+                    if (node.Element(XName.Get("Mapping")) == null && ParameterMode != OperationParametersDefinitionModes.Live)
                         throw new InvalidArgumentException("AlbumId", "Argument must not be null");
 
                     break;

@@ -112,7 +112,7 @@ namespace Ixviro.Cooltweak.Configuration
         throw new InvalidArgumentException("version", String.Format("Version is out of range [{0}]", version));
       }
 
-      var cultureName = node.GetAttributeValue<string>("culture", "");
+      var cultureName = node.GetAttributeValue<string>("Culture", "");
       // An empty or missing name falls back to the invariant culture. An unknown name makes the
       // CultureInfo constructor throw.
       Culture = String.IsNullOrEmpty(cultureName) ? CultureInfo.InvariantCulture : new CultureInfo(cultureName);
@@ -195,7 +195,7 @@ namespace Ixviro.Cooltweak.Configuration
                        new XAttribute("IsTooltipEnabled", IsTooltipEnabled.ToString().ToLowerInvariant()),
                        new XAttribute("IsCooltweakOnlyNews", IsCooltweakOnlyNews.ToString().ToLowerInvariant()), 
                        new XAttribute("IsNewsNotificationEnabled", IsNewsNotificationEnabled.ToString().ToLowerInvariant()), 
-                       new XAttribute("EngineDisplayMode", EngineDisplayMode.ToString("F").ToLowerInvariant()),
+                       new XAttribute("EngineDisplayMode", EngineDisplayMode.ToString("d")),
                        new XElement("ResourceDirectory",
                                     new XCData(ResourcesDirectory ?? string.Empty)),
                        new XElement("BackupDirectory",

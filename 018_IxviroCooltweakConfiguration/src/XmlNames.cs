@@ -129,7 +129,8 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>
-    /// Node names of the geometry and pixel shader operations. Each value is the member's own name.
+    /// Node names of the geometry and pixel shader operations. Each value is the member's own name,
+    /// but sufixrot's: the element that GeometryInfo writes.
     /// </summary>
     public static class Internationalization
     {
@@ -142,7 +143,7 @@ namespace Ixviro.Cooltweak.Configuration
                 public const string equipments = "equipments";
                 public const string parameters = "parameters";
                 public const string position = "position";
-                public const string sufixrot = "sufixrot";
+                public const string sufixrot = "Info";
                 public const string trash = "trash";
                 public const string description = "description";
                 public const string instances = "instances";

@@ -370,9 +370,8 @@ namespace Ixviro.Cooltweak.Configuration
                 info.TweakCount++;
             }
 
-            // Overwritten per item, so the result reflects only the last item visited, not any
-            // item.
-            info.IsUnicode = item.Label.ContainsUnicodeCharacter();
+            // Stays true once any label contains a Unicode character.
+            info.IsUnicode = info.IsUnicode || item.Label.ContainsUnicodeCharacter();
 
             // An empty id means no command is attached; duplicates are kept out so each command
             // counts once.

@@ -71,8 +71,9 @@ namespace Ixviro.Cooltweak.Configuration
                 }
 
                 UserAppVersionInstallInfo inst;
-                // Each Install child loads with the same format version as its parent.
-                foreach (var item in node.Elements(XName.Get("Install")))
+                // Each install record ("data", as UserAppVersionInstallInfo saves it) loads with
+                // the same format version as its parent.
+                foreach (var item in node.Elements(XName.Get("data")))
                 {
                     inst = new UserAppVersionInstallInfo(item, version);
                     Installs.Add(inst);

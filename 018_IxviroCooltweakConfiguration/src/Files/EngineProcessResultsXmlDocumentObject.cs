@@ -159,7 +159,7 @@ namespace Ixviro.Cooltweak.Configuration.Files
                     var resultNodes = rootElement.Element(XName.Get("CommandResults"));
                     if (resultNodes != null)
                     {
-                        foreach (var resultNode in resultNodes.Elements(XName.Get("CommandResult")))
+                        foreach (var resultNode in resultNodes.Elements(XName.Get("result")))
                         {
                             // Each command result is given the document version so that it parses
                             // with the same layout as its parent.
