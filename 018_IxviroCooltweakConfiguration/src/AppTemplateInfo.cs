@@ -96,7 +96,7 @@ namespace Ixviro.Cooltweak.Configuration
                     // Categories are cleared only when a UsedCommands element exists; without it,
                     // the categories already in the list are kept.
                     this.Categories.Clear();
-                    foreach (var elem in usedCommandsNode.Elements(XName.Get("Category")))
+                    foreach (var elem in usedCommandsNode.Elements(XName.Get("category")))
                     {
                         this.Categories.Add(new CommandCategoryInfo(elem, version));
                     }

@@ -41,7 +41,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
                     // Label and description element names carry the ApplicationID.CultureInfoKey
-                    // prefix; the presets element name does not.
+                    // prefix; the preset's Operation element name does not.
                     labelNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Label"));
                     if (labelNode != null)
                     {
@@ -62,9 +62,9 @@ namespace Ixviro.Cooltweak.Configuration
                             IsDescriptionLocalized = localizationAttribute2.Value.ConvertTo<bool>();
                     }
 
-                    presetsNode = node.Element(XName.Get("presets"));
-                    // A missing presets element leaves Presets null, and saving then writes no
-                    // presets element.
+                    presetsNode = node.Element(XName.Get("Operation"));
+                    // A missing Operation element leaves Presets null, and saving then writes no
+                    // Operation element.
                     if (presetsNode != null)
                         Presets = OperationInfo.LoadOperationFromXmlNode(presetsNode, version);
                     break;

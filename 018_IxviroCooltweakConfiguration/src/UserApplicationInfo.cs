@@ -87,7 +87,7 @@ namespace Ixviro.Cooltweak.Configuration
                 // duplicates.
                 this.EncryptedData.Clear();
 
-                foreach (XElement current in element.Elements(XName.Get("PrivateEntryInfo")))
+                foreach (XElement current in element.Elements(XName.Get(Constants.XMLNODE_SIZEENTRY)))
                 { this.EncryptedData.Add(new PrivateEntryInfo(current, version)); }
 
                 return;

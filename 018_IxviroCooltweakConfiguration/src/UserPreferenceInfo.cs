@@ -139,7 +139,7 @@ namespace Ixviro.Cooltweak.Configuration
         var nodes = node.Element("UnitResolutions");
         if(nodes != null)
         {
-          foreach(var child in nodes.Elements("UnitResolution"))
+          foreach(var child in nodes.Elements("Unit"))
           {
             var newInfo = new UnitResolutionInfo(child, version);
             // When a unit appears more than once, the first entry wins and later ones are skipped.

@@ -97,7 +97,7 @@ namespace Ixviro.Cooltweak.Configuration
             // Version is set before any section is parsed because every child constructor receives
             // it and may read the XML differently per version.
             usersettings.Version = xmlDocVersion;
-            xmlAttrVersion = xmlRootNode.Attribute(System.Xml.Linq.XName.Get("SerializerVersion")); 
+            xmlAttrVersion = xmlRootNode.Attribute(System.Xml.Linq.XName.Get("CooltweakVersion")); 
             if (xmlAttrVersion != null && !string.IsNullOrEmpty(xmlAttrVersion.Value))
             {
                 usersettings.SerializerVersion = ShortVersionInfo.FromVersion(xmlAttrVersion.Value);
