@@ -125,6 +125,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     this.PreviousLabel = this.Label;
                     this.label = value;
                     OnLabelChanged();
+                    this.OnPropertyChanged("Label");
                     this.OnPropertyChanged("IsLabelModified");
                 }
             }
@@ -137,12 +138,13 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             get { return this.metaValue; }
             set
             {
-                // No "MetaValue" PropertyChanged is raised here. Listeners get MetaValueChanged,
-                // and the action list is rebuilt so its offers match the new value.
+                // Listeners get MetaValueChanged too, and the action list is rebuilt so its offers
+                // match the new value.
                 if (metaValue != value)
                 {
                     this.metaValue = value;
                     OnMetaValueChanged();
+                    this.OnPropertyChanged("MetaValue");
                     this.OnPropertyChanged("IsMetaValueModified");
                     this.OnPropertyChanged("MetaValueAsImage");
                     UpdateAvailableActions();

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interactivity;
 using System.Windows.Media;
@@ -564,6 +565,12 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 ControlMapping.Add(field.MetaField, textControl);
             else
                 Tracer.Info(string.Format("Field {0} is already mapped to {1}, {2} is not registered.", field.MetaField, ControlMapping[field.MetaField], textControl));
+
+            // The box shows the field's label while it is not focused; what is typed goes to the
+            // field's MetaValue, which the OK button then validates.
+            var placeholder = this.GetBehavior<TextBoxPlaceholderBehavior>(textControl);
+            BindingOperations.SetBinding(placeholder, TextBoxPlaceholderBehavior.PlaceholderLabelProperty, new Binding("Label") { Source = field });
+            BindingOperations.SetBinding(placeholder, TextBoxPlaceholderBehavior.TextProperty, new Binding("MetaValue") { Source = field, Mode = BindingMode.TwoWay });
 
             // Builds the suggestion groups in a fixed order, with up to 6 entries each. Empty
             // groups are dropped, and the last group that remains is flagged so the popup can
