@@ -201,7 +201,8 @@ namespace Ixviro.Cooltweak.Common
 
 		/// <summary>
 		/// An action runs when its command is valid (warnings allowed) and at least one of its
-		/// files exists and has a format that every operator of the command supports.
+		/// files exists and has a format that every operator of the command supports; a command
+		/// without any operator runs when its files carry edited metadata, on the files that exist.
 		/// </summary>
 		public static EnginProcessValidationStates GetEngineActionState(CommandInfo command, IList<EngineFileMetaInfo> files, out IList<CommandValidationMessage> commandMessages, out IList<FileValidationMessage> fileMessages)
 		{
@@ -214,8 +215,11 @@ namespace Ixviro.Cooltweak.Common
 			}
 
 			CommandValidationStates commandState = GetCommandState(command, out commandMessages);
+			// A command without any operator only writes the metadata edited on its files.
+			bool isMetadataOnly = command.Operations.Count == 0 && files.Any(f => f != null && f.MetaDataOverrides.Count > 0);
 
-			if (commandState != CommandValidationStates.Valid && commandState != CommandValidationStates.Warning)
+			if (commandState != CommandValidationStates.Valid && commandState != CommandValidationStates.Warning
+				&& !(isMetadataOnly && commandState == CommandValidationStates.Empty))
 				return EnginProcessValidationStates.Error;
 
 			foreach (EngineFileMetaInfo file in files)
@@ -224,7 +228,7 @@ namespace Ixviro.Cooltweak.Common
 					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileNotFound });
 				else if (file.Format == null)
 					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileFormatUnknown });
-				else if (!command.GetSupportedFormats(new List<FileFormats> { file.Format.Format }).Contains(file.Format.Format))
+				else if (!isMetadataOnly && !command.GetSupportedFormats(new List<FileFormats> { file.Format.Format }).Contains(file.Format.Format))
 					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileFormatNotSupported });
 			}
 

@@ -1197,13 +1197,18 @@ namespace Ixviro.Cooltweak.Editor
                         continue;
                     }
 
+                    // A file handed by the live editor keeps the metadata edited there. With no
+                    // operation to run, the files whose metadata was edited are kept: the engine
+                    // only writes those edits (a metadata-only run).
+                    EngineFileMetaInfo liveFile = (liveFiles ?? new List<EngineFileMetaInfo>()).FirstOrDefault(f => f.File == mfile);
+
                     // vérifier que le format de fichier est supporté par l'opération
-                    if (command.GetSupportedFormats(new List<FileFormats> { fileMeta.Format.Format }).Count != 1)
+                    if (command.GetSupportedFormats(new List<FileFormats> { fileMeta.Format.Format }).Count != 1
+                        && !(command.Operations.Count == 0 && liveFile != null && liveFile.MetaDataOverrides.Count > 0))
                         continue;
 
-                    // ajouter le fichier à la liste des fichiers à traiter; a file handed by the
-                    // live editor keeps the metadata edited there.
-                    engineAction.Files.Add((liveFiles ?? new List<EngineFileMetaInfo>()).FirstOrDefault(f => f.File == mfile) ?? new EngineFileMetaInfo(fileMeta));
+                    // ajouter le fichier à la liste des fichiers à traiter
+                    engineAction.Files.Add(liveFile ?? new EngineFileMetaInfo(fileMeta));
                 }
                 catch (IOException)
                 {

@@ -239,8 +239,9 @@ namespace Ixviro.Cooltweak.Engine
                         SetEngineActionSettings(EngineActionSettings.LoadFromXml(jobXmlDoc));
 
                         // A job with no operations exits with code 3 before any update check,
-                        // progress UI or engine work.
-                        if (GetEngineActionSettings().Command.Operations.Count == 0)
+                        // progress UI or engine work, unless its files carry metadata edited in
+                        // the live editor: the engine then only writes those.
+                        if (GetEngineActionSettings().Command.Operations.Count == 0 && !GetEngineActionSettings().Files.Any(f => f.MetaDataOverrides.Count > 0))
                         {
                             Application.Current.Shutdown(3);
                             return;
