@@ -162,6 +162,8 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                 vm.Cancel += Viewmodel_Cancel;
                 vm.Validate += Viewmodel_Validate;
                 vm.DialogRequest += Viewmodel_DialogRequest;
+                vm.MapEditableViewmodel.Validate += MapEditableViewmodel_Closed;
+                vm.MapEditableViewmodel.Cancel += MapEditableViewmodel_Closed;
             }
         }
 
@@ -172,6 +174,8 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                 vm.Cancel -= Viewmodel_Cancel;
                 vm.Validate -= Viewmodel_Validate;
                 vm.DialogRequest -= Viewmodel_DialogRequest;
+                vm.MapEditableViewmodel.Validate -= MapEditableViewmodel_Closed;
+                vm.MapEditableViewmodel.Cancel -= MapEditableViewmodel_Closed;
             }
         }
 
@@ -366,6 +370,15 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             map.OnCenterMapRequest();
             ViewModel.IsInModalMode = true;
             map.IsVisible = true;
+            MapBox.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// The map's OK and Cancel close it (the view model leaves the modal mode).
+        /// </summary>
+        private void MapEditableViewmodel_Closed(object sender, EventArgs e)
+        {
+            MapBox.Visibility = Visibility.Collapsed;
         }
 
         private void CommandActionUndo_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
