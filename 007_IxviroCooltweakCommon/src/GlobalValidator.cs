@@ -176,7 +176,8 @@ namespace Ixviro.Cooltweak.Common
 		}
 
 		/// <summary>
-		/// Each enabled event command must hold a valid script command with a path to run.
+		/// Each enabled event command must hold a valid script command with a path to run, or an
+		/// embedded script.
 		/// </summary>
 		public static CommandValidationStates GetOutputOptionsEventCommandPanelState(OutputInfo options, out IList<CommandValidationMessage> messages)
 		{
@@ -190,7 +191,7 @@ namespace Ixviro.Cooltweak.Common
 				if (eventCommand == null || !eventCommand.IsEnabled)
 					continue;
 
-				if (eventCommand.Command == null || string.IsNullOrEmpty(eventCommand.Command.ScriptPath))
+				if (eventCommand.Command == null || !eventCommand.Command.IsEmbeddedScriptContent && string.IsNullOrEmpty(eventCommand.Command.ScriptPath))
 					messages.Add(new CommandValidationMessage { State = CommandValidationStates.Error, Code = CommandValidationCodes.OutputOptionsProcessingPathIsInvalid });
 				else if (!eventCommand.Command.IsValid)
 					messages.Add(new CommandValidationMessage { State = CommandValidationStates.Error, Code = CommandValidationCodes.OutputOptionsEventCommandIsInvalid });

@@ -377,10 +377,10 @@ namespace Ixviro.Cooltweak.Configuration
         }
 
         /// <summary>
-        /// Truncates the stored width toward zero without converting its unit, so this is pixels
-        /// only when the width is set in pixels; returns -1 when there is no width or no value.
+        /// The width in pixels: a percentage of the source width, any other unit converted by the
+        /// unit resolutions; -1 when there is no width or no value.
         /// </summary>
-        public Int32 GetPixelWidth()
+        public Int32 GetPixelWidth(Double sourceWidth)
         {
             if (this.Width != null)
             {
@@ -389,17 +389,17 @@ namespace Ixviro.Cooltweak.Configuration
                 value = this.Width.Value;
                 if (value.HasValue)
                 {
-                    return (Int32)value.Value;
+                    return this.Width.Unit == SizeUnits.Percent ? (Int32)(sourceWidth * value.Value / 100.0) : SizeUnitManager.ConvertToPixel(value.Value, this.Width.Unit);
                 }
             }
             return -1;
         }
 
         /// <summary>
-        /// Same as the width accessor: truncated, unconverted, and -1 when the height or its value
+        /// Same as the width accessor, against the source height; -1 when the height or its value
         /// is missing.
         /// </summary>
-        public Int32 GetPixelHeight()
+        public Int32 GetPixelHeight(Double sourceHeight)
         {
             if (this.Height != null)
             {
@@ -408,7 +408,7 @@ namespace Ixviro.Cooltweak.Configuration
                 value = this.Height.Value;
                 if (value.HasValue)
                 {
-                    return (Int32)value.Value;
+                    return this.Height.Unit == SizeUnits.Percent ? (Int32)(sourceHeight * value.Value / 100.0) : SizeUnitManager.ConvertToPixel(value.Value, this.Height.Unit);
                 }
             }
             return -1;

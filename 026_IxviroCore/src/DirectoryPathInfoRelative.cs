@@ -30,7 +30,7 @@ namespace Ixviro.Core
                 }
             }
         }
-        public static readonly Regex ValidationRegex = new Regex(@"^((\.\.(\/|\\))?((\.)|(((\.\.(\/|\\)?)|(\.\/)|([a-zA-Z][\w]+))((\/|\\)([a-zA-Z][\w]+)?)?))+)$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        public static readonly Regex ValidationRegex = new Regex(@"^((\.\.(\/|\\))?((\.)|(((\.\.(\/|\\)?)|(\.\/)|((?>[^:\/\\\*\?\""\<\>\|\t\n\r]+)))((\/|\\)((?>[^:\/\\\*\?\""\<\>\|\t\n\r]+))?)?))+)$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
         
         
         public int UpperLevels {

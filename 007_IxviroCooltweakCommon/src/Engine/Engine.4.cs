@@ -318,7 +318,10 @@ namespace Ixviro.Cooltweak.Common.Engine
                 outResult = new MemoryStream();
 
                 encoder.Save(outResult);
-
+            }
+            else
+            {
+                // Already in that palette, the file stays as it is: its own bytes give the size.
                 image.Seek(0, SeekOrigin.Begin);
                 image.CopyTo(outResult);
             }

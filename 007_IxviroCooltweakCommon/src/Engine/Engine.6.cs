@@ -373,6 +373,12 @@ namespace Ixviro.Cooltweak.Common.Engine
                         foreach (var path in ((FileExecutionResult)commandResult).TemporaryFiles)
                             paths.Add(path);
 
+                // The event commands' temporary files (an embedded script) go with them.
+                foreach (var eventResult in new[] { result.EventCommandBefore, result.EventCommandAfter })
+                    if (eventResult != null)
+                        foreach (var path in eventResult.TemporaryFiles)
+                            paths.Add(path);
+
                 DeleteTemporaryFiles(multipleOperatorsDirectories.Values.ToList(), paths);
             }
 

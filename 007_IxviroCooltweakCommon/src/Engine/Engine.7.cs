@@ -107,7 +107,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     // path prefix, suffix and separator) are resolved against the whole list.
                     return GetCommandArgumentLine(content, files, eventCommand, fileContext, tracer);
                 }
-            }.ProcessFile(files.First(), new EngineContext());
+            }.ProcessFile(files.First(), new EngineContext { TemporaryDirectory = UserWorkingDirectory });
         }
         #endregion
     }

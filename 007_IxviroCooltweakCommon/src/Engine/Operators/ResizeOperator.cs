@@ -189,8 +189,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                                   // In cover mode the encoded frame takes the box size, while the
                                   // scaler still produces the larger cover size; the rectangle
                                   // below picks the visible part.
-                                  viewportWidth = Parameters.Width.Value.Value;
-                                  viewportHeight = Parameters.Height.Value.Value;
+                                  viewportWidth = Parameters.GetPixelWidth(width);
+                                  viewportHeight = Parameters.GetPixelHeight(height);
 
                                   Point outputFrameLocation = GetCropRectangleLocation(new Size(viewportWidth, viewportHeight), (Size)newFrameSize);
 
@@ -311,10 +311,10 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                     if (Parameters.ResizingMode == ResizeOperationInfo.ResizingModes.OuterFramed)
                     {
-                        // Clamped to one pixel here, unlike the WIC path, which uses the raw box
-                        // values.
-                        double viewportWidth = Math.Max(1, Parameters.Width.Value.Value);
-                        double viewportHeight = Math.Max(1, Parameters.Height.Value.Value);
+                        // Clamped to one pixel here, unlike the WIC path, which uses the box
+                        // values as they are.
+                        double viewportWidth = Math.Max(1, Parameters.GetPixelWidth(frame.Width));
+                        double viewportHeight = Math.Max(1, Parameters.GetPixelHeight(frame.Height));
 
                         Point outputFrameLocation = GetCropRectangleLocation(new Size(viewportWidth, viewportHeight), (Size)newFrameSize);
 
@@ -404,16 +404,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             scalingOption = Parameters.ScalingOption;
             if (scalingOption == ResizeOperationInfo.ScalingOptions.DownOnly)
             {
-                pixelWidth = Parameters.GetPixelWidth();
-                pixelHeight = Parameters.GetPixelHeight();
+                pixelWidth = Parameters.GetPixelWidth(frameSize.Width);
+                pixelHeight = Parameters.GetPixelHeight(frameSize.Height);
 
                 // We cannot use the image, since upscaling is not allowed
                 if (pixelWidth > frameSize.Width && pixelHeight > frameSize.Height) return null;
             }
             else if (scalingOption == ResizeOperationInfo.ScalingOptions.UpOnly)
             {
-                pixelWidth = Parameters.GetPixelWidth();
-                pixelHeight = Parameters.GetPixelHeight();
+                pixelWidth = Parameters.GetPixelWidth(frameSize.Width);
+                pixelHeight = Parameters.GetPixelHeight(frameSize.Height);
 
                 // We cannot use the image, since downscaling is not allowed
                 if (pixelWidth < frameSize.Width || pixelHeight < frameSize.Height) return null;
@@ -426,15 +426,15 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     // source.
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("width", "The width and height must be specified in this resizing mode.");
 
-                    width = Parameters.GetPixelWidth();
-                    height = Parameters.GetPixelHeight();
+                    width = Parameters.GetPixelWidth(frameSize.Width);
+                    height = Parameters.GetPixelHeight(frameSize.Height);
                     break;
 
                 case ResizeOperationInfo.ResizingModes.InnerFramed:
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("size", "The width and height must be specified to fit the image.");
 
-                    pixelWidth = Parameters.GetPixelWidth();
-                    pixelHeight = Parameters.GetPixelHeight();
+                    pixelWidth = Parameters.GetPixelWidth(frameSize.Width);
+                    pixelHeight = Parameters.GetPixelHeight(frameSize.Height);
 
                     // The image must fit into the specified dimensions
                     ratioSize = GetRatioSizeByWidth(frameSize, pixelWidth);
@@ -451,8 +451,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 case ResizeOperationInfo.ResizingModes.OuterFramed:
                     if (!hasWidth || !hasHeight) throw new InvalidArgumentException("height", "The width and height must be specified in this resizing mode.");
 
-                    pixelWidth = Parameters.GetPixelWidth();
-                    pixelHeight = Parameters.GetPixelHeight();
+                    pixelWidth = Parameters.GetPixelWidth(frameSize.Width);
+                    pixelHeight = Parameters.GetPixelHeight(frameSize.Height);
 
                     // The image must cover the specified dimensions, the rest is cropped
                     ratioSize = GetRatioSizeByWidth(frameSize, pixelWidth);

@@ -89,7 +89,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         // The convert step works on the scratch copy, so the source file is left unchanged.
         FileMetaInfo fileMetaInfo = new FileMetaInfo();
         fileMetaInfo.File = new FileInfo(temporarilySaveToFile);
-        fileMetaInfo.Format = FileFormat.Get(targetFormat);
+        fileMetaInfo.Format = file.Format;
         fileMetaInfo.MetaData = file.MetaData;
 
         EngineFileMetaInfo engineFile = new EngineFileMetaInfo(fileMetaInfo, file.MetaDataOverrides, file.OperationOverrides);
