@@ -295,10 +295,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                             PreviousOperationResults = operationResults
                         };
 
-                        // Workflow window items are not processed here, and the previous results
-                        // pass on unchanged to the next operator.
-                        if (multipleOperator.Parameters.IsWorkflowWindowItem == false)
-                            operationResults = multipleOperator.ProcessFiles(temporaryFiles, multipleContext);
+                        // Workflow window items (the publish steps) are processed here too:
+                        // their operator runs the workflow window over the files.
+                        operationResults = multipleOperator.ProcessFiles(temporaryFiles, multipleContext);
                     }
                     catch (Exception ex)
                     {

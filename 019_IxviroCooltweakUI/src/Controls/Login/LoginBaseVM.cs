@@ -2,6 +2,7 @@ using System;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Tools;
+using Ixviro.Cooltweak.UI.Services;
 using Ixviro.Cooltweak.UI.ViewModels;
 using Ixviro.Wpf.ViewModels;
 
@@ -66,8 +67,26 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
             // authStatus is read for the trace first, so a null status throws before
             // AuthenticationDone is raised.
             Tracer.Dbg("Authentication request done: " + authStatus.AuthenticationStatus);
-            if (AuthenticationDone != null)
+            if (AuthenticationDone == null) return;
+            try
+            {
                 AuthenticationDone(this, new Core.Utils.EventArgs<AuthenticationInfo>(authStatus));
+            }
+            catch (Exception ex)
+            {
+                // The provider turns the sign-in into its account token first; a service that
+                // refuses it (e.g. "not signed in") is answered with Retry or Close, which
+                // MainVM handles by this code.
+                Tracer.Error("Authentication.OnAuthenticationDone", ex, false);
+                OnError(new InteractiveWorkflowVM.DialogErrorInfo("AccessDeniedDialogMessage", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
+                {
+                    Error = ex,
+                    IsModal = true,
+                    Title = Translator.GetString("ProviderWebException_ImpossibleToConnect"),
+                    Description = ProviderWebException.GetDescription(ProviderWebException.GetErrorTypes(ex)),
+                    MessageButtons = Controls.Dialogs.UserMessageBoxVM.DialogButtons.Close | Controls.Dialogs.UserMessageBoxVM.DialogButtons.Retry
+                });
+            }
         }
         /// <summary>
         /// Occurs when the authentication message has changed.

@@ -178,8 +178,10 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         {
             var msgId = results.MessageId;
 
-            // Retry restarts sign-in. Any other button ends the whole workflow.
-            if (msgId == "AccessDeniedDialogMessage")
+            // The sign-in's own Close/Retry dialogs: a refused sign-in, a page that could not be
+            // reached and an account that could not be read. Retry restarts sign-in. Any other
+            // button ends the whole workflow.
+            if (msgId == "AccessDeniedDialogMessage" || msgId == "WebBrowserLogin.LoginHttpError" || msgId == "AuthenticationLoaderError")
             {
                 if (results.Button == UserMessageBoxVM.DialogButtons.Retry)
                     ServiceLogin.StartAuthentication();
@@ -316,8 +318,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         void AuthenticationLoader_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // Any failure while loading the profile keeps the wizard on this step and shows a
-            // modal Close/Retry dialog. Only the "AccessDeniedDialogMessage" result is handled in
-            // OnUserDialogResultInternal.
+            // modal Close/Retry dialog, answered in OnUserDialogResultInternal.
             if (e.Error != null)
             {
                 Tracer.Error("Authentication.AuthenticationLoader_RunWorkerCompleted" + Provider.WindowTitle, e.Error, false);

@@ -169,6 +169,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
             // view-model, so only one of the two login views is bound at a time.
             BrowserLogin.ViewModel = ViewModel.ServiceLogin as WebBrowserLoginVM;
             RequestLogin.ViewModel = ViewModel.ServiceLogin as WebRequestLoginVM;
+            // Only the bound one shows: the browser's window would cover the login form.
+            BrowserLogin.Visibility = BrowserLogin.ViewModel == null ? Visibility.Collapsed : Visibility.Visible;
+            RequestLogin.Visibility = RequestLogin.ViewModel == null ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
 			{
 				results.IsSuccess = false;
 				results.Error = err;
-				results.Data.AuthenticationStatus = AuthenticationInfo.AuthenticationStatuses.Failure;
+				results.Data = new AuthenticationInfo(AuthenticationInfo.AuthenticationStatuses.Failure);
 			}
 
 			return results;
