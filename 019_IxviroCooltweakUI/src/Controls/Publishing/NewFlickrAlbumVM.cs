@@ -38,8 +38,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         }
 
         /// <summary>
-        /// Same rules as the Picasa check: null albums gives null, else ErrorCodes values cast to
-        /// int.
+        /// Same rules as the Picasa check: null albums or a name that passed gives null, else
+        /// ErrorCodes values cast to int.
         /// </summary>
         public override IList<int> Validate(IList<UserAlbumVM> albums)
         {
@@ -51,8 +51,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     errors.Add((Int32)ErrorCodes.InvalidAlbumName);
                 }
 
-                // New or empty albums are ignored here, and the name match ignores case.
-                if (albums.Count(a => a.IsNew == false && a.IsEmpty == false && a.Name.ToLowerInvariant() == Name.ToLowerInvariant()) > 0)
+                // New or empty albums are ignored here, and the name match ignores case. Only a
+                // valid name is compared.
+                else if (albums.Count(a => a.IsNew == false && a.IsEmpty == false && a.Name.ToLowerInvariant() == Name.ToLowerInvariant()) > 0)
                 {
                     errors.Add((Int32)ErrorCodes.AlreadyUsedAlbumName);
                 }
@@ -62,7 +63,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return null;
             }
 
-            return errors;
+            return errors.Count > 0 ? errors : null;
         }
     }
 }

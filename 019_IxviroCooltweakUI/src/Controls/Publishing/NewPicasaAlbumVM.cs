@@ -66,8 +66,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         }
 
         /// <summary>
-        /// Returns null when albums is null, else a list of ErrorCodes values cast to int; an empty
-        /// list means the name passed.
+        /// Returns null when albums is null or the name passed (as ChooseAlbumVM tests), else a list
+        /// of ErrorCodes values cast to int.
         /// </summary>
         public override IList<int> Validate(IList<UserAlbumVM> albums)
         {
@@ -80,8 +80,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 }
 
                 // Only existing, non-empty albums count, and the match ignores case, so "Trip"
-                // clashes with "TRIP".
-                if (albums.Count(a => a.IsNew == false && a.IsEmpty == false && a.Name.ToLowerInvariant() == Name.ToLowerInvariant()) > 0)
+                // clashes with "TRIP". Only a valid name is compared.
+                else if (albums.Count(a => a.IsNew == false && a.IsEmpty == false && a.Name.ToLowerInvariant() == Name.ToLowerInvariant()) > 0)
                 {
                     errors.Add((Int32)ErrorCodes.AlreadyUsedAlbumName);
                 }
@@ -91,7 +91,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return null;
             }
 
-            return errors;
+            return errors.Count > 0 ? errors : null;
         }
     }
 }

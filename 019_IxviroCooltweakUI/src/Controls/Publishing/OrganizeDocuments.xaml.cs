@@ -32,6 +32,27 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             // backslash, so the working directory is expected without a trailing separator.
             MapReadOnly.CacheFolder = ConfigurationManager.Current.User.Preferences.WorkingDirectory + @"\map\readonly";
             MapEditable.CacheFolder = ConfigurationManager.Current.User.Preferences.WorkingDirectory + @"\map\editable";
+
+            // Each service's document properties ask this view to open their menus, apply their
+            // actions and edit the grouped prefix or suffix.
+            FacebookProperties.ActionMenuClick += ButDocumentAction_Click;
+            TwitterProperties.ActionMenuClick += ButDocumentAction_Click;
+            Web500pxProperties.ActionMenuClick += ButDocumentAction_Click;
+            FacebookProperties.ActionMenuItemClick += DocumentActionContextMenu_MouseUp;
+            FlickrProperties.ActionMenuItemClick += DocumentActionContextMenu_MouseUp;
+            PicasaProperties.ActionMenuItemClick += DocumentActionContextMenu_MouseUp;
+            TwitterProperties.ActionMenuItemClick += DocumentActionContextMenu_MouseUp;
+            Web500pxProperties.ActionMenuItemClick += DocumentActionContextMenu_MouseUp;
+            FacebookProperties.DescriptionPrefixClick += LinkPrefix_MouseLeftButtonUp;
+            FlickrProperties.DescriptionPrefixClick += LinkPrefix_MouseLeftButtonUp;
+            PicasaProperties.DescriptionPrefixClick += LinkPrefix_MouseLeftButtonUp;
+            TwitterProperties.MessagePrefixClick += LinkPrefix_MouseLeftButtonUp;
+            Web500pxProperties.DescriptionPrefixClick += LinkPrefix_MouseLeftButtonUp;
+            FacebookProperties.DescriptionSuffixClick += LinkSuffix_MouseLeftButtonUp;
+            FlickrProperties.DescriptionSuffixClick += LinkSuffix_MouseLeftButtonUp;
+            PicasaProperties.DescriptionSuffixClick += LinkSuffix_MouseLeftButtonUp;
+            TwitterProperties.MessageSuffixClick += LinkSuffix_MouseLeftButtonUp;
+            Web500pxProperties.DescriptionSuffixClick += LinkSuffix_MouseLeftButtonUp;
         }
         #endregion .ctors
 
