@@ -11,21 +11,21 @@ namespace Ixviro.Cooltweak.Common
 	public static class Translator
 	{
 		/// <summary>
-		/// Keys are either "EnumTypeName.Value" strings from GetEnumKey or bare property names;
+		/// Keys are either "EnumTypeName_Value" strings from GetEnumKey or bare property names;
 		/// several properties share one resource key, for example Subject and Title both resolve to
 		/// "MetaData.Title".
 		/// </summary>
 		private static readonly IDictionary<string, string> _KeyMappings = new Dictionary<string, string>
 		{
-			{ GetEnumKey(CommonMetaFields.Authors), "MetaField.Authors" },
-			{ GetEnumKey(CommonMetaFields.Copyright), "MetaField.Copyright" },
-			{ GetEnumKey(CommonMetaFields.DateTaken), "MetaField.DateTaken" },
-			{ GetEnumKey(CommonMetaFields.Description),  "MetaField.Description" },
-			{ GetEnumKey(CommonMetaFields.GpsLocation), "MetaField.GpsLocation" },
-			{ GetEnumKey(CommonMetaFields.Keywords), "MetaField.Keywords" },
-			{ GetEnumKey(CommonMetaFields.Rating), "MetaField.Rating" },
-			{ GetEnumKey(CommonMetaFields.Subject), "MetaField.Subject"},
-			{ GetEnumKey((CommonMetaFields.Title)), "MetaField.Title" },
+			{ GetEnumKey(CommonMetaFields.Authors), "FileMetaProperties_Authors" },
+			{ GetEnumKey(CommonMetaFields.Copyright), "FileMetaProperties_Copyright" },
+			{ GetEnumKey(CommonMetaFields.DateTaken), "FileMetaProperties_DateTaken" },
+			{ GetEnumKey(CommonMetaFields.Description),  "FileMetaProperties_Description" },
+			{ GetEnumKey(CommonMetaFields.GpsLocation), "FileMetaProperties_GpsLocation" },
+			{ GetEnumKey(CommonMetaFields.Keywords), "FileMetaProperties_Keywords" },
+			{ GetEnumKey(CommonMetaFields.Rating), "FileMetaProperties_Rating" },
+			{ GetEnumKey(CommonMetaFields.Subject), "FileMetaProperties_Subject"},
+			{ GetEnumKey((CommonMetaFields.Title)), "FileMetaProperties_Title" },
 
 			{ MetaCommonProperties.Title.ToString(), "MetaData.Title" },
 			{ MetaCommonProperties.Subject.ToString(), "MetaData.Title" },
@@ -64,12 +64,12 @@ namespace Ixviro.Cooltweak.Common
 		};
 
 			/// <summary>
-			/// Builds "TypeName.Value", for example "CommonMetaFields.Title", then passes it
-			/// through the key mappings so it becomes "MetaField.Title".
+			/// Builds "TypeName_Value", for example "CommonMetaFields_Title", then passes it
+			/// through the key mappings so it becomes "FileMetaProperties_Title".
 			/// </summary>
 			public static string GetEnumKey(Enum e)
 		{
-			return GetResolvedKey(e.GetType().Name + "." + e);
+			return GetResolvedKey(e.GetType().Name + "_" + e);
 		}
 
 		/// <summary>

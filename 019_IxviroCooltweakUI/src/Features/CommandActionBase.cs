@@ -26,9 +26,9 @@ namespace Ixviro.Cooltweak.UI.Features
 
 		public override string Label
 		{
-			// The label key is the enum key plus "_Label", so each kind needs its own translation
+			// The label key is the enum key plus "_Done", so each kind needs its own translation
 			// entry.
-			get { return Translator.GetString(Translator.GetEnumKey(CommandAction) + "_Label"); }
+			get { return Translator.GetString(Translator.GetEnumKey(CommandAction) + "_Done"); }
 		}
 
 		public override bool IsUndoEnabled

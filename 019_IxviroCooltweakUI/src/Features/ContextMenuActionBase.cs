@@ -67,8 +67,8 @@ namespace Ixviro.Cooltweak.UI.Features
             get
             {
                 // The label is looked up at each read, so it follows the current language; the key
-                // is the enum key with "_Translated" appended.
-                return Translator.GetString(Translator.GetEnumKey(MenuAction) + "_Translated");
+                // is the enum key with "_Done" appended.
+                return Translator.GetString(Translator.GetEnumKey(MenuAction) + "_Done");
             }
         }
 

@@ -91,9 +91,9 @@ namespace Ixviro.Cooltweak.UI.Windows
         {
             get
             {
-                // The resource key is the enum key plus "Description"; each feedback type needs
+                // The resource key is the enum key plus "_Description"; each feedback type needs
                 // such an entry in the translations.
-                string key = Translator.GetEnumKey(SelectedFeedbackType) + "Description";
+                string key = Translator.GetEnumKey(SelectedFeedbackType) + "_Description";
                 return Translator.GetString(key);
             }
         }

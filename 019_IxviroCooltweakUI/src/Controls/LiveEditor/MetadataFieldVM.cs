@@ -86,8 +86,8 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
         public string MetaFieldLabel
         {
             // The resource key is the enum type name followed by the member name, e.g.
-            // "CommonMetaFields" + "<member>".
-            get { return Translator.TryGetString(typeof(CommonMetaFields).Name + MetaField, null); }
+            // "CommonMetaFields" + "_" + "<member>".
+            get { return Translator.TryGetString(typeof(CommonMetaFields).Name + "_" + MetaField, null); }
         }
 
         public MetaCommonDataTypes MetaFieldType

@@ -41,9 +41,9 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
          if (PanelViewModel.SelectedMoveMode != OutputInfo.OutputModes.Custom)
          {
             line = new List<SummaryTokenVM>();
-            // The summary text key is the enum key of the mode followed by "Summary".
+            // The summary text key is the enum key of the mode followed by "_Live".
             line.Add(new SummaryTokenVM(Translator.GetString(
-               Translator.GetEnumKey(PanelViewModel.SelectedMoveMode) + "Summary"), true));
+               Translator.GetEnumKey(PanelViewModel.SelectedMoveMode) + "_Live"), true));
             Summary.Lines.Add(line);
             return;
          }
@@ -386,7 +386,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
       /// <summary>
       /// The summary is one line such as "800px x 600px, &lt;mode&gt;". Each size is joined
-      /// directly to the translated unit key with the suffix "Full".
+      /// directly to the translated unit key with the suffix "_Short".
       /// </summary>
       protected override void UpdateSummaryContents()
       {
@@ -394,13 +394,13 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 
          tokens.Add(new SummaryTokenVM(
             ResizeSettings.FrameWidth + Translator.GetString(Translator.GetEnumKey(
-               ResizeSettings.SelectedWidthUnit) + "Full"), true));
+               ResizeSettings.SelectedWidthUnit) + "_Short"), true));
 
          tokens.Add(new SummaryTokenVM(" x ", false));
 
          tokens.Add(new SummaryTokenVM(
             ResizeSettings.FrameHeight + Translator.GetString(Translator.GetEnumKey(
-               ResizeSettings.SelectedHeightUnit) + "Full"), true));
+               ResizeSettings.SelectedHeightUnit) + "_Short"), true));
 
          tokens.Add(new SummaryTokenVM(
             ", " + Translator.GetString(ResizeSettings.SelectedResizingMode), 
