@@ -91,15 +91,15 @@ namespace Ixviro.Cooltweak.UI.Windows
             /// The plural key is used only for counts above 1, so a count of 0 takes the singular
             /// key.
             /// </summary>
-            public string ProcessedFileCountLabel { get { return Translator.GetString(ProcessedFileCount > 1 ? "Lbl_FileCountsPlural" : "lbl_FileCountsSingular"); } }
+            public string ProcessedFileCountLabel { get { return Translator.GetString(ProcessedFileCount > 1 ? "Notification_FinishedMultipleFilesText" : "Notification_FinishedOneFileText"); } }
             public int SkippedFileCount { get { return this.Report.Results.Count(f => f.ExecutionState == ExecutionStates.Skipped); } }
-            public string SkippedFileCountLabel { get { return Translator.GetString(SkippedFileCount > 1 ? "lbl_SkippedCountsPlural" : "lbl_SkippedCountsSingular"); } }
+            public string SkippedFileCountLabel { get { return Translator.GetString(SkippedFileCount > 1 ? "Notification_SkippedMultipleFilesText" : "Notification_SkippedOneFileText"); } }
             /// <summary>
             /// The skipped summary line is hidden when no file was skipped.
             /// </summary>
             public bool IsSkippedLineVisible { get { return SkippedFileCount > 0; } }
             public int ErrorFileCount { get { return this.Report.Results.Count(f => f.ExecutionState == ExecutionStates.Error); } }
-            public string ErrorFileCountLabel { get { return Translator.GetString(ErrorFileCount > 1 ? "Lbl_ErrorCountPlural" : "Lbl_ErrorCountSingular"); } }
+            public string ErrorFileCountLabel { get { return Translator.GetString(ErrorFileCount > 1 ? "Notification_ErrorMultipleFilesText" : "Notification_ErrorOneFileText"); } }
             public bool IsErrorLineVisible { get { return ErrorFileCount > 0; } }
 
             private readonly ObservableCollection<ReportFileVM> files = new ObservableCollection<ReportFileVM>();
@@ -259,8 +259,8 @@ namespace Ixviro.Cooltweak.UI.Windows
                 get
                 {
                     // The resource key is built from the operation type. A type named X reads the
-                    // key "Lbl_Operator_X".
-                    return Translator.GetString(String.Format("Lbl_Operator_{0}", Operation.OperationType));
+                    // key "OperationTitle_X".
+                    return Translator.GetString(String.Format("OperationTitle_{0}", Operation.OperationType));
                 }
             }
             public string StateLabel
