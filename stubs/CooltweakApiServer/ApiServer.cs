@@ -1,7 +1,8 @@
 // Stand-in for the product's web API server (the one CooltweakProxy talks to), which can't be had.
 // A small HTTP server on 127.0.0.1 that answers each API action from the request it gets: the
-// update check compares the request's version with the version the server was started with, the
-// language packs are the *.locale assemblies of a folder, and the reports are kept and counted.
+// update check compares the request's version with the version the server was started with and
+// serves a stand-in setup file of that version (not a real installer), the language packs are the
+// *.locale assemblies of a folder, and the reports are kept and counted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,9 +125,14 @@ namespace CooltweakApiServer
                         body = reader.ReadToEnd();
                     Write(context, "application/json", JsonConvert.SerializeObject(Answer(body)));
                 }
-                else if (context.Request.HttpMethod == "GET" && path.Length > 0)
+                else if (context.Request.HttpMethod == "GET" && path == "download/" + SetupFileName)
                 {
-                    // The site's pages (home, account, legal/privacypolicy, releasenotes, survey...)
+                    Write(context, "application/octet-stream", SetupFile());
+                }
+                else if (path.Length > 0)
+                {
+                    // The site's pages (home, account, legal/privacypolicy, releasenotes, survey...),
+                    // got, or posted the application's request data when opened as internal pages
                     Write(context, "text/html", "<html><body><h1>" + WebUtility.HtmlEncode(path) + "</h1></body></html>");
                 }
                 else
@@ -144,8 +150,12 @@ namespace CooltweakApiServer
 
         private static void Write(HttpListenerContext context, string contentType, string text)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            context.Response.ContentType = contentType + "; charset=utf-8";
+            Write(context, contentType + "; charset=utf-8", Encoding.UTF8.GetBytes(text));
+        }
+
+        private static void Write(HttpListenerContext context, string contentType, byte[] bytes)
+        {
+            context.Response.ContentType = contentType;
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
@@ -285,21 +295,36 @@ namespace CooltweakApiServer
                 : assemblies.Select(a => Version.TryParse((string)a["Version"] ?? "", out parsed) ? parsed : new Version(0, 0)).DefaultIfEmpty(new Version(0, 0)).Max();
         }
 
+        private string SetupFileName { get { return "setup-" + version + ".msi"; } }
+
+        /// <summary>
+        /// The setup file of the latest version: a stand-in, not an installer that msiexec takes
+        /// </summary>
+        private byte[] SetupFile()
+        {
+            return Encoding.UTF8.GetBytes("Stand-in setup file of version " + version + ", served by CooltweakApiServer.");
+        }
+
         /// <summary>
         /// The V3 update check response, with the full package of the latest version
         /// </summary>
         private object UpdateCheck(JObject request, JObject data)
         {
             bool isNeeded = ClientVersion(request, data) < version;
+            byte[] setup = SetupFile();
             var package = new UpdateCheckResponseData
             {
                 IsUpdateNeeded = isNeeded,
                 LatestVersion = version.ToString(),
-                // No installer is served, so the package has no download address nor checksum.
+                LatestVersionDownloadUrl = Url + "download/" + SetupFileName,
+                LatestVersionFileSize = setup.Length,
+                FileName = SetupFileName,
                 ReleaseNotesUrl = Url + "releasenotes?version=" + version,
                 FormWidth = 800,
                 FormHeight = 600
             };
+            using (MD5 md5 = MD5.Create())
+                package.CheckSum = BitConverter.ToString(md5.ComputeHash(setup)).Replace("-", "");
             return new UpdateCheckResponseDataV3
             {
                 IsUpdateAvailable = isNeeded,

@@ -904,6 +904,8 @@ namespace Ixviro.Cooltweak.UI.Features
 								//Remove previously downloaded file
 								if( File.Exists( localFilePath ) )
 										File.Delete( localFilePath );
+								//The updates folder under the user's folder is made on the first download
+								Directory.CreateDirectory( Path.GetDirectoryName( localFilePath ) );
 
 								using( HttpWebResponse webResponse = HttpWebRequest.Create( fileData.DownloadUrl ).GetResponse() as HttpWebResponse )
 								{
