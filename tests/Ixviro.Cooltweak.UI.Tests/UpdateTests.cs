@@ -14,10 +14,15 @@ using InstallStates = Ixviro.Cooltweak.Configuration.UserAppVersionInstallInfo.I
 
 namespace Ixviro.Cooltweak.UI.Tests
 {
+    /// <summary>Run alone: the user's settings file is shared with the other tests.</summary>
+    [CollectionDefinition("Update", DisableParallelization = true)]
+    public class UpdateCollection { }
+
     /// <summary>
     /// The update check as the editor starts it, and the update manager's choice of the update
     /// it offers; the user's folders are pointed at a temporary folder first.
     /// </summary>
+    [Collection("Update")]
     public class UpdateTests
     {
         static UpdateTests()
