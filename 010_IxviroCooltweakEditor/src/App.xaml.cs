@@ -1783,8 +1783,9 @@ namespace Ixviro.Cooltweak.Editor
             if (pref.IsCooltweakOnlyNews != ConfigurationManager.Current.User.Preferences.IsCooltweakOnlyNews)
                 MemoryCacheManager.Current.ClearNewsList();
 
-            // Reloads the UI for the new culture even when it is unchanged.
-            UpdateUiCulture(pref.Culture);
+            // Reloads the UI for the new culture even when it is unchanged; its dictionaries load
+            // again when a pack of the current language was downloaded in the box.
+            UpdateUiCulture(pref.Culture, e.Value.IsCultureExternalOverride);
 
             // découvrir si la langue de l'application UI doit être indiquée dans les statistiques
             if (pref.Culture.ToString() != ConfigurationManager.Current.User.Preferences.Culture.ToString())
