@@ -204,8 +204,10 @@ namespace Ixviro.Cooltweak.Common
 		/// An action runs when its command is valid (warnings allowed) and at least one of its
 		/// files exists and has a format that every operator of the command supports; a command
 		/// without any operator runs when its files carry edited metadata, on the files that exist.
+		/// An internal action (the editor's preview of a step) carries the output rules the editor
+		/// made for it, its result under a literal name: only its operators are checked.
 		/// </summary>
-		public static EnginProcessValidationStates GetEngineActionState(CommandInfo command, IList<EngineFileMetaInfo> files, out IList<CommandValidationMessage> commandMessages, out IList<FileValidationMessage> fileMessages)
+		public static EnginProcessValidationStates GetEngineActionState(CommandInfo command, IList<EngineFileMetaInfo> files, out IList<CommandValidationMessage> commandMessages, out IList<FileValidationMessage> fileMessages, bool isInternal = false)
 		{
 			fileMessages = new List<FileValidationMessage>();
 
@@ -215,7 +217,7 @@ namespace Ixviro.Cooltweak.Common
 				return EnginProcessValidationStates.Skipped;
 			}
 
-			CommandValidationStates commandState = GetCommandState(command, out commandMessages);
+			CommandValidationStates commandState = isInternal ? GetCommandOperatorsState(command, out commandMessages) : GetCommandState(command, out commandMessages);
 			// A command without any operator only writes the metadata edited on its files.
 			bool isMetadataOnly = command.Operations.Count == 0 && files.Any(f => f != null && f.MetaDataOverrides.Count > 0);
 

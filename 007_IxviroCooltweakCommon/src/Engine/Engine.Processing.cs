@@ -463,7 +463,7 @@ namespace Ixviro.Cooltweak.Common.Engine
             IList<GlobalValidator.FileValidationMessage> fileMessages = new List<GlobalValidator.FileValidationMessage>();
 
             GlobalValidator.EnginProcessValidationStates nextMessageState =
-                GlobalValidator.GetEngineActionState(currentCommand, Action.Files, out cmdMessages, out fileMessages);
+                GlobalValidator.GetEngineActionState(currentCommand, Action.Files, out cmdMessages, out fileMessages, Action.IsInternal);
 
             // Every command and file message code is gathered into a single exception, so all the
             // problems are reported together.
