@@ -24,7 +24,9 @@ namespace Ixviro.Cooltweak.Common.Tests
 
         /// <summary>
         /// Under Mono the preview folder is given relative to the current directory (made the
-        /// source folder), as Unix paths are not read by the Windows path patterns.
+        /// source folder), as Unix paths are not read by the Windows path patterns; the job goes
+        /// without its (empty) event commands and gets its operation after loading, as in
+        /// <see cref="EngineTests"/>.
         /// </summary>
         [Fact]
         public void APreviewJobWritesItsResultUnderTheNameTheEditorLooksFor()
