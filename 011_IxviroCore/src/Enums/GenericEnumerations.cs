@@ -48,12 +48,7 @@ namespace Ixviro.Core.Enums
         KiloByte = 1024,
         MegaByte = 1048576,
         GigaByte = 1073741824,
-        TeraByte = 1099511627776,
-
-        /* The names the callers of the other versions use. */
-        Bytes = Byte,
-        KB = KiloByte,
-        Kilobyte = KiloByte,
+        TeraByte = 1099511627776
     }
 
     /// <summary>

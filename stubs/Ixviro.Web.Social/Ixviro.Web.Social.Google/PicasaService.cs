@@ -13,7 +13,7 @@ namespace Ixviro.Web.Social.Google.Photos
         Public,
         Private,
         Protected,
-        Unlisted,
+        Link,
         Custom,
         FriendsofFriends,
         WithoutLink,

@@ -13,7 +13,7 @@ namespace Ixviro.Web.Social.Web500px
 
     public enum Web500pxLicences
     {
-        StandardLicense
+        Standard500pxLicense
     }
 
     public enum Web500pxPrivacies

@@ -77,7 +77,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             {
                 // The size and its unit come from separate calls with the same arguments, so both
                 // always pick the same scale; change them together.
-                var info = FormattingExtensions.GetAdjustedSize(ProcessedFileByteWeight, WeightUnits.Kilobyte, 0);
+                var info = FormattingExtensions.GetAdjustedSize(ProcessedFileByteWeight, WeightUnits.KiloByte, 0);
                 return info.Weight.ToString();
             }
         }
@@ -90,7 +90,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         {
             get
             {
-                var info = FormattingExtensions.GetAdjustedSize(ProcessedFileByteWeight, WeightUnits.Kilobyte, 0);
+                var info = FormattingExtensions.GetAdjustedSize(ProcessedFileByteWeight, WeightUnits.KiloByte, 0);
                 return Translator.GetString(info.Unit);
             }
         }

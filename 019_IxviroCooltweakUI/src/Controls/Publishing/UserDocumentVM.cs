@@ -548,7 +548,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
 			// Size is scaled to a readable unit with one decimal, for example 2,621,440 bytes
 			// shown as 2.5 in the unit returned by GetAdjustedSize.
-			var weight = FormattingExtensions.GetAdjustedSize(this.File.File.File.Length, WeightUnits.Bytes, 1);
+			var weight = FormattingExtensions.GetAdjustedSize(this.File.File.File.Length, WeightUnits.Byte, 1);
 			Metadata.Add(new UserDocumentMetadataVM($"Original{"Weight"}", String.Format("{0} {1}", weight.Weight, Translator.GetString(weight.Unit))));
 
 			var mediaFile = this.File.MetaData as ISizeableMetaData;
