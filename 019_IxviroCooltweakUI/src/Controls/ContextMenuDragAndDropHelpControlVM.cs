@@ -14,7 +14,7 @@ namespace Ixviro.Cooltweak.UI.Controls
 		{
 			get
 			{
-				return "/UI;component/Resources/arrow-down.png";
+				return "/Ixviro.Cooltweak.UI;component/Resources/arrow-down.png";
 			}
 		}
 
@@ -22,7 +22,7 @@ namespace Ixviro.Cooltweak.UI.Controls
 		{
 			get
 			{
-				return "/UI;component/Resources/arrow-right.png";
+				return "/Ixviro.Cooltweak.UI;component/Resources/arrow-right.png";
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace Ixviro.Cooltweak.UI.Controls
             Storyboard storyboard = (Storyboard)FindResource("_rectangleAnimationStoryboard");
             // Stopping first discards a running animation so a new request restarts from its own
             // From value rather than competing with the old one.
-            storyboard.Stop();
+            storyboard.Stop(this);
 
             // set values
             RectAnimation poseAnimation = storyboard.Children[0] as RectAnimation;
@@ -78,7 +78,7 @@ namespace Ixviro.Cooltweak.UI.Controls
             poseAnimation.To = e.Value.Value;
 
             // run animation
-            storyboard.Begin();
+            storyboard.Begin(this, true);
         }
 
         /// <summary>

@@ -76,9 +76,8 @@ namespace Ixviro.Cooltweak.UI.Controls
                 if (TooltipsType != TooltipsTypes.Custom)
                 {
                     // The key is built from the enum name, so renaming a member needs the matching
-                    // resource keys renamed, e.g. ContextMenuMove reads
-                    // "App.TooltipControl.ContextMenuMove.Title".
-                    return Translator.GetString(string.Format("App.TooltipControl.{0}.Title", TooltipsType));
+                    // resource keys renamed, e.g. ContextMenuMove reads "ContextMenuMove_Title".
+                    return Translator.GetString(string.Format("{0}_Title", TooltipsType));
                 }
 
                 // Only reached for Custom; a title set while another kind is active is stored but
@@ -98,7 +97,7 @@ namespace Ixviro.Cooltweak.UI.Controls
             {
                 if (TooltipsType != TooltipsTypes.Custom)
                 {
-                    return Translator.GetString(string.Format("App.TooltipControl.{0}.Description", TooltipsType));
+                    return Translator.GetString(string.Format("{0}_Description", TooltipsType));
                 }
 
                 return description;

@@ -57,7 +57,7 @@ namespace Ixviro.Cooltweak.UI.Windows
             this.MouseMove += Window_MouseMove;
 
             //Start the background bubble animation
-            (this.FindResource("floatBg") as Storyboard).Begin();
+            (this.FindResource("floatBg") as Storyboard).Begin(this);
 
             //Creates a new view model
             ViewModel = new FileLoaderWindowVM();
@@ -238,6 +238,7 @@ namespace Ixviro.Cooltweak.UI.Windows
         /// </summary>
         private void ButtonPanel_Click(Object sender, RoutedEventArgs e)
         {
+            ViewModel.IsAdvancedPanelOpen = !ViewModel.IsAdvancedPanelOpen;
         }
 
         #endregion        

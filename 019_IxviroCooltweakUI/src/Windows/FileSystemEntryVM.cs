@@ -200,7 +200,7 @@ public FileMetaInfo? MetaInfo
 			Format		= metaInfo.Format.Format;
 			FormatLabel	= metaInfo.Format.DefaultExtension?.ToUpperInvariant() ?? "";
 			IsFile		= (Format != FileFormats.Folder);
-			IsPreviewable = metaInfo.Format.MediaType == MediaTypes.Audio && metaInfo.Format.IsWPFSupported;
+			IsPreviewable = metaInfo.Format.MediaType == MediaTypes.Image && metaInfo.Format.IsWPFSupported;
 		}
 		else
 		{
