@@ -1,0 +1,31 @@
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.UI.Windows;
+using Ixviro.Core.Enums;
+using Ixviro.Media;
+using Xunit;
+
+namespace Ixviro.Cooltweak.UI.Tests
+{
+    public class SecondaryWindowsTests
+    {
+        // The file loader shows a picture of the hovered entry when WPF decodes its format (an
+        // image, as the editor's codec scan marks them), not for other media.
+        [Fact]
+        public void TheFileLoaderPreviewsTheImagesThatWpfDecodes()
+        {
+            FileFormat.UpdateFormat(FileFormats.Gif, f => f.IsWPFSupported = true);
+            try
+            {
+                var image = new FileSystemEntryVM("a.gif") { MetaInfo = new FileMetaInfo { Format = FileFormat.Get(FileFormats.Gif) } };
+                var audio = new FileSystemEntryVM("a.mp3") { MetaInfo = new FileMetaInfo { Format = FileFormat.Get(FileFormats.Mp3) } };
+
+                Assert.True(image.IsPreviewable);
+                Assert.False(audio.IsPreviewable);
+            }
+            finally
+            {
+                FileFormat.UpdateFormat(FileFormats.Gif, f => f.IsWPFSupported = false);
+            }
+        }
+    }
+}
