@@ -133,7 +133,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     {
                         CheckEngineAbortState();
 
-                        Thread.Sleep(50);
+                        WaitForFiles(50);
 
                         // The sweep runs once every 100 passes of the 50 ms sleep, so stalled work
                         // is checked about every 5 seconds rather than on every pass.

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Windows.Threading;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Core.Enums;
 using Ixviro.Media;
@@ -99,6 +101,26 @@ namespace Ixviro.Cooltweak.Common.Engine
         private static ExecutionStates OperationOutcome_GetExecutionState(OperationResult operationResult)
         {
             return operationResult.ExecutionState;
+        }
+
+        /// <summary>
+        /// One pause of the wait for the files' results. The engine program runs the engine on its
+        /// UI thread: that thread's dispatcher goes on between the pauses, so the progress window
+        /// shows the files' progress and its Abort reaches <see cref="AbortProcessing"/>. A thread
+        /// without a dispatcher only sleeps.
+        /// </summary>
+        private static void WaitForFiles(int milliseconds)
+        {
+            Thread.Sleep(milliseconds);
+
+            Dispatcher dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
+            if (dispatcher == null)
+                return;
+
+            // The frame ends once the dispatcher has run what it held (input, rendering, messages).
+            DispatcherFrame frame = new DispatcherFrame();
+            dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
         }
 
         private static void LogError(Exception error, string code, string message, ErrorGravities gravity)
