@@ -484,13 +484,15 @@ namespace Ixviro.Cooltweak.Common.Engine
         }
 
         /// <summary>
-        /// Throws a ProcessAbortException once AbortProcessing has set the state to Aborting.
-        /// It is called before the file is touched, before each operator and before output options
-        /// are applied, so an abort lands between steps rather than in the middle of one.
+        /// Throws a ProcessAbortException once AbortProcessing has set the state to Aborting, and
+        /// after the run has stopped on it (Stopped), so the files still being processed or queued
+        /// then stop too. It is called before the file is touched, before each operator and before
+        /// output options are applied, so an abort lands between steps rather than in the middle of
+        /// one.
         /// </summary>
         private void CheckEngineAbortState()
         {
-            if (State == EngineStates.Aborting)
+            if (State == EngineStates.Aborting || State == EngineStates.Stopped)
                 throw new ProcessAbortException(Properties.Resources.Global, String.Format(Properties.Resources.UserCancelled, Thread.CurrentThread.GetHashCode()));
         }
 

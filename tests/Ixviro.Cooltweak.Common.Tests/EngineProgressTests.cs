@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Threading;
+using Ixviro.Cooltweak.Common.Engine.Operators;
+using Ixviro.Cooltweak.Configuration;
+using Xunit;
+
+namespace Ixviro.Cooltweak.Common.Tests
+{
+    /// <summary>
+    /// The engine program runs the engine on its UI thread; the progress window's Abort click
+    /// comes through that thread's dispatcher while the files are processed.
+    /// </summary>
+    public class EngineProgressTests : IDisposable
+    {
+        private readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "progress-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void AnAbortClickedWhileAFileIsProcessedEndsTheRunAndThatFileAsAborted()
+        {
+            var file = Path.Combine(root, "a.txt");
+            File.WriteAllText(file, "a");
+            var script = Path.Combine(root, "script.sh");
+            File.WriteAllText(script, "#!/bin/sh\nsleep 1\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
+            var command = new CommandInfo();
+            command.Operations.Add(new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable, ScriptPath = script });
+            var action = new EngineActionSettings { Command = command };
+            action.Files.Add(new EngineFileMetaInfo(new FileMetaInfo(file)));
+            var user = new UserSettings();
+            user.Preferences.WorkingDirectory = root;
+            ActionResult result = null;
+            CommandResult fileResult = null;
+
+            var thread = new Thread(() =>
+            {
+                using (var engine = new WatchedEngine(user, action))
+                {
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(engine.AbortProcessing));
+                    result = engine.ProcessActionAsync();
+                    // The script still runs when the run ends; its file ends at its next step.
+                    SpinWait.SpinUntil(() => engine.FileResults.Count == 1, 10000);
+                    fileResult = engine.FileResults[0];
+                }
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.Equal(ExecutionStates.Aborted, result.ExecutionState);
+            Assert.Equal(ExecutionStates.Aborted, fileResult.ExecutionState);
+        }
+
+        /// <summary>
+        /// The engine with the script operator made directly (the program's factories name the
+        /// WPF-typed operations), and its files' results.
+        /// </summary>
+        private class WatchedEngine : Engine.Engine
+        {
+            public WatchedEngine(UserSettings user, EngineActionSettings action)
+                : base(new ApplicationSettings(), user, action, new ScriptOperatorFactory())
+            {
+            }
+
+            public IList<CommandResult> FileResults
+            {
+                get { return asyncCommandResults; }
+            }
+        }
+
+        private class ScriptOperatorFactory : IOperatorFactory
+        {
+            public OperatorBase GetOperator(OperationInfo operationInfo)
+            {
+                return new ScriptCommandOperator((ScriptCommandOperationInfo)operationInfo);
+            }
+        }
+    }
+}
