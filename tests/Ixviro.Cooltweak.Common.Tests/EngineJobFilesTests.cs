@@ -12,6 +12,8 @@ namespace Ixviro.Cooltweak.Common.Tests
     /// The engine's job reaches its files: a move folder with a space, a resize in percent and an
     /// event command with an embedded script. Jobs are built as in <see cref="EngineTests"/>.
     /// </summary>
+    // One collection with OperatorPreviewTests: both set the process's current directory.
+    [Collection("CurrentDirectory")]
     public class EngineJobFilesTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "job-" + Guid.NewGuid().ToString("N"));

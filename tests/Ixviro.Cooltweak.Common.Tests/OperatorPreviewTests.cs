@@ -13,6 +13,7 @@ namespace Ixviro.Cooltweak.Common.Tests
     /// result goes to the preview folder under a new Guid and the source's extension, the name the
     /// editor then looks for.
     /// </summary>
+    [Collection("CurrentDirectory")]
     public class OperatorPreviewTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "preview-" + Guid.NewGuid().ToString("N"));

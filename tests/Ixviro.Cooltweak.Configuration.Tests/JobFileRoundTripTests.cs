@@ -21,9 +21,14 @@ namespace Ixviro.Cooltweak.Configuration.Tests
     /// and the editor itself. Not in parallel: the statistics are static, as SettingsTests' are.
     /// </summary>
     [Collection(nameof(JobFileRoundTripTests))]
-    public class JobFileRoundTripTests
+    public class JobFileRoundTripTests : IDisposable
     {
-        private static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "jobtests-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "jobtests-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(Root, true);
+        }
 
         [Fact]
         public void EngineJobKeepsTheCommandsCompressionAndPublishSteps()
