@@ -6,7 +6,7 @@ namespace Ixviro.Core
     {
         private string _driveLetter;
         
-        public static readonly Regex ValidationRegex = new Regex(@"^(?<DriveLetter>[a-z])(\:)((\\|\/)|((\\|\/)?((?<LastItem>[^:\/\\\*\?\""\<\>\|\t\n\r]+((\.[^:\/\\\*\?\""\<\>\|\t\n\r]+)?|(([^:\/\\\*\""\<\>\|\t\n\r]*((\.[^:\/\\\*\?\""\<\>\|\t\n\r]+)?((\\|\/)|((\\|\/)[^:\/\\\*\?\""\<\>\|\t\n\r]+))*(\.[^:\/\\\*\?\""\<\>\|\t\n\r]+)?)|([^:\/\\\*\?\""\<\>\|\t\n\r]+((\.[^:\/\\\*\?\""\<\>\|\t\n\r]+)?((\\|\/)|((\\|\/)[^:\/\\\*\?\""\<\>\|\t\n\r]+))*((\\|\/))))))([\\\/])?)))))$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        public static readonly Regex ValidationRegex = new Regex(@"^(?<DriveLetter>[a-z])(\:)((\\|\/)|((\\|\/)?((?<LastItem>(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+)((\.(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+))?|(([^:\/\\\*\""\<\>\|\t\n\r]*((\.(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+))?((\\|\/)|((\\|\/)(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+)))*(\.(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+))?)|((?>[^:\/\\\*\?\""\<\>\|\t\n\r]+)((\.(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+))?((\\|\/)|((\\|\/)(?>[^:\/\\\*\?\""\<\>\|\t\n\r]+)))*((\\|\/))))))([\\\/])?)))))$", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnoreCase);
         
         internal DirectoryPathInfoAbsolute(string path) : 
                 base(path) {

@@ -56,12 +56,11 @@ namespace Ixviro.Cooltweak.UI.Tests
             }
         }
 
-        // A licence that is not a signed licence document is refused, and nothing opens.
+        // A licence document whose validation hash doesn't match its content is refused, and nothing opens.
         [Fact]
         public void LicenceImportRefusesAnUnsignedLicence()
         {
-            var licence = XDocument.Parse("<licence id=\"1\" token=\"t\" application_id=\"" + Guid.NewGuid()
-                                          + "\"><generate_event /><limits /></licence>");
+            var licence = XDocument.Parse("<current_user version=\"1\" validation_hash=\"0\"><user id=\"u\" key=\"11\">data</user></current_user>");
 
             Assert.False(ApplicationManager.ImportLicence(licence));
             Assert.Equal(LicenceValidationStatus.NoLicence, ApplicationManager.GetLicenceStatus());
