@@ -104,7 +104,8 @@ namespace Ixviro.Media.IO
 
     /// <summary>
     /// The frame rectangle of a Shockwave Flash header, in twips: a 5-bit field size, then Xmin,
-    /// Xmax, Ymin and Ymax of that size. The header's next field starts at the following byte.
+    /// Xmax, Ymin and Ymax of that size, of which Xmax and Ymax are kept. The header's next field
+    /// starts at the following byte.
     /// </summary>
     public class SwfRect
     {
@@ -112,17 +113,13 @@ namespace Ixviro.Media.IO
         {
             var bits = new BitReader(reader);
             int size = (int)bits.ReadUnsigned(5);
-            XMin = bits.ReadSigned(size);
+            bits.ReadSigned(size);
             XMax = bits.ReadSigned(size);
-            YMin = bits.ReadSigned(size);
+            bits.ReadSigned(size);
             YMax = bits.ReadSigned(size);
         }
 
-        public int XMin { get; private set; }
-
         public int XMax { get; private set; }
-
-        public int YMin { get; private set; }
 
         public int YMax { get; private set; }
     }

@@ -117,7 +117,6 @@ namespace Ixviro.Media.WIC
         void CreateNewFrame([Out, MarshalAs(UnmanagedType.Interface)] out IWICBitmapFrameEncode ppIFrameEncode,
             [In, Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.Interface)] IPropertyBag2[] ppIEncoderOptions);
         void Commit();
-        void GetMetadataQueryWriter([Out, MarshalAs(UnmanagedType.Interface)] out IWICMetadataQueryWriter ppIMetadataQueryWriter);
     }
 
     [ComImport]
@@ -135,7 +134,6 @@ namespace Ixviro.Media.WIC
         void WritePixels([In] uint lineCount, [In] uint cbStride, [In] uint cbBufferSize, [In, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] pbPixels);
         void WriteSource([In, MarshalAs(UnmanagedType.Interface)] IWICBitmapSource pIBitmapSource, [In] WICRect prc);
         void Commit();
-        void GetMetadataQueryWriter([Out, MarshalAs(UnmanagedType.Interface)] out IWICMetadataQueryWriter ppIMetadataQueryWriter);
     }
 
     [ComImport]
@@ -198,21 +196,16 @@ namespace Ixviro.Media.WIC
 
     public enum WICDecodeOptions : uint
     {
-        WICDecodeMetadataCacheOnDemand = 0,
         WICDecodeMetadataCacheOnLoad = 1
     }
 
     public enum WICBitmapEncoderCacheOption : uint
     {
-        WICBitmapEncoderCacheInMemory = 0,
-        WICBitmapEncoderCacheTempFile = 1,
         WICBitmapEncoderNoCache = 2
     }
 
     public enum WICBitmapInterpolationMode : uint
     {
-        WICBitmapInterpolationModeNearestNeighbor = 0,
-        WICBitmapInterpolationModeLinear = 1,
         WICBitmapInterpolationModeCubic = 2,
         WICBitmapInterpolationModeFant = 3
     }
@@ -220,8 +213,6 @@ namespace Ixviro.Media.WIC
     [Flags]
     public enum WICBitmapLockFlags : uint
     {
-        WICBitmapLockRead = 1,
-        WICBitmapLockWrite = 2
     }
 
     /// <summary>

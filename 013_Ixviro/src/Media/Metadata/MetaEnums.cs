@@ -142,7 +142,6 @@ namespace Ixviro.Media.Metadata
     public enum ExifOrientations : ushort
     {
         None = 0,
-        Normal = 1,
         Rotate180 = 3,
         LandscapeMirrored = 3,
         Rotate90 = 6,

@@ -672,7 +672,7 @@ namespace Ixviro.Media.Metadata
             void Managed<T>(XmpMediaManagement p, string path, MetaConceptualDataTypes k = OnDate) => _xmpMediaManagementItems.Add(p, Item<T>(MetaMarkupTypes.XmpMediaManagement, p, "/xmp/" + path, None, k));
             void Microsoft<T>(XmpMicrosoft p, string path, MetaCommonProperties c = None, MetaConceptualDataTypes k = OnDate) => _xmpMicrosoftItems.Add(p, Item<T>(MetaMarkupTypes.XmpMicrosoft, p, "/xmp/" + path, c, k));
             void Photoshop<T>(XmpPhotoshop p, string path, MetaCommonProperties c = None, MetaConceptualDataTypes k = OnDate) => _xmpPhotoshopItems.Add(p, Item<T>(MetaMarkupTypes.XmpPhotoshop, p, "/xmp/" + path, c, k));
-            void Rights<T>(XmpRights p, string path, MetaCommonProperties c = None) => _xmpRightsItems.Add(p, Item<T>(MetaMarkupTypes.XmpRights, p, "/xmp/" + path, c));
+            void Rights<T>(XmpRights p, string path) => _xmpRightsItems.Add(p, Item<T>(MetaMarkupTypes.XmpRights, p, "/xmp/" + path, None));
 
             // xmp: (XMP basic). PageInfo and Thumbnails are arrays; their items' fields have no
             // definition.
