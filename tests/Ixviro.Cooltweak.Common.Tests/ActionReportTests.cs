@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
-using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Files;
 using Ixviro.Core;
@@ -30,8 +28,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             var file = Path.Combine(root, "a.txt");
             File.WriteAllText(file, "a");
             var script = Path.Combine(root, "script.sh");
-            File.WriteAllText(script, "#!/bin/sh\nexit 0\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
+            EngineJobBase.Executable(script, "exit 0");
             var command = new CommandInfo { SingleFileOutputOptions = new OutputInfo { OutputMode = OutputInfo.OutputModes.Custom, NewFileRenameRule = new RenameOutputRule { Pattern = "<<name>>-new.<<extension>>" } } };
             command.Operations.Add(new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable, ScriptPath = script });
             var action = new EngineActionSettings { Command = command };
@@ -53,18 +50,6 @@ namespace Ixviro.Cooltweak.Common.Tests
             Assert.Equal(ExecutionStates.Success, fileResult.ExecutionState);
             Assert.Equal(Path.Combine(root, "a-new.txt"), fileResult.ProcessedFilePath);
             Assert.Equal(OperationTypes.ScriptCommand, Assert.Single(fileResult.Operations).OperationType);
-        }
-
-        /// <summary>
-        /// The program's factories also name the WPF-typed operations: the script operator is made
-        /// directly.
-        /// </summary>
-        private class ScriptOperatorFactory : IOperatorFactory
-        {
-            public OperatorBase GetOperator(OperationInfo operationInfo)
-            {
-                return new ScriptCommandOperator((ScriptCommandOperationInfo)operationInfo);
-            }
         }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Threading;
-using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Xunit;
 
@@ -29,8 +27,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             var file = Path.Combine(root, "a.txt");
             File.WriteAllText(file, "a");
             var script = Path.Combine(root, "script.sh");
-            File.WriteAllText(script, "#!/bin/sh\nsleep 1\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
+            EngineJobBase.Executable(script, "sleep 1");
             var command = new CommandInfo();
             command.Operations.Add(new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable, ScriptPath = script });
             var action = new EngineActionSettings { Command = command };
@@ -72,14 +69,6 @@ namespace Ixviro.Cooltweak.Common.Tests
             public IList<CommandResult> FileResults
             {
                 get { return asyncCommandResults; }
-            }
-        }
-
-        private class ScriptOperatorFactory : IOperatorFactory
-        {
-            public OperatorBase GetOperator(OperationInfo operationInfo)
-            {
-                return new ScriptCommandOperator((ScriptCommandOperationInfo)operationInfo);
             }
         }
     }

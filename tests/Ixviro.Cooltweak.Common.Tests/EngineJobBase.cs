@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Ixviro.Cooltweak.Common.Engine.Operators;
+using Ixviro.Cooltweak.Configuration;
+
+namespace Ixviro.Cooltweak.Common.Tests
+{
+    /// <summary>
+    /// A job for the engine in its own temporary folder: the source files in "photos", the user's
+    /// working directory in "work", and a shell script (Mono on Linux) as the command's operation.
+    /// </summary>
+    public abstract class EngineJobBase : IDisposable
+    {
+        /// <summary>The script line that appends " done" to the working copy the engine passes it.</summary>
+        protected const string AppendDone = "printf ' done' >> \"$1\"";
+
+        protected readonly string root = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+        protected readonly string source;
+        protected readonly string work;
+
+        protected EngineJobBase()
+        {
+            source = Directory.CreateDirectory(Path.Combine(root, "photos")).FullName;
+            work = Directory.CreateDirectory(Path.Combine(root, "work")).FullName;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        protected ActionResult Run(EngineActionSettings action)
+        {
+            var user = new UserSettings();
+            user.Preferences.WorkingDirectory = work;
+
+            using (var engine = new Engine.Engine(new ApplicationSettings(), user, action, new ScriptOperatorFactory()))
+            {
+                return engine.ProcessActionAsync();
+            }
+        }
+
+        /// <summary>
+        /// Under Mono the source folder is a Unix path, which the Windows path patterns do not read:
+        /// a relative folder of the job then resolves by DirectoryPathInfo's fallback against the
+        /// current directory, made the source folder for the run.
+        /// </summary>
+        protected ActionResult RunInSource(EngineActionSettings action)
+        {
+            var current = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = source;
+                return Run(action);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
+        /// <summary>
+        /// A job whose multiple file output options are a copy of its single file ones.
+        /// </summary>
+        protected static EngineActionSettings LoadJob(string scriptPath, OutputInfo output, params string[] files)
+        {
+            output.BeforeProcessingCommand = output.AfterProcessingCommand = null;
+            var multiple = output.Clone();
+            multiple.OutputType = OutputInfo.OutputTypes.Multiple;
+            multiple.BeforeProcessingCommand = multiple.AfterProcessingCommand = null;
+            return LoadJob(new EngineActionSettings { Command = new CommandInfo { SingleFileOutputOptions = output, MultipleFileOutputOptions = multiple } }, scriptPath, files);
+        }
+
+        /// <summary>
+        /// The editor saves the job and the engine program loads it from the file. Operations are
+        /// read back through OperationInfo.GetEmptyOperationInfo, which loads every operation type,
+        /// WatermarkOperationInfo's Color fields (PresentationCore) among them: under Mono the
+        /// script operation is therefore added to the loaded command, and the output options go
+        /// without their (empty) event commands.
+        /// </summary>
+        protected static EngineActionSettings LoadJob(EngineActionSettings action, string scriptPath, params string[] files)
+        {
+            foreach (var file in files)
+                action.Files.Add(new EngineFileMetaInfo(new FileMetaInfo(file)));
+
+            action = EngineActionSettings.LoadFromXml(action.SaveToXml());
+            action.Command.Operations.Add(new ScriptCommandOperationInfo
+            {
+                ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable,
+                ScriptPath = scriptPath
+            });
+            return action;
+        }
+
+        /// <summary>
+        /// An executable shell script; the engine passes it the working copy's path.
+        /// </summary>
+        protected string Script(string line)
+        {
+            var path = Path.Combine(root, "script.sh");
+            Executable(path, line);
+            return path;
+        }
+
+        internal static void Executable(string path, string line)
+        {
+            File.WriteAllText(path, "#!/bin/sh\n" + line + "\n");
+            Process.Start("chmod", "+x " + path).WaitForExit();
+        }
+
+        protected string Source(string name)
+        {
+            var path = Path.Combine(source, name);
+            File.WriteAllText(path, name);
+            return path;
+        }
+    }
+
+    /// <summary>
+    /// The program's factories name every operation type, the WPF-typed ones among them (Color
+    /// fields, PresentationCore): under Mono the script operator is made directly.
+    /// </summary>
+    internal class ScriptOperatorFactory : IOperatorFactory
+    {
+        public OperatorBase GetOperator(OperationInfo operationInfo)
+        {
+            return new ScriptCommandOperator((ScriptCommandOperationInfo)operationInfo);
+        }
+    }
+}
