@@ -94,7 +94,6 @@ namespace Ixviro.Cooltweak.Common
 
 		public class FileValidationMessage
 		{
-			public EngineFileMetaInfo File { get; set; }
 			public FileValidationCodes Code { get; set; }
 		}
 
@@ -228,11 +227,11 @@ namespace Ixviro.Cooltweak.Common
 			foreach (EngineFileMetaInfo file in files)
 			{
 				if (file == null || file.File == null || file.File.File == null || !File.Exists(file.File.File.FullName))
-					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileNotFound });
+					fileMessages.Add(new FileValidationMessage { Code = FileValidationCodes.FileNotFound });
 				else if (file.Format == null)
-					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileFormatUnknown });
+					fileMessages.Add(new FileValidationMessage { Code = FileValidationCodes.FileFormatUnknown });
 				else if (!isMetadataOnly && !command.GetSupportedFormats(new List<FileFormats> { file.Format.Format }).Contains(file.Format.Format))
-					fileMessages.Add(new FileValidationMessage { File = file, Code = FileValidationCodes.FileFormatNotSupported });
+					fileMessages.Add(new FileValidationMessage { Code = FileValidationCodes.FileFormatNotSupported });
 			}
 
 			if (fileMessages.Count == files.Count)

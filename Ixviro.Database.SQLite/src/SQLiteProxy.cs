@@ -40,7 +40,7 @@ namespace Ixviro.Database.SQLite
         /// </summary>
         public static bool IsAvailableDatabase(string databasePath)
         {
-            return !String.IsNullOrEmpty(databasePath) && File.Exists(databasePath);
+            return File.Exists(databasePath);
         }
 
         /// <summary>

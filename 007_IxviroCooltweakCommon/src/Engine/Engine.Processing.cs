@@ -14,7 +14,6 @@ using Ixviro.Cooltweak.Common.Messaging;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 
-using Ixviro.Media;
 using Ixviro.Media.IO;
 using Ixviro.Media.IO.Parsers;
 using Ixviro.Media.Metadata;
