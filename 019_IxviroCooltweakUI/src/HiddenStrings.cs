@@ -1,5 +1,5 @@
 // Stand-in for the string table that this part's files call (Module.hz<T>(n) ... Module.ie<T>(n) in
-// EditableMapVM, GlobalManager, AboutWindow and the converters) and that no folder holds. The code
+// EditableMapVM, GlobalManager, ZoomWindowVM and the converters) and that no folder holds. The code
 // hides its own strings behind these calls: this stand-in decodes nothing, it gives an empty string
 // for every id (default(T) for other types).
 namespace Ixviro.Cooltweak.UI

@@ -7,7 +7,6 @@ using Ixviro.Cooltweak.UI.Controls.Publishing;
 using Ixviro.Cooltweak.UI.Services;
 using Ixviro.Cooltweak.UI.Services.Flickr;
 using Ixviro.Core.Enums;
-using Ixviro.Media;
 using Ixviro.Web.Social.Exceptions;
 using Xunit;
 
