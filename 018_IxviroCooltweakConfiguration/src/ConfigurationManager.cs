@@ -35,9 +35,6 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>Raised with the instance each time before it loads its files.</summary>
         public static event EventHandler<EventArgs<ConfigurationInstance>> ConfigurationInstanceLoading;
 
-        /// <summary>Raised with the instance each time it has loaded its files.</summary>
-        public static event EventHandler<EventArgs<ConfigurationInstance>> ConfigurationInstanceLoaded;
-
         /// <summary>Raised when the access to the network or to the API changes.</summary>
         public static event EventHandler<EventArgs<NetworkAccessStates>> NetworkAccessStateChanged;
 
@@ -65,7 +62,6 @@ namespace Ixviro.Cooltweak.Configuration
                     {
                         var instance = CreateInstance();
                         instance.Loading += (sender, e) => Raise(ConfigurationInstanceLoading, instance);
-                        instance.Loaded += (sender, e) => Raise(ConfigurationInstanceLoaded, instance);
                         instance.Reload();
                         current = instance;
                     }

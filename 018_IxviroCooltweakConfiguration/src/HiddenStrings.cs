@@ -55,17 +55,15 @@ namespace Ixviro.Cooltweak.Configuration
     // name is the member's own identifier, so the secured entries it names stay apart.
     public partial class ApplicationSettings
     {
-        private static System.Security.SecureString HiddenName(string id) { return Ixviro.Core.CryptographyUtils.ToSecureString(id); }
-
-        public static System.Security.SecureString p80d4aadcd051cbce195d4713cfb58aa8 { get { return HiddenName("p80d4aadcd051cbce195d4713cfb58aa8"); } }
-        public static System.Security.SecureString pf576b5c72d5b732da321d24ef0ff1e36 { get { return HiddenName("pf576b5c72d5b732da321d24ef0ff1e36"); } }
-        public static System.Security.SecureString p8c46ca8890facba9933d989c401b5a33 { get { return HiddenName("p8c46ca8890facba9933d989c401b5a33"); } }
-        public static System.Security.SecureString p0559611752fc84247ff9c69fff9f9c5e { get { return HiddenName("p0559611752fc84247ff9c69fff9f9c5e"); } }
-        public static System.Security.SecureString p7d93ad8a79317c61fa482a6daf66e020 { get { return HiddenName("p7d93ad8a79317c61fa482a6daf66e020"); } }
-        public static System.Security.SecureString p7d6bea235e698c9d07a471594eb019d4 { get { return HiddenName("p7d6bea235e698c9d07a471594eb019d4"); } }
-        public static System.Security.SecureString p3c6c7e89100fa29242dcac73d38dd680 { get { return HiddenName("p3c6c7e89100fa29242dcac73d38dd680"); } }
-        public static System.Security.SecureString pac3f5eeb3a174fcd3ddbe0de92f00363 { get { return HiddenName("pac3f5eeb3a174fcd3ddbe0de92f00363"); } }
-        public static System.Security.SecureString pc41cc0a6ff654f1c0e1fcee7ca84be5d { get { return HiddenName("pc41cc0a6ff654f1c0e1fcee7ca84be5d"); } }
+        public static System.Security.SecureString p80d4aadcd051cbce195d4713cfb58aa8 { get { return ToSecureValue("p80d4aadcd051cbce195d4713cfb58aa8"); } }
+        public static System.Security.SecureString pf576b5c72d5b732da321d24ef0ff1e36 { get { return ToSecureValue("pf576b5c72d5b732da321d24ef0ff1e36"); } }
+        public static System.Security.SecureString p8c46ca8890facba9933d989c401b5a33 { get { return ToSecureValue("p8c46ca8890facba9933d989c401b5a33"); } }
+        public static System.Security.SecureString p0559611752fc84247ff9c69fff9f9c5e { get { return ToSecureValue("p0559611752fc84247ff9c69fff9f9c5e"); } }
+        public static System.Security.SecureString p7d93ad8a79317c61fa482a6daf66e020 { get { return ToSecureValue("p7d93ad8a79317c61fa482a6daf66e020"); } }
+        public static System.Security.SecureString p7d6bea235e698c9d07a471594eb019d4 { get { return ToSecureValue("p7d6bea235e698c9d07a471594eb019d4"); } }
+        public static System.Security.SecureString p3c6c7e89100fa29242dcac73d38dd680 { get { return ToSecureValue("p3c6c7e89100fa29242dcac73d38dd680"); } }
+        public static System.Security.SecureString pac3f5eeb3a174fcd3ddbe0de92f00363 { get { return ToSecureValue("pac3f5eeb3a174fcd3ddbe0de92f00363"); } }
+        public static System.Security.SecureString pc41cc0a6ff654f1c0e1fcee7ca84be5d { get { return ToSecureValue("pc41cc0a6ff654f1c0e1fcee7ca84be5d"); } }
     }
 }
 

@@ -17,7 +17,6 @@ namespace Ixviro.Cooltweak.Configuration
 
         public class WicCodecInfo
         {
-            public Guid Clsid { get; set; }
             public Guid ContainerFormat { get; set; }
             public IList<string> FileExtensions { get; set; }
         }
@@ -56,9 +55,7 @@ namespace Ixviro.Cooltweak.Configuration
                                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                                 .Select(e => e.Trim().TrimStart('.').ToLowerInvariant())
                                 .Where(e => e.Length > 0).ToList();
-                            Guid clsid;
-                            Guid.TryParse(clsidName, out clsid);
-                            result.Add(new WicCodecInfo { Clsid = clsid, ContainerFormat = container, FileExtensions = extensions });
+                            result.Add(new WicCodecInfo { ContainerFormat = container, FileExtensions = extensions });
                         }
                     }
                 }

@@ -30,7 +30,6 @@ namespace CooltweakApiServer
         /// </summary>
         public class Pack
         {
-            public string FileName;
             public byte[] Bytes;
             public ILocalizedPackage Package;
         }
@@ -41,7 +40,6 @@ namespace CooltweakApiServer
         private readonly List<JObject> feedbackReports = new List<JObject>();
         private readonly List<JObject> errorReports = new List<JObject>();
         private readonly List<JObject> statsReports = new List<JObject>();
-        private Thread thread;
 
         /// <param name="version">Latest version of the application that the server offers</param>
         /// <param name="packFolder">Folder of the language packs (*.locale); may be null</param>
@@ -77,8 +75,7 @@ namespace CooltweakApiServer
         public ApiServer Start()
         {
             listener.Start();
-            thread = new Thread(Listen) { IsBackground = true, Name = "CooltweakApiServer" };
-            thread.Start();
+            new Thread(Listen) { IsBackground = true, Name = "CooltweakApiServer" }.Start();
             return this;
         }
 
@@ -94,7 +91,7 @@ namespace CooltweakApiServer
                 byte[] bytes = File.ReadAllBytes(file);
                 Type loader = Assembly.Load(bytes).GetExportedTypes().First(t => typeof(IPackageLoader).IsAssignableFrom(t) && !t.IsAbstract);
                 var package = ((IPackageLoader)Activator.CreateInstance(loader)).LoadLocalizedPackage();
-                packs.Add(new Pack { FileName = Path.GetFileName(file), Bytes = bytes, Package = package });
+                packs.Add(new Pack { Bytes = bytes, Package = package });
             }
             catch (Exception ex)
             {

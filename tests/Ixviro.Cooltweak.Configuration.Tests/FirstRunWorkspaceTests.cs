@@ -1,5 +1,4 @@
 using System.IO;
-using Ixviro.Cooltweak.Configuration;
 using Xunit;
 
 namespace Ixviro.Cooltweak.Configuration.Tests

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Core;
 using Ixviro.Core.Data;

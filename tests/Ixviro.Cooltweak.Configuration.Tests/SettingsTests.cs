@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Core;
 using Ixviro.Core.Data;

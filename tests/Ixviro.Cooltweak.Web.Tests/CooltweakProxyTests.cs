@@ -9,7 +9,6 @@ using System.Threading;
 using CooltweakApiServer;
 using Ixviro.Core;
 using Ixviro.Core.Exceptions;
-using Ixviro.Cooltweak.Web;
 using Ixviro.Cooltweak.Web.Api;
 using Ixviro.Cooltweak.Web.Requests;
 using Ixviro.Cooltweak.Web.Requests.V3;

@@ -95,7 +95,6 @@ namespace Ixviro.Cooltweak.Web
         public static CooltweakProxy Current
         {
             get { return current ?? (current = new CooltweakProxy()); }
-            set { current = value; }
         }
 
         public string ApplicationId { get; set; }
