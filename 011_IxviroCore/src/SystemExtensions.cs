@@ -82,11 +82,6 @@ namespace Ixviro.Core
 			}
 		}
 
-		public static string JoinStringValues<T>(this IEnumerable<T> values, string separator = ", ")
-		{
-			return values == null ? string.Empty : string.Join(separator, values);
-		}
-
 		public static bool IsInList(this string me, IEnumerable<string> stringList)
 		{
 			if (me == null)

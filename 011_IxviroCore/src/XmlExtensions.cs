@@ -17,11 +17,6 @@ namespace Ixviro.Core
             return attribute == null ? defaultValue : attribute.Value.ConvertTo(defaultValue);
         }
 
-        public static T GetAttributeValue<T>(this XElement node, string name, T defaultValue)
-        {
-            return node.GetAttributeValue((XName)name, defaultValue);
-        }
-
         /// <summary>
         /// The text of the child element as a T, or defaultValue when the element is missing or
         /// its text does not convert.
@@ -30,11 +25,6 @@ namespace Ixviro.Core
         {
             var child = node == null ? null : node.Element(name);
             return child == null ? defaultValue : child.Value.ConvertTo(defaultValue);
-        }
-
-        public static T GetNodeValue<T>(this XElement node, string name, T defaultValue)
-        {
-            return node.GetNodeValue((XName)name, defaultValue);
         }
     }
 }

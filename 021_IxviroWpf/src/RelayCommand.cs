@@ -4,21 +4,19 @@ using System.Windows.Input;
 namespace Ixviro.Wpf
 {
     /// <summary>
-    /// Command that hands its parameter to a delegate.
+    /// Command that hands its parameter to a delegate. It can always execute.
     /// </summary>
     public class RelayCommand : ICommand
     {
         private readonly Action<object> execute;
-        private readonly Predicate<object> canExecute;
 
-        public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+        public RelayCommand(Action<object> execute)
         {
             this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            this.canExecute = canExecute;
         }
 
         /// <summary>
-        /// Raised when WPF re-queries the commands, so bound buttons follow the predicate.
+        /// Raised when WPF re-queries the commands.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
@@ -28,7 +26,7 @@ namespace Ixviro.Wpf
 
         public bool CanExecute(object parameter)
         {
-            return canExecute == null || canExecute(parameter);
+            return true;
         }
 
         public void Execute(object parameter)

@@ -79,7 +79,6 @@ namespace Ixviro.Bootstrap
             // The static property belongs to each domain, so when this runs in the new domain it
             // sets that domain's copy.
             CurrentAssemblyResolver = resolver;
-            BootstrapContext.IsBootstraped = true;
 
             if (resolver != null)
             {

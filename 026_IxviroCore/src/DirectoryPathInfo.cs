@@ -131,9 +131,5 @@ namespace Ixviro.Core
         public string GetFullPath(string filepath) {
             return GetResolvedPath(filepath);
         }
-
-        public string Combine(string relativePath) {
-            return System.IO.Path.Combine(GetResolvedPath(null), relativePath ?? String.Empty);
-        }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using Ixviro.Core;
 using Ixviro.Core.Data;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;

@@ -1,4 +1,3 @@
-using Ixviro.Core;
 using Xunit;
 
 namespace Ixviro.Core.Tests

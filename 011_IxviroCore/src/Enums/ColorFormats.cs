@@ -23,8 +23,6 @@ namespace Ixviro.Core.Enums
 
         Argb = HexaARGB,
         ArgbHex = HexaARGB,
-        SharpArgb = HexaARGB,
-        ArgbHexDigit = HexaARGBNoHash,
         AARRGGBBwithoutPrefix = HexaARGBNoHash,
     }
 }

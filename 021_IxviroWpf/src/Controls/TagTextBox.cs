@@ -27,7 +27,7 @@ namespace Ixviro.Wpf.Controls
         /// <summary>
         /// Character that separates the tags when the list is written out as one text.
         /// </summary>
-        public char DefaultTagDelimiter { get; set; } = ',';
+        public char DefaultTagDelimiter { get; } = ',';
 
         public TagTextBox()
         {
