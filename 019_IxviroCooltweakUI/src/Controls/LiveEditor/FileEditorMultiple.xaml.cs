@@ -200,8 +200,8 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
 
             // Create new Viewmodel for the Dialogbox
             UnsavedChangesDialogBoxVM boxVm = new UnsavedChangesDialogBoxVM(e);
-            boxVm.Buttons.Add(new DialogBoxVM.DialogButtonVM() { Action = "Yes", Label = Translator.GetString("YES") });
-            boxVm.Buttons.Add(new DialogBoxVM.DialogButtonVM() { Action = "No", Label = Translator.GetString("NO") });
+            boxVm.Buttons.Add(new DialogBoxVM.DialogButtonVM() { Action = UnsavedChangesDialogBoxVM.YesAction, Label = Translator.GetString("YES") });
+            boxVm.Buttons.Add(new DialogBoxVM.DialogButtonVM() { Action = UnsavedChangesDialogBoxVM.NoAction, Label = Translator.GetString("NO") });
             // The handler is removed again in ModalDialogBox_ButtonClick once a button is pressed.
             boxVm.ButtonClick += this.ModalDialogBox_ButtonClick;
 
@@ -220,7 +220,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             UnsavedChangesDialogBoxVM unsavedChangesVM = e.Value.ViewModel as UnsavedChangesDialogBoxVM;
 
             // Process button action
-            if ((buttonAction == "Yes") && (unsavedChangesVM != null) && (unsavedChangesVM.UnsavedChanges != null))
+            if ((buttonAction == UnsavedChangesDialogBoxVM.YesAction) && (unsavedChangesVM != null) && (unsavedChangesVM.UnsavedChanges != null))
             {
                 // Bring back saved changes
                 try

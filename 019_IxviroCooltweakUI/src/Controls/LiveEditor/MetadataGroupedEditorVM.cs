@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using static Ixviro.Core.AsyncManager;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Features;
 using Ixviro.Cooltweak.UI.Controls.Map;

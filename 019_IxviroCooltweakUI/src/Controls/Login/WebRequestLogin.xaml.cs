@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ixviro.Cooltweak.UI.ViewModels;
 using Ixviro.Cooltweak.Configuration.Tools;
 using Ixviro.Core;
 

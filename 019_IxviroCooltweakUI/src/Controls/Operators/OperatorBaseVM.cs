@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using Ixviro.Core;
 using Ixviro.Core.Utils;
 using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Configuration;
@@ -336,7 +334,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 if (settings == null || !settings.OperationPresets.TryGetValue(OperationType, out presets) || presets == null)
                     return new List<OperationPresetInfoVM>();
 
-                return presets.Select(p => new OperationPresetInfoVM(this, p)).ToList();
+                return presets.Select(p => new OperationPresetInfoVM(p)).ToList();
             }
         }
 
@@ -374,13 +372,10 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
         public class OperationPresetInfoVM : BaseVM
         {
-            public OperationPresetInfoVM(OperatorBaseVM owner, OperationPresetInfo preset)
+            public OperationPresetInfoVM(OperationPresetInfo preset)
             {
-                Owner = owner;
                 Preset = preset;
             }
-
-            public OperatorBaseVM Owner { get; private set; }
 
             public OperationPresetInfo Preset { get; private set; }
 
