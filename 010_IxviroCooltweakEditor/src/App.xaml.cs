@@ -21,7 +21,6 @@ using Ixviro.Cooltweak.Web.Api;
 using Ixviro.Cooltweak.Web.Requests;
 using Ixviro.Cooltweak.Web.Requests.V3;
 using Ixviro.Cooltweak.Web.Responses;
-using Ixviro.Media;
 using Ixviro.Wpf;
 using Microsoft.Win32;
 using System;

@@ -1,6 +1,5 @@
 // Stand-in for System.Windows.Interactivity's Behavior and Behavior<T> (not served by any
 // registry): only the members 019's behaviours use (AssociatedObject, OnAttached, OnDetaching).
-using System.Windows;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]

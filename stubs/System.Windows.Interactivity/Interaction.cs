@@ -1,7 +1,6 @@
 // Stand-in for System.Windows.Interactivity's Interaction and BehaviorCollection (not served
 // by any registry): the attached Behaviors collection that XAML fills and GetBehaviors reads.
 using System.Collections.ObjectModel;
-using System.Windows;
 
 namespace System.Windows.Interactivity
 {

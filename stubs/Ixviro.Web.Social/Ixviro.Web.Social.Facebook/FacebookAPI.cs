@@ -91,7 +91,7 @@ namespace Ixviro.Web.Social
         public FacebookFileUploadInfo AddDocumentToContainer(string containerId, FacebookFileUploadData data)
         {
             return this.Upload(new FacebookFileUploadInfo(), data.FilePath, this.serviceId, "Upload", containerId,
-                data.Title, data.Description, FileUploadInfo.States.Processed);
+                FileUploadInfo.States.Processed);
         }
 
         private static FacebookAlbumInfo ToInfo(SocialAlbum album)

@@ -1,5 +1,5 @@
 // Stand-in for the maker's Ixviro.Web.Social Flickr client (not served by any registry): the
-// calls 019's and 010's Flickr providers make. No network: the client is signed in only once a
+// calls 019's Flickr providers make. No network: the client is signed in only once a
 // token is set on AuthToken (a test's own call), and keeps that account's photos in memory.
 using System;
 using System.Linq;
@@ -125,16 +125,14 @@ namespace Ixviro.Web.Social.Flickr
             HiddenFromSearch hiddenFromSearch, FileProgressInfo progressInfo)
         {
             FileUploadInfo result = this.Upload(new FileUploadInfo(), filePath, progressInfo == null ? "Flickr" : progressInfo.ServiceId,
-                progressInfo == null ? "Upload" : progressInfo.Action, null, title, description, FileUploadInfo.States.Processed);
+                progressInfo == null ? "Upload" : progressInfo.Action, null, FileUploadInfo.States.Processed);
             if (result.State != FileUploadInfo.States.Processed) throw result.Error;
             return result.OnlineFileId;
         }
 
         public void PhotosGeoSetLocation(string photoId, double latitude, double longitude)
         {
-            SocialFile file = this.Account.FindFile(photoId);
-            file.Latitude = latitude;
-            file.Longitude = longitude;
+            this.Account.FindFile(photoId);
         }
 
         private static Photoset ToPhotoset(SocialAlbum album)

@@ -6,7 +6,6 @@ namespace Ixviro.Web.Social.Flickr
 {
     public enum AuthLevel
     {
-        Read,
         Write
     }
 
@@ -20,7 +19,7 @@ namespace Ixviro.Web.Social.Flickr
     {
         Visible,
         Hidden,
-        /// <summary>The name 010's upload code gives Visible.</summary>
+        /// <summary>The name 019's upload code gives Visible.</summary>
         Unhidden = Visible
     }
 

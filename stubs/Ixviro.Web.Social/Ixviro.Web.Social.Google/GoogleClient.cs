@@ -1,5 +1,5 @@
 // Stand-in for the maker's Ixviro.Web.Social Google client (not served by any registry): the
-// album query and the sign-in error that 010's PicasaRequestLoginVM uses.
+// album query and the sign-in error that 019's PicasaRequestLoginVM uses.
 using System;
 
 namespace Ixviro.Web.Social.Google.Client
@@ -16,10 +16,7 @@ namespace Ixviro.Web.Social.Google.Client
     {
         public AlbumQuery(string uri)
         {
-            this.Uri = uri;
         }
-
-        public string Uri { get; private set; }
     }
 
     public class InvalidCredentialsException : Exception

@@ -1,7 +1,7 @@
 // Stand-in for the maker's Ixviro.Web.Social Google Photos client (not served by any registry):
-// the service 010's PicasaRequestLoginVM signs in with and 019's album view model checks names
+// the service 019's PicasaRequestLoginVM signs in with and 019's album view model checks names
 // with. No network: a user name and password can't be checked here, so the service answers
-// "not signed in": no token is ever set on it.
+// "not signed in".
 using System.Collections.Generic;
 using Ixviro.Web.Social.Google.Client;
 
@@ -24,14 +24,7 @@ namespace Ixviro.Web.Social.Google.Photos
     {
         public PicasaService(string applicationName)
         {
-            this.ApplicationName = applicationName;
         }
-
-        public string ApplicationName { get; private set; }
-
-        public string UserName { get; private set; }
-
-        internal string Token { get; private set; }
 
         public static bool IsValidAlbumName(string name)
         {
@@ -40,14 +33,12 @@ namespace Ixviro.Web.Social.Google.Photos
 
         public void setUserCredentials(string userName, string password)
         {
-            this.UserName = userName;
         }
 
-        /// <summary>Runs a query for the signed-in user; throws while not signed in.</summary>
+        /// <summary>Runs a query for the signed-in user: none is, so it throws.</summary>
         public IList<string> Query(AlbumQuery query)
         {
-            if (string.IsNullOrEmpty(this.Token)) throw new InvalidCredentialsException("Not signed in to Picasa.");
-            return new List<string>();
+            throw new InvalidCredentialsException("Not signed in to Picasa.");
         }
     }
 }

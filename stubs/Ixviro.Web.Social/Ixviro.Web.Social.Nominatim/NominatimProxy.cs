@@ -1,7 +1,6 @@
 // Stand-in for the maker's Ixviro.Web.Social.Nominatim library (not served by any registry): the
 // search criteria and results that 019's map and metadata view models and 007's auto-completion
 // read, named as the geocoder sends them.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -56,7 +55,6 @@ namespace Ixviro.Web.Social.Nominatim
         {
             public bool IsSuccess { get; set; }
             public IList<ApiResult> Data { get; set; }
-            public Exception Error { get; set; }
         }
     }
 }

@@ -1,13 +1,13 @@
 // Stand-in for the maker's Ixviro.Web.Social Tumblr client (not served by any registry): the
-// calls 019's Tumblr provider and 010's TumblrWebLoginVM make. No network: an access token can't
-// be had from the sign-in page here, so the API is signed in only with a token a test makes.
+// calls 019's Tumblr provider and TumblrWebLoginVM make. No network: an access token can't be had
+// from the sign-in page here, so the API is never signed in.
 
 namespace Ixviro.Web.Social.Tumblr
 {
     public class TumblrOAuth : OAuthClient
     {
         public TumblrOAuth(string consumerKey, string consumerSecret)
-            : base(consumerKey, "https://www.tumblr.com/oauth/authorize", "Tumblr")
+            : base("https://www.tumblr.com/oauth/authorize", "Tumblr")
         {
         }
     }
@@ -17,7 +17,6 @@ namespace Ixviro.Web.Social.Tumblr
         public TumblrAPI(string serviceId, TumblrOAuth.OAuthAccessToken accessToken)
             : base("Tumblr")
         {
-            this.AccessToken = accessToken == null ? null : accessToken.Token;
         }
     }
 }

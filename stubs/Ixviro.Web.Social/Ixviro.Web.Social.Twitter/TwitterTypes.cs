@@ -11,7 +11,6 @@ namespace Ixviro.Web.Social.Twitter
     public class OAuthRequestToken
     {
         public string Token { get; set; }
-        public string TokenSecret { get; set; }
     }
 
     public class OAuthAccessToken
@@ -47,10 +46,6 @@ namespace Ixviro.Web.Social.Twitter
 
     public class TwitterStatus
     {
-        public string Id { get; set; }
-        public string Text { get; set; }
-        public double? Latitude { get; set; }
-        public double? Longitude { get; set; }
     }
 
     public class TwitterFileUploadData

@@ -1,8 +1,9 @@
 // Stand-in for the maker's Ixviro.Web.Social 500px client (not served by any registry): the calls
-// 019's and 010's 500px providers, user info and login view model make. No network: an access
-// token can't be had from the sign-in page here, so the API is signed in only with a token a
-// test makes; its uploads are kept in memory.
+// 019's 500px providers, user info and login view model make. No network: an access token can't
+// be had from the sign-in page here, so the API is never signed in and each account call answers
+// "not signed in".
 using System;
+using Ixviro.Web.Social.Exceptions;
 
 namespace Ixviro.Web.Social.Web500px
 {
@@ -25,7 +26,7 @@ namespace Ixviro.Web.Social.Web500px
     public class Web500pxOAuth : OAuthClient
     {
         public Web500pxOAuth(string consumerKey, string consumerSecret)
-            : base(consumerKey, "https://api.500px.com/v1/oauth/authorize", "500px")
+            : base("https://api.500px.com/v1/oauth/authorize", "500px")
         {
         }
     }
@@ -70,26 +71,16 @@ namespace Ixviro.Web.Social.Web500px
         public Web500pxAPI(string serviceId, Web500pxOAuth.OAuthAccessToken accessToken)
             : base("500px")
         {
-            this.AccessToken = accessToken == null ? null : accessToken.Token;
         }
 
         public Web500pxUserData GetUser()
         {
-            SocialAccount account = this.Account;
-            return new Web500pxUserData { Id = account.UserId, Username = account.UserId, Firstname = "", Lastname = "" };
+            throw new NotSignedInException("500px");
         }
 
         public Web500pxFileUploadInfo UploadPhoto(Web500pxFileUploadData data)
         {
-            Web500pxFileUploadInfo result = this.Upload(new Web500pxFileUploadInfo(), data.FilePath, ServiceID, "Upload", null,
-                data.Title, data.Description, FileUploadInfo.States.Processed);
-            if (result.State == FileUploadInfo.States.Processed && data.Latitude.HasValue && data.Longitude.HasValue)
-            {
-                SocialFile file = this.Account.FindFile(result.OnlineFileId);
-                file.Latitude = data.Latitude;
-                file.Longitude = data.Longitude;
-            }
-            return result;
+            throw new NotSignedInException("500px");
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's Ixviro.Web.Social library (not served by any registry): the progress
-// of one file sent to a web service, as the 019/010 publishing providers read it.
+// of one file sent to a web service, as 019's publishing providers read it.
 namespace Ixviro.Web.Social
 {
     public class FileProgressInfo

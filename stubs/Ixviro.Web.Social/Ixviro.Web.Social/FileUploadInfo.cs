@@ -1,5 +1,5 @@
 // Stand-in for the maker's Ixviro.Web.Social library (not served by any registry): the outcome
-// of one upload, as the 019/010 publishing providers read it.
+// of one upload, as 019's publishing providers read it.
 using System;
 
 namespace Ixviro.Web.Social

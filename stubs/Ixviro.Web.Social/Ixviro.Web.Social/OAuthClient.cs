@@ -12,14 +12,11 @@ namespace Ixviro.Web.Social
         private readonly string authorizeUrl;
         private readonly string serviceName;
 
-        protected OAuthClient(string consumerKey, string authorizeUrl, string serviceName)
+        protected OAuthClient(string authorizeUrl, string serviceName)
         {
-            this.ConsumerKey = consumerKey;
             this.authorizeUrl = authorizeUrl;
             this.serviceName = serviceName;
         }
-
-        public string ConsumerKey { get; private set; }
 
         public string GetOAuthAutorizeUrl(string callbackUrl)
         {
@@ -30,7 +27,7 @@ namespace Ixviro.Web.Social
         public bool TryParse(string url, out OAuthAuthorizedRequestToken requestToken)
         {
             string token, verifier;
-            requestToken = OAuthCallback.TryRead(url, out token, out verifier) ? new OAuthAuthorizedRequestToken(token, verifier) : null;
+            requestToken = OAuthCallback.TryRead(url, out token, out verifier) ? new OAuthAuthorizedRequestToken() : null;
             return requestToken != null;
         }
 
@@ -42,26 +39,10 @@ namespace Ixviro.Web.Social
 
         public class OAuthAuthorizedRequestToken
         {
-            public OAuthAuthorizedRequestToken(string token, string verifier)
-            {
-                this.Token = token;
-                this.Verifier = verifier;
-            }
-
-            public string Token { get; private set; }
-            public string Verifier { get; private set; }
         }
 
         public class OAuthAccessToken
         {
-            public OAuthAccessToken(string token, string tokenSecret)
-            {
-                this.Token = token;
-                this.TokenSecret = tokenSecret;
-            }
-
-            public string Token { get; private set; }
-            public string TokenSecret { get; private set; }
         }
     }
 }

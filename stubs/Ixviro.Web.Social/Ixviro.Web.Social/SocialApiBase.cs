@@ -1,6 +1,7 @@
 // Stand-in for the maker's Ixviro.Web.Social library (not served by any registry): what the
 // stand-in service clients share. There is no network: an account exists only once a token is
-// set (by a test's own call), and its albums and uploads are kept in memory for that token.
+// set (Facebook's sign-in result, or a test's own call), and its albums and uploads are kept in
+// memory for that token.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,14 +65,14 @@ namespace Ixviro.Web.Social
         /// to <paramref name="doneState"/>, Aborted (after AbortFileProcess) or Error.
         /// </summary>
         internal T Upload<T>(T result, string filePath, string serviceId, string action, string albumId,
-            string title, string description, FileUploadInfo.States doneState) where T : FileUploadInfo
+            FileUploadInfo.States doneState) where T : FileUploadInfo
         {
             SocialAccount account = this.Account;
             lock (this.abortedFiles) this.abortedFiles.Remove(filePath);
             var progress = new FileProgressInfo(filePath, serviceId, action, 0);
             try
             {
-                var content = new MemoryStream();
+                long sent = 0;
                 using (FileStream input = File.OpenRead(filePath))
                 {
                     var buffer = new byte[BufferSize];
@@ -81,13 +82,13 @@ namespace Ixviro.Web.Social
                         lock (this.abortedFiles)
                             if (this.abortedFiles.Remove(filePath))
                                 throw new ProcessAbortException("UploadAborted", "The upload of " + filePath + " was aborted.");
-                        content.Write(buffer, 0, read);
-                        progress.Progress = input.Length == 0 ? 100 : (int)(content.Length * 100 / input.Length);
-                        progress.IsLastCompleteBuffer = content.Length == input.Length;
+                        sent += read;
+                        progress.Progress = input.Length == 0 ? 100 : (int)(sent * 100 / input.Length);
+                        progress.IsLastCompleteBuffer = sent == input.Length;
                         this.OnFileProgressChange(progress);
                     }
                 }
-                result.OnlineFileId = account.AddFile(albumId, Path.GetFileName(filePath), title, description, content.ToArray()).Id;
+                result.OnlineFileId = account.AddFile(albumId).Id;
                 result.State = doneState;
             }
             catch (ProcessAbortException ex)
@@ -156,10 +157,10 @@ namespace Ixviro.Web.Social
         }
 
         /// <summary>Stores a file, in the album when one is named (the user's own space otherwise).</summary>
-        internal SocialFile AddFile(string albumId, string name, string title, string description, byte[] content)
+        internal SocialFile AddFile(string albumId)
         {
             SocialAlbum album = string.IsNullOrEmpty(albumId) || albumId == this.UserId ? null : this.FindAlbum(albumId);
-            var file = new SocialFile { Id = Guid.NewGuid().ToString("N"), Name = name, Title = title, Description = description, Content = content };
+            var file = new SocialFile { Id = Guid.NewGuid().ToString("N") };
             lock (this.files) this.files.Add(file);
             if (album != null) album.AddFile(file.Id);
             return file;
@@ -190,11 +191,5 @@ namespace Ixviro.Web.Social
     internal sealed class SocialFile
     {
         internal string Id { get; set; }
-        internal string Name { get; set; }
-        internal string Title { get; set; }
-        internal string Description { get; set; }
-        internal byte[] Content { get; set; }
-        internal double? Latitude { get; set; }
-        internal double? Longitude { get; set; }
     }
 }
