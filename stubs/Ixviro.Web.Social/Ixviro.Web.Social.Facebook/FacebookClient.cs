@@ -15,7 +15,6 @@ namespace Ixviro.Web.Social.Facebook
     {
         public bool IsSuccess { get; private set; }
         public string AccessToken { get; private set; }
-        public string Error { get; private set; }
 
         /// <summary>
         /// Reads "access_token" (success) or "error" (failure) from the address's fragment or
@@ -36,7 +35,7 @@ namespace Ixviro.Web.Social.Facebook
                 else if (name == "error") error = value;
             }
             if (string.IsNullOrEmpty(accessToken) && error == null) return false;
-            result = new FacebookOAuthResult { IsSuccess = !string.IsNullOrEmpty(accessToken), AccessToken = accessToken, Error = error };
+            result = new FacebookOAuthResult { IsSuccess = !string.IsNullOrEmpty(accessToken), AccessToken = accessToken };
             return true;
         }
     }
