@@ -30,14 +30,6 @@ namespace System.Windows.Interactivity
             if (dependencyObject != null) this.OnAttached();
         }
 
-        /// <summary>Detaches this behaviour from its element.</summary>
-        public void Detach()
-        {
-            if (this.AssociatedObjectBase == null) return;
-            this.OnDetaching();
-            this.AssociatedObjectBase = null;
-        }
-
         protected virtual void OnAttached() { }
 
         protected virtual void OnDetaching() { }

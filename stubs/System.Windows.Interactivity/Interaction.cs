@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 
 namespace System.Windows.Interactivity
 {
-    /// <summary>The behaviours of one element: each one added is attached to it, each one removed detached.</summary>
+    /// <summary>The behaviours of one element: each one added is attached to it.</summary>
     public sealed class BehaviorCollection : Collection<Behavior>
     {
         private readonly DependencyObject owner;
@@ -19,31 +19,14 @@ namespace System.Windows.Interactivity
             base.InsertItem(index, item);
             item.Attach(this.owner);
         }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(this.owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this) behavior.Detach();
-            base.ClearItems();
-        }
     }
 
     public static class Interaction
     {
+        // Registered under another name than its accessor's: XAML then fills the collection that
+        // GetBehaviors creates instead of reading the property's (null) value.
         private static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
-            "Behaviors", typeof(BehaviorCollection), typeof(Interaction), new PropertyMetadata(null));
+            "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new PropertyMetadata(null));
 
         /// <summary>The behaviours of an element, created empty on first use.</summary>
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
