@@ -27,7 +27,7 @@ namespace Ixviro.Cooltweak.Configuration
 				.GetCooltweakProxy()
 				.GetApiRequestData();
 
-			UserTokenId = apiData.ApplicationToken;
+			UserTokenId = AppSignatureXmlObject.GetApplicationToken(apiData);
 		}
 
 		public AppSignatureXmlDocumentObject(XDocument document)

@@ -75,7 +75,7 @@ namespace Ixviro.Cooltweak.Configuration
         {
             var request = ConfigurationManager.GetCooltweakProxy().GetApiRequestData();
 
-            this.ApplicationToken = request.ApplicationToken;
+            this.ApplicationToken = GetApplicationToken(request);
             this.ApplicationId = new Guid(request.ApplicationId);
             this.ApplicationSessionId = new Guid(request.ApplicationSessionId);
             this.ApplicationVersion = ShortVersionInfo.FromVersion(request.ApplicationVersion);
@@ -110,6 +110,15 @@ namespace Ixviro.Cooltweak.Configuration
         public AppSignatureXmlObject(XElement node, int version) : base(node, version) { }
 
         #endregion
+
+        /// <summary>
+        /// The request's application token; a build with none (not signed) is named by its module
+        /// id. The licence check doesn't read it: it compares licences with Perf's public token.
+        /// </summary>
+        internal static string GetApplicationToken(ApiRequestData request)
+        {
+            return request.ApplicationToken ?? typeof(AppSignatureXmlObject).Assembly.ManifestModule.ModuleVersionId.ToString("N");
+        }
 
         /// <summary>
         /// Only the token, ApplicationId, version, user name, user SID, machine name and machine
