@@ -509,6 +509,7 @@ namespace Ixviro.Cooltweak.Editor
                                 catch (Exception ex)
                                 {
                                     ErrorManager.TraceError(ex, "Editor_00009", "Erreur lors de la prépartion et du lancement des traitements du moteur", ErrorGravities.Blocking);
+                                    ShutdownApplication(1);
                                 }
                                 finally
                                 {
@@ -521,11 +522,15 @@ namespace Ixviro.Cooltweak.Editor
                                     ShutdownApplication(0);
                             }
                         }
+                        else
+                        {
+                            // an unknown command, or one with nothing to run, is refused
+                            ShutdownApplication(1);
+                        }
 
-                        // When a command id was given, Startup ends here. The ping and StartEditor
-                        // below run only for the other modes.
-                        if (action.CommandId != Guid.Empty)
-                            return;
+                        // Startup ends here: the ping and StartEditor below run only for the
+                        // other modes.
+                        return;
                     }
                     catch (Exception ex)
                     {
@@ -821,10 +826,14 @@ namespace Ixviro.Cooltweak.Editor
                     MessageBox.Show(data.Message, data.Title);
                     break;
 
-                // the server ends this run after telling the user why
+                // the server ends this run after telling the user why, on the application's
+                // dispatcher: a call made on a worker thread raises this handler there
                 case ApiResponseActions.Terminate:
-                    MessageBox.Show(e.Value.Data);
-                    ShutdownApplication(0);
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageBox.Show(e.Value.Data);
+                        ShutdownApplication(0);
+                    }));
                     break;
             }
         }
@@ -853,12 +862,16 @@ namespace Ixviro.Cooltweak.Editor
             if (eye != coub)
                 ConfigurationManager.SetUserSecuredEntry(entryName, eye.ToSecureString(), UserEntryScopes.Application);
 
-            // a licence the server forbids ends the editor; Forbidden is tested as a flag, so it
-            // ends it even when combined with other statuses
+            // a licence the server forbids ends the editor, on the application's dispatcher whatever
+            // thread made the call; Forbidden is tested as a flag, so it ends it even when combined
+            // with other statuses
             if (e.Value.Value.HasFlag(LicenceValidationStatus.Forbidden))
             {
-                MessageBox.Show(e.Value.Value.ToString("G"));
-                ShutdownApplication(0);
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    MessageBox.Show(e.Value.Value.ToString("G"));
+                    ShutdownApplication(0);
+                }));
             }
         }
 
