@@ -63,8 +63,8 @@ namespace Ixviro.Cooltweak.Common.Tests
             var script = new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Powershell, IsEmbeddedScriptContent = true };
             script.SetActualScriptValue("printf '%s' {%FilePathes%} > '" + events + "'");
             var action = LoadJob(Script(AppendDone), new OutputInfo { OutputMode = OutputInfo.OutputModes.Overwrite }, Source("a.txt"));
-            // The engine takes the event commands of a job with files from its multiple file options.
-            action.Command.MultipleFileOutputOptions.BeforeProcessingCommand = new OutputEventCommandInfo
+            // A one-file job takes its event commands from its single file options.
+            action.Command.SingleFileOutputOptions.BeforeProcessingCommand = new OutputEventCommandInfo
             {
                 OutputEvent = OutputEventCommandInfo.OutputEvents.BeforeProcessing,
                 IsEnabled = true,

@@ -266,10 +266,12 @@ namespace Ixviro.Cooltweak.Common.Engine
                             
                             var temporaryFile = new EngineFileMetaInfo(fmi);
 
-                            // The matching per-file result is found by its output path. Its
-                            // metadata and overrides are then carried onto the combined input.
+                            // The matching per-file result is found by the file's name: the
+                            // operator's copy keeps the name of the working copy, which is the
+                            // source file's. Its metadata and overrides are then carried onto the
+                            // combined input.
                             var oldCommandResult = result.Commands
-                                .Where(c => c != null && c.OutputFilePath == file)
+                                .Where(c => c != null && c.File.Name == Path.GetFileName(file))
                                 .Select(c => (FileExecutionResult)c)
                                 .FirstOrDefault();
 
@@ -309,7 +311,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 }
                 #endregion
 
-                var outputOptions = GetOutputOptions(engineCommandInfo, Action.Files.Count > 0);
+                var outputOptions = GetOutputOptions(engineCommandInfo, Action.Files.Count > 1);
 
                 // Only the custom directory output mode can go on to open the output folder. Every
                 // other mode returns here.

@@ -73,9 +73,9 @@ namespace Ixviro.Cooltweak.Common.Engine
         #region Event Command
         private OperationResult OnBeforeProcessingEvent(EngineCommandInfo engineCommand, IList<EngineFileMetaInfo> files)
         {
-            // The output options are looked up with a flag that is true only when the batch has at
-            // least one file.
-            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 0);
+            // The output options are looked up as for the files: the multiple file options only
+            // when the batch has more than one file.
+            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 1);
 
             // The command runs only when it is configured and enabled; otherwise the result is
             // null.
@@ -87,7 +87,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
         private OperationResult OnAfterProcessingEvent(EngineCommandInfo engineCommand, IList<EngineFileMetaInfo> files)
         {
-            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 0);
+            OutputInfo output = GetOutputOptions(engineCommand, files.Count > 1);
 
             if (output.AfterProcessingCommand != null && output.AfterProcessingCommand.IsEnabled)
                 return RunEventCommand(output.AfterProcessingCommand, files);

@@ -206,7 +206,8 @@ namespace Ixviro.Cooltweak.Common.Engine
                                     if (op.IsExtraction)
                                         continue;
 
-                                    or = new OperationResult();
+                                    // A step that throws still reports under its own parameters.
+                                    or = new OperationResult { Parameters = op.Parameters };
 
                                     try
                                     {
