@@ -476,7 +476,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
                         if ((File.GetAttributes(selectedFile) & FileAttributes.Directory) == FileAttributes.Directory)
                         {
                             formats.Clear();
-                            formats.Add(FileFormats.Directory);
+                            formats.Add(FileFormats.Folder);
                             break;
                         }
 

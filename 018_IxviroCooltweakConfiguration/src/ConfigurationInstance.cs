@@ -448,15 +448,15 @@ namespace Ixviro.Cooltweak.Configuration
 			switch (category)
 			{
 				case DocumentCategories.Images:
-					Formats.Add(FileFormats.Jpg);
+					Formats.Add(FileFormats.Jpeg);
 					Formats.Add(FileFormats.Png);
 					Formats.Add(FileFormats.Gif);
-					Formats.Add(FileFormats.Bmp);
+					Formats.Add(FileFormats.Bitmap);
 					break;
 				case DocumentCategories.Videos:
 					Formats.Add(FileFormats.Avi);
 					Formats.Add(FileFormats.Mp4);
-					Formats.Add(FileFormats.Mpeg1);
+					Formats.Add(FileFormats.Mpeg);
 					Formats.Add(FileFormats.Mov);
 					break;
 				case DocumentCategories.Sounds:

@@ -76,7 +76,7 @@ namespace Ixviro.Cooltweak.Configuration
                         FileFormats.Mp3,
                         new List<FileFormats>
                             {
-                                FileFormats.Undetermined,
+                                FileFormats.Undefined,
                             }
                     },
                 };
@@ -163,7 +163,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override void LoadFromXmlNodeInternal(XElement node, Int32 version)
         {
             Conditions = string.Empty;
-            TargetFormat = FileFormats.Undetermined;
+            TargetFormat = FileFormats.Undefined;
             // Cleared first because the dictionary is readonly and reused, so a second load would
             // otherwise keep old entries.
             Parameters.Clear();
@@ -271,7 +271,7 @@ namespace Ixviro.Cooltweak.Configuration
                     return null;
                 }
 
-                if (TargetFormat == FileFormats.Undetermined)
+                if (TargetFormat == FileFormats.Undefined)
                 {
                     return null;
                 }
@@ -298,7 +298,7 @@ namespace Ixviro.Cooltweak.Configuration
             var status = new OperatorValidationStatus();
 
             // An Undetermined target is the only condition reported as an error.
-            if (TargetFormat == FileFormats.Undetermined)
+            if (TargetFormat == FileFormats.Undefined)
             {
                 status.Errors.Add((Int32)ErrorCodes.UndefinedFormat, Properties.Resources.Com_UdnFormat);
             }

@@ -73,7 +73,7 @@ namespace Ixviro.Cooltweak.Configuration
 
             // Add supported service format
             AddSupportedServiceFormat(OperationTypes.FacebookPublish,
-                                      new List<FileFormats> { FileFormats.Jpg, FileFormats.Gif, FileFormats.Png, FileFormats.Tif });
+                                      new List<FileFormats> { FileFormats.Jpeg, FileFormats.Gif, FileFormats.Png, FileFormats.Tiff });
         }
 
         #endregion

@@ -22,9 +22,9 @@ namespace Ixviro.Cooltweak.Configuration
             FileCompressionInfo baseComp = new FileCompressionInfo(node, version);
             switch (baseComp.Format)
             {
-                case FileFormats.PNG:
+                case FileFormats.Png:
                     return new PngFileCompressionInfo(node, version);
-                case FileFormats.JPEG:
+                case FileFormats.Jpeg:
                     return new JpegFileCompressionInfo(node, version);
                 default:
                     return baseComp;
@@ -54,7 +54,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override void LoadFromXmlNodeInternal(System.Xml.Linq.XElement node, int version)
         {
             // Unknown is kept when the "name" attribute is missing or empty.
-            this.Format = FileFormats.Unknown;
+            this.Format = FileFormats.Undefined;
 
             XAttribute formatAttr = node.Attribute(XName.Get("name"));
             if ((formatAttr != null) && (!string.IsNullOrEmpty(formatAttr.Value)))

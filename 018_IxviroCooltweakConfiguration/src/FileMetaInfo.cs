@@ -45,7 +45,7 @@ namespace Ixviro.Cooltweak.Configuration
         public FileMetaInfo()
         {
             // The default constructor marks the format as none; File and MetaData stay null.
-            this.Format = FileFormat.Get(FileFormats.None);
+            this.Format = FileFormat.Get(FileFormats.Undefined);
         }
 
         public FileMetaInfo(String filePath)
@@ -76,7 +76,7 @@ namespace Ixviro.Cooltweak.Configuration
             }
             else
             {
-                this.Format = FileFormat.Get(FileFormats.None);
+                this.Format = FileFormat.Get(FileFormats.Undefined);
             }
         }
 

@@ -115,7 +115,7 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         protected void EnsureMinimalEncoderAvailability()
         {
-            if (this.Encoders.Count((FileCompressionInfo f) => f.Format == FileFormats.JPEG) == 0)
+            if (this.Encoders.Count((FileCompressionInfo f) => f.Format == FileFormats.Jpeg) == 0)
             {
                 this.Encoders.Add(new JpegFileCompressionInfo());
             }

@@ -62,7 +62,7 @@ namespace Ixviro.Cooltweak.Configuration
 
             // Add supported service format
             AddSupportedServiceFormat(OperationTypes.FlickrPublish,
-                                      new List<FileFormats> { FileFormats.Jpg, FileFormats.Gif, FileFormats.Png, FileFormats.Tif });
+                                      new List<FileFormats> { FileFormats.Jpeg, FileFormats.Gif, FileFormats.Png, FileFormats.Tiff });
         }
 
         #endregion

@@ -652,7 +652,7 @@ namespace Ixviro.Cooltweak.Configuration
 						// Each codec-backed image format falls back to Bmp when it is encoded. For
 						// Bmp itself this call does nothing, because a format is never mapped to
 						// itself.
-						SetFileFormatEncoderFallbackMapping( format.Format, FileFormats.Bmp );
+						SetFileFormatEncoderFallbackMapping( format.Format, FileFormats.Bitmap );
 					}
 				}
 			}

@@ -13,7 +13,7 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>
         /// The setter ignores any value, so this type always reports Jpg.
         /// </summary>
-        public override FileFormats Format { get => FileFormats.Jpg; set { } }
+        public override FileFormats Format { get => FileFormats.Jpeg; set { } }
 
         public int Quality {
             get => quality;

@@ -67,7 +67,7 @@ namespace Ixviro.Cooltweak.Configuration
             // Add supported service format
             AddSupportedServiceFormat(OperationTypes.PicasaPublish,
                                       new List<FileFormats>
-                                          {FileFormats.Jpg, FileFormats.Gif, FileFormats.Png, FileFormats.Tif, FileFormats.Avi});
+                                          {FileFormats.Jpeg, FileFormats.Gif, FileFormats.Png, FileFormats.Tiff, FileFormats.Avi});
         }
 
         #endregion

@@ -339,7 +339,7 @@ namespace Ixviro.Cooltweak.Configuration
 		public override IList<FileFormats> GetSupportedFormats(IList<FileFormats> formats)
 		{
 			// A null input gives a list holding only None. The result is always a new list.
-			return (formats ?? new List<FileFormats> {Core.Enums.FileFormats.None}).ToList();
+			return (formats ?? new List<FileFormats> {Core.Enums.FileFormats.Undefined}).ToList();
 		}
 		public override string GetStatsData()
 		{

@@ -34,7 +34,7 @@ namespace Ixviro.Cooltweak.Configuration
             AddSupportedServiceFormat (OperationTypes.TumblrPublish,
                 new List<FileFormats>
                     {
-                        FileFormats.Jpg, FileFormats.Gif, FileFormats.Png
+                        FileFormats.Jpeg, FileFormats.Gif, FileFormats.Png
                     });
         }
 

@@ -43,7 +43,7 @@ namespace Ixviro.Cooltweak.Configuration
             AddSupportedServiceFormat (OperationTypes.TwitterPublish,
                 new List<FileFormats>
                     {
-                        FileFormats.Jpg, FileFormats.Gif, FileFormats.Png
+                        FileFormats.Jpeg, FileFormats.Gif, FileFormats.Png
                     });
         }
 

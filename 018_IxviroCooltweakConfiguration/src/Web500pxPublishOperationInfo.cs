@@ -39,7 +39,7 @@ namespace Ixviro.Cooltweak.Configuration
             // Sending Section
 
             AddSupportedServiceFormat (OperationTypes.Web500pxPublish,
-                new List<FileFormats> { FileFormats.Jpg });
+                new List<FileFormats> { FileFormats.Jpeg });
         }
 
         #endregion

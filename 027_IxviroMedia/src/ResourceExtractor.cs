@@ -738,7 +738,7 @@ namespace Ixviro.Media
 				switch ((ResourceTypes)lpszType)
 				{
 					case ResourceTypes.Bitmap:
-						ff = Ixviro.Core.Enums.FileFormats.Bmp;
+						ff = Ixviro.Core.Enums.FileFormats.Bitmap;
 						break;
 					case ResourceTypes.Icon:
 					case ResourceTypes.DeviceIndependantIcon:

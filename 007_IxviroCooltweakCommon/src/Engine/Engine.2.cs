@@ -89,7 +89,7 @@ namespace Ixviro.Cooltweak.Common.Engine {
                             if (!ConvertBitmapFormat(originalFormatStream, tempFilePath, saveFormat, currentFile.MetaData)) {
                                 var saveAsFormat = InstallSettings.GetFileFormatEncoderFallbackMapping(saveFormat);
 
-                                if (saveAsFormat == FileFormats.Unknown) {
+                                if (saveAsFormat == FileFormats.Undefined) {
                                     throw new WrappedErrorException("Saving the file In Original Format not implemented",
                                         string.Format("Unknown save as format: {0}", saveFormat), null);
                                 }

@@ -184,7 +184,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                             inputStream.Seek(0, SeekOrigin.Begin);
                             break;
                         case FileOutputCompressionInfo.CompressionOptions.Manual:
-                            JpegFileCompressionInfo currentOption = (options.Encoders.Where(f => f.Format == FileFormats.Jpg)).FirstOrDefault() as JpegFileCompressionInfo;
+                            JpegFileCompressionInfo currentOption = (options.Encoders.Where(f => f.Format == FileFormats.Jpeg)).FirstOrDefault() as JpegFileCompressionInfo;
                             // Falls back to quality 90 when no JPEG entry exists in the custom
                             // settings.
                             encoder.QualityLevel = currentOption != null ? currentOption.Quality : 90;
@@ -192,7 +192,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
 
                     if (isMetaAdded)
-                        WpfBitmapTools.WriteMetaData(file.MetaData, encoder, FileFormats.Jpg, InstallSettings.ProductName);
+                        WpfBitmapTools.WriteMetaData(file.MetaData, encoder, FileFormats.Jpeg, InstallSettings.ProductName);
 
                     using (FileStream newStream = new FileStream(originalFilePath, FileMode.Create, FileAccess.Write))
                     {
@@ -211,7 +211,7 @@ namespace Ixviro.Cooltweak.Common.Engine
                 File.Move(originalFilePath, file.FullName);
 
                 // Recompression always produces JPEG, so the stored format is updated to match.
-                file.File.Format = FileFormat.Get(FileFormats.Jpg);
+                file.File.Format = FileFormat.Get(FileFormats.Jpeg);
             }
 
             return file;

@@ -57,8 +57,6 @@ namespace Ixviro.Core.Enums
         /* Formats the callers name that have no number above. */
         Mov = 304,
         Mp4 = 305,
-        Emf = 107,
-        Svg = 108,
         Psd = 109,
         /// <summary>A format defined by the user's settings.</summary>
         Custom = 2000,
@@ -66,40 +64,6 @@ namespace Ixviro.Core.Enums
         _External = 2001,
         /// <summary>As a filter: every format.</summary>
         All = -1,
-
-        /* The names the callers of the other versions use for the formats above. */
-        None = Undefined,
-        Unknown = Undefined,
-        UNDEFINED = Undefined,
-        Undetermined = Undefined,
-        InvalidData = Undefined,
-        Unsupported = Undefined,
-        Directory = Folder,
-        Bmp = Bitmap,
-        BMP = Bitmap,
-        Jpg = Jpeg,
-        JPEG = Jpeg,
-        GIF = Gif,
-        PNG = Png,
-        TIFF = Tiff,
-        TIF = Tiff,
-        Tif = Tiff,
-        Icon = Ico,
-        EMF = Emf,
-        SVG = Svg,
-        PSD = Psd,
-        WMV = Wmv,
-        Mpeg1 = Mpeg,
-        QuickTime = Mov,
-        Qt = Mov,
-        WinExecutable = WinExe,
-        SWF = Swf,
-        XAP = Xap,
-        PDF = Pdf,
-        Any = All,
-        AllTypes = All,
-        AllMediaTypes = All,
-        Other = All,
     }
 
     /// <summary>
@@ -118,10 +82,6 @@ namespace Ixviro.Core.Enums
         Document = 04,
         EmbedApplication = 05,
         Archive = 06,
-        Executable = 07,
-
-        /* The names the callers of the other versions use. */
-        NONE = Undefined,
-        Unknown = Undefined,
+        Executable = 07
     }
 }

@@ -68,7 +68,7 @@ namespace Ixviro.Cooltweak.Configuration.Files
 			}
 			catch (Exception)
 			{
-				SourceFileFormat = FileFormats.Any;
+				SourceFileFormat = FileFormats.All;
 			}
 
 			ProcessedFilePath = commandResult.OutputFilePath;
@@ -103,9 +103,9 @@ namespace Ixviro.Cooltweak.Configuration.Files
 			// Reset first so elements missing from the XML leave defaults rather than values from
 			// an earlier load.
 			SourceFilePath = null;
-			SourceFileFormat = FileFormats.Any;
+			SourceFileFormat = FileFormats.All;
 			ProcessedFilePath = null;
-			ProcessedFileFormat = FileFormats.Any;
+			ProcessedFileFormat = FileFormats.All;
 			Operations.Clear();
 
 			switch (version)
@@ -124,14 +124,14 @@ namespace Ixviro.Cooltweak.Configuration.Files
 					var sourceFileFormatEl = node.Element(XName.Get("sourceFormat"));
 					// An empty or unknown format text stays Any instead of throwing.
 					if (sourceFileFormatEl != null && !String.IsNullOrEmpty(sourceFileFormatEl.Value))
-						SourceFileFormat = sourceFileFormatEl.Value.ConvertTo<FileFormats>(FileFormats.Any);
+						SourceFileFormat = sourceFileFormatEl.Value.ConvertTo<FileFormats>(FileFormats.All);
 
 					var processedFilePathEl = node.Element(XName.Get("processedFile"));
 					if (processedFilePathEl != null) ProcessedFilePath = processedFilePathEl.Value;
 
 					var processedFileFormatEl = node.Element(XName.Get("processedFormat"));
 					if (processedFileFormatEl != null && !String.IsNullOrEmpty(processedFileFormatEl.Value))
-						ProcessedFileFormat = processedFileFormatEl.Value.ConvertTo<FileFormats>(FileFormats.Any);
+						ProcessedFileFormat = processedFileFormatEl.Value.ConvertTo<FileFormats>(FileFormats.All);
 
 					var operationsEl = node.Element(XName.Get("operations"));
 					if (operationsEl != null)

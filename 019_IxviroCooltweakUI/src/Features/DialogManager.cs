@@ -39,7 +39,7 @@ namespace Ixviro.Cooltweak.UI.Features
 			if (formats != null && formats.Count > 0)
 			{
 				// A list holding None is treated like no list at all and keeps the raw label.
-				if (!formats.Any(f => f == FileFormats.None))
+				if (!formats.Any(f => f == FileFormats.Undefined))
 				{
 					DocumentCategory cat = DocumentCategory.GetCategory(DocumentCategories.Undefined);
 
@@ -47,7 +47,7 @@ namespace Ixviro.Cooltweak.UI.Features
 					{
 						// AllTypes is skipped here, so it is never added to the category's
 						// formats.
-						if (f == FileFormats.AllTypes)
+						if (f == FileFormats.All)
 							continue;
 
 						cat.Formats.Add(f);

@@ -107,10 +107,10 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 var infosDic = new Dictionary<MediaTypes, FileFormatGroupsInfo>();
                 foreach (var format in formats)
                 {
-                    if (format != FileFormats.Unknown && format != FileFormats.All)
+                    if (format != FileFormats.Undefined && format != FileFormats.All)
                     {
                         FileFormat fr = FileFormat.Get(format);
-                        if (fr != null && fr.MediaType != MediaTypes.Unknown)
+                        if (fr != null && fr.MediaType != MediaTypes.Undefined)
                         {
                             if (infosDic.ContainsKey(fr.MediaType))
                                 infosDic[fr.MediaType].Extensions.Add(fr.DefaultExtension);

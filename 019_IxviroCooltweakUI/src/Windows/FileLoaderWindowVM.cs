@@ -310,7 +310,7 @@ namespace Ixviro.Cooltweak.UI.Windows
                     entry.MetaInfo = entryFormat.Data;
                     entry.IsVisible = true;
                     // AllMediaTypes in the list accepts any format.
-                    bool acceptedFileFormat = this.AcceptableFormats.Any(f => f == FileFormats.AllMediaTypes || f == entry.Format);
+                    bool acceptedFileFormat = this.AcceptableFormats.Any(f => f == FileFormats.All || f == entry.Format);
                     // Folders are always selectable; files only when their format is accepted.
                     entry.IsSelectable = isDirectory || acceptedFileFormat;
                     if (acceptedFileFormat)
@@ -371,7 +371,7 @@ namespace Ixviro.Cooltweak.UI.Windows
         private AsyncMethodResults<FileMetaInfo> LoadFileSystemEntry(FileSystemEntryVM entry)
         {
             FileMetaInfo meta = new FileMetaInfo(entry.Path);
-            if (meta.Format != null && meta.Format.Format != FileFormats.InvalidData)
+            if (meta.Format != null && meta.Format.Format != FileFormats.Undefined)
                 return new AsyncMethodResults<FileMetaInfo>(meta);
             FileFormat format = FileAnalyzer.GetFileFormatFormPath(entry.Path);
             if (format != null) meta.Format = FileFormat.Get(format.Format);

@@ -204,7 +204,7 @@ public FileMetaInfo? MetaInfo
 		}
 		else
 		{
-			Format		= FileFormats.None;
+			Format		= FileFormats.Undefined;
 			FormatLabel	= "";
 			IsFile		= true;
 		}

@@ -9,9 +9,9 @@ namespace Ixviro.Media.IO
     {
         #region Constructors
 
-        public PngAnalyzer(Stream stream) : base(stream, FileFormat.Get(FileFormats.PNG)) { }
+        public PngAnalyzer(Stream stream) : base(stream, FileFormat.Get(FileFormats.Png)) { }
         
-        public PngAnalyzer(Stream stream, FileInfo info) : base(stream, FileFormat.Get(FileFormats.PNG), info) { }
+        public PngAnalyzer(Stream stream, FileInfo info) : base(stream, FileFormat.Get(FileFormats.Png), info) { }
 
         #endregion
 

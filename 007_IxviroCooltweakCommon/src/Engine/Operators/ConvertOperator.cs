@@ -44,7 +44,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             {
                 case FileFormats.Gif:
                 case FileFormats.Jpeg:
-                case FileFormats.PNG:
+                case FileFormats.Png:
                     if (file.Format.Format == Parameters.TargetFormat)
                     {
                         result.ExecutionState = ExecutionStates.Skipped;

@@ -184,7 +184,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
         protected FileFormats GetOutputFormatEncoder(FileFormats format)
         {
-            return format == FileFormats.PNG ? FileFormats.PNG : FileFormats.Jpg;
+            return format == FileFormats.Png ? FileFormats.Png : FileFormats.Jpeg;
         }
 
         #endregion

@@ -111,11 +111,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 			// saved as PNG.
 			switch(format)
 			{
-				case FileFormats.TIFF:
-					return FileFormats.TIFF;
+				case FileFormats.Tiff:
+					return FileFormats.Tiff;
 			}
 			
-			return FileFormats.PNG;
+			return FileFormats.Png;
 		}
 	}
 }

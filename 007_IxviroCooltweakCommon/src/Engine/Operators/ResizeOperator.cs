@@ -69,7 +69,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             catch (Exception)
             {
                 // Check, if file is a JPEG and try to use WPF backend, instead
-                if (file.Format.Format == FileFormats.Jpg)
+                if (file.Format.Format == FileFormats.Jpeg)
                 {
                     return ProcessFileInternalWithWPF(file, context, null, true);
                 }
@@ -368,7 +368,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             if (format == FileFormats.Bitmap) return FileFormats.Bitmap;
             // Bitmaps stay bitmaps; every other format becomes PNG if it supports alpha, otherwise
             // JPEG. The file's recorded format is updated to match after a successful write.
-            return FileFormat.Get(format).IsAlphaSupported ? FileFormats.Png : FileFormats.Jpg;
+            return FileFormat.Get(format).IsAlphaSupported ? FileFormats.Png : FileFormats.Jpeg;
         }
 
         /// <summary>

@@ -44,9 +44,9 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
       // folder.
       File.Copy(file.FullName, temporarilySaveToFile);
 
-      FileFormats currentFormat = FileFormats.Unknown;
-      FileFormats fallbackFormat = FileFormats.Unknown;
-      FileFormats targetFormat = FileFormats.Unknown;
+      FileFormats currentFormat = FileFormats.Undefined;
+      FileFormats fallbackFormat = FileFormats.Undefined;
+      FileFormats targetFormat = FileFormats.Undefined;
 
       List<FileFormats> supportedServiceFormats;
 
@@ -60,7 +60,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       // The fallback is added only when it is known and differs, so the candidate list holds no
       // duplicate.
-      if (fallbackFormat != FileFormats.Unknown && currentFormat != fallbackFormat)
+      if (fallbackFormat != FileFormats.Undefined && currentFormat != fallbackFormat)
       {
         supportedServiceFormats.Add(fallbackFormat);
       }
@@ -69,7 +69,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       // When the service accepts neither candidate, FirstOrDefault gives the enum default, and
       // Jpeg is then forced as the output.
-      if (targetFormat == FileFormats.Unknown)
+      if (targetFormat == FileFormats.Undefined)
       {
         targetFormat = FileFormats.Jpeg;
       }

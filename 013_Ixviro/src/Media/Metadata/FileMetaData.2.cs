@@ -92,7 +92,7 @@ namespace Ixviro.Media.Metadata
 
             // Only JPEG files are checked for EXIF orientation; every other format is treated as
             // needing no rotation.
-            if (this.FileFormat != FileFormats.Jpg)
+            if (this.FileFormat != FileFormats.Jpeg)
             {
                 return ExifOrientations.None;
             }

@@ -27,13 +27,13 @@ namespace Ixviro.Medias.Tools
             // without a preferred vendor.
             switch (format)
             {
-                case FileFormats.Bmp:
+                case FileFormats.Bitmap:
                     return wicFactory.CreateEncoder(Consts.GUID_ContainerFormatBmp, null);
                 case FileFormats.Gif:
                     return wicFactory.CreateEncoder(Consts.GUID_ContainerFormatGif, null);
                 case FileFormats.Ico:
                     return wicFactory.CreateEncoder(Consts.GUID_ContainerFormatIco, null);
-                case FileFormats.Jpg:
+                case FileFormats.Jpeg:
                     return wicFactory.CreateEncoder(Consts.GUID_ContainerFormatJpeg, null);
                 case FileFormats.Png:
                     return wicFactory.CreateEncoder(Consts.GUID_ContainerFormatPng, null);

@@ -174,7 +174,7 @@ namespace Ixviro.Medias.Tools
             Guid? guid;
             switch (format)
             {
-                case FileFormats.Bmp: return new BmpBitmapEncoder();
+                case FileFormats.Bitmap: return new BmpBitmapEncoder();
                 case FileFormats.Gif: return new GifBitmapEncoder();
                 // JPEG is always written at maximum quality.
                 case FileFormats.Jpeg: return new JpegBitmapEncoder { QualityLevel = 100 };

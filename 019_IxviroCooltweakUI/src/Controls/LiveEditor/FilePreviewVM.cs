@@ -661,7 +661,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
 
                     // Shooting details are added only for PSD files. Each one is skipped when its
                     // property is empty.
-                    if (results.FileMeta.Format.Format == FileFormats.PSD)
+                    if (results.FileMeta.Format.Format == FileFormats.Psd)
                     {
                         if (imgFileInfo.HorizontalResolution <= 0)
                         {
@@ -813,7 +813,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                                 {
                                     FileFormats fileFormat = InstallSettings.GetFileFormatEncoderFallbackMapping(imgFileInfo.FileFormat);
 
-                                    if (fileFormat != FileFormats.UNDEFINED)
+                                    if (fileFormat != FileFormats.Undefined)
                                     {
                                         HasEditableMeta = MetadataDefinitions.GetMetaMarkupTypesFromFormat(fileFormat).Contains(MetaMarkupTypes.Exif);
                                     }

@@ -359,7 +359,7 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
 
             try
             {
-                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Jpg);
+                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Jpeg);
                 // Preview threads run concurrently, so additions to the shared list are locked.
                 // Only previews that were written successfully are recorded for deletion in Free.
                 lock (generatedPreview)

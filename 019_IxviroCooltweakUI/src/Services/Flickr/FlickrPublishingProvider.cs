@@ -513,7 +513,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
 
             try
             {
-                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.PNG);
+                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Png);
 
                 // Previews are generated on thread-pool threads in parallel, so adding to the
                 // shared list must be serialized.

@@ -340,7 +340,7 @@ namespace Ixviro.Cooltweak.UI.Services.Twitter
 
             try
             {
-                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Unknown);
+                WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Undefined);
                 // Several workers add paths at once, so the list is locked; only successfully
                 // generated previews are recorded for deletion in Free.
                 lock (generatedPreview)

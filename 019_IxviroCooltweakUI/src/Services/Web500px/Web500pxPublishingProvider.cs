@@ -334,7 +334,7 @@ namespace Ixviro.Cooltweak.UI.Services.Web500px {
             try {
                 // An existing preview at the same path is reused instead of being generated again.
                 if (!File.Exists(data.Path)) {
-                    WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Unknown);
+                    WICBitmapTools.GenerateImagePreview(data.File.FullName, data.Size, data.Path, FileFormats.Undefined);
                 }
                 // Preview threads add to this shared list at the same time, so access is locked.
                 // Paths are recorded even when the file already existed, so Free also removes

@@ -1047,7 +1047,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                         // Dropped folders widen the set to every format the current command
                         // supports. The label then reads "import" even if the folder turns out to
                         // hold no usable files.
-                        if (fileFormats.Any(p => p.Value == FileFormats.Directory))
+                        if (fileFormats.Any(p => p.Value == FileFormats.Folder))
                         {
                             supportedFormats = GetSupportedFileFormats(supportedFormats).ToList();
                         }
@@ -1094,7 +1094,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                 // When a folder is dropped, the loader dialog lets the user choose files. The
                 // chosen files are added as Unsupported, and only the path matters from here on.
                 // The directory keys themselves are filtered out below.
-                if (fileFormats.Any(p => p.Value == FileFormats.Directory))
+                if (fileFormats.Any(p => p.Value == FileFormats.Folder))
                 {
                     this.IsInDragAndDropMode = false;
                     this.DragAndDropLabel = Translator.GetString("liveeditor-no-input");
@@ -1127,7 +1127,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                                 {
                                     if (!fileFormats.ContainsKey(entry.Path))
                                     {
-                                        fileFormats.Add(entry.Path, FileFormats.Unsupported);
+                                        fileFormats.Add(entry.Path, FileFormats.Undefined);
                                     }
                                 }
                             });
@@ -1143,7 +1143,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                 // Paths already present in the file list are skipped, so dropping the same file
                 // twice adds it only once.
                 var newFiles = fileFormats
-                    .Where(p => p.Value != FileFormats.Directory && !EditorCommonView.Files.Any(f => f.FilePath == p.Key))
+                    .Where(p => p.Value != FileFormats.Folder && !EditorCommonView.Files.Any(f => f.FilePath == p.Key))
                     .Select(p => p.Key)
                     .ToList();
 
@@ -1203,7 +1203,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     // checking the disk.
                     if (isExtensionBased == false)
                     {
-                        metadata = FileFormat.Get(FileFormats.Directory);
+                        metadata = FileFormat.Get(FileFormats.Folder);
                     }
                     else if (String.IsNullOrEmpty(fileExtension))
                     {
@@ -1214,7 +1214,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                         {
                             if (Directory.Exists(f))
                             {
-                                fileFormats.Add(f, FileFormats.Directory);
+                                fileFormats.Add(f, FileFormats.Folder);
                                 continue;
                             }
                         }
