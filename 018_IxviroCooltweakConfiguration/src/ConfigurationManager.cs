@@ -361,8 +361,6 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         public static void SetUserFavoritePlace(FavoritePlaceInfo place)
         {
-            if (place == null)
-                throw new InvalidArgumentException("place", "The place must not be null.");
             UpdateUserSettings(settings =>
             {
                 var places = settings.Preferences.FavoritePlaces;
@@ -377,8 +375,6 @@ namespace Ixviro.Cooltweak.Configuration
         /// <summary>Removes the current user's favorite place at the location of place.</summary>
         public static void RemoveUserFavoritePlace(FavoritePlaceInfo place)
         {
-            if (place == null)
-                throw new InvalidArgumentException("place", "The place must not be null.");
             UpdateUserSettings(settings =>
             {
                 var places = settings.Preferences.FavoritePlaces;

@@ -12,7 +12,7 @@ namespace Ixviro.Wpf
 
         public RelayCommand(Action<object> execute)
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            this.execute = execute;
         }
 
         /// <summary>
