@@ -43,7 +43,7 @@ namespace Install.Web.Tests
 		}
 
 		[Fact]
-		public void GetAvailableInstallPackages_SendsInstallerInfoAndReadsPackagesFromTheEnvelope()
+		public void AvailablePackagesAreAskedWithTheInstallerInfoAndReadFromTheEnvelope()
 		{
 			var served = ServeOnce(query =>
 			{
@@ -66,7 +66,7 @@ namespace Install.Web.Tests
 		}
 
 		[Fact]
-		public void GetAvailableInstallPackages_EmptyAnswer_GivesNullSoTheWindowRetries()
+		public void AnEmptyPackagesAnswerGivesNullSoTheWindowRetries()
 		{
 			var served = ServeOnce(query => "");
 

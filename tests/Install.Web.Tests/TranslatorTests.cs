@@ -12,7 +12,7 @@ namespace Install.Web.Tests
 		[InlineData("fr-CA", "fr-FR")]
 		[InlineData("de-DE", "en-GB")]
 		[InlineData(null, "en-GB")]
-		public void Culture_FallsBackToTheSameLanguageThenToTheFirstSupported(string asked, string expected)
+		public void CultureFallsBackToTheSameLanguageThenToTheFirstSupported(string asked, string expected)
 		{
 			var translator = new Translator(asked == null ? null : new CultureInfo(asked));
 
@@ -20,7 +20,7 @@ namespace Install.Web.Tests
 		}
 
 		[Fact]
-		public void GetMessage_HasEveryMessageInEverySupportedLanguage()
+		public void EveryMessageIsGivenInEverySupportedLanguage()
 		{
 			foreach (CultureInfo culture in Translator.SupportedCultures)
 			{

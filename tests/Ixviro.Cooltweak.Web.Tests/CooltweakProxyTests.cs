@@ -52,7 +52,7 @@ namespace Ixviro.Cooltweak.Web.Tests
         }
 
         [Fact]
-        public void Ping_news_about_box_and_reports_are_answered()
+        public void PingNewsAboutBoxAndReportsAreAnswered()
         {
             var licences = new List<KeyValuePair<long, LicenceValidationStatus>>();
             EventHandler<CooltweakProxy.ProxyEventArgs<KeyValuePair<long, LicenceValidationStatus>>> onLicence = (s, e) => licences.Add(e.Value);
@@ -98,7 +98,7 @@ namespace Ixviro.Cooltweak.Web.Tests
         }
 
         [Fact]
-        public void An_async_call_raises_the_licence_state_and_its_callback_on_the_callers_context()
+        public void AnAsyncCallRaisesTheLicenceStateAndItsCallbackOnTheCallersContext()
         {
             int caller = 0, licenceThread = -1, callbackThread = -1;
             EventHandler<CooltweakProxy.ProxyEventArgs<KeyValuePair<long, LicenceValidationStatus>>> onLicence = (s, e) => licenceThread = Thread.CurrentThread.ManagedThreadId;
@@ -128,7 +128,7 @@ namespace Ixviro.Cooltweak.Web.Tests
         }
 
         [Fact]
-        public void Update_check_compares_the_client_version_with_the_server_version()
+        public void UpdateCheckComparesTheClientVersionWithTheServerVersion()
         {
             Exception error;
             proxy.ApplicationVersion = "2.0.5";
@@ -141,7 +141,7 @@ namespace Ixviro.Cooltweak.Web.Tests
         }
 
         [Fact]
-        public void Language_packs_are_listed_and_downloaded_with_their_checksum()
+        public void LanguagePacksAreListedAndDownloadedWithTheirChecksum()
         {
             Exception error;
             var list = Await<GetLanguagePackListResponseData>(proxy.GetLanguagePackListAsync, out error);
@@ -169,7 +169,7 @@ namespace Ixviro.Cooltweak.Web.Tests
         }
 
         [Fact]
-        public void Server_errors_and_unreachable_endpoints_reach_the_error_path()
+        public void ServerErrorsAndUnreachableEndpointsReachTheErrorPath()
         {
             Exception error;
             var request = new DownloadLanguagePackRequestData { Culture = "xx-XX" };

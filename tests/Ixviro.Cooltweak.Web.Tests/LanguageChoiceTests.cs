@@ -15,7 +15,7 @@ namespace Ixviro.Cooltweak.Web.Tests
     public class LanguageChoiceTests
     {
         [Fact]
-        public void A_downloaded_pack_that_fails_its_checks_is_not_kept()
+        public void ADownloadedPackThatFailsItsChecksIsNotKept()
         {
             string root = Path.Combine(Path.GetTempPath(), "langtests-" + Guid.NewGuid().ToString("N"));
             string packs = Path.Combine(root, "locales") + Path.DirectorySeparatorChar;
