@@ -15,10 +15,7 @@ namespace Ixviro.Core.Enums
         /// </summary>
         None = 0,
         Global = 1,
-        ByFrame = 2,
-
-        /* The names the callers of the other versions use. */
-        NativeEmbeded = Global,
+        ByFrame = 2
     }
 
     /// <summary>

@@ -614,7 +614,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     // natively, and otherwise uses a null index.
                     if (results.FileMeta.MetaData.IsEmpty)
                     {
-                        bool hasNativeMeta = (FileFormat.Get(imgFileInfo.FileFormat).MetaDataLocation & MetaDataSupports.NativeEmbeded) == MetaDataSupports.NativeEmbeded;
+                        bool hasNativeMeta = (FileFormat.Get(imgFileInfo.FileFormat).MetaDataLocation & MetaDataSupports.Global) == MetaDataSupports.Global;
                         MetadataItemDefinition sourceDefinition = MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.DateTime).First();
                         MetadataItemValue sourceMetaValue = new MetadataItemValue { Definition = sourceDefinition };
                         sourceMetaValue.Value = new MetadataItemValue { Definition = sourceDefinition, Value = InstallSettings.ProductName };
