@@ -16,212 +16,13 @@ using Color = System.Windows.Media.Color;
 namespace Ixviro.Cooltweak.Configuration
 {
     /// <summary> Represents an image operation for define to bitmap files. </summary>    
-    [Serializable]
-    public class WatermarkOperationInfo : OperationInfo
+    // The load and save of the settings, in plain names; the rest of the class stands in 018's WatermarkOperationInfo.cs.
+    public partial class WatermarkOperationInfo : OperationInfo
     {
-        /// <summary> Represents the enumeration of all error codes. </summary>
-        public enum ErrorCodes
-        {
-            /// <summary> The font is invalid. </summary>
-            NullTextFont = 1,
-            /// <summary> The font color is transparent. </summary>
-            TransparentFontColor,
-            /// <summary> The application couldn't find the specified font file. </summary>
-            InvalidFontPath,
-            /// <summary> The specified font size is invalid. </summary>
-            InvalidFontSize,
-            /// <summary> The text content is empty. </summary>
-            EmptyText,
-            /// <summary> The border size is invalid. </summary>
-            InvalidTextBorderSize,
-            /// <summary> The border color is transparent. </summary>
-            TransparentTextBorderColor,
-            /// <summary> The background color is transparent. </summary>
-            TransparentTextBackgroundColor,
-
-            /// <summary> The bitmap file is not specified or does not exist. </summary>
-            InvalidImageFilePath = 100,
-            /// <summary> The application onlt supports specific bitmap formats. </summary>
-            UnsupportedFileFormat,
-
-            /// <summary> The position settings are inconsistent. </summary>
-            InternalInconstistency = 200,
-
-            /// <summary> The watermark opacity is 0. </summary>
-            InvalidOpacity = 201
-        }
-        /// <summary> Represents the watermark source types. </summary>
-        public enum WatermarkSources
-        {
-            /// <summary> The watermark is a text. </summary>
-            Text,
-            /// <summary> The watermark is an image. </summary>
-            Bitmap
-        }
-        /// <summary> Represents the watermark positioning modes. </summary>
-        public enum WatermarkPositions
-        {
-            /// <summary> The watermark is docked to somewhere. </summary>
-            Dock,
-            /// <summary> The watermark is tiled on the image. </summary>
-            Tile
-        }
-        /// <summary> Represents the possible dock modes. </summary>
-        public enum DockLocations
-        {
-            /// <summary> No dock location is specified. </summary>
-            None,
-            /// <summary> The watermark is docked to absolute value. </summary>
-            Absolute,
-            /// <summary> The watermark is docked to bottom. </summary>
-            Bottom = 10,
-            /// <summary> The watermark is docked to bottom left corner. </summary>
-            BottomLeft,
-            /// <summary> The watermark is docked to bottom right corner. </summary>
-            BottomRight,
-            /// <summary> The watermark is docked to left. </summary>
-            Left,
-            /// <summary> The watermark is docked to right. </summary>
-            Right,
-            /// <summary> The watermark is docked to top. </summary>
-            Top,
-            /// <summary> The watermark is docked to top left. </summary>
-            TopLeft,
-            /// <summary> The watermark is docked to top right. </summary>
-            TopRight,
-            /// <summary> The watermark is docked to center. </summary>
-            Center,
-        }
-        /// <summary> Represents the watermark tiling modes. </summary>
-        public enum WatermarkTileModes
-        {
-            /// <summary> The watermark is not tiled. </summary>
-            None,
-            /// <summary> The watermark is tiled only to horizontal axis. </summary>
-            TileX,
-            /// <summary> The watermark is tiled only to vertical axis. </summary>
-            TileY,
-            /// <summary> The watermark is tiled to all axes. </summary>
-            TileXY
-        }
-        /// <summary> Represents text directions. </summary>
-        public enum TextDirections
-        {
-            /// <summary> The text is drown from left to right. </summary>
-            LeftToRight,
-            /// <summary> The text is drown right to left. </summary>
-            RightToLeft
-        }
-
-        /// <summary>
-        /// Internal copy of the supported formats. GetSupportedFormats returns this list itself
-        /// when no filter is passed, so callers that get it back share it with every instance.
-        /// </summary>
-        private static readonly IList<FileFormats> _SupportedFormats = new List<FileFormats>() { FileFormats.BitmapIndexedARGB, FileFormats.BitmapX24, FileFormats.BitmapX32, FileFormats.BitmapX8All, FileFormats.BitmapX8RGB };
-
-        /// <summary> Gets the list of supported bitmap formats to extraction operation. </summary>
-        public static readonly IList<FileFormats> SupportedBitmapFormats = new List<FileFormats>() { FileFormats.BitmapIndexedARGB, FileFormats.BitmapX24, FileFormats.BitmapX32, FileFormats.BitmapX8All, FileFormats.BitmapX8RGB };
-
-        /// <summary> Initalizes the object which will be used in process. </summary>
-        public WatermarkOperationInfo() : base(OperationTypes.Watermark) { }
-        /// <summary> Loads from xml node. </summary>
-        /// <param name="node"> The xml node. </param>
-        /// <param name="version"> The xml version. </param>
-        public WatermarkOperationInfo(XElement node, Int32 version) : base(OperationTypes.Watermark, node, version) { }
-        /// <inheritdoc/>
-        public WatermarkSources WatermarkSource { get; set; }
-        /// <inheritdoc/>
-        public WatermarkPositions WatermarkPosition { get; set; }
-        /// <inheritdoc/>
-        public DockLocations DockLocation { get; set; }
-        /// <inheritdoc/>
-        public WatermarkTileModes TileMode { get; set; }
-        /// <inheritdoc/>
-        public DimensionInfo MarginX { get { return this.marginX; } }
         /// <inheritdoc/>
         protected readonly DimensionInfo marginX = new DimensionInfo() { Name = "MarginX" };
         /// <inheritdoc/>
-        public DimensionInfo MarginY { get { return this.marginY; } }
-        /// <inheritdoc/>
         protected readonly DimensionInfo marginY = new DimensionInfo() { Name = "MarginY" };
-        /// <inheritdoc/>
-        protected Int32 opacity = 100;
-        /// <inheritdoc/>
-        public Int32 Opacity { get { return this.opacity; } set { this.opacity = value > 0 ? (value < 100 ? value : 100) : 1; } }
-        /// <inheritdoc/>
-        public Double Angle { get; set; }
-        /// <inheritdoc/>
-        public Boolean IsPatternAutoSized { get; set; }
-        /// <inheritdoc/>
-        public String Text { get; set; }
-        /// <inheritdoc/>
-        public FontInfo TextFont { get; protected set; }
-        /// <inheritdoc/>
-        public TextDirections TextDirection { get; set; }
-        /// <inheritdoc/>
-        public Boolean IsBorderEnabled { get; set; }
-        /// <inheritdoc/>
-        public Double BorderSize { get; set; }
-        /// <inheritdoc/>
-        public Color BorderColor { get; set; }
-        /// <inheritdoc/>
-        public Boolean IsBackgroundEnabled { get; set; }
-        /// <inheritdoc/>
-        public Color BackgroundColor { get; set; }
-        /// <inheritdoc/>
-        public String BitmapPath { get; set; }
-        /// <inheritdoc/>
-        public override bool IsWorkflowWindowItem { get { return false; } }
-        /// <inheritdoc/>
-        public override string GetStatsData()
-        {
-            // The anonymous object fixes the names and order of the statistics fields. Enums are
-            // sent as their integer values and flags as 1 or 0, so the data stays numeric. A
-            // margin with no value counts as 0; otherwise it is converted to pixels from its own
-            // unit.
-            var statNode = new
-            {
-                WatermarkSource = (Int32)this.WatermarkSource,
-                WatermarkPosition = (Int32)this.WatermarkPosition,
-                DockLocation = (Int32)this.DockLocation,
-                TileMode = (Int32)this.TileMode,
-                MarginX = this.MarginX.Value != null ? SizeUnitManager.ConvertToPixel(this.MarginX.Value.Value, this.MarginX.Unit) : 0,
-                MarginY = this.MarginY.Value != null ? SizeUnitManager.ConvertToPixel(this.MarginY.Value.Value, this.MarginY.Unit) : 0,
-                IsPatternAutoSized = this.IsPatternAutoSized ? 1 : 0,
-                IsBackgroundEnabled = this.IsBackgroundEnabled ? 1 : 0,
-                IsBorderEnabled = this.IsBorderEnabled ? 1 : 0,
-                BorderSize = (Int32)this.BorderSize,
-            };
-            // NoMeta leaves type information out of the output, so it holds only the field values
-            // listed above.
-            return statNode.JSonSerialize(JSonSerializeOptions.NoMeta);
-        }
-        /// <inheritdoc/>
-        public override IList<FileFormats> GetSupportedFormats(IList<FileFormats> formats)
-        {
-            // With a filter, only formats found in both lists are returned, as a new list. If
-            // nothing overlaps, the result is empty.
-            if (formats != null)
-                return _SupportedFormats.Intersect(formats).ToList();
-
-            // A null filter means no restriction, so the full internal list is returned.
-            return _SupportedFormats;
-        }
-        /// <inheritdoc />
-        protected override void InitializeInternal()
-        {
-            // The watermark changes the image in place and extracts nothing, so it is not marked
-            // as an extraction.
-            this.IsExtraction = false;
-            // Each file is handled on its own rather than as part of a batch.
-            this.IsMultipleFileProcess = false;
-            // Several watermark steps may appear in one workflow, for example text and a logo
-            // together.
-            this.IsMultipleInstanceAllowed = true;
-            // The font is created here so that validation and saving never meet a null font on a
-            // new instance.
-            this.TextFont = new FontInfo();
-        }
         /// <inheritdoc />
         protected override void LoadFromXmlNodeInternal(XElement node, Int32 version)
         {
@@ -270,7 +71,7 @@ namespace Ixviro.Cooltweak.Configuration
                         // A missing settings element is allowed only in Live parameter mode; there
                         // the defaults above are kept. In any other mode it is an error.
                         if (this.ParameterMode != OperationParametersDefinitionModes.Live)
-                            throw new InvalidArgumentException("node", Language.Current.Texts[44]);
+                            throw new InvalidArgumentException("node", Properties.Resources.InvalidXmlNodeFormat);
 
                         return;
                     }
@@ -308,7 +109,7 @@ namespace Ixviro.Cooltweak.Configuration
                     if (pnlNode != null)
                     {
                         // Margin
-                        foreach (var dtnNode in pnlNode.Elements(XName.Get("Dimension")))
+                        foreach (var dtnNode in pnlNode.Elements(XName.Get("dim")))
                         {
                             // Only the unit and value are copied, so the fields keep their own
                             // instances and names.
@@ -351,7 +152,7 @@ namespace Ixviro.Cooltweak.Configuration
                             this.Text = txdNode.Value;
                         }
                         // Font
-                        var txfNode = txnNode.Element(XName.Get("Font"));
+                        var txfNode = txnNode.Element(XName.Get("FontInfo"));
                         // If there is no Font element, the FontInfo created by the reset above
                         // stays in place.
                         if (txfNode != null)
@@ -403,7 +204,7 @@ namespace Ixviro.Cooltweak.Configuration
                 default:
                     // Only version 1 is understood. Any other version fails instead of loading
                     // partial settings.
-                    throw new InvalidArgumentException("version", String.Format(Language.Current.Texts[73], this.Version, this.OperationType));
+                    throw new InvalidArgumentException("version", String.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
             }
         }
         /// <inheritdoc />
@@ -441,11 +242,11 @@ namespace Ixviro.Cooltweak.Configuration
                         new XElement(XName.Get("Border"),
                             new XAttribute(XName.Get("Enabled"), this.IsBorderEnabled.ToString()),
                             new XAttribute(XName.Get("Size"), this.BorderSize.ToString(System.Globalization.CultureInfo.InvariantCulture)),
-                            new XAttribute(XName.Get("Color"), this.BorderColor.ToString(ColorFormats.ArgbHexDigit))
+                            new XAttribute(XName.Get("Color"), this.BorderColor.ToString(ColorFormats.Argb))
                         ),
                         new XElement(XName.Get("Background"),
                             new XAttribute(XName.Get("Enabled"), this.IsBackgroundEnabled.ToString()),
-                            new XAttribute(XName.Get("Color"), this.BackgroundColor.ToString(ColorFormats.ArgbHexDigit))
+                            new XAttribute(XName.Get("Color"), this.BackgroundColor.ToString(ColorFormats.Argb))
                         ),
                         this.TextFont == null ? new FontInfo().SaveToXmlNode(version) : this.TextFont.SaveToXmlNode(version)
                     );
@@ -461,234 +262,7 @@ namespace Ixviro.Cooltweak.Configuration
                     txNode.Add(exoNode);
                     return txNode;
                 default:
-                    throw new InvalidArgumentException("version", String.Format(Language.Current.Texts[73], this.Version, this.OperationType));
-            }
-        }
-        /// <summary> Gets the bitmap open dialog file filter from supported bitmap file formats. </summary>
-        public static string GetBitmapOpenDialogFileFilter()
-        {
-            // The result has the form "label|pattern". The label lists each format's default
-            // extension, and the pattern lists all of each format's extensions, every one as
-            // "*.ext" and joined with ';'.
-            return String.Format("{0} ({1})|{1}", String.Join(";", SupportedBitmapFormats.Select(f => new { Format = f, FormatInfo = FileFormat.Get(f) }).Select(f => "*." + f.FormatInfo.DefaultExtension).ToArray()), String.Join(";", SupportedBitmapFormats.Select(f => new { Format = f, FormatInfo = FileFormat.Get(f) }).Select(f => String.Join(";", f.FormatInfo.Extensions.Select(e => "*." + e).ToArray())).ToArray()));
-        }
-
-        /// <inheritdoc />
-        protected override OperatorValidationStatus ValidateInternal()
-        {
-            OperatorValidationStatus vdsRes = new OperatorValidationStatus();
-            // Only the checks for the selected source run, so unused text or image settings never
-            // cause errors.
-            switch (this.WatermarkSource)
-            {
-                case WatermarkSources.Text:
-                    if (this.TextFont == null)
-                        vdsRes.ErrorCodes.Add((Int32)ErrorCodes.NullTextFont);
-                    if (this.TextFont.FontColor == Colors.Transparent || this.TextFont.FontColor.A == 0)
-                        vdsRes.ErrorCodes.Add((Int32)ErrorCodes.TransparentFontColor);
-                    if (String.IsNullOrEmpty(this.TextFont.FontFilePath) && String.IsNullOrEmpty(this.TextFont.FamilyName))
-                        vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidFontPath);
-                    if ((this.TextFont.FontSize.Value ?? 0) <= 0 && this.TextFont.FontSize.Value != null) vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidFontSize);
-                    if (String.IsNullOrEmpty(this.Text))
-                        vdsRes.ErrorCodes.Add((Int32)ErrorCodes.EmptyText);
-                    if (this.IsBorderEnabled)
-                    {
-                        if (this.BorderSize <= 0)
-                            vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidTextBorderSize);
-                        if (this.BorderColor == Colors.Transparent || this.BorderColor.A == 0)
-                            vdsRes.ErrorCodes.Add((Int32)ErrorCodes.TransparentTextBorderColor);
-                    }
-                    if (this.IsBackgroundEnabled)
-                    {
-                        if (this.BackgroundColor == Colors.Transparent || this.BackgroundColor.A == 0)
-                            vdsRes.ErrorCodes.Add((Int32)ErrorCodes.TransparentTextBackgroundColor);
-                    }
-                    break;
-                case WatermarkSources.Bitmap:
-                    if (String.IsNullOrEmpty(this.BitmapPath))
-                        vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidImageFilePath);
-                    else
-                    {
-                        // The file is looked up on disk at validation time, so the result depends
-                        // on the file system at that moment.
-                        var fileinfo = new FileInfo(this.BitmapPath);
-                        if (!fileinfo.Exists)
-                            vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidImageFilePath);
-                        else
-                        {
-                            // Substring(1) strips the leading dot from the extension. The format
-                            // found is kept only if it passes through the supported-format filter.
-                            var format = FileFormat.GetFromFileExtension(fileinfo.Extension.Substring(1));
-                            if (!this.GetSupportedFormats(new List<FileFormats>() { format.Format }).Contains(format.Format))
-                                vdsRes.ErrorCodes.Add((Int32)ErrorCodes.UnsupportedFileFormat);
-                        }
-                    }
-                    break;
-            }
-            // A docked watermark needs a location and a tiled one needs a mode. Both cases report
-            // the same code, 200.
-            if (this.WatermarkPosition == WatermarkPositions.Dock && this.DockLocation == DockLocations.None)
-                vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InternalInconstistency);
-            else if (this.WatermarkPosition == WatermarkPositions.Tile && this.TileMode == WatermarkTileModes.None)
-                vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InternalInconstistency);
-            // Opacity is held between 1 and 100 by its setter, so this check only matters if a
-            // derived class writes the opacity field directly.
-            if (this.Opacity == 0)
-                vdsRes.ErrorCodes.Add((Int32)ErrorCodes.InvalidOpacity);
-            return vdsRes;
-        }
-        /// <inheritdoc />
-        public static double GetUnitMinMarginValue(Boolean isHorizontal, SizeUnits unit, DockLocations location)
-        {
-            // By default a margin may shift the watermark by up to one axis limit in either
-            // direction.
-            double min = -1 * GetAxis(unit);
-            // A margin cannot push the watermark past the edges it is docked to, so the minimum
-            // becomes 0 for those edges. Center, Top-to-bottom and similar cases keep the full
-            // negative range.
-            switch (location)
-            {
-                case DockLocations.BottomLeft:
-                case DockLocations.Left:
-                    if (isHorizontal) return 0;
-                    break;
-                case DockLocations.Top:
-                case DockLocations.TopRight:
-                    if (!isHorizontal) return 0;
-                    break;
-                case DockLocations.TopLeft:
-                    return 0;
-            }
-            return min;
-        }
-        /// <inheritdoc />
-        public static double GetUnitMaxMarginValue(Boolean isHorizontal, SizeUnits unit, DockLocations location)
-        {
-            // This mirrors the minimum: for the right and bottom edges the upper bound is 0, so
-            // the margin can only pull inward.
-            double max = GetAxis(unit);
-            switch (location)
-            {
-                case DockLocations.Right:
-                case DockLocations.TopRight:
-                    if (isHorizontal) return 0;
-                    break;
-                case DockLocations.Bottom:
-                case DockLocations.BottomLeft:
-                    if (!isHorizontal) return 0;
-                    break;
-                case DockLocations.BottomRight:
-                    return 0;
-            }
-            return max;
-        }
-        /// <inheritdoc />
-        public static double GetUnitMinMarginValue(Boolean isHorizontal, SizeUnits unit, WatermarkTileModes mode, DockLocations location)
-        {
-            // Along a tiled axis the margin is a spacing, so it cannot go below 0. The other axis
-            // keeps the dock limits; for TileXY or no tiling, both axes start at 0.
-            switch (mode)
-            {
-                case WatermarkTileModes.TileX:
-                    return isHorizontal ? (double)0 : GetUnitMinMarginValue(isHorizontal, unit, location);
-                case WatermarkTileModes.TileY:
-                    return isHorizontal ? GetUnitMinMarginValue(isHorizontal, unit, location) : (double)0;
-                case WatermarkTileModes.TileXY:
-                default:
-                    return (double)0;
-            }
-        }
-        /// <inheritdoc/>
-        public static double GetUnitMaxMarginValue(Boolean isHorizontal, SizeUnits unit, WatermarkTileModes mode, DockLocations location)
-        {
-            // Along a tiled axis the whole axis limit is allowed. The untiled axis keeps the dock
-            // limits.
-            switch (mode)
-            {
-                case WatermarkTileModes.TileX:
-                    return isHorizontal ? GetAxis(unit) : GetUnitMaxMarginValue(isHorizontal, unit, location);
-                case WatermarkTileModes.TileY:
-                    return isHorizontal ? GetUnitMaxMarginValue(isHorizontal, unit, location) : GetAxis(unit);
-                case WatermarkTileModes.TileXY:
-                default:
-                    return GetAxis(unit);
-            }
-        }
-        /// <summary> Gets the unit axis limit. </summary>
-        /// <param name="unit"> The unit. </param>
-        /// <returns> </returns>
-        private static double GetAxis(SizeUnits unit)
-        {
-            // These are the margin limits per unit. An unknown unit has no upper bound; with a
-            // negative sign it gives -Double.MaxValue as the minimum.
-            switch (unit)
-            {
-                case SizeUnits.Pixel:
-                    return 1000 * 1;
-                case SizeUnits.Dot:
-                    return 752;
-                case SizeUnits.Millimetre:
-                    return 264;
-                case SizeUnits.Picas:
-                    return 63;
-                case SizeUnits.Twip:
-                    return 15000 * 1;
-                case SizeUnits.Inch:
-                    return 10.41;
-                case SizeUnits.Percent:
-                    return 100 * 1;
-                default:
-                    return Double.MaxValue;
-            }
-        }
-        /// <inheritdoc />
-        public static double GetUnitMinTextValue(SizeUnits unit)
-        {
-            // These are the smallest text sizes allowed per unit. An unknown unit allows sizes
-            // from 1 upward.
-            switch (unit)
-            {
-                case SizeUnits.Pixel:
-                    return 5 * 1;
-                case SizeUnits.Dot:
-                    return 3.75;
-                case SizeUnits.Millimetre:
-                    return 1.32;
-                case SizeUnits.Picas:
-                    return 0.31;
-                case SizeUnits.Twip:
-                    return 75;
-                case SizeUnits.Inch:
-                    return 0.05;
-                case SizeUnits.Percent:
-                    return 0.1;
-                default:
-                    return 1d;
-            }
-        }
-        /// <inheritdoc />
-        public static double GetUnitMaxTextValue(SizeUnits unit)
-        {
-            // These are the largest text sizes, set at twice the margin axis limit for each unit,
-            // for example 2000 against 1000 for pixels and 30000 against 15000 for twips.
-            switch (unit)
-            {
-                case SizeUnits.Pixel:
-                    return 1000 * 2;
-                case SizeUnits.Dot:
-                    return 1505.62;
-                case SizeUnits.Millimetre:
-                    return 529.16;
-                case SizeUnits.Picas:
-                    return 125.47;
-                case SizeUnits.Twip:
-                    return 15000 * 2;
-                case SizeUnits.Inch:
-                    return 20.83;
-                case SizeUnits.Percent:
-                    return 100 * 2;
-                default:
-                    return Double.MaxValue;
+                    throw new InvalidArgumentException("version", String.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
             }
         }
     }
