@@ -24,11 +24,34 @@ namespace Ixviro.Cooltweak.Configuration
 
 		public static Int32 ConvertToPixel(Double value, SizeUnits unit)
 		{
+			// A length goes through its units to the inch and the resolution held for its unit:
+			// 4 in at 96 dpi give 384 px, 100 mm at 300 dpi 1181 px.
+			var perInch = GetUnitsPerInch(unit);
+			if (perInch > 0)
+				return (Int32)Math.Floor(value / perInch * ConfigurationManager.Current.User.Preferences.Resolutions[unit].Dpi);
+
 			return ConvertToPixel(
 					value,
 					ConfigurationManager.Current.User.Preferences.Resolutions[SizeUnits.Pixel].Dpi,
 					ConfigurationManager.Current.User.Preferences.Resolutions[unit].Dpi
 				);
+		}
+
+		/// <summary>
+		/// The ratios ResizeOperationInfo.GetUnitMaxValue is built on; pixels and percents have no
+		/// length (0).
+		/// </summary>
+		private static Double GetUnitsPerInch(SizeUnits unit)
+		{
+			switch (unit)
+			{
+				case SizeUnits.Inch: return 1;
+				case SizeUnits.Millimetre: return 25.4;
+				case SizeUnits.Picas: return 6;
+				case SizeUnits.Dot: return 72;
+				case SizeUnits.Twip: return 1440;
+				default: return 0;
+			}
 		}
 	}
 }
