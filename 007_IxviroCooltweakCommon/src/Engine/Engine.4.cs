@@ -48,7 +48,10 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
                     break;
                 case FileOutputCompressionInfo.CompressionOptions.Manual:
-                    mode = (options.Encoders.Where(f => f.Format == Core.Enums.FileFormats.Png).FirstOrDefault() as PngFileCompressionInfo).Mode;
+                    // Without a PNG entry of its own (the options ensure only a JPEG one), the
+                    // default mode below.
+                    var pngOption = options.Encoders.Where(f => f.Format == Core.Enums.FileFormats.Png).FirstOrDefault() as PngFileCompressionInfo;
+                    mode = pngOption != null ? pngOption.Mode : PngFileCompressionInfo.Modes.PngQuantPalette256;
                     break;
                 case FileOutputCompressionInfo.CompressionOptions.Auto:
                 default:

@@ -19,8 +19,9 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         private bool isInitialFilePropertiesPreservedChecked;
         private bool isInitialFileDatePreservedChecked;
         private bool isInitialFileMetaPreservedChecked;
-        // The loaded compression settings, kept so their encoders are saved back as they were.
+        // The loaded compression settings, saved back with the encoders as their panels edit them.
         private FileOutputCompressionInfo loadedCompression;
+        private readonly ObservableCollection<EncoderOptionsPanelVM> encoders = new ObservableCollection<EncoderOptionsPanelVM>();
 
         public QualityPropertiesPanelVM() : base(MainVM.OutputOptionsCategories.QualityAndProperties)
         {
@@ -34,6 +35,17 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             get { return compressionOptions; }
         }
 
+        /// <summary> The options of each of the command's encoders, edited under the Manual compression. </summary>
+        public ObservableCollection<EncoderOptionsPanelVM> Encoders
+        {
+            get { return encoders; }
+        }
+
+        public bool IsEncoderOptionsVisible
+        {
+            get { return SelectedCompressionOption == FileOutputCompressionInfo.CompressionOptions.Manual; }
+        }
+
         public FileOutputCompressionInfo.CompressionOptions SelectedCompressionOption
         {
             get { return selectedCompressionOption; }
@@ -41,6 +53,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             {
                 selectedCompressionOption = value;
                 OnPropertyChanged("SelectedCompressionOption");
+                OnPropertyChanged("IsEncoderOptionsVisible");
                 OnPropertyChanged("CompressionSummaryLabel");
                 OnChange();
             }
@@ -92,6 +105,14 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         protected override void LoadInternal(OutputInfo outputOptions)
         {
             loadedCompression = outputOptions.CompressionOptions;
+            // Before any setting below saves the panel back into the loaded compression.
+            encoders.Clear();
+            foreach (var encoder in (loadedCompression ?? new FileOutputCompressionInfo()).Encoders)
+            {
+                var encoderVM = new EncoderOptionsPanelVM(encoder);
+                encoderVM.Change += (sender, e) => OnChange();
+                encoders.Add(encoderVM);
+            }
             SelectedCompressionOption = loadedCompression == null ? FileOutputCompressionInfo.CompressionOptions.Auto : loadedCompression.CompressionOption;
             Weight = loadedCompression == null ? 0 : loadedCompression.Weight;
             IsInitialFilePropertiesPreservedChecked = outputOptions.IsFileAttributePreserved;
@@ -104,6 +125,9 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             var compression = loadedCompression ?? new FileOutputCompressionInfo();
             compression.CompressionOption = SelectedCompressionOption;
             compression.Weight = Weight;
+            compression.Encoders.Clear();
+            foreach (var encoderVM in encoders)
+                compression.Encoders.Add(encoderVM.GetFileCompressionInfo());
             outputOptions.CompressionOptions = compression;
             outputOptions.IsFileAttributePreserved = IsInitialFilePropertiesPreservedChecked;
             outputOptions.IsFileDatePreserved = IsInitialFileDatePreservedChecked;
