@@ -484,15 +484,11 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
             if (e.Value == null)
                 return;
 
-            // An empty id means the item has no command, so nothing is stored or loaded.
-            if (e.Value.Id == Guid.Empty)
-            {
-                return;
-            }
-
+            // An empty id means the item has no command (the command was deleted): it is not
+            // stored, the editor loads it as no command and the item is left without one.
             // A command is stored only once per id; an id already present is loaded without being
             // added again.
-            if (ConfigurationManager.Current.User.Commands.Count(c => c.Id == e.Value.Id) == 0)
+            if (e.Value.Id != Guid.Empty && ConfigurationManager.Current.User.Commands.Count(c => c.Id == e.Value.Id) == 0)
             {
                 ConfigurationManager.Current.User.Commands.Add(e.Value);
                 SelectedContextMenu.NotifyCommandChange(SelectedCommand);
