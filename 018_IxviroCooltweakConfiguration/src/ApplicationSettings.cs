@@ -338,6 +338,32 @@ namespace Ixviro.Cooltweak.Configuration
                 IsTooltipEnabled = true,
                 IsCredentialStorageEnabled = true,
             };
+
+            // The templates the tweak picker offers, as the shipped application.conf holds them: a
+            // category with one command for each available operator, and the user's commands.
+            var templateNames = new Dictionary<OperationTypes, string>
+            {
+                { OperationTypes.Resize, "ImageResize" }, { OperationTypes.Watermark, "ImageWatermark" },
+                { OperationTypes.FacebookPublish, "ImageFacebookPublish" }, { OperationTypes.PicasaPublish, "ImagePicasaPublish" },
+                { OperationTypes.TwitterPublish, "ImageTwitterPublish" }, { OperationTypes.FlickrPublish, "ImageFlickrPublish" },
+                { OperationTypes.Web500pxPublish, "Image500pxPublish" }, { OperationTypes.ScriptCommand, "CustomCommand" },
+            };
+            var templatesCategory = new CommandCategoryInfo { Label = "Category_ImageCommands", IsLocalized = true };
+            foreach (var operationType in InstallSettings.AvailableOperators)
+            {
+                var label = "CommandTemplate_" + templateNames[operationType];
+                var command = new CommandInfo
+                {
+                    Label = label, IsLabelLocalized = true, Description = label + "_Description", IsDescriptionLocalized = true,
+                    SingleFileOutputOptions = CommandInfo.DefaultSingleFileOutputOptions,
+                    MultipleFileOutputOptions = CommandInfo.DefaultMultipleFileOutputOptions,
+                };
+                command.Operations.Add(OperationInfo.GetEmptyOperationInfo(operationType));
+                result.Templates.Commands.Add(command);
+                templatesCategory.Commands.Add(command.Id);
+            }
+            result.Templates.Categories.Add(templatesCategory);
+            result.Templates.Categories.Add(new CommandCategoryInfo { Label = "Category_UserCommands", IsLocalized = true, CategoryType = CommandCategoryInfo.CategoryTypes.UserCommands });
             // A new Id is generated on every call, so two builds for the same install get
             // different Ids, while InstallId stays the value passed in.
             result.Application.Version = version;
