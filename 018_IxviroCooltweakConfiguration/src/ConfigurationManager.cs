@@ -143,10 +143,13 @@ namespace Ixviro.Cooltweak.Configuration
                         settings.Preferences = applicationSettings.DefaultPreferences.Clone();
                     if (applicationSettings.Templates != null)
                     {
-                        foreach (var command in applicationSettings.Templates.Commands)
-                            settings.Commands.Add(command);
+                        // The menu templates come with the commands they name; the others are the
+                        // tweak picker's templates, not the user's commands.
                         foreach (var menu in applicationSettings.Templates.ContextMenus)
                             settings.ContextMenus.Add(menu);
+                        var menuCommandIds = settings.ContextMenus.SelectMany(m => m.Items).SelectMany(i => i.GetCommandListRecursive()).ToList();
+                        foreach (var command in applicationSettings.Templates.Commands.Where(c => menuCommandIds.Contains(c.Id)))
+                            settings.Commands.Add(command);
                     }
                 }
                 // The menu editor, the shell menu and the statistics work on the user's first

@@ -50,14 +50,14 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
         public string Title
         {
             // The resource key is derived from the enum name, e.g. CreateMenu gives
-            // "MsgTweakPicker_Title_CreateMenu"; renaming a PickContexts member requires renaming
+            // "PickContexts_CreateMenu_Title"; renaming a PickContexts member requires renaming
             // its resource keys.
-            get { return Translator.GetString(string.Format("MsgTweakPicker_Title_{0}", this.PickContext)); }
+            get { return Translator.GetString(string.Format("PickContexts_{0}_Title", this.PickContext)); }
         }
         [LocalizablePropertyAttribute]
         public string HeaderLabel
         {
-            get { return Translator.GetString(string.Format("MsgTweakPicker_Header_{0}", this.PickContext)); }
+            get { return Translator.GetString(string.Format("PickContexts_{0}_Label", this.PickContext)); }
         }
         [LocalizablePropertyAttribute]
         public string SelectionLabel
