@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.UI.Controls.Dialogs;
+using Xunit;
+
+namespace Ixviro.Cooltweak.UI.Tests
+{
+    /// <summary>
+    /// The menu editor's tweak picker over the shipped application settings (issue 21); the user's
+    /// folders are pointed at a temporary folder first.
+    /// </summary>
+    public class TweakPickerTemplatesTests
+    {
+        static TweakPickerTemplatesTests()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("HOME", root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+        }
+
+        [Fact]
+        public void OnAFirstRunANewMenuIsOfferedATemplateForEachOperatorAndTheUsersCommands()
+        {
+            ConfigurationManager.CheckUserWorkspaceAvailablity();
+            var picker = new TweakPickerBoxVM();
+
+            // New menu, "With a tweak".
+            picker.Initialize(TweakPickerBoxVM.PickContexts.CreateMenu);
+
+            Assert.Equal(2, picker.TweakCategories.Count);
+            var templates = picker.SelectedCategoriesTweaks.ToList();
+            var picked = templates.Select(t => { picker.SelectedTweak = t; return picker.GetSelectedCommand(); }).ToList();
+            Assert.Equal(InstallSettings.AvailableOperators, picked.Select(c => c.Operations.Single().OperationType));
+            // OK gives a copy of the template under an id of its own, which the menu item names.
+            Assert.DoesNotContain(picked, c => templates.Any(t => t.Id == c.Id) || c.Id == Guid.Empty);
+            // The user's templates are the commands of the first menu, empty on a first run.
+            picker.SelectedTweakCategory = picker.TweakCategories[1];
+            Assert.Empty(picker.SelectedCategoriesTweaks);
+            Assert.Null(picker.GetSelectedCommand());
+        }
+    }
+}
