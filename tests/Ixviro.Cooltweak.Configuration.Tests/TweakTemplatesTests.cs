@@ -30,5 +30,18 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.Equal(InstallSettings.AvailableOperators, shipped.Templates.Categories[0].Commands.Select(id => shipped.Templates.Commands.Single(c => c.Id == id).Operations.Single().OperationType));
             Assert.Equal("CommandTemplate_ImageResize", shipped.Templates.Commands[0].Label);
         }
+
+        [Fact]
+        public void AFirstRunGivesTheUserNoneOfThePickersTemplatesAsCommands()
+        {
+            var settings = ApplicationSettings.LoadFromXml(XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "application.conf")));
+            var folder = Path.Combine(Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
+
+            var user = ConfigurationManager.CheckUserWorkspaceAvailablity(settings, Path.Combine(folder, "user.conf"), Path.Combine(folder, "roaming.conf"));
+
+            Assert.Empty(user.Commands);
+            Assert.Empty(Assert.Single(user.ContextMenus).Items);
+            Directory.Delete(folder, true);
+        }
     }
 }

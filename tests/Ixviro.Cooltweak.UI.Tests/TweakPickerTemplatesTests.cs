@@ -7,10 +7,15 @@ using Xunit;
 
 namespace Ixviro.Cooltweak.UI.Tests
 {
+    [CollectionDefinition("Menu editor", DisableParallelization = true)]
+    public class MenuEditorCollection { }
+
     /// <summary>
-    /// The menu editor's tweak picker over the shipped application settings (issue 21); the user's
-    /// folders are pointed at a temporary folder first.
+    /// The menu editor's tweak picker over the shipped application settings (issue 21), apart from
+    /// the other tests that make the user's settings file; the user's folders are pointed at a
+    /// temporary folder first.
     /// </summary>
+    [Collection("Menu editor")]
     public class TweakPickerTemplatesTests
     {
         static TweakPickerTemplatesTests()
