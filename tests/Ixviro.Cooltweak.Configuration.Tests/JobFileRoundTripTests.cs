@@ -49,14 +49,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
 
             // The editor's StartEngine, then the engine's Action mode.
             job.SaveToXml().Save(path, Encoding.Unicode);
-            var document = XDocument.Load(path);
-            // The engine reads each step through OperationInfo.GetEmptyOperationInfo, which also
-            // builds a watermark (PresentationCore colours): under Mono each step is read by its
-            // own class, and the geometry step (a Color too) not at all.
-            var workflow = document.Root.Element("Command").Element("Workflow");
-            var steps = workflow.Elements().ToList();
-            workflow.RemoveNodes();
-            var loaded = EngineActionSettings.LoadFromXml(document);
+            var loaded = EngineActionSettings.LoadFromXml(XDocument.Load(path));
 
             Assert.Equal(job.EngineDisplayMode, loaded.EngineDisplayMode);
             Assert.Equal("a.jpg", Assert.Single(loaded.Files).File.File.Name);
@@ -64,8 +57,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.Equal(2, encoders.Count);
             Assert.Equal(80, encoders.OfType<JpegFileCompressionInfo>().Single().Quality);
             Assert.Equal(PngFileCompressionInfo.Modes.WpfPalette64, encoders.OfType<PngFileCompressionInfo>().Single().Mode);
-            Assert.Equal(OperationTypes.FlickrPublish, new FlickrPublishOperationInfo(steps[0], 1).OperationType);
-            Assert.Equal(OperationTypes.PicasaPublish, new PicasaPublishOperationInfo(steps[1], 1).OperationType);
+            Assert.Equal(new[] { OperationTypes.FlickrPublish, OperationTypes.PicasaPublish }, loaded.Command.Operations.Select(o => o.OperationType));
             // A geometry condition is looked for under the name GeometryInfo saves it as.
             Assert.Equal(Internationalization.Xml.property.sufixrot, new GeometryInfo().SaveToXmlNode(1).Name);
         }

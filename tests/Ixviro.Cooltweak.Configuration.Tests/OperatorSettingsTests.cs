@@ -25,5 +25,23 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.Equal(384, resize.GetPixelWidth(2000));
             Assert.Equal(1181, resize.GetPixelHeight(2000));
         }
+
+        [Fact]
+        public void ATextWatermarkSavedAndLoadedKeepsItsSettings()
+        {
+            var watermark = new WatermarkOperationInfo { Text = "(c) me", Opacity = 40, DockLocation = WatermarkOperationInfo.DockLocations.BottomRight, IsBorderEnabled = true };
+            watermark.MarginX.Value = 12;
+            watermark.TextFont.FamilyName = "Arial";
+
+            // As a command's step is written to the user's settings and read back by the engine.
+            var loaded = (WatermarkOperationInfo)OperationInfo.LoadOperationFromXmlNode(watermark.SaveToXmlNode(1), 1);
+
+            Assert.Equal("(c) me", loaded.Text);
+            Assert.Equal(40, loaded.Opacity);
+            Assert.Equal(WatermarkOperationInfo.DockLocations.BottomRight, loaded.DockLocation);
+            Assert.True(loaded.IsBorderEnabled);
+            Assert.Equal(12, loaded.MarginX.Value);
+            Assert.Equal("Arial", loaded.TextFont.FamilyName);
+        }
     }
 }
