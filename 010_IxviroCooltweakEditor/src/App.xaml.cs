@@ -522,15 +522,16 @@ namespace Ixviro.Cooltweak.Editor
                                     ShutdownApplication(0);
                             }
                         }
-                        else
+                        else if (action.CommandId != Guid.Empty)
                         {
                             // an unknown command, or one with nothing to run, is refused
                             ShutdownApplication(1);
                         }
 
-                        // Startup ends here: the ping and StartEditor below run only for the
-                        // other modes.
-                        return;
+                        // When a command id was given, Startup ends here. The ping and StartEditor
+                        // below run only for the other modes.
+                        if (action.CommandId != Guid.Empty)
+                            return;
                     }
                     catch (Exception ex)
                     {

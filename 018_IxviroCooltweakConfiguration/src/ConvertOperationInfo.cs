@@ -297,7 +297,7 @@ namespace Ixviro.Cooltweak.Configuration
         {
             var status = new OperatorValidationStatus();
 
-            // An Undetermined target is the only condition reported as an error.
+            // An Undefined target is the only condition reported as an error.
             if (TargetFormat == FileFormats.Undefined)
             {
                 status.Errors.Add((Int32)ErrorCodes.UndefinedFormat, Properties.Resources.Com_UdnFormat);

@@ -53,7 +53,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         protected override void LoadFromXmlNodeInternal(System.Xml.Linq.XElement node, int version)
         {
-            // Unknown is kept when the "name" attribute is missing or empty.
+            // Undefined is kept when the "name" attribute is missing or empty.
             this.Format = FileFormats.Undefined;
 
             XAttribute formatAttr = node.Attribute(XName.Get("name"));

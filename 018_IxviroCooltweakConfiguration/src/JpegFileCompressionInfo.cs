@@ -11,7 +11,7 @@ namespace Ixviro.Cooltweak.Configuration
     public class JpegFileCompressionInfo : FileCompressionInfo
     {
         /// <summary>
-        /// The setter ignores any value, so this type always reports Jpg.
+        /// The setter ignores any value, so this type always reports Jpeg.
         /// </summary>
         public override FileFormats Format { get => FileFormats.Jpeg; set { } }
 

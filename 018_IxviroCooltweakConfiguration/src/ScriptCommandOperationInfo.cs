@@ -338,7 +338,7 @@ namespace Ixviro.Cooltweak.Configuration
 
 		public override IList<FileFormats> GetSupportedFormats(IList<FileFormats> formats)
 		{
-			// A null input gives a list holding only None. The result is always a new list.
+			// A null input gives a list holding only Undefined. The result is always a new list.
 			return (formats ?? new List<FileFormats> {Core.Enums.FileFormats.Undefined}).ToList();
 		}
 		public override string GetStatsData()

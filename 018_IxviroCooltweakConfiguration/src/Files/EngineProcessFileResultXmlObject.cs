@@ -122,7 +122,7 @@ namespace Ixviro.Cooltweak.Configuration.Files
 					if (sourceFilePathEl != null) SourceFilePath = sourceFilePathEl.Value;
 
 					var sourceFileFormatEl = node.Element(XName.Get("sourceFormat"));
-					// An empty or unknown format text stays Any instead of throwing.
+					// An empty or unknown format text stays All instead of throwing.
 					if (sourceFileFormatEl != null && !String.IsNullOrEmpty(sourceFileFormatEl.Value))
 						SourceFileFormat = sourceFileFormatEl.Value.ConvertTo<FileFormats>(FileFormats.All);
 

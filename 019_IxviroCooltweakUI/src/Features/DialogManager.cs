@@ -38,14 +38,14 @@ namespace Ixviro.Cooltweak.UI.Features
 			string label = Translator.GetString("Settings.Dialog_Filter_Document_Label") + documentTypesLabel;
 			if (formats != null && formats.Count > 0)
 			{
-				// A list holding None is treated like no list at all and keeps the raw label.
+				// A list holding Undefined is treated like no list at all and keeps the raw label.
 				if (!formats.Any(f => f == FileFormats.Undefined))
 				{
 					DocumentCategory cat = DocumentCategory.GetCategory(DocumentCategories.Undefined);
 
 					foreach (FileFormats f in formats)
 					{
-						// AllTypes is skipped here, so it is never added to the category's
+						// All is skipped here, so it is never added to the category's
 						// formats.
 						if (f == FileFormats.All)
 							continue;

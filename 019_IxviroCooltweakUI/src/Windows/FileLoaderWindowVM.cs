@@ -309,7 +309,7 @@ namespace Ixviro.Cooltweak.UI.Windows
                 {
                     entry.MetaInfo = entryFormat.Data;
                     entry.IsVisible = true;
-                    // AllMediaTypes in the list accepts any format.
+                    // All in the list accepts any format.
                     bool acceptedFileFormat = this.AcceptableFormats.Any(f => f == FileFormats.All || f == entry.Format);
                     // Folders are always selectable; files only when their format is accepted.
                     entry.IsSelectable = isDirectory || acceptedFileFormat;

@@ -39,7 +39,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             FileProcessingResults result = new FileProcessingResults();
 
             // Only GIF, JPEG and PNG sources are handled; anything else is Skipped. A file already
-            // in the target format is also Skipped (Jpg is the same value as Jpeg).
+            // in the target format is also Skipped.
             switch (file.Format.Format)
             {
                 case FileFormats.Gif:

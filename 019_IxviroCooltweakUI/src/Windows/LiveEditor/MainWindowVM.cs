@@ -1092,7 +1092,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     return;
 
                 // When a folder is dropped, the loader dialog lets the user choose files. The
-                // chosen files are added as Unsupported, and only the path matters from here on.
+                // chosen files are added as Undefined, and only the path matters from here on.
                 // The directory keys themselves are filtered out below.
                 if (fileFormats.Any(p => p.Value == FileFormats.Folder))
                 {
