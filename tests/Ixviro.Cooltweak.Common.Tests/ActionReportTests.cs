@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
+using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.Configuration.Files;
 using Ixviro.Core;
@@ -36,7 +37,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             var user = new UserSettings();
             user.Preferences.WorkingDirectory = Directory.CreateDirectory(Path.Combine(root, "work")).FullName;
             ActionResult result;
-            using (var engine = new Engine.Engine(new ApplicationSettings(), user, action, new ScriptOperatorFactory()))
+            using (var engine = new Engine.Engine(new ApplicationSettings(), user, action, new OperatorFactoryWithoutUI()))
                 result = engine.ProcessActionAsync();
             var path = Path.Combine(root, "report_PDT.data");
 

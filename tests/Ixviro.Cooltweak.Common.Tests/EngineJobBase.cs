@@ -35,7 +35,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             var user = new UserSettings();
             user.Preferences.WorkingDirectory = work;
 
-            using (var engine = new Engine.Engine(new ApplicationSettings(), user, action, new ScriptOperatorFactory()))
+            using (var engine = new Engine.Engine(new ApplicationSettings(), user, action, new OperatorFactoryWithoutUI()))
             {
                 return engine.ProcessActionAsync();
             }
@@ -65,32 +65,26 @@ namespace Ixviro.Cooltweak.Common.Tests
         /// </summary>
         protected static EngineActionSettings LoadJob(string scriptPath, OutputInfo output, params string[] files)
         {
-            output.BeforeProcessingCommand = output.AfterProcessingCommand = null;
             var multiple = output.Clone();
             multiple.OutputType = OutputInfo.OutputTypes.Multiple;
-            multiple.BeforeProcessingCommand = multiple.AfterProcessingCommand = null;
             return LoadJob(new EngineActionSettings { Command = new CommandInfo { SingleFileOutputOptions = output, MultipleFileOutputOptions = multiple } }, scriptPath, files);
         }
 
         /// <summary>
-        /// The editor saves the job and the engine program loads it from the file. Operations are
-        /// read back through OperationInfo.GetEmptyOperationInfo, which loads every operation type,
-        /// WatermarkOperationInfo's Color fields (PresentationCore) among them: under Mono the
-        /// script operation is therefore added to the loaded command, and the output options go
-        /// without their (empty) event commands.
+        /// The editor saves the job, with the script as its command's operation, and the engine
+        /// program loads it from the file.
         /// </summary>
         protected static EngineActionSettings LoadJob(EngineActionSettings action, string scriptPath, params string[] files)
         {
             foreach (var file in files)
                 action.Files.Add(new EngineFileMetaInfo(new FileMetaInfo(file)));
-
-            action = EngineActionSettings.LoadFromXml(action.SaveToXml());
             action.Command.Operations.Add(new ScriptCommandOperationInfo
             {
                 ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable,
                 ScriptPath = scriptPath
             });
-            return action;
+
+            return EngineActionSettings.LoadFromXml(action.SaveToXml());
         }
 
         /// <summary>
@@ -114,18 +108,6 @@ namespace Ixviro.Cooltweak.Common.Tests
             var path = Path.Combine(source, name);
             File.WriteAllText(path, name);
             return path;
-        }
-    }
-
-    /// <summary>
-    /// The program's factories name every operation type, the WPF-typed ones among them (Color
-    /// fields, PresentationCore): under Mono the script operator is made directly.
-    /// </summary>
-    internal class ScriptOperatorFactory : IOperatorFactory
-    {
-        public OperatorBase GetOperator(OperationInfo operationInfo)
-        {
-            return new ScriptCommandOperator((ScriptCommandOperationInfo)operationInfo);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Threading;
+using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Xunit;
 
@@ -56,13 +57,12 @@ namespace Ixviro.Cooltweak.Common.Tests
         }
 
         /// <summary>
-        /// The engine with the script operator made directly (the program's factories name the
-        /// WPF-typed operations), and its files' results.
+        /// The engine with the program's operator factory, and its files' results.
         /// </summary>
         private class WatchedEngine : Engine.Engine
         {
             public WatchedEngine(UserSettings user, EngineActionSettings action)
-                : base(new ApplicationSettings(), user, action, new ScriptOperatorFactory())
+                : base(new ApplicationSettings(), user, action, new OperatorFactoryWithoutUI())
             {
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Media;
 using Ixviro.Cooltweak.Common.MetaRepository;
 using Ixviro.Database.SQLite;
 using Ixviro.Media.Metadata.Gps;
@@ -9,9 +10,8 @@ using Xunit;
 namespace Ixviro.Cooltweak.Common.Tests
 {
     /// <summary>
-    /// The metadata repository on a temporary database file. The color entries and
-    /// AddMetaValueEntry use System.Windows.Media.Color (PresentationCore, absent under Mono):
-    /// values are stored here with the connection and linked to places through contexts.
+    /// The metadata repository on a temporary database file; values are added as the editor adds
+    /// them, with the colours and places of their contexts.
     /// </summary>
     public class MetaRepositoryTests : IDisposable
     {
@@ -57,10 +57,8 @@ namespace Ixviro.Cooltweak.Common.Tests
         [Fact]
         public void ValuesAreFoundByThePlacesOfTheirContextsWithinTheRadius()
         {
-            var louvre = Value("Louvre");
-            var eiffel = Value("Eiffel");
-            repository.AddContextLocation(repository.AddMetaContext(louvre.Id).Id, Place(48.8606f, 2.3376f));
-            repository.AddContextLocation(repository.AddMetaContext(eiffel.Id).Id, Place(48.8584f, 2.2945f));
+            Value("Louvre", Place(48.8606f, 2.3376f), Colors.White);
+            Value("Eiffel", Place(48.8584f, 2.2945f), Colors.Black);
 
             // A point within the default radius reuses the stored place.
             var stored = repository.GetLocationEntry(Place(48.8606f, 2.3376f));
@@ -75,6 +73,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             Assert.Equal(new[] { "Eiffel", "Louvre" }, both.Select(v => v.Label).OrderBy(l => l));
             Assert.Empty(repository.GetMetaValueEntriesByLocation(MetaTypes.Title, new[] { Place(48.8606f, 2.3376f) }, 0.001f, null, null, null));
             Assert.Empty(repository.GetMetaValueEntriesByLocation(MetaTypes.Keywords, new[] { Place(48.8606f, 2.3376f) }, 0.001f, null, new[] { "Louvre" }, null));
+            Assert.Equal(new[] { "Eiffel" }, repository.GetMetaValueEntriesByColor(MetaTypes.Keywords, new[] { Colors.Black }, null, null, null).Select(v => v.Label));
 
             // Error paths: nothing to search, an unsaved value, an unknown context.
             Assert.Null(repository.GetMetaValueEntriesByLocation(MetaTypes.Keywords, new GeoLocation[0], 0.001f, null, null, null));
@@ -83,11 +82,12 @@ namespace Ixviro.Cooltweak.Common.Tests
             Assert.Null(repository.AddContextLocation(999, Place(1f, 1f)));
         }
 
-        private DbMetaValue Value(string label)
+        private void Value(string label, GeoLocation place, Color color)
         {
-            var value = new DbMetaValue(MetaTypes.Keywords, label, "fr-FR");
-            proxy.Connection.Insert(value);
-            return value;
+            var context = new MetaValueContext(MetaTypes.Keywords) { Culture = "fr-FR" };
+            context.Locations.Add(place);
+            context.Colors.Add(color);
+            repository.AddMetaValueEntry(context, label);
         }
 
         private static GeoLocation Place(float latitude, float longitude)

@@ -16,8 +16,7 @@ namespace Ixviro.Cooltweak.Common.Tests
     {
         /// <summary>
         /// The preview folder is given relative to the source folder (see
-        /// <see cref="EngineJobBase.RunInSource"/>); the job goes without its (empty) event
-        /// commands.
+        /// <see cref="EngineJobBase.RunInSource"/>).
         /// </summary>
         [Fact]
         public void APreviewJobWritesItsResultUnderTheNameTheEditorLooksFor()
@@ -27,9 +26,7 @@ namespace Ixviro.Cooltweak.Common.Tests
             {
                 OutputMode = OutputInfo.OutputModes.Custom,
                 NewFileMoveRule = new MoveOutputRule { Target = MoveOutputRule.MoveTargets.New, IsNewWindowOpened = false, DirectoryPath = "preview" },
-                NewFileRenameRule = new RenameOutputRule { Target = RenameOutputRule.RenameTargets.New, Pattern = outputFilename },
-                BeforeProcessingCommand = null,
-                AfterProcessingCommand = null
+                NewFileRenameRule = new RenameOutputRule { Target = RenameOutputRule.RenameTargets.New, Pattern = outputFilename }
             };
             var action = LoadJob(new EngineActionSettings { IsInternal = true, Command = new CommandInfo { SingleFileOutputOptions = output, MultipleFileOutputOptions = output } },
                                  Script(AppendDone), Source("a.txt"));

@@ -38,9 +38,6 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             compression.Encoders.Add(new PngFileCompressionInfo { Mode = PngFileCompressionInfo.Modes.WpfPalette64 });
             var command = new CommandInfo { Label = "Publish" };
             command.MultipleFileOutputOptions.CompressionOptions = compression;
-            // Their default event commands are scripts, loaded like the steps below.
-            foreach (var output in new[] { command.SingleFileOutputOptions, command.MultipleFileOutputOptions })
-                output.BeforeProcessingCommand = output.AfterProcessingCommand = null;
             command.Operations.Add(new FlickrPublishOperationInfo());
             command.Operations.Add(new PicasaPublishOperationInfo());
             var job = new EngineActionSettings { Command = command, EngineDisplayMode = DisplayModes.NoProgress | DisplayModes.NoTrayIcon };

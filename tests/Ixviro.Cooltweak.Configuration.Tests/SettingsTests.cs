@@ -33,10 +33,6 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             var command = new CommandInfo { Label = "Small copies" };
             command.MultipleFileOutputOptions.OutputType = OutputInfo.OutputTypes.Multiple;
             command.MultipleFileOutputOptions.OutputMode = OutputInfo.OutputModes.Overwrite;
-            // Loading a script goes through OperationInfo.LoadOperationFromXmlNode, which also
-            // knows the watermark (WPF colours): under Mono the command runs no script.
-            foreach (var output in new[] { command.SingleFileOutputOptions, command.MultipleFileOutputOptions })
-                output.BeforeProcessingCommand.Command = output.AfterProcessingCommand.Command = null;
             settings.Commands.Add(command);
             var folder = new ContextMenuItemInfo();
             folder.SetLabel("Photos", false);
@@ -61,12 +57,10 @@ namespace Ixviro.Cooltweak.Configuration.Tests
         [Fact]
         public void OperationSavedAndLoadedKeepsItsParameters()
         {
-            // Loading a command's operations goes through OperationInfo.LoadOperationFromXmlNode,
-            // which also knows the watermark (WPF colours): under Mono an operation is loaded by
-            // its own class.
             var resize = new ResizeOperationInfo { Width = new DimensionInfo("Width", 640, SizeUnits.Pixel), Height = new DimensionInfo("Height", 480, SizeUnits.Percent) };
 
-            var loaded = new ResizeOperationInfo(resize.SaveToXmlNode(1), 1);
+            // As a command's operations are read back.
+            var loaded = (ResizeOperationInfo)OperationInfo.LoadOperationFromXmlNode(resize.SaveToXmlNode(1), 1);
 
             Assert.Equal(640, loaded.Width.Value);
             Assert.Equal(SizeUnits.Percent, loaded.Height.Unit);

@@ -10,7 +10,8 @@ using Xunit;
 namespace Ixviro.Media.Tests
 {
     // The analyzers read headers through streams only. FileMetaDataParser and FileMetaData are
-    // not run here: they load WPF imaging (PresentationCore), which Mono does not have.
+    // not run here: they load WPF imaging (PresentationCore's BitmapDecoder), which Mono does not
+    // have and the colours' stand-in does not give.
     public class AnalyzerTests
     {
         [Theory]
