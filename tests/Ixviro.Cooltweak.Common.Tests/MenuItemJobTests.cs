@@ -19,7 +19,7 @@ namespace Ixviro.Cooltweak.Common.Tests
     public class MenuItemJobTests : EngineJobBase
     {
         [Fact]
-        public void A_menu_item_made_from_the_custom_command_template_writes_its_file_into_the_default_output_folder()
+        public void AMenuItemMadeFromTheCustomCommandTemplateWritesItsFileIntoTheDefaultOutputFolder()
         {
             // The menu editor: the tweak picker's template, cloned, its script step set, put in
             // the main menu and saved in the user's settings file.
