@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using System.Windows.Threading;
 using Ixviro.Cooltweak.Common.Engine.Operators;
@@ -13,28 +12,14 @@ namespace Ixviro.Cooltweak.Common.Tests
     /// The engine program runs the engine on its UI thread; the progress window's Abort click
     /// comes through that thread's dispatcher while the files are processed.
     /// </summary>
-    public class EngineProgressTests : IDisposable
+    public class EngineProgressTests : EngineJobBase
     {
-        private readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "progress-" + Guid.NewGuid().ToString("N"))).FullName;
-
-        public void Dispose()
-        {
-            Directory.Delete(root, true);
-        }
-
         [Fact]
         public void AnAbortClickedWhileAFileIsProcessedEndsTheRunAndThatFileAsAborted()
         {
-            var file = Path.Combine(root, "a.txt");
-            File.WriteAllText(file, "a");
-            var script = Path.Combine(root, "script.sh");
-            EngineJobBase.Executable(script, "sleep 1");
-            var command = new CommandInfo();
-            command.Operations.Add(new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Executable, ScriptPath = script });
-            var action = new EngineActionSettings { Command = command };
-            action.Files.Add(new EngineFileMetaInfo(new FileMetaInfo(file)));
+            var action = LoadJob(new EngineActionSettings { Command = new CommandInfo() }, Script("sleep 1"), Source("a.txt"));
             var user = new UserSettings();
-            user.Preferences.WorkingDirectory = root;
+            user.Preferences.WorkingDirectory = work;
             ActionResult result = null;
             CommandResult fileResult = null;
 

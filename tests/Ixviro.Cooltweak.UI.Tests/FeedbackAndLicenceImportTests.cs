@@ -1,6 +1,4 @@
-using System;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
 using System.Xml.Linq;
 using CooltweakApiServer;
@@ -21,10 +19,7 @@ namespace Ixviro.Cooltweak.UI.Tests
     {
         static FeedbackAndLicenceImportTests()
         {
-            var root = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("HOME", root);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+            UserFolders.PointAtATemporaryFolder();
             ConfigurationManager.CheckUserWorkspaceAvailablity();
         }
 

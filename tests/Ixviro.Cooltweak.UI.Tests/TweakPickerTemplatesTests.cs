@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.Controls.Dialogs;
@@ -20,10 +19,7 @@ namespace Ixviro.Cooltweak.UI.Tests
     {
         static TweakPickerTemplatesTests()
         {
-            var root = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("HOME", root);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+            UserFolders.PointAtATemporaryFolder();
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Threading;
 using CooltweakApiServer;
 using Ixviro.Core.Data;
@@ -27,10 +25,7 @@ namespace Ixviro.Cooltweak.UI.Tests
     {
         static UpdateTests()
         {
-            var root = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("HOME", root);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "local"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "roaming"));
+            UserFolders.PointAtATemporaryFolder();
             ConfigurationManager.CheckUserWorkspaceAvailablity();
         }
 
