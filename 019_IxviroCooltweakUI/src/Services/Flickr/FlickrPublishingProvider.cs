@@ -811,7 +811,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
                     wdoc.ViewPermission == FlickrPermissionView.Public, false, false, wdoc.DocContentType, wdoc.DocSafetyLevel,
                     wdoc.IsVisibleInPublicSearch ? HiddenFromSearch.Unhidden : HiddenFromSearch.Hidden, progressInfo);
 
-                if (User != null && User.GeoPermissions != null && User.GeoPermissions.GeoPermissions != GeoPermissionType.None && wdoc.IsGeoLocationEnabled && wdoc.GpsLocation != null)
+                if (User.GeoPermissions.GeoPermissions != GeoPermissionType.None && wdoc.IsGeoLocationEnabled && wdoc.GpsLocation != null)
                 {
                     var coordinates = wdoc.GpsLocation.ToLongitudeLatitude();
                     api.PhotosGeoSetLocation(newPhotoId, coordinates.Latitude, coordinates.Longitude);

@@ -28,10 +28,5 @@ namespace Ixviro.Cooltweak.UI.Services.Tumblr
             get { return null; }
         }
         #endregion
-
-        public TumblrUserInfo()
-        {
-            
-        }
     }
 }
