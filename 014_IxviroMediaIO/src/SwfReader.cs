@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace Ixviro.Media.IO
@@ -40,17 +39,12 @@ namespace Ixviro.Media.IO
             return (ushort)(Read() | (Read() << 8));
         }
 
-        public uint ReadUInt32()
-        {
-            return (uint)(Read() | (Read() << 8) | (Read() << 16) | (Read() << 24));
-        }
-
         /// <summary>
         /// The header's file length: the size of the whole file once uncompressed.
         /// </summary>
         public uint ReadFileLength()
         {
-            return ReadUInt32();
+            return (uint)(Read() | (Read() << 8) | (Read() << 16) | (Read() << 24));
         }
     }
 

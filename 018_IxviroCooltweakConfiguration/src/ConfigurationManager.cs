@@ -28,7 +28,6 @@ namespace Ixviro.Cooltweak.Configuration
         private static readonly object SyncRoot = new object();
         private static readonly CultureInfo nativeSystemCulture = CultureInfo.InstalledUICulture;
         private static ConfigurationInstance current;
-        private static bool isApiHttpsEnabled;
 
         #region Events
 
@@ -61,19 +60,18 @@ namespace Ixviro.Cooltweak.Configuration
                     if (current == null)
                     {
                         var instance = CreateInstance();
-                        instance.Loading += (sender, e) => Raise(ConfigurationInstanceLoading, instance);
+                        instance.Loading += (sender, e) =>
+                        {
+                            var handler = ConfigurationInstanceLoading;
+                            if (handler != null)
+                                handler(null, new EventArgs<ConfigurationInstance>(instance));
+                        };
                         instance.Reload();
                         current = instance;
                     }
                     return current;
                 }
             }
-        }
-
-        private static void Raise(EventHandler<EventArgs<ConfigurationInstance>> handler, ConfigurationInstance instance)
-        {
-            if (handler != null)
-                handler(null, new EventArgs<ConfigurationInstance>(instance));
         }
 
         private static ConfigurationInstance CreateInstance()
@@ -234,7 +232,7 @@ namespace Ixviro.Cooltweak.Configuration
         private static void CreateFileDirectory(string filePath)
         {
             var directory = Path.GetDirectoryName(filePath);
-            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory))
                 Directory.CreateDirectory(directory);
         }
 
@@ -584,11 +582,7 @@ namespace Ixviro.Cooltweak.Configuration
         }
 
         /// <summary>Whether the API is called over HTTPS: false until the API says it is ready for it.</summary>
-        public static bool IsApiHttpsEnabled
-        {
-            get { return isApiHttpsEnabled; }
-            set { isApiHttpsEnabled = value; }
-        }
+        public static bool IsApiHttpsEnabled { get; set; }
 
         /// <summary>
         /// The API client, set up with this installation's identity, licence and preferences. The

@@ -23,7 +23,7 @@ namespace Ixviro.Wpf.DragDrop {
                 return false;
 
             // Within one list the items come from it, so they fit.
-            if (dropInfo.DragInfo != null && ReferenceEquals(dropInfo.DragInfo.SourceCollection, dropInfo.TargetCollection))
+            if (IsSameCollection(dropInfo))
                 return true;
 
             var elementType = GetElementType(target);

@@ -143,9 +143,7 @@ namespace Ixviro.Wpf.Controls.OpenStreetMap
             var moved = ToLocation(new Point(center.X - (position.X - dragStart.Value.X), center.Y - (position.Y - dragStart.Value.Y)), zoom);
 
             dragStart = position;
-            centerLatitude = Math.Max(-MaxLatitude, Math.Min(MaxLatitude, moved.Y));
-            centerLongitude = NormalizeLongitude(moved.X);
-            InvalidateVisual();
+            Center(moved.Y, moved.X, zoom);
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
