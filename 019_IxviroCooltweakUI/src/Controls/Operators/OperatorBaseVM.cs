@@ -58,6 +58,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         private OperationPresetInfoVM mouseOverPreset;
         private string testSettingsFilePath;
         private bool isValid = true;
+        private bool isLiveModeEnabled;
         private bool isCopyPasteEnabled;
         private bool isDeletable;
         private bool isMovable;
@@ -223,8 +224,6 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         }
 
         public IOperatorVMList ParentList { get; set; }
-
-        private bool isLiveModeEnabled;
 
         public bool IsValid
         {
