@@ -677,6 +677,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 						                                    	: " " + startInfo.Arguments);
 						break;
 					}
+				case ScriptCommandOperationInfo.ScriptCommandTypes.VBScript:
+					{
+						startInfo.FileName = "cscript.exe";
+						startInfo.Arguments = String.Format("//nologo \"{0}\"{1}",
+						                                    fileName,
+						                                    String.IsNullOrEmpty(startInfo.Arguments)
+						                                    	? ""
+						                                    	: " " + startInfo.Arguments);
+						break;
+					}
 				default:
 					throw new InvalidOperationException("ScriptCommandOperationInfo type is dismissed.",
 					                                    String.Format("[{0}] is not handled!", Parameters.ScriptCommandType));

@@ -194,7 +194,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         [LocalizableProperty]
         public string Label
         {
-            get { return Translator.GetString("OperationTypes.{0}".Fmt(OperationType)); }
+            get { return Translator.GetString("OperationTitle_{0}".Fmt(OperationType)); }
         }
 
         public OperationParametersDefinitionModes SelectedParametersMode
