@@ -30,9 +30,10 @@ namespace Ixviro.Cooltweak.Common.Data {
         public byte[] Flag { get; set; }
 
         /// <summary>
-        /// Not marked Serializable and has no parameterless constructor, unlike the enclosing
+        /// Has no parameterless constructor, unlike the enclosing
         /// class.
         /// </summary>
+        [Serializable]
         public class ContributorInfo {
             public ContributorInfo(string label, string url) {
                 Label = label;
