@@ -96,11 +96,14 @@ namespace Ixviro.Cooltweak.Common.Engine
         }
 
         /// <summary>
-        /// Only the first file in the list is passed to the script command. An empty list makes
-        /// First throw.
+        /// Only the first file in the list is passed to the script command. An empty list skips
+        /// the command and returns null.
         /// </summary>
         private OperationResult RunEventCommand(OutputEventCommandInfo eventCommand, IList<EngineFileMetaInfo> files)
         {
+            if (files.Count == 0)
+                return null;
+
             return new ScriptCommandOperator(eventCommand.Command) {
                 ContentMacroResolver = (content, file, fileContext, tracer) => {
                     // The event command's own macros (the files, their folders and counts, the
