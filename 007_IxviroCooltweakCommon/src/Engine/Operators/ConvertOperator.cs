@@ -70,7 +70,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     (encoder as JpegBitmapEncoder).QualityLevel = Int32.Parse(Parameters.Parameters[ConvertOperationInfo.ParameterTypes.JpegQuality]);
                 }
 
-                // All frames are read and cloned while the source stream is open and before the
+                // The frames are read and cloned while the source stream is open and before the
                 // file is reopened with Create, which truncates it; reversing these steps would
                 // lose the source data.
                 using (FileStream sourceStream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read))
@@ -78,6 +78,12 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     foreach (var frame in BitmapDecoder.Create(sourceStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None).Frames)
                     {
                         encoder.Frames.Add(WpfBitmapTools.GetClone(frame));
+
+                        // Single-frame encoders keep only the first frame.
+                        if (!(encoder is GifBitmapEncoder || encoder is TiffBitmapEncoder))
+                        {
+                            break;
+                        }
                     }
                 }
 
