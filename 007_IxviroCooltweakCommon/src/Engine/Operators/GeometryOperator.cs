@@ -63,9 +63,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (FileStream targetStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+            using (MemoryStream buffer = new MemoryStream())
             {
-                encoder.Save(targetStream);
+                encoder.Save(buffer);
+                using (FileStream targetStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+                {
+                    buffer.WriteTo(targetStream);
+                }
             }
 
             file.File.Format = FileFormat.Get(format);
@@ -167,7 +171,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                     drawingContext.PushTransform(new TranslateTransform(horizontalOffset, verticalOffset));
                     // The pivot equals the centre of the translated frame in local coordinates, so
                     // the image rotates about its own middle.
-                    drawingContext.PushTransform(new RotateTransform((parameters.Angle % 360), newWidth / 2d - Math.Abs(horizontalOffset), newHeigth / 2d - Math.Abs(verticalOffset)));
+                    drawingContext.PushTransform(new RotateTransform((parameters.Angle % 360), frame.PixelWidth / 2d, frame.PixelHeight / 2d));
                 }
 
                 ImageDrawing image = new ImageDrawing(frame, new Rect(0, 0, frame.PixelWidth, frame.PixelHeight));

@@ -65,9 +65,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 			}
 			
 			// Overwrites the source file; the output may be PNG even if the name says otherwise.
-			using(var fs = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+			using(var buffer = new MemoryStream())
 			{
-				encoder.Save(fs);
+				encoder.Save(buffer);
+				using(var fs = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+				{
+					buffer.WriteTo(fs);
+				}
 			}
 
 			// The recorded format is updated to match what was written, so later operators see

@@ -351,9 +351,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (var fStream = new FileStream(destination, FileMode.Create, FileAccess.Write))
+            using (var buffer = new MemoryStream())
             {
-                encoder.Save(fStream);
+                encoder.Save(buffer);
+                using (var fStream = new FileStream(destination, FileMode.Create, FileAccess.Write))
+                {
+                    buffer.WriteTo(fStream);
+                }
             }
 
             // Update encoding info

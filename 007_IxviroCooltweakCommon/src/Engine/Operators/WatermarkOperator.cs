@@ -156,9 +156,13 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (var destinationStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+            using (var buffer = new MemoryStream())
             {
-                encoder.Save(destinationStream);
+                encoder.Save(buffer);
+                using (var destinationStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
+                {
+                    buffer.WriteTo(destinationStream);
+                }
             }
 
             file.File.Format = FileFormat.Get(fileFormat);
