@@ -395,6 +395,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 								throw new LocalizedMessagesBaseException("Script process timed out!", timeoutMessage, timeoutMessage);
 							}
+
+							ps.WaitForExit();
 						}
 						else
 							ps.WaitForExit();
@@ -612,7 +614,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 						var isFilePath = (fileName ?? "").Contains("\\");
 
 						startInfo.Arguments = String.Format("-ExecutionPolicy Bypass -Command & {0}{1}",
-						                                    String.Format("{0}{1}", isFilePath ? "\"file://'" : "", fileName),
+						                                    String.Format("{0}{1}{2}", isFilePath ? "\"file://'" : "", fileName, isFilePath ? "'\"" : ""),
 						                                    String.IsNullOrEmpty(startInfo.Arguments)
 						                                    	? ""
 						                                    	: " " + startInfo.Arguments);
