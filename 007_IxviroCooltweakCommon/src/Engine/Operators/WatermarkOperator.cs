@@ -419,6 +419,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 // The bitmap takes the drawn bounds, including pen strokes, truncated to whole
                 // pixels.
                 var resolvedSize = visual.ContentBounds;
+                visual.Offset = new Vector(-resolvedSize.X, -resolvedSize.Y);
 
                 temp = new RenderTargetBitmap((int)resolvedSize.Width, (int)resolvedSize.Height,
                     WpfBitmapTools.WpfWorkingDPI, WpfBitmapTools.WpfWorkingDPI,
