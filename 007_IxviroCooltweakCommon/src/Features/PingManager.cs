@@ -59,10 +59,12 @@ namespace Ixviro.Cooltweak.Common.Features
 
             try
             {
-                var response = GetWebResponse(GetWebRequestByUrl("https://www.cooltweak.com"));
-                // A non-success HTTP status normally arrives as a WebException, so this usually
-                // records 200.
-                result.NetworkAccessStatus = (int)GetHttpStatusCode(response as HttpWebResponse);
+                using (var response = GetWebResponse(GetWebRequestByUrl("https://www.cooltweak.com")))
+                {
+                    // A non-success HTTP status normally arrives as a WebException, so this usually
+                    // records 200.
+                    result.NetworkAccessStatus = (int)GetHttpStatusCode(response as HttpWebResponse);
+                }
             }
             catch (WebException webException)
             {
