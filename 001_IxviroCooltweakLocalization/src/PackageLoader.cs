@@ -256,7 +256,7 @@ namespace Ixviro.Cooltweak.Localization
             package.Values.Add("Editor_UnsavedChanges", new LocalizedValue("No ha guardado los cambios todavía.", 8, false, true));
             package.Values.Add("Editor_WelcomeTitle", new LocalizedValue("Bienvenido a CoolTweak", 8, false, true));
             package.Values.Add("ExecutionStates_Aborted", new LocalizedValue("CANCELADO", 8, false, true));
-            package.Values.Add("ExecutionStates_DoneWithWarning", new LocalizedValue("CANCELADO", 8, false, true));
+            package.Values.Add("ExecutionStates_DoneWithWarning", new LocalizedValue("PROCESADO CON ADVERTENCIAS", 8, false, true));
             package.Values.Add("ExecutionStates_Error", new LocalizedValue("ERROR", 8, false, true));
             package.Values.Add("ExecutionStates_Skipped", new LocalizedValue("PASADO POR ALTO", 8, false, true));
             package.Values.Add("ExecutionStates_Success", new LocalizedValue("PROCESADO", 8, false, true));

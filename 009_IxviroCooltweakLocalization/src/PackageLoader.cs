@@ -333,7 +333,7 @@ namespace Ixviro.Cooltweak.Localization
             package.Values.Add("Editor_UnexpectedError", new LocalizedValue("Vaya, lo siento mucho, pero un error interno hizo a CoolTweak fallar.\nLa aplicación no pudo recuperarse y se ha terminado, por favor vuelva a intentarlo e informa de este problema si se produce regularmente.\nGracias por mejorar CoolTweak :)", 8L, false, true));
             package.Values.Add("Editor_UnsavedChanges", new LocalizedValue("No ha guardado los cambios todavía.", 8L, false, true));
             package.Values.Add("ExecutionStates_Aborted", new LocalizedValue("CANCELADO", 8L, false, true));
-            package.Values.Add("ExecutionStates_DoneWithWarning", new LocalizedValue("CANCELADO", 8L, false, true));
+            package.Values.Add("ExecutionStates_DoneWithWarning", new LocalizedValue("PROCESADO CON ADVERTENCIAS", 8L, false, true));
             package.Values.Add("ExecutionStates_Error", new LocalizedValue("ERROR", 8L, false, true));
             package.Values.Add("ExecutionStates_Skipped", new LocalizedValue("PASADO POR ALTO", 8L, false, true));
             package.Values.Add("ExecutionStates_Success", new LocalizedValue("PROCESADO", 8L, false, true));
@@ -477,7 +477,7 @@ namespace Ixviro.Cooltweak.Localization
             package.Values.Add("FlickrPermissionView_Everybody", new LocalizedValue("Todos", 8L, false, true));
             package.Values.Add("FlickrPermissionView_Family", new LocalizedValue("Mi familia", 8L, false, true));
             package.Values.Add("FlickrPermissionView_FamilyAndFriends", new LocalizedValue("Mi familia y mis amigos", 8L, false, true));
-            package.Values.Add("FlickrPermissionView_Friends", new LocalizedValue("Mi familia ", 8L, false, true));
+            package.Values.Add("FlickrPermissionView_Friends", new LocalizedValue("Mis amigos", 8L, false, true));
             package.Values.Add("FlickrPermissionView_Me", new LocalizedValue("Solo yo", 8L, false, true));
             package.Values.Add("FlickrPublishingProvider_AlbumCreationFailure_Description", new LocalizedValue("Flickr no permitió la creación de su nuevo álbum. Puede que sea un problema temporal.", 8L, false, true));
             package.Values.Add("FlickrPublishingProvider_AlbumCreationFailure_Title", new LocalizedValue("No se pudo crear nuevo álbum", 8L, false, true));
