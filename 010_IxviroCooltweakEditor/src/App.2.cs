@@ -105,13 +105,13 @@ namespace Ixviro.Cooltweak.Editor
 
 				// Waits at most 5 seconds; startup goes on either way, even if the splash never
 				// signalled.
-				_wait.WaitOne(5000);
+				bool _splashSignalled = _wait.WaitOne(5000);
 				// Dispose and Abort are wrapped together, so a failure in either is ignored and
 				// startup continues.
 				try
 				{
 					_wait.Dispose();
-					if (SplashWindowThread.IsAlive)
+					if (!_splashSignalled && SplashWindowThread.IsAlive)
 					{
 						SplashWindowThread.Abort();
 					}
