@@ -198,9 +198,9 @@ namespace Ixviro.Cooltweak.Editor
 			PerfTraceContext _ctx0 = Tracer.StartPerfTrace("App.OnStartup");
 			base.OnStartup(e);
 			PingManager.SendPingRequestAsync();
-			// Reads "Actions.xml" relative to the current working directory. A missing or invalid
+			// Reads "Actions.xml" from the application base directory. A missing or invalid
 			// file throws out of OnStartup.
-			XDocument _doc = XDocument.Load("Actions.xml");
+			XDocument _doc = XDocument.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Actions.xml"));
 			ActionSettings _actionSettings = ActionSettings.LoadFromXml(_doc);
 			Guid _id = _actionSettings.CommandId;
 			Tracer.TracePerf(_ctx0);
@@ -264,11 +264,7 @@ namespace Ixviro.Cooltweak.Editor
 			long _latest = e.Value;
 			if (Tracer.Dbg("App._cooltweakProxyNewsNotification", "Latest news id is updated to '{0}'... Checking validity.", _latest.ToString()))
 			{
-				// Turns both news preferences on and saves them before checking for unread news,
-				// whatever the user chose earlier.
-				App.CurrentSettings.Preferences.IsNewsNotificationEnabled = true;
-				App.CurrentSettings.Preferences.IsCooltweakOnlyNews = true;
-				App.SaveSettings();
+				// Checks for unread news without changing the user's news preferences.
 				if (ConfigurationManager.IsUserUnreadNews(_latest))
 				{
 					this.ChangeContext(ApplicationContext.Free);
