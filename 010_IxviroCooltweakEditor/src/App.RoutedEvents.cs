@@ -95,6 +95,10 @@ namespace Ixviro.Cooltweak.Editor
 				}
 			}
 
+			#region Switch context to modal-free
+
+			this.ChangeContext(ApplicationContext.Free);
+			#endregion
 			Tracer.TracePerf(_ctx0);
 		}
 
