@@ -218,8 +218,8 @@ namespace Ixviro.Cooltweak.Editor
 		}
 
 		/// <summary>
-		/// Unsubscribes only after a completed update, before restarting. On error the handler
-		/// stays subscribed and no menu is shown.
+		/// Unsubscribes after a completed update, before restarting, and after an error, which
+		/// then shows the main menu.
 		/// </summary>
 		private void OnUpdateFinished(object sender, Core.Utils.EventArgs<UpdateManager.UpdateProcessResults> e)
 		{
@@ -236,6 +236,9 @@ namespace Ixviro.Cooltweak.Editor
 			else if (_result.IsError)
 			{
 				Tracer.Warn("App.OnUpdateFinished", "Update process seems failed with message '{0}'. Returning back to the launch screen.", _result.Message);
+				UpdateManager _failedManager = sender as UpdateManager;
+				_failedManager.UpdateFinished -= OnUpdateFinished;
+				this.ShowMainMenu();
 			}
 			else
 			{
@@ -298,6 +301,10 @@ namespace Ixviro.Cooltweak.Editor
 								Tracer.Warn("App.CheckUpdatesOnHold", "Update will be postponed by user to later.");
 								return true;
 							}
+						}
+						else
+						{
+							this.ShowMainMenu();
 						}
 					}
 					else
