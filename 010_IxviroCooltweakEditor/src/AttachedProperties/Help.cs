@@ -11,13 +11,13 @@ namespace Ixviro.Cooltweak.Editor.AttachedProperties
       #region Private fields
       /// <summary>
       /// Each element gets its own id here, so the static list can record which elements already
-      /// have the help click handler. The property inherits, so children read their ancestor's
-      /// value.
+      /// have the help click handler. The property does not inherit, so each element reads only
+      /// its own value.
       /// </summary>
       private static DependencyProperty BoundItemIdProperty = DependencyProperty.RegisterAttached("BoundItemId",
                                  typeof(string),
                                  typeof(Help),
-                                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
+                                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None));
 
 
       /// <summary>
@@ -42,8 +42,9 @@ namespace Ixviro.Cooltweak.Editor.AttachedProperties
             SetBoundItemId(element, Guid.NewGuid().ToString());
          }
 
-         // A null or empty path detaches the help handler; any other value attaches it.
-         if (string.IsNullOrEmpty(Convert.ToString(e.NewValue)))
+         // A null or empty path detaches the help handler, and so does a path inherited from an
+         // ancestor, whose own handler already opens the help; any other value attaches it.
+         if (string.IsNullOrEmpty(Convert.ToString(e.NewValue)) || DependencyPropertyHelper.GetValueSource(d, FilePathProperty).BaseValueSource == BaseValueSource.Inherited)
          {
             UnbindFilePathPropertyControl(element);
          }
