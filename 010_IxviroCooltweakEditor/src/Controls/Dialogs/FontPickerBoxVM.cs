@@ -399,7 +399,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Dialogs {
                             // The initial family is matched against item labels. When nothing
                             // matches, or the name can't be read, the first family is used
                             // instead.
-                            selectedLabel = InitialFontFamily.FamilyNames.GetReferenceDisplayName();
+                            selectedLabel = InitialFontFamily.FamilyNames.GetLocalizedDisplayName();
                         } catch { }
 
                         if (!string.IsNullOrEmpty(selectedLabel)) {

@@ -464,10 +464,10 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs
 
                         try
                         {
-                            // The reference display name is compared with the localized labels
-                            // built above, so the initial family is found only when both names
-                            // agree; otherwise the first family in the sorted list is selected.
-                            selectedLabel = InitialFontFamily.FamilyNames.GetReferenceDisplayName();
+                            // The localized display name is compared with the localized labels
+                            // built above; when nothing matches, the first family in the sorted
+                            // list is selected.
+                            selectedLabel = InitialFontFamily.FamilyNames.GetLocalizedDisplayName();
                         }
                         catch { }
                         
