@@ -316,13 +316,19 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
         }
 
         /// <summary>
-        /// RunWorkerCompleted is raised whether or not DoWork threw, and e.Error is not inspected,
-        /// so the step advances in both cases. Under WPF it runs on the dispatcher thread, which is
+        /// RunWorkerCompleted is raised whether or not DoWork threw. When e.Error is set, it is
+        /// traced and the step does not advance. Under WPF it runs on the dispatcher thread, which is
         /// why it can touch bindable properties.
         /// </summary>
         private void AuthenticationLoader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             OnLoaded();
+            if (e.Error != null)
+            {
+                Tracer.Error("Erreur lors du chargement des informations de l'utilisateur authentifié", e.Error, false);
+                return;
+            }
+
             IsNextStepEnabled = true;
             IsNextStepVisible = true;
             NextStep(); // Passage automatique à l'étape suivante
