@@ -57,6 +57,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
             // Si il n'a pas d'URL de déconnexion, on passe par la méthode de suppression
             // de A à Z des cookies
             isFirstLoading = true;
+            isAuthenticationDone = false;
             ViewModel.OnSavedAccountAvailabilityChange(false);
             if (!string.IsNullOrEmpty(ViewModel.LogoutUrl)) {
                 // With a logout URL, the session is ended on the server first. Targets the same
@@ -133,7 +134,9 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
                 return;
             }
 
-            ViewModel.OnLoaded();
+            if (ViewModel != null) {
+                ViewModel.OnLoaded();
+            }
             
             Visibility = Visibility.Visible;
 
@@ -185,9 +188,9 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
         /// </summary>
         private void NavigationTimer_Elapsed(object sender, ElapsedEventArgs e) {
             NavigationTimer.Stop();
-            Browser.Stop();
 
             this.Dispatcher.BeginInvoke(new Action(() => {
+                Browser.Stop();
                 ViewModel.NotifyHttpError("TimeOut");
             }));
         }

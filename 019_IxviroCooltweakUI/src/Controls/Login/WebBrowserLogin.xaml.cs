@@ -156,6 +156,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
 
             Visibility = Visibility.Visible;
 
+            if (ViewModel == null) return;
+
             if (isAuthenticationDone == false)
             {
                 ViewModel.OnLoaded();
@@ -240,10 +242,10 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         {
             Tracer.Dbg("Navigation Timer elapsed. Going to stop navigation.");
             NavigationTimer.Stop();
-            Browser.Stop();
 
             Dispatcher.BeginInvoke((Action)delegate
             {
+                Browser.Stop();
                 ViewModel.NotifyHttpError("Timeout!");
             });
         }
