@@ -164,7 +164,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
 			{
 				arg.IsSuccess = false;
 				arg.Error = ex;
-				arg.Data.AuthenticationStatus = AuthenticationInfo.AuthenticationStatuses.Failure;
+				arg.Data = new AuthenticationInfo(AuthenticationInfo.AuthenticationStatuses.Failure);
 			}
 
 			return arg;
