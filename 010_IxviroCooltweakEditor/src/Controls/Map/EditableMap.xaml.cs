@@ -53,7 +53,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Map
             this.InitializeComponent();
             // Sets a process-wide limit that affects all HTTP requests in this process, not only
             // tile downloads, and is reapplied on every construction.
-            System.Net.ServicePointManager.MaxServicePoints = 6;
+            System.Net.ServicePointManager.DefaultConnectionLimit = 6;
             // Builds the initial tile store under the user's working directory.
             UpdateTileGenerator(ConfigurationManager.Current.User.Preferences.WorkingDirectory + "Maps");
         }
