@@ -1452,8 +1452,9 @@ namespace Ixviro.Cooltweak.Editor.Controls.Operators
 			this.Text = Operation.Text;
 			// Any direction other than RightToLeft loads as left-to-right.
 			this.IsTextRightToLeft = Operation.TextDirection == WatermarkOperationInfo.TextDirections.RightToLeft;
-			// The single stored auto-size flag is loaded into the text setting only.
+			// The single stored auto-size flag is loaded into both the text and bitmap settings.
 			this.IsTextAutoScaled = Operation.IsPatternAutoSized;
+			this.IsBitmapAutoScaled = Operation.IsPatternAutoSized;
 			if (Operation.TextFont != null)
 			{
 				this.TextColor = Operation.TextFont.FontColor;
@@ -1500,6 +1501,10 @@ namespace Ixviro.Cooltweak.Editor.Controls.Operators
 			this.SelectedPattern = Operation.WatermarkPosition;
 			this.SelectedDockLocation = Operation.DockLocation;
 			this.SelectedTileMode = Operation.TileMode;
+			if (this.SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Docked)
+			{
+				this.SelectedTileModeAlignment = Operation.DockLocation;
+			}
 			// A stored margin with no value loads as 0. It is set before its unit, and the unit
 			// setter then re-assigns both margins, so their notifications fire again.
 			this.MarginX = Operation.MarginX.Value.HasValue ? Operation.MarginX.Value.Value : 0;

@@ -1654,6 +1654,10 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             // The pattern is loaded after the dock location and tile mode, so the labels, limits
             // and illustration it notifies are worked out from values that are already loaded.
             SelectedPattern = Operation.WatermarkPosition;
+            // A tiled pattern keeps its alignment in DockLocation. It is set last, because the
+            // tile mode and pattern notifications above reset it to the first entry.
+            if (SelectedPattern != WatermarkOperationInfo.WatermarkPositions.Dock)
+                SelectedTileModeAlignment = Operation.DockLocation;
 
             // The stored angle is truncated to an int here, and the setter then wraps it with %
             // 360.
