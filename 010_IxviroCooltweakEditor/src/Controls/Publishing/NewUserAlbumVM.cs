@@ -132,7 +132,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
             // SelfOnly is never offered. The list starts with every other value in enum order.
             var privacies = Enum.GetValues(typeof (FacebookPrivacies)).Cast<FacebookPrivacies>().Where(e => e != FacebookPrivacies.SelfOnly).ToList();
             // The account's application privacy setting caps the choices by removing the wider
-            // levels. For example, Friends removes EveryOne only, and CustomFriendList removes
+            // levels. For example, FriendsOfFriends removes EveryOne only, and CustomFriendList removes
             // EveryOne, Friends and FriendsOfFriends. A null setting, or any other value, leaves
             // the list unchanged.
             if (user != null && user.ApplicationPrivacySettings != null)
@@ -141,10 +141,10 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                 {
                     case FacebookPrivacies.Friends:
                         privacies.Remove(FacebookPrivacies.EveryOne);
+                        privacies.Remove(FacebookPrivacies.FriendsOfFriends);
                         break;
                     case FacebookPrivacies.FriendsOfFriends:
                         privacies.Remove(FacebookPrivacies.EveryOne);
-                        privacies.Remove(FacebookPrivacies.Friends);
                         break;
                     case FacebookPrivacies.CustomFriendList:
                         privacies.Remove(FacebookPrivacies.EveryOne);
@@ -160,7 +160,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                 // resources.
                 this.Privacies.Add(new UserAlbumPrivacyVM(p.ToString(), Cultures.Translator.GetString(p)){Icon=string.Format("/Ixviro.Cooltweak.Editor;component/Resources/images/dialogs/FacebookPrivacies_{0}.png", p)});
             }
-            // FriendsOfFriends is preselected. When it has been removed (CustomFriendList
+            // FriendsOfFriends is preselected. When it has been removed (Friends or CustomFriendList
             // setting), FirstOrDefault yields null and nothing is selected.
             this.SelectedPrivacy = this.Privacies.Where(p => p.Key == FacebookPrivacies.FriendsOfFriends.ToString()).FirstOrDefault();
         }
