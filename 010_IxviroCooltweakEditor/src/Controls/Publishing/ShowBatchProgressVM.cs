@@ -322,6 +322,17 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
 			// Only a successful load counts as loaded, so a failed load is retried on the next
 			// focus. An empty or null list starts nothing.
 			isLoaded = results.IsSuccess;
+			if (!results.IsSuccess)
+			{
+				OnError(new InteractiveWorkflowVM.DialogErrorInfo("BatchGetDocuments", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
+				{
+					Error = results.Error,
+					IsModal = true,
+					Title = Translator.GetString("Publising_GenericErrorTitle"),
+					Description = ProviderWebException.GetDescription((results.Error is ProviderWebException) ? ((ProviderWebException)results.Error).ErrorType : ProviderWebException.ErrorTypes.Undefined),
+					MessageButtons = UserMessageBoxVM.DialogButtons.Ok
+				});
+			}
 			if (results.IsSuccess && (results.Data != null) && (results.Data.Count > 0))
 			{
 				foreach (BatchDocumentVM doc in results.Data)
