@@ -153,7 +153,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
 			var action = actionbase as ActionVM;
 			if (action == null) return;
 
-			var doc = originatingDocument as FacebookUserDocumentVM;
+			var doc = originatingDocument as TumblrUserDocumentVM;
 			if (doc == null) return;
 
 			if (action.Action == ActionVM.Actions.ApplyValueToAll)
