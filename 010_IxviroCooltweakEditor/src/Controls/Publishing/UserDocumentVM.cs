@@ -218,7 +218,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
         }
 
         /// <summary>
-        /// No notification of its own. It follows ValidationState, which is raised on every change
+        /// Notified together with ValidationState, which is raised on every change
         /// to ValidationProblems.
         /// </summary>
         public bool IsError
@@ -600,6 +600,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
         private void ValidationProblems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             base.OnPropertyChanged("ValidationState");
+            base.OnPropertyChanged("IsError");
         }
 
         #region Meta content
