@@ -197,11 +197,10 @@ namespace Ixviro.Cooltweak.Editor
             if (menu == null)
                 return;
 
-            // Deleting removes the child from Items, so the loop always takes the first remaining
-            // entry rather than enumerating a collection that changes underneath.
-            while (menu.Items.Count > 0)
+            // Deleting removes the child from Items, so the loop walks a snapshot of the entries
+            // rather than a collection that changes underneath.
+            foreach (var child in menu.Items.ToList())
             {
-                var child = menu.Items.First();
                 DeleteContextMenuItem(child);
             }
         }
@@ -268,9 +267,8 @@ namespace Ixviro.Cooltweak.Editor
                 bool success = true;
                 // Children are deleted depth first, each removing its own command, before this
                 // entry goes.
-                while (menu.Items.Count > 0)
+                foreach (var child in menu.Items.ToList())
                 {
-                    var child = menu.Items.First();
                     success &= DeleteContextMenuItem(child);
                 }
 
