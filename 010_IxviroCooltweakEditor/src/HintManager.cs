@@ -221,12 +221,12 @@ namespace Ixviro.Cooltweak.Editor
 						targetControlPosition.Y = targetControlPosition.Y - hint.ActualHeight / 2d + hint.ViewModel.TargetControl.ActualHeight / 2d;
 						break;
 					case HintControlVM.TooltipLocations.Top:
-						targetControlPosition.X = targetControlPosition.X + hint.ActualWidth / 2d - hint.ViewModel.TargetControl.ActualWidth / 2d;
+						targetControlPosition.X = targetControlPosition.X - hint.ActualWidth / 2d + hint.ViewModel.TargetControl.ActualWidth / 2d;
 						targetControlPosition.Y = targetControlPosition.Y - 20d - hint.ActualHeight;
 						break;
 					case HintControlVM.TooltipLocations.Bottom:
-						targetControlPosition.X = targetControlPosition.X + hint.ActualWidth / 2d - hint.ViewModel.TargetControl.ActualWidth / 2d;
-						targetControlPosition.Y = targetControlPosition.Y + 20d;
+						targetControlPosition.X = targetControlPosition.X - hint.ActualWidth / 2d + hint.ViewModel.TargetControl.ActualWidth / 2d;
+						targetControlPosition.Y = targetControlPosition.Y + 20d + hint.ViewModel.TargetControl.ActualHeight;
 						break;
 				}
 
