@@ -69,7 +69,7 @@ namespace Ixviro.Cooltweak.Editor.Services
                     this.OnSaveCredentialRequest(credentials);
                 }
 
-                OnAuthenticationDone(new AuthenticationInfo(facebookOAuthResult.IsSuccess ? AuthenticationInfo.AuthenticationStatuses.Succeeded : AuthenticationInfo.AuthenticationStatuses.Failed));
+                OnAuthenticationDone(new AuthenticationInfo(facebookOAuthResult.IsSuccess ? AuthenticationInfo.AuthenticationStatuses.Success : AuthenticationInfo.AuthenticationStatuses.Failure));
 
                 return facebookOAuthResult.IsSuccess;
             }
