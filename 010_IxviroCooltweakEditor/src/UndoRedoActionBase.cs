@@ -191,6 +191,7 @@ namespace Ixviro.Cooltweak.Editor
         throw new InvalidArgumentException("UndoRedoActionBase_00003", string.Format("Impossible d'annuler une action qui n'est pas à l'état {0}.", ActionStates.Achieved));
       }
 
+      ActionState = ActionStates.Undone;
       OnActionUndo();
     }
 

@@ -209,7 +209,7 @@ namespace Ixviro.Cooltweak.Common.Features
                    )
                );
             }
-            // The state is not changed here, so handlers still see Achieved while they run.
+            this.ActionState = ActionStates.Undone;
             this.OnActionUndo();
         }
 
