@@ -338,6 +338,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
             }
             catch (Exception ex)
             {
+                ((FeedbackResponseInfo)e.Result).Message = ex.Message;
                 exception = new WrappedErrorException("FeedbackWindowVM_00002", "Erreur lors de la soumission d'un retour utilisateur", ex);
             }
 

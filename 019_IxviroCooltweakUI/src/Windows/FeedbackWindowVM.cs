@@ -345,8 +345,8 @@ namespace Ixviro.Cooltweak.UI.Windows
             }
             catch (Exception ex)
             {
-                // Any non-API failure leaves IsSuccess false and Message null, so the user sees no
-                // error text even though the error is traced.
+                // Any non-API failure leaves IsSuccess false and shows the exception's message.
+                ((FeedbackResponseInfo)e.Result).Message = ex.Message;
                 error = new WrappedErrorException("UnknownErrorInFeedbackWindow", "Unbekannter Fehler: " + ex.GetType(), ex);
             }
 
