@@ -162,17 +162,17 @@ namespace Ixviro.Cooltweak.Editor.Windows
             u.ContextMenus.Clear();
             ContextMenuInfo cm = ViewModel.SelectedContextMenu.ToContextMenuInfo();
            
-            int index = 0;
+            int index = ConfigurationManager.Current.User.ContextMenus.Count;
             foreach (ContextMenuInfo mcontext in ConfigurationManager.Current.User.ContextMenus)
             {
                 if (mcontext.Tag == cm.Tag)
                 {
+                    index = u.ContextMenus.Count;
                     u.ContextMenus.Add(cm);
                 }
                 else
                 {
                     u.ContextMenus.Add(mcontext);
-                    index++;
                 }
             }
             if (index < ConfigurationManager.Current.User.ContextMenus.Count)
@@ -706,6 +706,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
             // becomes stale. The affected item is found again in the new tree by command Id, or by
             // label when it has no command.
             Initialize(cmi);
+            ViewModel.HasUnsavedChanges = true;
 
             IContextMenuItemAction vmValue = e.Value as IContextMenuItemAction;
             if (vmValue != null)

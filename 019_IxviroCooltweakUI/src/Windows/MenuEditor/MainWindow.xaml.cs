@@ -1011,6 +1011,7 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
                 // Refresh context menu.
                 Initialize(menu);
+                ViewModel.HasUnsavedChanges = true;
 
                 // Retrieve current mi if in edition mode.
                 var action = e.Value as IContextMenuItemAction;
@@ -1038,8 +1039,8 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
                         if (vitem == null)
                         {
-                            // When the item can no longer be found, the method returns early and
-                            // the unsaved flag below stays as Initialize left it, false.
+                            // When the item can no longer be found, the method returns early; the
+                            // unsaved flag is already set above.
                             return;
                         }
 
