@@ -577,7 +577,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
 
         private void SelectedCommand_Delete(object sender, EventArgs<CommandEditorVM> e)
         {
-            IList<ContextMenuItemControlVM> itm = SelectedContextMenu.GetRelatedMenus(e.Value);
+            IList<ContextMenuItemControlVM> itm = SelectedContextMenu != null ? SelectedContextMenu.GetRelatedMenus(e.Value) : new List<ContextMenuItemControlVM>();
 
             // The index is decremented after each removal so the element shifted into position k
             // is also checked. This removes every entry with the deleted id, including duplicates.

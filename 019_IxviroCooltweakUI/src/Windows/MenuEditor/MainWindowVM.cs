@@ -411,7 +411,7 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
             // The related menu items are collected before the stored command is removed, since
             // afterwards they can no longer be matched to it.
             IList<Ixviro.Cooltweak.UI.Controls.ContextMenuItemControlVM> alreadyRelatedMenus =
-                                        SelectedContextMenu.GetRelatedMenus(e.Value);
+                                        SelectedContextMenu != null ? SelectedContextMenu.GetRelatedMenus(e.Value) : new List<Ixviro.Cooltweak.UI.Controls.ContextMenuItemControlVM>();
 
             // Every stored command with the deleted id is removed; the index steps back after each
             // removal so the entry shifted into its place is still checked.
