@@ -192,7 +192,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
     /// </summary>
     private void SbGoDown_Completed(object sender, EventArgs e)
     {      
-      Visibility = Visibility.Visible;      
+      Visibility = Visibility.Hidden;      
 
       ViewModel.HideAndDetach();
       
