@@ -369,7 +369,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
                             }
                             else if (message.Source.Id == Parent && !IsMouseOver)
                             {
-                                X = message.Source.X - Width;
+                                X = message.Source.X + message.Source.Width - Width;
                                 Y = message.Source.Y - Height;
                                 OnMoveRequest(new Point(X, Y));
                             }
