@@ -146,7 +146,7 @@ namespace Ixviro.Core
         /// <summary>
         /// Returns a handle that is set once the action returns. It is set before the callback
         /// runs, and it is disposed when the call completes. If the action throws, the handle is
-        /// never set, so waiting without a timeout would block for good. Calling WaitOne after
+        /// still set and the callback gets null. Calling WaitOne after
         /// completion throws ObjectDisposedException.
         /// </summary>
         public static AutoResetEvent StartAsync<T, U>(AsyncMethodDelegate<T, U> action, T parameters, AsyncMethodCallbackDelegate<U> callback, AsyncMethodCallInfo info = null) where T:class where U:class
@@ -163,7 +163,7 @@ namespace Ixviro.Core
                     // ms gives 1234. A change to the system clock during the call skews it.
                     long d = (long)duration.TotalMilliseconds;
                     if (callback != null)
-                        callback(e.Result as U);
+                        callback(e.Error == null ? e.Result as U : null);
                     // In this overload the callback runs before the end event and the count
                     // decrement.
                     RaiseAsyncCallEnd(new AsyncMethodCallDoneInfo(info, d));
@@ -188,15 +188,21 @@ namespace Ixviro.Core
             {
                 // The parameter is captured by the closure. The argument passed to RunWorkerAsync
                 // is not read.
-                e.Result = action(parameters);
                 try
                 {
-                    // This signals waiters from the worker thread, before RunWorkerCompleted runs.
-                    eventWaitHandle.Set();
+                    e.Result = action(parameters);
                 }
-                catch
+                finally
                 {
-                    ;
+                    try
+                    {
+                        // This signals waiters from the worker thread, before RunWorkerCompleted runs.
+                        eventWaitHandle.Set();
+                    }
+                    catch
+                    {
+                        ;
+                    }
                 }
             };
             // The count goes up before the worker starts, so a listener never sees the end of a
@@ -224,7 +230,7 @@ namespace Ixviro.Core
                     // while the callback is still running.
                     RaiseAsyncCallEnd(new AsyncMethodCallDoneInfo(info, d));
                     if (callback != null)
-                        callback(e.Result as T);
+                        callback(e.Error == null ? e.Result as T : null);
                     try
                     {
                         eventWaitHandle.Dispose();
@@ -244,14 +250,20 @@ namespace Ixviro.Core
                 };
             bw.DoWork += (sender, e) =>
             {
-                e.Result = action();
                 try
                 {
-                    eventWaitHandle.Set();
+                    e.Result = action();
                 }
-                catch
+                finally
                 {
-                    ;
+                    try
+                    {
+                        eventWaitHandle.Set();
+                    }
+                    catch
+                    {
+                        ;
+                    }
                 }
             };
             RaiseAsyncCallStarted(info);
