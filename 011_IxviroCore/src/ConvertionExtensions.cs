@@ -21,7 +21,7 @@ namespace Ixviro.Core
 
         static ConvertionExtensions()
         {
-            floatPattern = new Regex(@"^[-+]?[0-9]*\.(.*)[0-9]*([eE][-+]?[0-9]+)? *[ £€$Ł¤¥ƒ]?$", RegexOptions.Compiled);
+            floatPattern = new Regex(@"^[-+]?([0-9]+\.[0-9]*|\.[0-9]+)([eE][-+]?[0-9]+)? *[ £€$Ł¤¥ƒ]?$", RegexOptions.Compiled);
             intPattern = new Regex(@"^[-+]?[0-9]+$", RegexOptions.Compiled);
             guidPattern = new Regex(@"^(\{){0,1}[0-9a-fA-F]{8}\-[0-9a-fA-F]{4}\-[0-9a-fA-F]{4}\-[0-9a-fA-F]{4}\-[0-9a-fA-F]{12}(\}){0,1}$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
             unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, 0);
@@ -116,8 +116,11 @@ namespace Ixviro.Core
 
             if (guidPattern.IsMatch(value))
             {
-                bool.Parse(value);
-                return typeof(bool);
+                Guid guid;
+                if (Guid.TryParse(value, out guid))
+                {
+                    return typeof(Guid);
+                }
             }
 
             return typeof(string);
