@@ -99,7 +99,9 @@ namespace Ixviro.Core
 		{
 			// The response is checked before the request so a cookie already changed in this
 			// request is reused rather than the older value sent by the browser.
-			HttpCookie handle = HttpContext.Current.Response.Cookies[name];
+			HttpCookie handle = HttpContext.Current.Response.Cookies.AllKeys.Contains(name)
+				? HttpContext.Current.Response.Cookies[name]
+				: null;
 
 			if (handle == null)
 			{				
