@@ -200,9 +200,9 @@ namespace Ixviro.Core
         public static string XmlAttributeEncode(this string text)
         {
             if (string.IsNullOrEmpty(text)) return text;
-            // "&amp;" is removed entirely here, so an ampersand in the input disappears from the
-            // output.
-            return HttpUtility.HtmlEncode(text).Replace("\"", "&quot;").Replace("&amp;", "");
+            // As in HtmlEncode, "&amp;" is restored to "&", so an ampersand in the input is kept
+            // raw in the output.
+            return HttpUtility.HtmlEncode(text).Replace("\"", "&quot;").Replace("&amp;", "&");
         }
 
 
@@ -328,9 +328,8 @@ namespace Ixviro.Core
                     throw new InvalidArgumentException("GetHashAlgorithm", string.Format("Unknown hash algorithm parameter has been supplied: \"{0}\".", algorithm));
             }
             StringBuilder stringBuilder = new StringBuilder();
-            // As in GetSHA256, the digest passes through Encoding.Default before being turned back
-            // into bytes, so the result depends on the machine's code page.
-            string hashingValue = Encoding.Default.GetString(hashAlgorithm.ComputeHash(Encoding.Default.GetBytes(text)));
+            // Unlike GetSHA256, the digest bytes are read directly.
+            byte[] hashingValue = hashAlgorithm.ComputeHash(Encoding.Default.GetBytes(text));
             for (int i = 0; i < hashingValue.Length; i++)
             {
                 byte dash = (byte) hashingValue[i];
