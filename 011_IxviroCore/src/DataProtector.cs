@@ -105,7 +105,7 @@ namespace Ixviro.Core
 
                     for ( int cntr = 0 ; cntr < pairs.Length ; cntr++ )
                     {
-                        string[] keyValuePair = pairs[ cntr ].Split( new string[] { keyValueSeparatorToken } ,
+                        string[] keyValuePair = pairs[ cntr ].Split( new string[] { keyValueSeparatorToken } , 2 ,
                         StringSplitOptions.None );
 
                         if ( keyValuePair.Length == 2 )
