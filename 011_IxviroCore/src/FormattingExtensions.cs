@@ -127,17 +127,24 @@ namespace Ixviro.Core
             for (int i = 0; i < splittedSentences.Length; i++)
             {
                 string sentence = splittedSentences[i];
+                int start = sentence.Length - sentence.TrimStart().Length;
 
-                // Empty segments, such as those from consecutive or trailing periods, are skipped.
-                // Each other segment gets its first character upper-cased and the rest
+                if (i > 0)
+                    result = result + ".";
+
+                // Empty or blank segments, such as those from consecutive or trailing periods, are kept as they are.
+                // Each other segment gets its first non-blank character upper-cased and the rest
                 // lower-cased.
-                if (sentence.Length == 0)
+                if (start == sentence.Length)
+                {
+                    result = result + sentence;
                     continue;
+                }
 
                 if (culture != null)
-                    result = result + (sentence[0].ToString() ?? "").ToUpper(culture) + sentence.Substring(1).ToLower(culture);
+                    result = result + sentence.Substring(0, start) + (sentence[start].ToString() ?? "").ToUpper(culture) + sentence.Substring(start + 1).ToLower(culture);
                 else
-                    result = result + sentence[0].ToString().ToUpperInvariant() + sentence.Substring(1).ToLowerInvariant();
+                    result = result + sentence.Substring(0, start) + sentence[start].ToString().ToUpperInvariant() + sentence.Substring(start + 1).ToLowerInvariant();
             }
 
             return result;
@@ -201,6 +208,9 @@ namespace Ixviro.Core
                 result = minValue;
             else if (result > maxValue)
                 result = maxValue;
+
+            if (currTypeMaxValue != null && result >= (double)Convert.ChangeType(currTypeMaxValue.GetValue(null), typeof(double)))
+                return (T)currTypeMaxValue.GetValue(null);
 
             // For integral targets ChangeType rounds to nearest, with halves to even, instead of
             // truncating. Example: 300.7 as byte clamps to 255, and 2.5 as int becomes 2.
