@@ -55,8 +55,8 @@ namespace Ixviro.Core.IIS
             String friendlyname = AppDomain.CurrentDomain.FriendlyName;
             friendlyname = friendlyname.Substring(4);
             int lastpos = friendlyname.Length + 1;
-            lastpos = friendlyname.LastIndexOf("ROOT-1-", lastpos - 1, lastpos - 1, StringComparison.Ordinal);
-            lastpos = friendlyname.LastIndexOf("ROOT-1-", lastpos - 1, lastpos - 1, StringComparison.Ordinal);
+            lastpos = friendlyname.LastIndexOf("-", lastpos - 1, lastpos - 1, StringComparison.Ordinal);
+            lastpos = friendlyname.LastIndexOf("-", lastpos - 1, lastpos - 1, StringComparison.Ordinal);
             //
             // Remove the trailing text, leaving just the application path
             friendlyname = "IIS://localhost/" + friendlyname.Remove(lastpos);
