@@ -28,7 +28,7 @@ namespace Ixviro.Core.IIS
         /// <summary>
         /// Declaration order matters: a field's number is its default column, and GetIndex checks
         /// the header token one place after it. Names here turn into header names, "_" to "-" and
-        /// "cs11"/"22" to "(" and ")", so cs11Cookie22 matches "cs(Cookie)".
+        /// "cs11"/"22" to "cs(" and ")", so cs11Cookie22 matches "cs(Cookie)".
         /// </summary>
         public enum EIISField
         {
@@ -83,7 +83,7 @@ namespace Ixviro.Core.IIS
 
         private static String GetField(EIISField field)
         {
-            return field.ToString().Replace('_', '-').Replace("cs11", "(").Replace("22", ")");
+            return field.ToString().Replace('_', '-').Replace("cs11", "cs(").Replace("22", ")");
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Ixviro.Core.IIS
         public LogIIS(String filePath)
         {
             Filename = Path.GetFileName(filePath);
-            stream = new FileStream(filePath, FileMode.Open);
+            stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             reader = new StreamReader(stream);
         }
 
