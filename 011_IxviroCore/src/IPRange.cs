@@ -115,8 +115,7 @@ namespace Ixviro.Core
             try
             {
                 var items = ipRange.Split(new[] {'-'});
-                MinIP = new IP(items[0]);
-                MaxIP = new IP(items[1]);
+                Set(new IP(items[0]), new IP(items[1]));
             }
             catch (Exception ex)
             {
@@ -127,8 +126,16 @@ namespace Ixviro.Core
 
         public void Set(IP minIp, IP maxIp)
         {
-            MinIP = minIp;
-            MaxIP = maxIp;
+            if (minIp != null && !(minIp <= MaxIP))
+            {
+                MaxIP = maxIp;
+                MinIP = minIp;
+            }
+            else
+            {
+                MinIP = minIp;
+                MaxIP = maxIp;
+            }
         }
 
         public Boolean IsInRange(IP ip)
