@@ -59,6 +59,8 @@ namespace Ixviro.Core {
 					continue;
 				}
 				if (current == "..") {
+					if (folders.Count > 0)
+						folders.RemoveAt(folders.Count - 1);
 					continue;
 				}
 

@@ -90,6 +90,10 @@ namespace Ixviro.Core
             }, StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
 
             foreach (string item in items) {
+                if (((item == "..") 
+                            && (validItems.Count > 0))) {
+                    validItems.RemoveAt(validItems.Count - 1);
+                }
                 if (((item != ".") 
                             && (item != ".."))) {
                     validItems.Add(item);
