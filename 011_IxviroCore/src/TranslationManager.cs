@@ -183,9 +183,9 @@ namespace Ixviro.Core
                     // defaultValue go into the exception's Data so callers can log them.
                     try
                     {
-                        // defaultValue is not returned when the resource is missing. The looked-up
+                        // defaultValue is used when the resource is missing. The resulting
                         // value, possibly null, is formatted as it is.
-                        return FormatValue(CurrentResourceManager.GetString(key, culture), formatOption);
+                        return FormatValue(CurrentResourceManager.GetString(key, culture) ?? defaultValue, formatOption);
                     }
                     catch (Exception ex)
                     {
