@@ -208,6 +208,9 @@ namespace Ixviro.Core
 
             #endregion Construction du queryString
 
+            if (Hash != null)
+                builder.Append("#").Append(Hash);
+
             url = builder.ToString();
         }
 
