@@ -174,18 +174,18 @@ namespace Ixviro.Core
                     break;
                 case UrlSnapShotManager.SnapShotOptions.SizingOptions.PreserveRatio:
                     // Integer division is avoided by the float cast. Example: a 1024x768 control
-                    // gives ratio 1.333, so a 133x100 box becomes 133x75. A portrait page (ratio
+                    // gives ratio 1.333, so a 133x100 box becomes 133x99. A portrait page (ratio
                     // below 1) keeps the full height and narrows the width instead.
                     ratio = wb.Bounds.Width / (float)wb.Bounds.Height;
                     if (ratio < 1.0f)
                     {
-                        thumbWidth = (int)(options.ThumbnailSize.Width * ratio);
+                        thumbWidth = (int)(options.ThumbnailSize.Height * ratio);
                         thumbHeight = options.ThumbnailSize.Height;
                     }
                     else
                     {
                         thumbWidth = options.ThumbnailSize.Width;
-                        thumbHeight = (int)(options.ThumbnailSize.Height / ratio);
+                        thumbHeight = (int)(options.ThumbnailSize.Width / ratio);
                     }
                     break;
             }
