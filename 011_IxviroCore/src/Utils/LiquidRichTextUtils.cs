@@ -83,9 +83,15 @@ namespace Ixviro.Core.Utils
 
             string result = text;
 
-            // string.Format fills each {n} placeholder with colorNames[n], so the text must use
-            // the array positions as placeholder numbers.
-            result = vm.FormatText(result, colorNames);
+            // Each token built by CompressData from an array position is replaced by the color name
+            // at that position.
+            for (int i = colorNames.Length - 1; i >= 0; i--)
+            {
+                if (!vm.IsEmpty(colorNames[i]))
+                {
+                    result = vm.ReplaceText(result, vm.ConcatText("\x005c\x0025", i, "\x003b"), colorNames[i]);
+                }
+            }
 
             // Header and footer are added only when missing, so text that already has them is not
             // wrapped twice.
