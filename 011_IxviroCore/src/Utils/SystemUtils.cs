@@ -255,10 +255,9 @@ namespace Ixviro.Core.Utils
                             {"Windows NT 6.3", "Windows 8.1/ Windows Server 2012 R2"}}
                         )
                         {
-                            // The lookup is tested against the version group, not the product
-                            // group. The first matching key in insertion order wins and replaces
-                            // the product name.
-                            if (version.StartsWith(sysvers.Key))
+                            // The lookup is tested against the product group. The first matching
+                            // key in insertion order wins and replaces the product name.
+                            if (productname.StartsWith(sysvers.Key))
                             {
                                 result.ProductName = sysvers.Value;
                                 break;
