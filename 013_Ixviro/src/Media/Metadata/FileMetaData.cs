@@ -509,8 +509,8 @@ namespace Ixviro.Media.Metadata
                 {
                     MetadataItemDefinition definition = definitions.Current;
 
-                    // false selects frame scope. RemoveMetadata removes every value of the
-                    // definition's markup family in each frame, not only the GPS tags.
+                    // false selects frame scope. RemoveMetadata removes only the values of this
+                    // GPS definition in each frame.
                     RemoveMetadata(false, definition);
                 }
             }
@@ -660,11 +660,11 @@ namespace Ixviro.Media.Metadata
 
             if (isGlobalScope)
             {
-                // Global removal drops the whole list for the definition's markup family, so it
-                // removes every property in that family, not just this definition.
+                // Global removal drops only this definition's values from its markup family's
+                // list; other properties of that family are kept.
                 if (AllData.Values.ContainsKey(definition.MetadataType))
                 {
-                    AllData.Values.Remove(definition.MetadataType);
+                    RemoveDefinitionValues(AllData.Values[definition.MetadataType], definition);
                 }
             }
             else
@@ -679,8 +679,22 @@ namespace Ixviro.Media.Metadata
                 {
                     if (subType.Values.ContainsKey(definition.MetadataType))
                     {
-                        subType.Values.Remove(definition.MetadataType);
+                        RemoveDefinitionValues(subType.Values[definition.MetadataType], definition);
                     }
+                }
+            }
+
+            ClearCache(definition.CommonProperty);
+        }
+
+        private static void RemoveDefinitionValues(IList<MetadataItemValue> values,
+            MetadataItemDefinition definition)
+        {
+            for (int i = values.Count - 1; i >= 0; i--)
+            {
+                if (values[i].Definition == definition)
+                {
+                    values.RemoveAt(i);
                 }
             }
         }
@@ -842,8 +856,8 @@ namespace Ixviro.Media.Metadata
         }      
 
         /// <summary>
-        /// Frame slots are kept and only emptied, so frame indices stay valid. The caches are not
-        /// cleared here.
+        /// Frame slots are kept and only emptied, so frame indices stay valid. The caches are
+        /// cleared here as well.
         /// </summary>
         public void Clear()
         {
@@ -859,6 +873,8 @@ namespace Ixviro.Media.Metadata
             {
                 sub.Value.Values.Clear();
             }
+
+            ClearCache();
         }
 
         /// <summary>
