@@ -256,9 +256,9 @@ namespace Ixviro.Media.Metadata.Gps
             // The magnitude is summed and then the degree sign is applied, so minutes add to the
             // distance from zero. Example: -46° 30' gives -1 * (46*3600 + 30*60) = -167400
             // seconds.
-            this.Latitude = Math.Sign(degmin.LatitudeDegrees)*
+            this.Latitude = DegreesSign(degmin.LatitudeDegrees)*
                 (Math.Abs(degmin.LatitudeDegrees)*3600 + degmin.LatitudeMinutes*60);
-            this.Longitude = Math.Sign(degmin.LongitudeDegrees)*
+            this.Longitude = DegreesSign(degmin.LongitudeDegrees)*
                 (Math.Abs(degmin.LongitudeDegrees)*3600 + degmin.LongitudeMinutes*60);
         }
 
@@ -266,10 +266,18 @@ namespace Ixviro.Media.Metadata.Gps
         {
             // This is the same rule with seconds added. Example: 46° 32' 54.45" gives 46*3600 +
             // 32*60 + 54.45 = 167574.45 seconds.
-            this.Latitude = Math.Sign(dms.LatitudeDegrees)*
+            this.Latitude = DegreesSign(dms.LatitudeDegrees)*
                 (Math.Abs(dms.LatitudeDegrees)*3600 + dms.LatitudeMinutes*60 + dms.LatitudeSeconds);
-            this.Longitude = Math.Sign(dms.LongitudeDegrees)*
+            this.Longitude = DegreesSign(dms.LongitudeDegrees)*
                 (Math.Abs(dms.LongitudeDegrees)*3600 + dms.LongitudeMinutes*60 + dms.LongitudeSeconds);
+        }
+
+        /// <summary>
+        /// Returns -1 for negative degrees, including negative zero, and 1 otherwise.
+        /// </summary>
+        private static int DegreesSign(float degrees)
+        {
+            return degrees < 0 || (degrees == 0 && float.IsNegativeInfinity(1 / degrees)) ? -1 : 1;
         }
 
         public void Set(Coordinate latitude, Coordinate longitude)
@@ -297,7 +305,7 @@ namespace Ixviro.Media.Metadata.Gps
                 lonModel = "LongitudeLatitude";
 
             // The sign is carried only on the degrees. Minutes and seconds stay non-negative,
-            // which matches how the Set overloads apply Math.Sign of the degrees to the whole sum.
+            // which matches how the Set overloads apply the sign of the degrees to the whole sum.
             var latDegrees = (float)latitude.Degrees.ToDouble() * (latitude.IsNegative ? -1 : 1);
             var lonDegrees = (float)longitude.Degrees.ToDouble() * (longitude.IsNegative ? -1 : 1);
 
@@ -319,7 +327,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 else
                 {
-                    latGeo.Set(LongitudeLatitude.FromDegrees(latDegrees, 0));
+                    latGeo.Set(new LongitudeLatitude(latDegrees, 0));
                 }
 
                 var lonGeo = new GeoLocation();
@@ -333,7 +341,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 else
                 {
-                    lonGeo.Set(LongitudeLatitude.FromDegrees(0, lonDegrees));
+                    lonGeo.Set(new LongitudeLatitude(0, lonDegrees));
                 }
                 Set(new LongitudeLatitude(latGeo.ToLongitudeLatitude().Latitude, lonGeo.ToLongitudeLatitude().Longitude));
                 return;
@@ -897,14 +905,14 @@ namespace Ixviro.Media.Metadata.Gps
                             sb.AppendFormat(numberFormat, "{0}°{1}'{2}",
                                 Math.Abs(deg.LatitudeDegrees),
                                 deg.LatitudeMinutes,
-                                deg.LatitudeDegrees > 0 ? "N" : "S");
+                                Latitude > 0 ? "N" : "S");
                         }
                         if (!withSpace && !withHyphen) { sb.Append(","); }
                         if (withHyphen) { break; }
                         sb.AppendFormat(numberFormat, "{0}°{1}'{2}",
                             Math.Abs(deg.LongitudeDegrees),
                             deg.LongitudeMinutes,
-                            deg.LongitudeDegrees > 0 ? "E" : "W");
+                            Longitude > 0 ? "E" : "W");
                         break;
                     }
                 case "degreesMinutesSecondsComp":
@@ -916,7 +924,7 @@ namespace Ixviro.Media.Metadata.Gps
                                 Math.Abs(dms.LatitudeDegrees),
                                 dms.LatitudeMinutes,
                                 dms.LatitudeSeconds,
-                                dms.LatitudeDegrees > 0 ? "N" : "S");
+                                Latitude > 0 ? "N" : "S");
                         }
                         if (!withSpace && !withHyphen) { sb.Append(" "); }
                         if (withHyphen) { break; }
@@ -924,7 +932,7 @@ namespace Ixviro.Media.Metadata.Gps
                             Math.Abs(dms.LongitudeDegrees),
                             dms.LongitudeMinutes,
                             dms.LongitudeSeconds,
-                            dms.LongitudeDegrees > 0 ? "E" : "W");
+                            Longitude > 0 ? "E" : "W");
                         break;
                     }
                 case "iso6709_1":

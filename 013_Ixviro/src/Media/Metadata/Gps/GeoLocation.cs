@@ -118,6 +118,14 @@ namespace Ixviro.Media.Metadata.Gps
         }
 
         /// <summary>
+        /// Returns -1 for negative degrees, including negative zero, and 1 otherwise.
+        /// </summary>
+        private static int DegreesSign(float degrees)
+        {
+            return degrees < 0 || (degrees == 0 && float.IsNegativeInfinity(1 / degrees)) ? -1 : 1;
+        }
+
+        /// <summary>
         /// Sets the geo location.
         /// </summary>
         /// <param name="degmin">The location.</param>
@@ -126,8 +134,8 @@ namespace Ixviro.Media.Metadata.Gps
             // The sign comes only from the degrees. The minutes are added to the magnitude and are
             // expected to be non-negative. For example, -12 degrees 30 minutes gives -(12*3600 +
             // 30*60) = -45000 arc-seconds.
-            Latitude = Math.Sign(degmin.LatitudeDegrees) * ((Math.Abs(degmin.LatitudeDegrees) * 3600) + (degmin.LatitudeMinutes * 60));
-            Longitude = Math.Sign(degmin.LongitudeDegrees) * ((Math.Abs(degmin.LongitudeDegrees) * 3600) + (degmin.LongitudeMinutes * 60));
+            Latitude = DegreesSign(degmin.LatitudeDegrees) * ((Math.Abs(degmin.LatitudeDegrees) * 3600) + (degmin.LatitudeMinutes * 60));
+            Longitude = DegreesSign(degmin.LongitudeDegrees) * ((Math.Abs(degmin.LongitudeDegrees) * 3600) + (degmin.LongitudeMinutes * 60));
         }
 
         /// <summary>
@@ -139,8 +147,8 @@ namespace Ixviro.Media.Metadata.Gps
             // This follows the same sign rule as the degrees-minutes overload, with the seconds
             // also added to the magnitude. For example, -12 degrees 30 minutes 5 seconds gives
             // -(43200 + 1800 + 5) = -45005.
-            Latitude = Math.Sign(dms.LatitudeDegrees) * ((Math.Abs(dms.LatitudeDegrees) * 3600) + (dms.LatitudeMinutes * 60) + dms.LatitudeSeconds);
-            Longitude = Math.Sign(dms.LongitudeDegrees) * ((Math.Abs(dms.LongitudeDegrees) * 3600) + (dms.LongitudeMinutes * 60) + dms.LongitudeSeconds);
+            Latitude = DegreesSign(dms.LatitudeDegrees) * ((Math.Abs(dms.LatitudeDegrees) * 3600) + (dms.LatitudeMinutes * 60) + dms.LatitudeSeconds);
+            Longitude = DegreesSign(dms.LongitudeDegrees) * ((Math.Abs(dms.LongitudeDegrees) * 3600) + (dms.LongitudeMinutes * 60) + dms.LongitudeSeconds);
         }
 
         /// <summary>
@@ -220,7 +228,7 @@ namespace Ixviro.Media.Metadata.Gps
                     }
                     else
                     {
-                        gl1.Set(LongitudeLatitude.FromDegrees( //
+                        gl1.Set(new LongitudeLatitude( //
                             latDegrees, //
                             0));
                     }
@@ -246,7 +254,7 @@ namespace Ixviro.Media.Metadata.Gps
                     }
                     else
                     {
-                        gl2.Set(LongitudeLatitude.FromDegrees( //
+                        gl2.Set(new LongitudeLatitude( //
                             0, //
                             longDegrees));
                     }
@@ -431,16 +439,16 @@ namespace Ixviro.Media.Metadata.Gps
             }
             else if (kind == Module.ba<string>(1438897816))
             {
-                // Degrees-minutes styles take their sign from the truncated degrees, because the
-                // minutes are always non-negative.
+                // Degrees-minutes styles take their sign from the stored value, because the
+                // minutes are always non-negative and the truncated degrees can be zero.
                 var dm = ToDegreesMinutes();
                 if (!longitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ax<string>(640880161), dm.LatitudeDegrees >= 0 ? Module.ax<string>(1447024886) : Module.ba<string>(3031529361), Math.Abs(dm.LatitudeDegrees), dm.LatitudeMinutes);
+                    sb.AppendFormat(info, Module.ax<string>(640880161), Latitude >= 0 ? Module.ax<string>(1447024886) : Module.ba<string>(3031529361), Math.Abs(dm.LatitudeDegrees), dm.LatitudeMinutes);
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.az<string>(3675415108), dm.LongitudeDegrees >= 0 ? Module.ay<string>(611215813) : Module.az<string>(3929626128), Math.Abs(dm.LongitudeDegrees), dm.LongitudeMinutes);
+                    sb.AppendFormat(info, Module.az<string>(3675415108), Longitude >= 0 ? Module.ay<string>(611215813) : Module.az<string>(3929626128), Math.Abs(dm.LongitudeDegrees), dm.LongitudeMinutes);
                 }
             }
             else if (kind == Module.bb<string>(2700764096))
@@ -448,7 +456,7 @@ namespace Ixviro.Media.Metadata.Gps
                 var dm = ToDegreesMinutes();
                 if (!longitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.bb<string>(1013617422), Math.Abs(dm.LatitudeDegrees), dm.LatitudeMinutes, dm.LatitudeDegrees > 0 ? Module.ay<string>(4239744883) : Module.az<string>(2062883626));
+                    sb.AppendFormat(info, Module.bb<string>(1013617422), Math.Abs(dm.LatitudeDegrees), dm.LatitudeMinutes, Latitude > 0 ? Module.ay<string>(4239744883) : Module.az<string>(2062883626));
                 }
                 if (!longitudeOnly && !latitudeOnly)
                 {
@@ -456,7 +464,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ax<string>(1995203299), Math.Abs(dm.LongitudeDegrees), dm.LongitudeMinutes, dm.LongitudeDegrees > 0 ? Module.ax<string>(460224546) : Module.ay<string>(2079481730));
+                    sb.AppendFormat(info, Module.ax<string>(1995203299), Math.Abs(dm.LongitudeDegrees), dm.LongitudeMinutes, Longitude > 0 ? Module.ax<string>(460224546) : Module.ay<string>(2079481730));
                 }
             }
             else if (kind == Module.az<string>(2175711142))
@@ -481,7 +489,7 @@ namespace Ixviro.Media.Metadata.Gps
                 var dms = ToDegreesMinutesSeconds();
                 if (!longitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.az<string>(1947238591), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds, dms.LatitudeDegrees > 0 ? Module.bb<string>(2008509093) : Module.ay<string>(702332956));
+                    sb.AppendFormat(info, Module.az<string>(1947238591), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds, Latitude > 0 ? Module.bb<string>(2008509093) : Module.ay<string>(702332956));
                 }
                 if (!longitudeOnly && !latitudeOnly)
                 {
@@ -489,7 +497,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ax<string>(1060075418), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds, dms.LongitudeDegrees > 0 ? Module.ay<string>(1321926361) : Module.ay<string>(2079481730));
+                    sb.AppendFormat(info, Module.ax<string>(1060075418), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds, Longitude > 0 ? Module.ay<string>(1321926361) : Module.ay<string>(2079481730));
                 }
             }
             else if (kind == Module.ba<string>(3831901351))
@@ -514,11 +522,11 @@ namespace Ixviro.Media.Metadata.Gps
                 var dms = ToDegreesMinutesSeconds();
                 if (!longitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.bb<string>(1216849660), dms.LatitudeDegrees >= 0 ? Module.ax<string>(1447024886) : Module.ax<string>(3233097999), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds);
+                    sb.AppendFormat(info, Module.bb<string>(1216849660), Latitude >= 0 ? Module.ax<string>(1447024886) : Module.ax<string>(3233097999), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds);
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ba<string>(478451428), dms.LongitudeDegrees >= 0 ? Module.ax<string>(1447024886) : Module.ax<string>(3233097999), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds);
+                    sb.AppendFormat(info, Module.ba<string>(478451428), Longitude >= 0 ? Module.ax<string>(1447024886) : Module.ax<string>(3233097999), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds);
                 }
             }
             else
@@ -528,7 +536,7 @@ namespace Ixviro.Media.Metadata.Gps
                 var dms = ToDegreesMinutesSeconds();
                 if (!longitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ba<string>(2225749081), dms.LatitudeDegrees >= 0 ? Module.bb<string>(2006550499) : Module.az<string>(3929626128), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds);
+                    sb.AppendFormat(info, Module.ba<string>(2225749081), Latitude >= 0 ? Module.bb<string>(2006550499) : Module.az<string>(3929626128), Math.Abs(dms.LatitudeDegrees), dms.LatitudeMinutes, dms.LatitudeSeconds);
                 }
                 if (!longitudeOnly && !latitudeOnly)
                 {
@@ -536,7 +544,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ay<string>(1928315086), dms.LongitudeDegrees >= 0 ? Module.ay<string>(611215813) : Module.bb<string>(3741440794), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds);
+                    sb.AppendFormat(info, Module.ay<string>(1928315086), Longitude >= 0 ? Module.ay<string>(611215813) : Module.bb<string>(3741440794), Math.Abs(dms.LongitudeDegrees), dms.LongitudeMinutes, dms.LongitudeSeconds);
                 }
             }
 
