@@ -68,7 +68,7 @@ namespace Ixviro.Media.Metadata.Iptc
         /// </summary>
         public override string ToString()
         {
-            return this.CurrentDateTime.ToString("yyyyMMdd");
+            return this.CurrentDateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         }
 
         #endregion

@@ -48,7 +48,7 @@ namespace Ixviro.Media.Metadata.Iptc
 
         public override string ToString()
         {
-            return CurrentDateTime.ToString(SerializationFormat);
+            return CurrentDateTime.ToString(SerializationFormat, CultureInfo.InvariantCulture);
         }
     }
 }
