@@ -155,11 +155,11 @@ namespace Ixviro.Media.Metadata
                 {
                     if (value.Definition.ObjectType == typeof(IDictionary<string, object>))
                     {
-                        metadata.SetQuery(value.Definition.Query, new BitmapMetadata(string.Empty));
+                        metadata.SetQuery(value.Definition.Query, new BitmapMetadata("xmpstruct"));
                     }
                     else
                     {
-                        metadata.SetQuery(value.Definition.Query, new BitmapMetadata(string.Empty));
+                        metadata.SetQuery(value.Definition.Query, new BitmapMetadata("xmpbag"));
                     }
                 }
 
