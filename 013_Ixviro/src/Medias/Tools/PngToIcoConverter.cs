@@ -32,8 +32,8 @@ namespace Ixviro.Medias.Tools
                 memoryStream.WriteByte((byte)0);
                 // Only the low byte of each dimension is stored. A width or height of 256 wraps to
                 // 0, which the ICO format reads as 256.
-                memoryStream.WriteByte((byte)(int)frame.Width);
-                memoryStream.WriteByte((byte)(int)frame.Height);
+                memoryStream.WriteByte((byte)frame.PixelWidth);
+                memoryStream.WriteByte((byte)frame.PixelHeight);
                 // These bytes are the palette count (0) and a reserved byte, followed by 1 color
                 // plane stored as a little-endian 16-bit value.
                 memoryStream.WriteByte((byte)0);
