@@ -73,8 +73,12 @@ namespace Ixviro.Media.IO
                 this.width = this.Frames[0].Frame.PixelWidth;
                 this.height = this.Frames[0].Frame.PixelHeight;
                 // Bits per palette entry, so 256 colours gives 8 and 4 colours gives 2; a count
-                // that is not a power of two rounds down.
-                this.colorDepth = (int) (Math.Log((double) this.Palette.Colors.Count) / Math.Log(2.0));
+                // that is not a power of two rounds up and the table is padded.
+                this.colorDepth = 1;
+                while ((1 << this.colorDepth) < this.Palette.Colors.Count)
+                {
+                    this.colorDepth++;
+                }
 
                 this.WriteHeader(stream);
 
@@ -91,6 +95,8 @@ namespace Ixviro.Media.IO
                     lzwEncoder.Encode(stream);
                     frameIndex++;
                 }
+
+                stream.WriteByte(59);
             }
             catch (Exception exception)
             {
@@ -129,6 +135,13 @@ namespace Ixviro.Media.IO
                 stream.WriteByte(color.R);
                 stream.WriteByte(color.G);
                 stream.WriteByte(color.B);
+            }
+
+            for (int i = this.Palette.Colors.Count; i < (1 << this.colorDepth); i++)
+            {
+                stream.WriteByte(0);
+                stream.WriteByte(0);
+                stream.WriteByte(0);
             }
         }
 

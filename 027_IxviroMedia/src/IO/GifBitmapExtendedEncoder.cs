@@ -77,10 +77,11 @@ namespace Ixviro.Media.IO {
                 // The logical screen size comes from the first frame.
                 _width = Frames[0].Frame.PixelWidth;
                 _height = Frames[0].Frame.PixelHeight;
-                // Log base 2 of the palette size, for example 256 colours gives 8. The cast
-                // truncates, so only a power-of-two count from 2 to 256 matches the table written
-                // later.
-                _colorDepth = (Int32)Math.Log(Palette.Colors.Count, 2);
+                // Log base 2 of the palette size, for example 256 colours gives 8. A count that
+                // is not a power of two rounds up and the table is padded.
+                _colorDepth = 1;
+                while ((1 << _colorDepth) < Palette.Colors.Count)
+                    _colorDepth++;
 
                 // header
                 WriteHeader(stream);
@@ -117,7 +118,7 @@ namespace Ixviro.Media.IO {
             WriteShort(stream, _height);
 
             // 0xF0 sets the global table flag and a colour resolution of 7. The low bits, depth-1,
-            // declare a table of 2^depth entries, which must equal Palette.Colors.Count.
+            // declare a table of 2^depth entries; WriteColorTable pads the palette to that size.
             stream.WriteByte(Convert.ToByte(0xf0 | (_colorDepth - 1)));
             stream.WriteByte((byte)0);
             stream.WriteByte((byte)0);
@@ -141,6 +142,11 @@ namespace Ixviro.Media.IO {
                 stream.WriteByte(color.R);
                 stream.WriteByte(color.G);
                 stream.WriteByte(color.B);
+            }
+            for (var i = Palette.Colors.Count; i < (1 << _colorDepth); i++) {
+                stream.WriteByte((byte)0);
+                stream.WriteByte((byte)0);
+                stream.WriteByte((byte)0);
             }
         }
 
