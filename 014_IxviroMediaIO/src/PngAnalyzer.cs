@@ -9,7 +9,7 @@ namespace Ixviro.Media.IO
     public class PngAnalyzer : ImageFileAnalyzer
     {
         private static readonly byte[] Signature = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 };
-        private static readonly byte[] EndSignature = new byte[] { 73, 69, 78, 68, 174, 66, 96, 130 };
+        private static readonly byte[] EndSignature = new byte[] { 73, 72, 68, 82 };
 
         public PngAnalyzer(Stream stream) : base(stream, FileFormat.Get(FileFormats.Png))
         {
