@@ -113,7 +113,7 @@ namespace Ixviro.Media.IO
                 FileStream.Seek(16, System.IO.SeekOrigin.Current);
                 // Each search continues from the current position, and each match adds at most one
                 // stream entry. The loop ends the first time the search finds no further match.
-                while (GoToGuid(FilePropertiesGuid))
+                while (GoToGuid(StreamPropertiesGuid))
                 {
                     FileStream.Seek(8, System.IO.SeekOrigin.Current);
                     propertiesGuid = ReadGuid();
@@ -121,7 +121,7 @@ namespace Ixviro.Media.IO
                     // The reads in the branches below rely on fixed offsets from the matched GUID,
                     // so each skip must keep its exact byte count.
                     FileStream.Seek(38, System.IO.SeekOrigin.Current);
-                    if (propertiesGuid == AudioStreamGuid)
+                    if (propertiesGuid == VideoStreamGuid)
                     {
                         // C# evaluates arguments left to right, so width is read before height. An
                         // unsigned value above Int32.MaxValue wraps to a negative int in the
@@ -139,7 +139,7 @@ namespace Ixviro.Media.IO
                         ReadUInt32();
                         m_StreamProperties.Add(new StreamPropertiesInfo(WmvStreamTypes.Video));
                     }
-                    else if (propertiesGuid == StreamPropertiesGuid)
+                    else if (propertiesGuid == AudioStreamGuid)
                     {
                         m_StreamProperties.Add(new StreamPropertiesInfo(WmvStreamTypes.Audio));
                     }
