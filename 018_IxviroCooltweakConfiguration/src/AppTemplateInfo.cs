@@ -120,10 +120,11 @@ namespace Ixviro.Cooltweak.Configuration
                 var conmenusNode = node.Element(XName.Get("ContextMenus"));
                 if (conmenusNode != null)
                 {
+                    this.ContextMenus.Clear();
                     foreach (var elem in conmenusNode.Elements(XName.Get("ContextMenu")))
                     {
-                        // Context menus are never cleared here, so loading into an instance that
-                        // already holds menus appends to them rather than replacing them.
+                        // Context menus are cleared only when a ContextMenus element exists, so the
+                        // loaded menus replace any the instance already holds.
                         this.ContextMenus.Add(new ContextMenuInfo(elem, version));
                     }
                 }
