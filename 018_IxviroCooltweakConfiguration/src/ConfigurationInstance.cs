@@ -254,6 +254,8 @@ namespace Ixviro.Cooltweak.Configuration
 			// preferences, since a null User or Preferences throws before any fallback is reached.
 			foreach (String workspaceDir in new List<String>() { User.Preferences.WorkingDirectory, Application.DefaultPreferences.WorkingDirectory, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Environment.GetFolderPath(Environment.SpecialFolder.Personal) })
 			{
+				if (workspaceDir == null)
+					continue;
 				// workspaceDir.EndsWith(@"\") is tested twice, so a separator is added unless the
 				// directory already ends in a backslash; e.g. "C:\Work" gives
 				// "C:\Work\Temp\{AppExecutionId}\" and "C:\Work\" gives the same path without
