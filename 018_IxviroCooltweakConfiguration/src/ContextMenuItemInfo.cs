@@ -286,7 +286,7 @@ namespace Ixviro.Cooltweak.Configuration {
                 if (this.IconPath.Contains("%{SourceRessourcePath}")) {
                     return this.IconPath;
                 }
-                else if (this.IconPath.Contains("%{UserRessourcePath}")) {
+                else if (this.IconPath.Contains("%{UserRessourcePath}") || this.IconPath.Contains("%{ApplicationRessourcePath}")) {
                     return this.IconPath.Replace("%{UserRessourcePath}", userRessourcePath).Replace("%{ApplicationRessourcePath}", applicationRessourcePath);
                 }
             }
