@@ -373,8 +373,8 @@ namespace Ixviro.Cooltweak.Configuration
                 elem = new XElement(XName.Get("File"), new XCData((((File == null) 
                                 || (File.File == null)) 
                             ? string.Empty : File.File.FullName)));
-                // The Engines and Operations children are written only when at least one metadata
-                // override exists.
+                // The Engines child is written only when at least one metadata override exists,
+                // the Operations child when either list has one.
                 if ((MetaDataOverrides.Count > 0))
                 {
                     dest = new XElement(XName.Get("Engines"));
@@ -383,6 +383,9 @@ namespace Ixviro.Cooltweak.Configuration
                         dest.Add(info.SaveToXmlNode(version));
                     }
                     elem.Add(dest);
+                }
+                if ((MetaDataOverrides.Count > 0) || (OperationOverrides.Count > 0))
+                {
                     dest = new XElement(XName.Get("Operations"));
                     foreach (OperationInfo info2 in OperationOverrides)
                     {
