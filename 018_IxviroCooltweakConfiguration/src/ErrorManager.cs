@@ -114,10 +114,16 @@ namespace Ixviro.Cooltweak.Configuration
                 {
                     // The count goes up before the blocking send and down after it, so
                     // PendingActionCount shows a send in progress. If the send throws, the
-                    // decrement is skipped and the count stays raised.
+                    // decrement still runs so the count is restored.
                     ErrorManager.BeginTask();
-                    proxy.SendErrorReport(ex, ApplicationStatistics.ApplicationSessionId);
-                    ErrorManager.EndTask();
+                    try
+                    {
+                        proxy.SendErrorReport(ex, ApplicationStatistics.ApplicationSessionId);
+                    }
+                    finally
+                    {
+                        ErrorManager.EndTask();
+                    }
                 }
             }
             catch (Exception e)
