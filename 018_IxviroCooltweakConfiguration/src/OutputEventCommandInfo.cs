@@ -79,9 +79,9 @@ namespace Ixviro.Cooltweak.Configuration
           this.IsEnabled = node.GetAttributeValue(
             "enabled",
             false);
-          this.FilePathPrefix = node.GetNodeValue<String>("FilePathPrefix", null);
-          this.FilePathSuffix = node.GetNodeValue<String>("FilePathSuffix", null);
-          this.FilePathSeparator = node.GetNodeValue<String>("FilePathSeparator", null);
+          this.FilePathPrefix = node.GetNodeValue<String>("FilePathPrefix", this.FilePathPrefix);
+          this.FilePathSuffix = node.GetNodeValue<String>("FilePathSuffix", this.FilePathSuffix);
+          this.FilePathSeparator = node.GetNodeValue<String>("FilePathSeparator", this.FilePathSeparator);
 
           XName commandName = "Command";
           XElement commandNode = node.Element(commandName);
