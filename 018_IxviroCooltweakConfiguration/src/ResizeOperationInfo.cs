@@ -150,8 +150,8 @@ namespace Ixviro.Cooltweak.Configuration
                 CropLocation = (int)this.CropLocation,
                 InterpolationMode = (int)this.InterpolationMode,
                 // Calculate and store as pixels in order to aggregate
-                Width = this.Width.Value != null ? SizeUnitManager.ConvertToPixel(this.Width.Value.Value, this.Width.Unit) : 0,
-                Height = this.Height.Value != null ? SizeUnitManager.ConvertToPixel(this.Height.Value.Value, this.Height.Unit) : 0
+                Width = this.Width != null && this.Width.Value != null ? SizeUnitManager.ConvertToPixel(this.Width.Value.Value, this.Width.Unit) : 0,
+                Height = this.Height != null && this.Height.Value != null ? SizeUnitManager.ConvertToPixel(this.Height.Value.Value, this.Height.Unit) : 0
             }.JSonSerialize(JSonSerializeOptions.NoMeta);
         }
         #endregion
@@ -315,7 +315,7 @@ namespace Ixviro.Cooltweak.Configuration
                 osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Properties.Resources.ExODSInvalidWidth);
             }
             // Error
-            else if (this.Width.Value <= 0)
+            else if (this.Width.Value == null || this.Width.Value <= 0)
             {
                 osVal.Errors.Add((Int32)ErrorCodes.InvalidWidth, Properties.Resources.ExODSInvalidWidth);
             }
@@ -326,7 +326,7 @@ namespace Ixviro.Cooltweak.Configuration
                 osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Properties.Resources.ExODSInvalidHeight);
             }
             // Error
-            else if (this.Height.Value <= 0)
+            else if (this.Height.Value == null || this.Height.Value <= 0)
             {
                 osVal.Errors.Add((Int32)ErrorCodes.InvalidHeight, Properties.Resources.ExODSInvalidHeight);
             }

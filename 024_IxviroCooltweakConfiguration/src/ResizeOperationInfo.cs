@@ -261,13 +261,12 @@ namespace Ixviro.Cooltweak.Configuration
         protected override OperatorValidationStatus ValidateInternal()
         {
             var result = new OperatorValidationStatus();
-            // Lifted nullable comparison: a Width with no Value compares false, so only a null
-            // Width or a non-positive value is flagged.
-            if (this.Width == null || this.Width.Value <= 0.0)
+            // A null Width, a Width with no Value or a non-positive value is flagged.
+            if (this.Width == null || this.Width.Value == null || this.Width.Value <= 0.0)
             {
                 result.ErrorCodes.Add((int)ErrorCodes.InvalidWidth);
             }
-            if (this.Height == null || this.Height.Value <= 0.0)
+            if (this.Height == null || this.Height.Value == null || this.Height.Value <= 0.0)
             {
                 result.ErrorCodes.Add((int)ErrorCodes.InvalidHeight);
             }
