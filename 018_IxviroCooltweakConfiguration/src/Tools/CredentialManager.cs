@@ -74,7 +74,6 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                 if (authData.Password == null || authData.Password.Length == 0)
                     throw new InvalidArgumentException("authData.Password", "param.null");
                 accountList.Add(new CredentialManager.CredentialAccount(authData));
-                ApplicationStatistics.Update((Action<IStatsSavedAccountsRequestDataV3>)(sa => sa.SavedAccounts.InsertCount = sa.SavedAccounts.InsertCount + 1));
             }
             else
             {
@@ -88,7 +87,6 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                     addOrUpdateAccount.Password = CryptographyUtils.GetValue(authData.Password);
                 if (authData.OAuthRefreshToken != null && authData.OAuthRefreshToken.Length > 0)
                     addOrUpdateAccount.OAuthRefreshToken = CryptographyUtils.GetValue(authData.OAuthRefreshToken);
-                ApplicationStatistics.Update((Action<IStatsSavedAccountsRequestDataV3>)(sa => sa.SavedAccounts.UpdateCount = sa.SavedAccounts.UpdateCount + 1));
             }
             CredentialManager.EncryptAndUpdateAccountList(service, accountList);
             // After saving, the plain-text secrets are cleared before the list is dropped, so they
