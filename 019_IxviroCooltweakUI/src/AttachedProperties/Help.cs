@@ -11,7 +11,7 @@ namespace Ixviro.Cooltweak.UI.AttachedProperties
         //an Id to track the bound controls
         private static DependencyProperty BoundItemIdProperty =
             DependencyProperty.RegisterAttached("BoundItemIdProperty", typeof(string), typeof(Help),
-           new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
+           new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None));
 
         /// <summary>
         /// String.Concat turns an unset (null) value into an empty string, so callers test with
@@ -58,13 +58,13 @@ namespace Ixviro.Cooltweak.UI.AttachedProperties
 
             if (controlUIElement == null) return;
 
-            // The id property also inherits, so an element may already carry its parent's id; such
-            // an element is then treated as already bound.
+            // The id property does not inherit, so each element keeps an id of its own once it is set.
             if (String.IsNullOrEmpty(GetBoundItemId(controlUIElement)))
                 SetBoundItemId(controlUIElement, Guid.NewGuid().ToString());
 
-            // Null and empty both mean "no help file", which detaches the handler.
-            if (String.IsNullOrEmpty(e.NewValue + ""))
+            // Null and empty both mean "no help file", which detaches the handler. So does a value
+            // inherited from an ancestor, whose own handler already opens the help once per click.
+            if (String.IsNullOrEmpty(e.NewValue + "") || DependencyPropertyHelper.GetValueSource(d, FilePathProperty).BaseValueSource == BaseValueSource.Inherited)
                 UnbindFilePathPropertyControl(controlUIElement);
             else
                 BindFilePathPropertyControl(controlUIElement);
