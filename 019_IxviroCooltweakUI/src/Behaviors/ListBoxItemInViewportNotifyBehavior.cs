@@ -116,6 +116,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
             this.Scroll = null;
 
             this.AssociatedObject.DataContextChanged -= this.AssociatedObject_DataContextChanged;
+            this.AssociatedObject.Loaded -= this.AssociatedObject_Loaded;
         }
 
         void AssociatedObject_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
