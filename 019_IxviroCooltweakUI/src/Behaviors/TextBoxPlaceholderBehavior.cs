@@ -47,6 +47,9 @@ namespace Ixviro.Cooltweak.UI.Behaviors
 
 			this.AssociatedObject.GotFocus += AssociatedObject_GotFocus;
 			this.AssociatedObject.LostFocus += AssociatedObject_LostFocus;
+
+			if( this.IsFocused == false )
+				this.AssociatedObject.Text = "" + this.PlaceholderLabel;
 		}
 
 		protected override void OnDetaching( )
@@ -70,7 +73,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
 			// While focused the box shows what the user is typing, so an outside change to Text is
 			// not pushed into it until focus returns.
 			if( tb.IsFocused == false )
-				tb.AssociatedObject.Text = "" + e.NewValue;
+				tb.AssociatedObject.Text = "" + tb.PlaceholderLabel;
 		}
 
 		//===========================================================
