@@ -5,6 +5,7 @@ using Ixviro.Wpf.ViewModels;
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixviro.Cooltweak.Configuration;
 
@@ -18,8 +19,8 @@ namespace Ixviro.Cooltweak.UI.Controls
         #region properties & variables.
         /// <summary>
         /// Gates the profile picture download: while false, reading ProfileImageUrl never starts a
-        /// load. Changing it also raises TranslationStatsLabel so bindings refresh once the card is
-        /// shown.
+        /// load. Changing it also raises ProfileImageUrl and TranslationStatsLabel so bindings refresh
+        /// once the card is shown.
         /// </summary>
         public bool IsInitialized
         {
@@ -33,6 +34,7 @@ namespace Ixviro.Cooltweak.UI.Controls
                 {
                     this.isInitialized = value;
                     this.OnPropertyChanged(nameof(IsInitialized));
+                    this.OnPropertyChanged(nameof(ProfileImageUrl));
                     this.OnPropertyChanged(nameof(TranslationStatsLabel));
                 }
             }
@@ -51,8 +53,8 @@ namespace Ixviro.Cooltweak.UI.Controls
         }
         /// <summary>
         /// The setter stores the remote address, but the getter returns the resolved local path.
-        /// The first read after initialization triggers the load, and it repeats on later reads
-        /// while the path is still null or empty.
+        /// The first read after initialization triggers the load once; a failed load leaves the
+        /// path empty and is not started again.
         /// </summary>
         public string ProfileImageUrl
         {
@@ -60,10 +62,11 @@ namespace Ixviro.Cooltweak.UI.Controls
             {
                 if (this.IsInitialized)
                 {
-                    if (string.IsNullOrEmpty(this.profileImagePath))
+                    if (this.profileImagePath == null)
                     {
-                        // A failed download sets the path back to "", so every later read of this
-                        // property tries the download again.
+                        // The path is set to "" before loading, so later reads of this property
+                        // do not start another load.
+                        this.profileImagePath = "";
                         this.LoadProfilePicture(this.profileImageUrl);
                     }
                 }
@@ -193,7 +196,7 @@ namespace Ixviro.Cooltweak.UI.Controls
             // a path that is not a web address is used as it is.
             if (!(path ?? "").StartsWith("http"))
             {
-                this.SetProfilePicture(path);
+                this.SetProfilePicture(path ?? "");
                 return;
             }
 
@@ -225,9 +228,8 @@ namespace Ixviro.Cooltweak.UI.Controls
                             bvmThis.SetProfilePicture(localFile);
                             return;
                         }
-                        // A failed refresh clears the picture even though the old cached file
-                        // still exists.
-                        bvmThis.SetProfilePicture("");
+                        // A failed refresh keeps showing the old cached file.
+                        bvmThis.SetProfilePicture(localFile);
                     });
                 }
                 return;
@@ -245,8 +247,8 @@ namespace Ixviro.Cooltweak.UI.Controls
         }
 
         /// <summary>
-        /// Despite the name, this blocks the caller for up to 5 seconds waiting on the download.
-        /// The callback always runs on the calling thread.
+        /// This returns at once; the result is reported when the download ends or after 5 seconds.
+        /// The callback runs on the caller's synchronization context when there is one.
         /// </summary>
         private void LoadProfileFromUrlAsync(string url, string localPath, Action<bool> onDone)
         {
@@ -285,34 +287,40 @@ namespace Ixviro.Cooltweak.UI.Controls
 
             // On a timeout the download keeps running in the background and may still write the
             // file after false has been reported.
-            if (!downloadTask.Wait(5000) || downloadTask.Status != TaskStatus.RanToCompletion)
+            TaskScheduler scheduler = SynchronizationContext.Current != null
+                ? TaskScheduler.FromCurrentSynchronizationContext()
+                : TaskScheduler.Default;
+            Task.WhenAny(downloadTask, Task.Delay(5000)).ContinueWith(finished =>
             {
+                if (finished.Result != downloadTask || downloadTask.Status != TaskStatus.RanToCompletion)
+                {
+                    if (onDone != null)
+                    {
+                        onDone(false);
+                    }
+                    return;
+                }
+
+                if (downloadTask.Result != null)
+                {
+                    LogManager.LogError(
+                        "ContributorCardControlVM",
+                        downloadTask.Result,
+                        "LoadProfileFromUrlAsync: " + url
+                    );
+
+                    if (onDone != null)
+                    {
+                        onDone(false);
+                    }
+                    return;
+                }
+
                 if (onDone != null)
                 {
-                    onDone(false);
+                    onDone(true);
                 }
-                return;
-            }
-
-            if (downloadTask.Result != null)
-            {
-                LogManager.LogError(
-                    "ContributorCardControlVM",
-                    downloadTask.Result,
-                    "LoadProfileFromUrlAsync: " + url
-                );
-
-                if (onDone != null)
-                {
-                    onDone(false);
-                }
-                return;
-            }
-
-            if (onDone != null)
-            {
-                onDone(true);
-            }
+            }, scheduler);
         }
     }
 }
