@@ -589,7 +589,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs {
             // True only when the selected culture has the same two-letter language as the culture
             // the dialog was opened with, and a downloaded pack has replaced that language. This
             // getter reads initialPreferences, so it needs Initialize to have run.
-            get { return this.SelectedUiCulture.Culture != null && this.initialPreferences.Culture.TwoLetterISOLanguageName == this.SelectedUiCulture.Culture.TwoLetterISOLanguageName && this.IsCurrentCultureExternalRefresh; }
+            get { return this.SelectedUiCulture.Culture != null && this.initialPreferences.Culture != null && this.initialPreferences.Culture.TwoLetterISOLanguageName == this.SelectedUiCulture.Culture.TwoLetterISOLanguageName && this.IsCurrentCultureExternalRefresh; }
         }
 
         /// <summary>
@@ -1197,7 +1197,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Dialogs {
             this.InitializeLocaleList(this.GetUserPreferences());
             // This marks that the culture the dialog was opened with has been refreshed from a
             // downloaded pack, which IsCultureExternalOverride depends on.
-            if (initialPreferences.Culture.ToString() == response.Culture) {
+            if (initialPreferences.Culture != null && initialPreferences.Culture.ToString() == response.Culture) {
                 this.IsCurrentCultureExternalRefresh = true;
             }
 
