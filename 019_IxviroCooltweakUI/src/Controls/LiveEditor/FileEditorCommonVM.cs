@@ -340,6 +340,8 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             // Rebuilding in place raises a Reset first and then one Add per file. Each Add rewires
             // that file's handlers and renumbers IndexInList, so listeners see a cleared list
             // before the sorted one is complete.
+            foreach (FilePreviewVM file in sorted)
+                OnFileRemoved(file);
             Files.Clear();
             foreach (FilePreviewVM file in sorted)
                 Files.Add(file);
