@@ -268,7 +268,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                         // The context data holds the edition mode the user asked for when the
                         // unsaved changes stopped the switch. That request is replayed here once
                         // the dialog has been handled, whether the changes were saved or ignored.
-                        if (ucp.UnsavedChanges.ContextData is FileEditorCommonVM.FileEditionModes && ViewModel != null && ViewModel.BaseEditor != null)
+                        if (buttonAction != "cancel" && ucp.UnsavedChanges.ContextData is FileEditorCommonVM.FileEditionModes && ViewModel != null && ViewModel.BaseEditor != null)
                         {
                             ViewModel.BaseEditor.OnFileEditionModeChangeRequest((FileEditorCommonVM.FileEditionModes)ucp.UnsavedChanges.ContextData);
                         }
