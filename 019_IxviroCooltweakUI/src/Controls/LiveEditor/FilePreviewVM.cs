@@ -504,8 +504,8 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                         // every one of them is written, always at index 0.
                         foreach (var metaDef in metaDefs)
                         {
-                            serializedMetaValue = MetadataSerializer.SerializeToNativeValue(metaDef, metaType, serializedMetaValue);
-                            fileInfo.MetaData.SetMetadataValue(0, new MetadataItemValue { Definition = metaDef, Value = serializedMetaValue });
+                            string nativeMetaValue = MetadataSerializer.SerializeToNativeValue(metaDef, metaType, serializedMetaValue);
+                            fileInfo.MetaData.SetMetadataValue(0, new MetadataItemValue { Definition = metaDef, Value = nativeMetaValue });
                         }
                     }
                     else
@@ -617,7 +617,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                         bool hasNativeMeta = (FileFormat.Get(imgFileInfo.FileFormat).MetaDataLocation & MetaDataSupports.Global) == MetaDataSupports.Global;
                         MetadataItemDefinition sourceDefinition = MetadataDefinitions.GetMetadataDefinitionByPriority(MetaCommonProperties.DateTime).First();
                         MetadataItemValue sourceMetaValue = new MetadataItemValue { Definition = sourceDefinition };
-                        sourceMetaValue.Value = new MetadataItemValue { Definition = sourceDefinition, Value = InstallSettings.ProductName };
+                        sourceMetaValue.Value = InstallSettings.ProductName;
 
                         results.FileMeta.MetaData.SetMetadataValue(hasNativeMeta ? 0 : (int?)null, sourceMetaValue);
                     }
