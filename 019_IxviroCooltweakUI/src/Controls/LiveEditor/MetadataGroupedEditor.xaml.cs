@@ -236,7 +236,8 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 var mapField = ViewModel.FieldsValues.Where(f => f.MetaField == CommonMetaFields.GpsLocation).FirstOrDefault();
                 if (mapField == null) return;
                 mapField.MetaValue = value;
-                ViewModel.UpdateGpsFieldLocation(string.IsNullOrEmpty(value) ? null : new GeoLocation(value));
+                var gpsLocation = new GeoLocation();
+                ViewModel.UpdateGpsFieldLocation(!string.IsNullOrEmpty(value) && gpsLocation.Set(value) ? gpsLocation : null);
                 return;
             }
 
