@@ -890,6 +890,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                             // UpdateGpsFieldLocation when all documents share exactly one
                             // location.
                             geoMapPreviewData.IsMarkerVisible = false;
+                            GpsLocationLabel = null;
                             if (pair.Value.Count == 0 ||
                                 (pair.Value.Count == 1 && string.IsNullOrEmpty(pair.Value[0])))
                             {
