@@ -167,7 +167,8 @@ public class ZoomImageBoxVM : BaseVM, INotifyPropertyChanged
     {
         // The result is truncated to an int. For example, an 800 viewport, a 2000-wide native
         // image and zoom 100 give 800*100/2000 = 40.
-        get { return (int)(Math.Min(ViewportWidth, NativeImageSize.Width) * ZoomFactor / Math.Max(1, NativeImageSize.Width)); }
+        get { return (int)Math.Min(Math.Min(ViewportWidth, NativeImageSize.Width) * ZoomFactor / Math.Max(1, NativeImageSize.Width),
+            Math.Min(ViewportHeight, NativeImageSize.Height) * ZoomFactor / Math.Max(1, NativeImageSize.Height)); }
     }
 
     public double OffsetX
@@ -387,6 +388,8 @@ public class ZoomImageBoxVM : BaseVM, INotifyPropertyChanged
         var bestFit = GetImageBestFitSize(StretchDirection.DownOnly, ZoomFactor);
         ImageWidth = bestFit.Width;
         ImageHeight = bestFit.Height;
+        OffsetX = OffsetX;
+        OffsetY = OffsetY;
     }
 
 
