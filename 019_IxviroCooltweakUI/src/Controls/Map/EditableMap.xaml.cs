@@ -67,7 +67,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Map
             InitializeComponent();
 
 			// Increase tile server simultaneous connexions
-			ServicePointManager.MaxServicePoints = 6;
+			ServicePointManager.DefaultConnectionLimit = 6;
 
 			// The tile cache lives in a hidden ".tilecache" folder under the user's working
 			// directory. An empty path is ignored, and in that case the canvas keeps no generator
@@ -145,17 +145,17 @@ namespace Ixviro.Cooltweak.UI.Controls.Map
 		{
 			BitmapStore s = sender as BitmapStore;
 
+			// Update on gui thread
+			if( Dispatcher.Thread != Thread.CurrentThread )
+			{
+				// begin on gui thread
+				Dispatcher.BeginInvoke( new Action( () => Store_DownloadCountChanged( sender, e ) ) );
+
+				return;
+			}
+
 			if( Viewmodel != null )
 			{
-				// Update on gui thread
-				if( Dispatcher.Thread != Thread.CurrentThread )
-				{
-					// begin on gui thread
-					Dispatcher.BeginInvoke( new Action( () => Store_DownloadCountChanged( sender, e ) ) );
-
-					return;
-				}
-
 				// The sender check comes after the thread hop, so the re-posted call runs the same
 				// test on the UI thread.
 				if( s == null )
