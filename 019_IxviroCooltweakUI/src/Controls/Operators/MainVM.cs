@@ -209,7 +209,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
         [LocalizableProperty]
         public string SelectedOperatorHeaderLabel
         {
-            get { return SelectedOperator == null ? (null) : "SelectedOperator.Header.Label".Fmt(GetOperationIndexByGuid(SelectedOperator.InitialId) + 1, (SelectedOperator.Label).ToUpperInvariant()); }
+            get { return SelectedOperator == null ? (null) : Translator.GetString("SelectedOperator.Header.Label").Fmt(GetOperationIndexByGuid(SelectedOperator.InitialId) + 1, (SelectedOperator.Label).ToUpperInvariant()); }
         }
 
         [LocalizableProperty]
@@ -232,7 +232,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 else
                     label = string.Empty;
 
-                return "SelectedOperator.Mode.Header".Fmt(label);
+                return Translator.GetString("SelectedOperator.Mode.Header").Fmt(label);
             }
         }
 
