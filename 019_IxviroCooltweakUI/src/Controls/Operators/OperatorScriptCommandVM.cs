@@ -54,6 +54,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             set
             {
                 selectedFileReloadingMode = value;
+                OnPropertyChanged("SelectedFileReloadingMode");
 
                 // The enabled state and expanded panel both depend on the mode, so the bindings
                 // are refreshed before validation flags the path field.
