@@ -113,6 +113,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators {
 		private void BindViewModel() {
 			if (this.ViewModel == null) return;
 
+			this.ViewModel.ChooseImageFileRequest -= this.ViewModel_ChooseImageFileRequest;
 			this.ViewModel.ChooseImageFileRequest += this.ViewModel_ChooseImageFileRequest;
 		}
 
