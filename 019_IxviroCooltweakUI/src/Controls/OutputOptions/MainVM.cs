@@ -52,7 +52,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
 
                 OnPropertyChanged("IsLiveMode");
 
-                MoveRenamePanelViewmodel.IsLiveMode = true;
+                MoveRenamePanelViewmodel.IsLiveMode = value;
             }
         }
         public int ModificationCount
