@@ -525,7 +525,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             {
                 isMoveInitialFileChecked = value;
                 OnPropertyChanged("IsMoveInitialFileChecked");
-                OnPropertyChanged("UseInitialFile");
+                OnPropertyChanged("IsInitialFileMoveRename");
                 OnChange();
             }
         }
@@ -566,6 +566,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
                 isRenameInitialFileChecked = value;
                 OnPropertyChanged("IsRenameInitialFileChecked");
                 OnPropertyChanged("HasError");
+                OnPropertyChanged("IsInitialFileMoveRename");
                 OnChange();
             }
         }
