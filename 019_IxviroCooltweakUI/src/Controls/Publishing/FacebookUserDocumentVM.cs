@@ -111,6 +111,16 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             {
                 return other != null && this.Privacy == other.Privacy;
             }
+
+            public override bool Equals(object obj)
+            {
+                return Equals(obj as PrivacyVM);
+            }
+
+            public override int GetHashCode()
+            {
+                return this.Privacy.GetHashCode();
+            }
         }
 
         private Ixviro.Web.Social.FacebookPrivacies selectedPrivacy;
