@@ -346,7 +346,21 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             // not refetch an empty list.
             isLoaded = results.IsSuccess;
 
-            if (!results.IsSuccess || results.Data == null || results.Data.Count <= 0)
+            if (!results.IsSuccess)
+            {
+                OnError(new InteractiveWorkflowVM.DialogErrorInfo("Web/Error/ProcessingFilesAborted", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
+                {
+                    Error = results.Error,
+                    IsModal = true,
+                    Title = Translator.GetString("_ProcessingProcessingAbortedTitle"),
+                    MessageButtons = UserMessageBoxVM.DialogButtons.Ok,
+                    Description = ProviderWebException.GetDescription(ProviderWebException.ErrorTypes.Undefined)
+                });
+
+                return;
+            }
+
+            if (results.Data == null || results.Data.Count <= 0)
             {
                 return;
             }
@@ -561,9 +575,9 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             IsNextStepVisible = true;
             IsNextStepEnabled = true;
 
-            // Any aborted document marks the run as partial; otherwise the panel reports success
-            // even when some documents ended in Error or Waiting.
-            if (Documents.Count(d => d.State == BatchDocumentVM.States.Aborted) > 0)
+            // Any document not processed (aborted, in error or waiting) marks the run as partial;
+            // otherwise the panel reports success.
+            if (Documents.Count(d => d.State != BatchDocumentVM.States.Processed) > 0)
             {
                 ErrorPanelMessage = Translator.GetString("_BatchPublishDocumentsPartiallyProcessed");
             }
