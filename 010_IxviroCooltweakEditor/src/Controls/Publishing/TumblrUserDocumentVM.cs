@@ -219,7 +219,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
 
 			public override OrganizeDocumentsVM.DocumentTypes DocumentType
 			{
-				get { return OrganizeDocumentsVM.DocumentTypes.Facebook; }
+				get { return OrganizeDocumentsVM.DocumentTypes.Tumblr; }
 			}
 
 			public override string Label

@@ -34,7 +34,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
             public override OrganizeDocumentsVM.DocumentTypes DocumentType
             {
-                get { return OrganizeDocumentsVM.DocumentTypes.Facebook; }
+                get { return OrganizeDocumentsVM.DocumentTypes.Tumblr; }
             }
 
             public override string Label
@@ -229,7 +229,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return;
             }
 
-            FacebookUserDocumentVM fbdoc = originatingDocument as FacebookUserDocumentVM;
+            TumblrUserDocumentVM fbdoc = originatingDocument as TumblrUserDocumentVM;
 
             if (fbdoc == null)
             {
