@@ -171,6 +171,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 			set
 			{
 				message = value;
+				OnPropertyChanged("Message");
 				OnPropertyChanged("Title");
 
 
