@@ -342,11 +342,10 @@ namespace Ixviro.Cooltweak.UI.Features
                 return;
             }
 
-            while ( menu.Items.Count > 0 )
+            foreach ( var item in menu.Items.ToList() )
             {
-                // Relies on each delete removing the item from the list; the loop only ends when
-                // the list is empty.
-                DeleteContextMenuItem(menu.Items.First());
+                // Works on a snapshot of the list; an item that refuses deletion is left in place.
+                DeleteContextMenuItem(item);
             }
         }
 
@@ -440,11 +439,10 @@ namespace Ixviro.Cooltweak.UI.Features
 
             var success = true;
 
-            // Always deletes the first child; if a child refuses deletion it stays first and this
-            // loop does not advance past it.
-            while ( menu.Items.Count > 0 )
+            // Deletes each child from a snapshot of the list; a child that refuses deletion stays
+            // and marks the delete as failed.
+            foreach ( var child in menu.Items.ToList() )
             {
-                var child = menu.Items.First();
                 success &= DeleteContextMenuItem(child);
             }
 
