@@ -197,7 +197,7 @@ namespace Ixviro.Cooltweak.UI.Features
                         break;
                     case HintControlVM.TooltipLocations.Bottom:
                         pos.X -= (hint.ActualWidth / 2) - (hint.ViewModel.TargetControl.ActualWidth / 2);
-                        pos.Y += 20;
+                        pos.Y += 20 + hint.ViewModel.TargetControl.ActualHeight;
                         break;
                     case HintControlVM.TooltipLocations.Left:
                         // The hint's right edge sits 20 pixels left of the target, and it is
