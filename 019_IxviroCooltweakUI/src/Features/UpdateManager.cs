@@ -785,7 +785,7 @@ namespace Ixviro.Cooltweak.UI.Features
 										fileSizes.Add( updatedFile.Length );
 								}
 
-								if( fileSizes.Sum() != updatedFiles.Length )
+								if( fileSizes.Count != updatedFiles.Length )
 								{
 										try
 										{
