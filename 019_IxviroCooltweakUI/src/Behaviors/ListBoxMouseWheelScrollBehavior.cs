@@ -58,6 +58,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
             // A ListBox without a ScrollViewer in its template leaves the event untouched.
             var scrollViewer = listbox.GetFirstChildOfType<ScrollViewer>();
             if (scrollViewer == null) return;
+            e.Handled = true;
 
             //Scroll ByPage
             if (ScrollStep == ScrollSteps.ByPage)
@@ -72,7 +73,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     else if (e.Delta > 0)
                         scrollViewer.PageUp();
 
-                    // Returning here leaves e.Handled false, so the wheel event keeps routing
+                    // The event is already marked handled, so the wheel event stops routing
                     // after this step.
                     return;
                 }
@@ -102,8 +103,8 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     else if (e.Delta > 0)
                         scrollViewer.LineUp();
 
-                    // The item branch follows the same rule as the page branch: return without
-                    // marking the event handled.
+                    // The item branch follows the same rule as the page branch: the event is
+                    // already marked handled.
                     return;
                 }
 
@@ -116,7 +117,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     else if (e.Delta > 0)
                         scrollViewer.LineRight();
 
-                    // The event is marked handled below only when neither scrollbar is visible.
+                    // The event is marked handled whichever scrollbar is visible.
                     return;
                 }
             }
