@@ -215,16 +215,17 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
                             file.File.MetaData = imageMeta;
                         }
 
+                        if (imageMeta == null)
+                        {
+                            rejectedFiles.Add(
+                                new RejectedDocumentVM(file, OrganizeDocumentsFileErrors.InvalidImageFile));
+                            continue;
+                        }
+
                         // With a null context no size, dimension or format checks are applied and
-                        // every existing file becomes a document.
+                        // every existing image file becomes a document.
                         if (context != null)
                         {
-                            if (imageMeta == null)
-                            {
-                                rejectedFiles.Add(
-                                    new RejectedDocumentVM(file, OrganizeDocumentsFileErrors.InvalidImageFile));
-                                continue;
-                            }
                             // The checks run in a fixed order and each one ends with continue. A
                             // file gets exactly one rejection reason, the first rule it fails.
                             if (file.File.File.Length > context.MaxFileWeight)
