@@ -770,6 +770,7 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             // or raise Change.
             if (!isInitializing)
             {
+                this.isLiveMode = null;
                 OnPropertyChanged("IsValid");
                 OnPropertyChanged("IsLiveMode");
 
