@@ -266,9 +266,9 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 error = null;
 
 
-            // Only a "No" button is enabled or disabled by the name check; this dialog adds "Yes"
-            // and "Cancel", so neither is affected.
-            var button = Buttons.Where(b => b.Action == "No").FirstOrDefault();
+            // The "Yes" (Create) button is enabled or disabled by the name check; "Cancel" is
+            // not affected.
+            var button = Buttons.Where(b => b.Action == "Yes").FirstOrDefault();
             if (button != null)
                 button.IsEnabled = isValid;
         }
