@@ -102,14 +102,15 @@ namespace Ixviro.Cooltweak.UI.Windows
         public string UserMail
         {
             get { return userMail; }
-            // IsFeedbackFormValid is not raised here, so bindings to it refresh only when the type
-            // or message changes.
+            // IsFeedbackFormValid is raised here as well, so bindings to it refresh when the mail
+            // changes.
             set
             {
                 userMail = value;
                 OnPropertyChanged("UserMail");
                 OnPropertyChanged("IsUserMailValid");
                 OnPropertyChanged("UserMailValidationLabel");
+                OnPropertyChanged("IsFeedbackFormValid");
             }
         }
         /// <summary>
@@ -161,10 +162,8 @@ namespace Ixviro.Cooltweak.UI.Windows
         {
             get
             {
-                // The label depends only on whether the field is empty, not on IsUserMailValid, so
-                // a filled but malformed address still gets the "invalid" text and an empty
-                // mandatory field gets the "valid" text.
-                return string.IsNullOrEmpty(UserMail) ?
+                // The label follows IsUserMailValid, so it matches the actual validation result.
+                return IsUserMailValid ?
                     Translator.GetString("IxviroCooltweaksFeedbackWindowForm_UserMail_ValidationLabelValid") :
                     Translator.GetString("IxviroCooltweaksFeedbackWindowForm_UserMail_ValidationLabelInvalid");
             }
