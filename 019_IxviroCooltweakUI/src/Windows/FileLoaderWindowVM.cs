@@ -421,8 +421,8 @@ namespace Ixviro.Cooltweak.UI.Windows
 
         /// <summary>
         /// Returns true when the entry was removed from its parent, so the caller must not advance
-        /// its index. Files are kept, in tree order, until MaxAcceptableItemCount is counted; any
-        /// file after that is removed. A folder is removed once it is empty, unless it stopped at
+        /// its index. Files are kept, in tree order, until MaxAcceptableItemCount accepted files are
+        /// counted; any file after that is removed. A folder is removed once it is empty, unless it stopped at
         /// the depth limit or failed to load.
         /// </summary>
         private bool CleanEntryTreeRecursive(FileSystemEntryVM entry, CleanEntryTreeContext context)
@@ -431,7 +431,8 @@ namespace Ixviro.Cooltweak.UI.Windows
             {
                 if (context.AcceptableItemCount < MaxAcceptableItemCount)
                 {
-                    context.AcceptableItemCount++;
+                    if (entry.IsSelectable)
+                        context.AcceptableItemCount++;
                     return false;
                 }
             }
