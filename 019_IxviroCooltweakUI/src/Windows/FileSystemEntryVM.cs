@@ -169,9 +169,9 @@ public bool IsSelectable
 
 		OnPropertyChanged(nameof(IsSelectable));
 
-		// The backing field is written directly, so no selection event is raised and the cached
-		// count is kept.
-		if (!isSelectable) isSelected = false;
+		// Deselection goes through the IsSelected setter, so the cached counts are reset and the
+		// selection event is raised.
+		if (!isSelectable) IsSelected = false;
 		
 	}
 }
@@ -310,7 +310,7 @@ public string? ErrorMessage
 
 		// The first argument is passed as the format string, so the translated kind and the raw
 		// message appear only if that string holds placeholders.
-		return string.Format("Spec_TAULWF", 
+		return string.Format(Translator.GetString("Spec_TAULWF"), 
 				Translator.GetString(IsFile ? "Spec_TAULFR" : "Spec_TAULFFL"),
 				errorMessage);
 	}
@@ -335,6 +335,7 @@ public bool IsDepthLimitatedFolder
 	{
 		isDepthLimitatedFolder = value;
 		OnPropertyChanged(nameof(Message));
+		OnPropertyChanged(nameof(HasMessage));
 		OnPropertyChanged(nameof(IsLoadingError));
 		OnPropertyChanged(nameof(IsDepthLimitatedFolder));
 	}
