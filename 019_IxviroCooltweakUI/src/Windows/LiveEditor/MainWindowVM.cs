@@ -1368,6 +1368,12 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             EditorCommonView.Clear();
             EditorSingleView.Clear();
             EditorMultipleView.Clear();
+            GlobalEventManager.Current.OutOfMemoryError -= GlobalEventManager_OutOfMemoryError;
+            UndoRedoCommandManager.Current.ActionAdded -= UndoRedoCommandManager_ActionAdded;
+            UndoRedoCommandManager.Current.ActionRemoved -= UndoRedoCommandManager_ActionRemoved;
+            UndoRedoCommandManager.Current.LastActionCommitted -= UndoRedoCommandManager_LastActionCommitted;
+            UndoRedoCommandManager.Current.LastActionDiscarded -= UndoRedoCommandManager_LastActionDiscarded;
+            UndoRedoCommandManager.Current.ActionUndo -= UndoRedoCommandManager_ActionUndo;
             MessageDisplayTimer.Stop();
             // The timer is disposed here, so this instance is not meant to show timed messages
             // after Clear.
