@@ -353,6 +353,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             ValidateOperationState();
             ValidateGroupState();
             OnPropertyChanged("Label");
+            OnPropertyChanged("PanelLabel");
 
             if (IsLoaded)
             {
