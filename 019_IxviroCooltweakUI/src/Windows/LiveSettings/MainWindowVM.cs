@@ -166,7 +166,11 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveSettings
         [LocalizableProperty]
         public string CommandLabel
         {
-            get { return CurrentCommand.IsLabelLocalized ? Translator.TryGetString(CurrentCommand.Label, null) : CurrentCommand.Label; }
+            get
+            {
+                if (CurrentCommand == null) return string.Empty;
+                return CurrentCommand.IsLabelLocalized ? Translator.TryGetString(CurrentCommand.Label, null) : CurrentCommand.Label;
+            }
         }
 
         [LocalizableProperty]
