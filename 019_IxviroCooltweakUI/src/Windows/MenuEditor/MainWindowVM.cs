@@ -368,8 +368,9 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
         {
             base.UpdateInternal(culture);
 
-            // Assumes a context menu is selected when the culture is updated.
-            SelectedContextMenu.Update(culture);
+            // The selected context menu, if any, is updated to the new culture.
+            if (SelectedContextMenu != null)
+                SelectedContextMenu.Update(culture);
         }
 
         public override void Clear()
