@@ -206,7 +206,10 @@ namespace Ixviro.Cooltweak.UI.Windows
                 // Cancellation is only seen between one-second sleeps, so a cancel can take up to
                 // a second to end the wait.
                 if (waitWorker.CancellationPending)
+                {
+                    e.Cancel = true;
                     return;
+                }
 
                 Thread.Sleep(1000);
 
@@ -221,17 +224,18 @@ namespace Ixviro.Cooltweak.UI.Windows
 
         /// <summary>
         /// This runs after a cancelled wait as well as a finished one. The mouse check keeps the
-        /// popup open when the wait was cancelled because the pointer entered it.
+        /// popup open when the wait was cancelled because the pointer entered it; a wait
+        /// cancelled by the close button, which hid the window, does not hide it again.
         /// </summary>
         private void WaitWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!IsMouseOver)
+            if (!IsMouseOver && (!e.Cancelled || IsVisible))
                 HidePopup();
         }
 
         private void SbGoDown_Completed(object sender, EventArgs e)
         {
-            this.Visibility = Visibility.Visible;
+            this.Visibility = Visibility.Hidden;
 
             this.ViewModel.HideAndDetach();
 
