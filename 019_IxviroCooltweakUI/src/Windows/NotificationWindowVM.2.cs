@@ -440,9 +440,9 @@ namespace Ixviro.Cooltweak.UI.Windows
                     //Follow the parent if mouse not over current notification
                     else if (message.Source.Id == Parent && !IsMouseOver)
                     {
-                        // Sits to the left of and above the parent's corner: e.g. parent at (1000,
-                        // 500) and this window 337 by 88 gives (663, 412).
-                        X = message.Source.X - Width;
+                        // Sits right-aligned directly above the parent: e.g. parent at (1000,
+                        // 500), 337 wide, and this window 337 by 88 gives (1000, 412).
+                        X = message.Source.X + message.Source.Width - Width;
                         Y = message.Source.Y - Height;
                         OnMoveRequest(new Point(X, Y));
                     }
