@@ -38,8 +38,8 @@ namespace Ixviro.Wpf.Controls
 
 
         /// <summary>
-        /// The default list comes from metadata and is one instance shared by every ColorTextBox
-        /// that has not been given its own list.
+        /// The default list comes from metadata; each ColorTextBox puts its own empty list in its
+        /// place when constructed.
         /// </summary>
         public static readonly DependencyProperty KeywordsProperty =
             DependencyProperty.Register("Keywords", typeof(IList<KeyWordStyleInfo>),
@@ -143,6 +143,7 @@ namespace Ixviro.Wpf.Controls
         public ColorTextBox()
         {
             InitializeComponent();
+            SetCurrentValue(KeywordsProperty, new List<KeyWordStyleInfo>());
             // Detached while the document is replaced, so that building it does not write back
             // into Text during construction.
             InnerTBox.TextChanged -= RichTextBox_TextChanged;
@@ -181,7 +182,8 @@ namespace Ixviro.Wpf.Controls
                 {
                     owner.InnerTBox.Document.Blocks.Clear();
                 }
-                else if (newValue != owner.GetCurrentRawText())
+                else if (newValue != owner.GetCurrentRawText() ||
+                         (!owner.IsMultiline && owner.InnerTBox.Document.Blocks.Count > 1))
                 {
                     var pointer = owner.InnerTBox.CaretPosition;
                     owner.InnerTBox.Document.Blocks.Clear();
@@ -398,10 +400,10 @@ namespace Ixviro.Wpf.Controls
 
             r = new Run();
             // Only the first block is read, and every inline is merged into one Run. An inline
-            // that is not a Run throws InvalidCastException.
+            // that is not a Run contributes its plain text.
             foreach (var inline in paragraph.Inlines)
             {
-                Run x = (Run)inline;
+                Run x = inline as Run ?? new Run(new TextRange(inline.ElementStart, inline.ElementEnd).Text);
                 string text;
                 if (!IsMultiline)
                     text = (x.Text ?? "").Replace("\n", "").Replace("\r", "");
