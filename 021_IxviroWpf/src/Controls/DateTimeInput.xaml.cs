@@ -260,9 +260,9 @@ namespace Ixviro.Wpf.Controls
             if (!this.IsNumberInput(key))
             {
                 // Besides digits and editing keys, the only characters allowed are those in the
-                // current format after '.', '/' and '-' are removed. With "dd.MM.yyyy", the
-                // letters d, M and y pass but the separators themselves do not.
-                return IsEditingKey(key) || this.GetCurrentDateFormat().Replace(".", "").Replace("/", "").Replace("-", "").Distinct().ToList().Contains(key.GetChar());
+                // current format. With "dd.MM.yyyy", the letters d, M and y pass, as does the
+                // '.' separator.
+                return IsEditingKey(key) || this.GetCurrentDateFormat().Distinct().ToList().Contains(key.GetChar());
             }
 
             return true;
@@ -506,16 +506,15 @@ namespace Ixviro.Wpf.Controls
         }
         private void TBoxDate_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Read before NotifyDateChange so the opacity below reflects the value at the moment
-            // focus was lost.
-            var datetime = this.SelectedDate;
-
             if (ChangeNotificationMode == ChangeNotificationModes.FocusLost)
             {
                 NotifyDateChange(TBoxDate.Text);
             }
 
-            this.TBoxDatePlaceHolder.Opacity = 1;
+            // Read after NotifyDateChange so the opacity below reflects the value just applied.
+            var datetime = this.SelectedDate;
+
+            this.TBoxDatePlaceHolder.Opacity = (datetime != null) ? 0 : 1;
             this.TBoxDate.Opacity = (datetime != null) ? 1 : 0;
         }
         private void TBoxDate_PreviewMouseDown(object sender, MouseButtonEventArgs e)
