@@ -29,8 +29,7 @@ namespace Ixviro.Wpf.Controls
 
         /// <summary>
         /// There is no change callback, so a new keyword list only takes effect on the next
-        /// TextChanged pass. The default list is one instance shared by every control that never
-        /// sets Keywords.
+        /// TextChanged pass. Each control starts with its own empty list, set in the constructor.
         /// </summary>
         public static readonly DependencyProperty KeywordsProperty =
             DependencyProperty.Register("Keywords", typeof(IList<KeywordStyleInfo>), typeof(HighlightTextBox),
@@ -116,6 +115,8 @@ namespace Ixviro.Wpf.Controls
 
         public HighlightTextBox()
         {
+            SetCurrentValue(KeywordsProperty, new List<KeywordStyleInfo>());
+            SetCurrentValue(InvalidTokensProperty, new List<string>());
             InitializeComponent();
             UpdateMultilineDisplay();
 
