@@ -415,6 +415,15 @@ namespace Ixviro.Wpf.Controls
 
             Point point;
 
+            if (IsMouseDown && e.LeftButton != MouseButtonState.Pressed)
+            {
+                IsMouseDown = false;
+                MouseDragStartPoint = default(Nullable<Point>);
+                if (SelectionAdorner != null)
+                    SelectionAdorner.HighlightArea = default(Rect);
+                return;
+            }
+
             if (!MouseDragStartPoint.HasValue)
                 return;
 
@@ -473,6 +482,14 @@ namespace Ixviro.Wpf.Controls
                             // against it, so moving the rectangle off an entry undoes its flip.
                             if (itemsInArea.Count > 0)
                             {
+                                int restoreIndex = 0;
+                                while (restoreIndex < this.SelectedItems.Count)
+                                {
+                                    if (PreviousSelection.Contains(this.SelectedItems[restoreIndex]))
+                                        ++restoreIndex;
+                                    else
+                                        this.SelectedItems.RemoveAt(restoreIndex);
+                                }
                                 foreach (var item in PreviousSelection)
                                 {
                                     if (!this.SelectedItems.Contains(item))
