@@ -127,7 +127,7 @@ namespace Ixviro.Wpf.Controls
           double? value2 = GetValueFromText(value);
           if (value2 == null)
           {
-            textValue = (MinValue - 1).ToString("e", CultureInfo.InvariantCulture);
+            textValue = numericValue.ToString("#,#0.#####", CultureInfo.InvariantCulture);
             OnPropertyChanged("TextValue");
             return;
           }
@@ -273,7 +273,7 @@ namespace Ixviro.Wpf.Controls
         double num;
         // Parses with the invariant culture and clamps to the bounds. Returns null when the text
         // is not a number.
-        return (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) ? null : new double?(Math.Max(MinValue, Math.Min(MaxValue, num)));
+        return (!double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num)) ? null : new double?(Math.Max(MinValue, Math.Min(MaxValue, num)));
       }
     }
   }
