@@ -194,6 +194,9 @@ namespace Ixviro.Wpf.Controls
     // Background worker that will send timed value change notifications
     private BackgroundWorker currentChangerNotifier;
 
+    // Latest value passed to SetValueInternal, applied when the wait ends.
+    private double pendingValue;
+
     /// <summary>
     /// Guards the check and creation of the pending notifier, so only one wait runs at a time.
     /// </summary>
@@ -432,15 +435,16 @@ namespace Ixviro.Wpf.Controls
 
     private void TextBox_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
     {
-      // This is integer division, so a standard notch of +120 steps by +1 and -120 steps by -1.
+      // The step is proportional to the delta, so a standard notch of +120 steps by +1 and -120 steps by -1;
+      // a whole-number box steps by whole notches only.
       if (e.Delta != 0)
-              ViewModel.NumericValue += 120 / e.Delta;
+              ViewModel.NumericValue += IsDecimal ? e.Delta / 120.0 : e.Delta / 120;
     }
 
     /// <summary>
     /// The first throttled call starts a wait of LiveValueMinInterval ms, and calls made during the
-    /// wait are dropped. When the wait ends, the view model's current value is applied, so the last
-    /// edit wins and the passed value is ignored.
+    /// wait only record their value. When the wait ends, the latest passed value is applied, so the
+    /// last edit wins.
     /// </summary>
     private void SetValueInternal(double value)
     {
@@ -453,6 +457,8 @@ namespace Ixviro.Wpf.Controls
 
       lock (this.changeNotificationLock)
       {
+        this.pendingValue = value;
+
         // a notification is already pending and will pick up the latest value
         if (this.currentChangerNotifier != null)
           return;
@@ -468,7 +474,7 @@ namespace Ixviro.Wpf.Controls
         {
           // RunWorkerCompleted is raised through the synchronization context of the thread that
           // started the worker, so the dependency property is set on the UI thread.
-          this.SetValueImmediate(this.ViewModel.NumericValue);
+          this.SetValueImmediate(this.pendingValue);
 
           this.currentChangerNotifier.Dispose();
           // Clearing the field lets the next change start a new wait.
