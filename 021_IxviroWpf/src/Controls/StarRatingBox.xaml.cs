@@ -102,11 +102,16 @@ namespace Ixviro.Wpf.Controls {
 
         public static readonly DependencyProperty MaximumProperty =
             DependencyProperty.Register("Maximum", typeof(int), typeof(StarRatingBox),
-                new FrameworkPropertyMetadata(5));
+                new FrameworkPropertyMetadata(5, OnBoundsChanged));
 
         public static readonly DependencyProperty MinimumProperty =
             DependencyProperty.Register("Minimum", typeof(int), typeof(StarRatingBox),
-                new FrameworkPropertyMetadata(1));
+                new FrameworkPropertyMetadata(1, OnBoundsChanged));
+
+        private static void OnBoundsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            d.CoerceValue(StarCountProperty);
+            d.CoerceValue(ValueProperty);
+        }
         #endregion
 
         #region Constructor
@@ -355,7 +360,7 @@ namespace Ixviro.Wpf.Controls {
                 return;
             }
 
-            UpdateCurrentValue(HoverReferenceValue, true);
+            UpdateCurrentValue(HoverReferenceValue, false);
         }
 
         /// <summary>
