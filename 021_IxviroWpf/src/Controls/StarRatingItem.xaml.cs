@@ -154,6 +154,7 @@ namespace Ixviro.Wpf.Controls
             // The clip is rebuilt from both StarWidth and StarHeight, so a change to either one
             // resizes the visible area. Content outside this rectangle is cut off.
             inst.gdStar.Clip = new RectangleGeometry() { Rect = new Rect(0, 0, inst.StarWidth, inst.StarHeight) };
+            inst.mask.Margin = new Thickness((int)(inst.Value * inst.StarWidth), 0, 0, 0);
             inst.OnPropertyChanged("mask");
         }
 
