@@ -169,9 +169,16 @@ namespace Ixviro.Wpf.Controls
             this.TextChanged -= new TextChangedEventHandler(TagTextBox_TextChanged);
 
             paragraph = CaretPosition.Paragraph;
-            // Takes the first run whose text ends with inputText. If no run matches, nothing is
-            // replaced, but the handler is still reattached.
-            run = paragraph.Inlines.FirstOrDefault(inline => (inline as Run)?.Text.EndsWith(inputText) == true) as Run;
+            // Takes the run at the caret when inputText is its text up to the caret, or starts it
+            // with the caret at its start; otherwise the first run whose text ends with inputText.
+            // If no run matches, nothing is replaced, but the handler is still reattached.
+            run = CaretPosition.Parent as Run;
+            index = run != null && run.Parent == paragraph ? GetInputEndIndex(run, inputText) : -1;
+            if (index < 0)
+            {
+                run = paragraph.Inlines.FirstOrDefault(inline => (inline as Run)?.Text.EndsWith(inputText) == true) as Run;
+                index = run?.Text.Length ?? 0;
+            }
 
             if (run != null)
             {
@@ -182,10 +189,11 @@ namespace Ixviro.Wpf.Controls
                     paragraph.Inlines.Remove(run);
                 else
                 {
-                    // Keeps only the text after the first occurrence of inputText as a new run.
+                    // Keeps the text before and after the replaced inputText as separate runs.
                     // Example: run "foo" with input "foo" is removed whole; run "foo bar" with
-                    // input "bar" gives index 4 + 3 = 7, so the new run is "".
-                    index = run.Text.IndexOf(inputText) + inputText.Length;
+                    // input "bar" at the end keeps "foo " before the tag and "" after it.
+                    if (index > inputText.Length)
+                        paragraph.Inlines.InsertBefore(comboBoxContainer, new Run(run.Text.Substring(0, index - inputText.Length)));
                     inputWordRun = new Run(run.Text.Substring(index));
 
                     paragraph.Inlines.InsertAfter(run, inputWordRun);
@@ -194,6 +202,16 @@ namespace Ixviro.Wpf.Controls
             }
 
             this.TextChanged += new TextChangedEventHandler(TagTextBox_TextChanged);
+        }
+
+        private int GetInputEndIndex(Run run, string inputText)
+        {
+            int caretIndex = run.ContentStart.GetOffsetToPosition(CaretPosition);
+            if (run.Text.Substring(0, caretIndex) == inputText)
+                return caretIndex;
+            if (caretIndex == 0 && run.Text.StartsWith(inputText, StringComparison.Ordinal))
+                return inputText.Length;
+            return -1;
         }
 
         protected InlineUIContainer CreateTagContainer(string tagText)
