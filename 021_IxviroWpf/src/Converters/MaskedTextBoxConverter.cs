@@ -19,7 +19,7 @@ namespace Ixviro.Wpf.Converters
             if (!String.IsNullOrEmpty(mask))
             {
                 // A mask written as "/pattern/" has its slashes removed before compiling.
-                // ConvertBack uses the parameter as written.
+                // ConvertBack does the same.
                 if (mask.StartsWith(@"/") && mask.EndsWith(@"/"))
                     mask = mask.Substring(1, mask.Length - 2);
 
@@ -50,6 +50,9 @@ namespace Ixviro.Wpf.Converters
             var mask = parameter + "";
             if (!String.IsNullOrEmpty(mask))
             {
+                if (mask.StartsWith(@"/") && mask.EndsWith(@"/"))
+                    mask = mask.Substring(1, mask.Length - 2);
+
                 try
                 {
                     if (new Regex(mask).IsMatch(value + ""))
