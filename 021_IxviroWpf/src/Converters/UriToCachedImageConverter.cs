@@ -20,8 +20,10 @@ namespace Ixviro.Wpf.Converters
 
                 if (!String.IsNullOrEmpty(str))
                 {
-                    // Any text with a colon gets a leading slash before it is turned into a Uri.
-                    if (str.Contains(@":"))
+                    // Text with a colon that is not already an absolute address gets a leading slash
+                    // before it is turned into a Uri.
+                    Uri absoluteUri;
+                    if (str.Contains(@":") && !Uri.TryCreate(str, UriKind.Absolute, out absoluteUri))
                         str = @"/" + str;
 
                     var image = new BitmapImage();
