@@ -113,10 +113,11 @@ namespace Ixviro.Wpf.Tools
 		public static IList<Color> GetColorPaletteFromFrame( BitmapFrame frame, Func<Color, IList<Color>, int,int, Boolean> filter, int stepRange = 25, int maxColorCount = 5 )
 		{
 			int frameSize = frame.PixelWidth * frame.PixelHeight;
-			var sourceFormat = frame.Format;
+			var converted = new FormatConvertedBitmap( frame, PixelFormats.Bgra32, null, 0 );
+			var sourceFormat = converted.Format;
 			int bytesPerPixel = sourceFormat.BitsPerPixel / 8;
 			var pixels = Array.CreateInstance( typeof( Byte ), frameSize * bytesPerPixel );
-			frame.CopyPixels( pixels, frame.PixelWidth * bytesPerPixel, 0 );
+			converted.CopyPixels( pixels, frame.PixelWidth * bytesPerPixel, 0 );
 			var array = new Dictionary<String, long>();
 			int i = 0;
 			while ( i < pixels.Length )
