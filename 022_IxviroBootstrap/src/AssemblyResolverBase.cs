@@ -470,11 +470,11 @@ namespace Ixviro.Bootstrap
             var fullPath = RootDirectory.Substring (0, RootDirectory.Length - 1);
 
             if (path.StartsWith ("~\\"))
-                path = path.Replace ("~\\", fullPath);
+                path = fullPath + path.Substring (1);
             else if (path.StartsWith ("~"))
                 path = path.Replace ("~", AppDomain.CurrentDomain.BaseDirectory);
             else if (path.StartsWith ("..\\"))
-                path = fullPath + path.Substring (2);
+                path = Path.Combine (RootDirectory, path);
             else if (path.StartsWith (".\\"))
                 path = fullPath + path.Substring (1);
 
