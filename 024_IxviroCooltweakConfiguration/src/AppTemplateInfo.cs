@@ -42,6 +42,7 @@ namespace Ixviro.Cooltweak.Configuration {
         protected override void LoadFromXmlNodeInternal(XElement node, int version) {
             this.Commands.Clear();
             this.Categories.Clear();
+            this.ContextMenus.Clear();
 
             if(version == 1) {
                 // Categories are read before commands. They store only command ids, so they do not
