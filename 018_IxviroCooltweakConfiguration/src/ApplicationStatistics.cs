@@ -899,7 +899,7 @@ namespace Ixviro.Cooltweak.Configuration
                         moveDirs.Add(cmd.MultipleFileOutputOptions.NewFileMoveRule.DirectoryPath);
                     }
 
-                    foreach (var dir in moveDirs)
+                    foreach (var dir in moveDirs.Where(o => o != null))
                     {
                         // Source, output and desktop macros must start the path, while the system
                         // and application macros may appear anywhere in it. Only the first

@@ -502,7 +502,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                     if (paths.Count > 0)
                     {
-                        foreach (var path in paths)
+                        foreach (var path in paths.Where(o => o != null))
                         {
                             // Checks run in order and only the first match counts: a UNC path is
                             // network even if it contains a dot, and "..\" wins over the absolute
