@@ -201,7 +201,7 @@ namespace Ixviro.Cooltweak.Configuration
                     XElement rootNode  = new XElement(
                                                 XName.Get("Cooltweak"),
                                                 new XAttribute(XName.Get("Version"), version),
-                                                new XAttribute(XName.Get("ApplicationVersion"), ApplicationVersion),
+                                                new XAttribute(XName.Get("ApplicationVersion"), ApplicationVersion ?? ""),
                                                 new XElement(XName.Get("ConfigFile"), new XCData(ApplicationConfigurationFilePath ?? "")));
                     XElement  installsNode = new XElement(
                                                 XName.Get("Installs"));
