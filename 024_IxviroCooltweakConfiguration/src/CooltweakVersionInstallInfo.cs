@@ -110,7 +110,7 @@ namespace Ixviro.Cooltweak.Configuration
                     // DateTimeKind is not stored.
                     XElement node = new XElement(
                                             XName.Get("Install"),
-                                            new XAttribute(XName.Get("Version"),  Version.ToString()),
+                                            new XAttribute(XName.Get("Version"),  Version?.ToString() ?? ""),
                                             new XAttribute(XName.Get("Date"),     Date.Ticks.ToString()),
                                             new XAttribute(XName.Get("User"),     User ?? ""));
 
