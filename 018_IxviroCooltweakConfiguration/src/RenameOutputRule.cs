@@ -90,10 +90,10 @@ namespace Ixviro.Cooltweak.Configuration {
 
         /// <summary>
         /// Rewrites every alias after the first in each group to the group's first keyword in
-        /// markup form, so later lookups only need the primary keyword. The alias is matched as a
-        /// bare word, without the &lt;&lt; &gt;&gt; markers, and case-insensitively. For example,
-        /// "INDEX" becomes "&lt;&lt;counter&gt;&gt;". Groups with a single keyword are skipped
-        /// because they have no aliases. A null or empty pattern is returned unchanged.
+        /// markup form, so later lookups only need the primary keyword. The alias is matched with
+        /// its &lt;&lt; &gt;&gt; markers, case-insensitively. For example,
+        /// "&lt;&lt;INDEX&gt;&gt;" becomes "&lt;&lt;counter&gt;&gt;". Groups with a single keyword
+        /// are skipped because they have no aliases. A null or empty pattern is returned unchanged.
         /// </summary>
         public static string GetNormalizedPattern(string pattern) {
             if(string.IsNullOrEmpty(pattern))
@@ -102,7 +102,7 @@ namespace Ixviro.Cooltweak.Configuration {
             foreach(var kvp in RenammingPatterns) {
                 if(kvp.Value.Count != 1) {
                     for(var i = 1; i < kvp.Value.Count; i++)
-                        returnValue = System.Text.RegularExpressions.Regex.Replace(returnValue, GetKeywordMarkup(kvp.Value[i]).Replace("<<", "").Replace(">>", ""),
+                        returnValue = System.Text.RegularExpressions.Regex.Replace(returnValue, GetKeywordMarkup(kvp.Value[i]),
                             GetKeywordMarkup(kvp.Value[0]), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 }
             }

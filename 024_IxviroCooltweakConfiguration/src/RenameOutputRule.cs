@@ -219,16 +219,16 @@ namespace Ixviro.Cooltweak.Configuration
                 return pattern;
             }
             var result = pattern;
-            // For aliases, the search text has backslashes stripped so it reads as a regex
-            // character class, while the replacement keeps the full markup, e.g. "[wfileNamed]" is
-            // rewritten to "[\wname\d]".
+            // For aliases, the search text is the escaped markup so it matches literally, while
+            // the replacement keeps the full markup, e.g. "[\wfileName\d]" is rewritten to
+            // "[\wname\d]".
             foreach (var item in RenammingPatterns)
             {
                 if (item.Value.Count != 1)
                 {
                     for (var i = 1; i < item.Value.Count; i++)
                     {
-                        result = Regex.Replace(result, GetKeywordMarkup(item.Value[i]).Replace(@"\", string.Empty).Replace(@"^\", string.Empty),
+                        result = Regex.Replace(result, Regex.Escape(GetKeywordMarkup(item.Value[i])),
                                                        GetKeywordMarkup(item.Value[0]),
                                                        RegexOptions.IgnoreCase);
 
@@ -350,10 +350,9 @@ namespace Ixviro.Cooltweak.Configuration
                     var pattern = string.Format(@"[\w{0}\d]", kw).ToLowerInvariant();
                     if (lowerInvariant.Contains(pattern))
                     {
-                        // Backslashes are removed so the markup acts as a regex character class;
-                        // Regex.Replace therefore substitutes single characters drawn from the
-                        // class, not the literal markup text.
-                        var kwPattern = string.Format(@"[\w{0}\d]", kw).Replace(@"\", string.Empty).Replace(@"^\", string.Empty);
+                        // The markup is escaped so Regex.Replace substitutes the literal markup
+                        // text.
+                        var kwPattern = Regex.Escape(string.Format(@"[\w{0}\d]", kw));
                         string value = null;
                         var valuePattern = item.Key;
                         switch (valuePattern)
@@ -531,7 +530,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 foreach (var kw in item.Value ?? new List<string>())
                 {
-                    var pat = string.Format(@"[\w{0}\d]", kw).Replace(@"\", string.Empty).Replace(@"^\", string.Empty);
+                    var pat = Regex.Escape(string.Format(@"[\w{0}\d]", kw));
                     var val = default(string);
                     switch (item.Key)
                     {
