@@ -136,8 +136,8 @@ namespace Ixviro.Cooltweak.Configuration
                                     CropLocation = (int)this.CropLocation,
                                     InterpolationMode = (int)this.InterpolationMode,
                                     ScalingMode = (int)this.ScalingOption,
-                                    Width = (this.Width.Value.HasValue ? SizeUnitManager.ConvertToPixel(this.Width.Value.Value, this.Width.Unit) : 0),
-                                    Height = (this.Height.Value.HasValue ? SizeUnitManager.ConvertToPixel(this.Height.Value.Value, this.Height.Unit) : 0)
+                                    Width = (this.Width != null && this.Width.Value.HasValue ? SizeUnitManager.ConvertToPixel(this.Width.Value.Value, this.Width.Unit) : 0),
+                                    Height = (this.Height != null && this.Height.Value.HasValue ? SizeUnitManager.ConvertToPixel(this.Height.Value.Value, this.Height.Unit) : 0)
                                 };
             return statsData.JSonSerialize(JSonSerializeOptions.NoMeta);
         }
