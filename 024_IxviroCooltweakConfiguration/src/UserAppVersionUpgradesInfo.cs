@@ -90,7 +90,7 @@ namespace Ixviro.Cooltweak.Configuration
                 // IsIgnored is written with bool.ToString(), as True or False, which the load
                 // converts back.
                 XElement nd = new XElement(XName.Get("UpgradeVersion"),
-                    new XAttribute(XName.Get("Version"), Version != null ? Version.ToString() : "attachments.json"),
+                    new XAttribute(XName.Get("Version"), Version != null ? Version.ToString() : string.Empty),
                     new XAttribute(XName.Get("State"), InstallState.ToString("d")),
                     new XAttribute(XName.Get("IsIgnored"), IsIgnored.ToString())
                     );
