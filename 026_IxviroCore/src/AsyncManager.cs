@@ -22,9 +22,8 @@ namespace Ixviro.Core {
             worker = new System.ComponentModel.BackgroundWorker();
             resetEvent = new System.Threading.AutoResetEvent(false);
             worker.RunWorkerCompleted += delegate(object sender, System.ComponentModel.RunWorkerCompletedEventArgs args) {
-                // If action throws, reading args.Result rethrows here, so callback never gets a
-                // value and the event is neither set nor disposed.
-                callback(args.Result as U);
+                // If action throws, callback gets null and the event is still set and disposed.
+                callback(args.Error == null ? args.Result as U : null);
                 try {
                     // Disposing here means a caller that waits on the returned event after
                     // callback has run gets ObjectDisposedException.
@@ -32,12 +31,15 @@ namespace Ixviro.Core {
                 } catch { } //just ignore dispose errors
             };
             worker.DoWork += delegate(object sender, System.ComponentModel.DoWorkEventArgs args) {
-                args.Result = action(parameters);
                 try {
-                    // Set is called after Result is assigned, so a waiter released here sees the
-                    // action finished but not yet the callback.
-                    resetEvent.Set();
-                } catch { } //just ignore set errors
+                    args.Result = action(parameters);
+                } finally {
+                    try {
+                        // Set is called after Result is assigned, so a waiter released here sees the
+                        // action finished but not yet the callback.
+                        resetEvent.Set();
+                    } catch { } //just ignore set errors
+                }
             };
             worker.RunWorkerAsync(parameters);
             return resetEvent;
@@ -52,16 +54,19 @@ namespace Ixviro.Core {
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
             System.Threading.AutoResetEvent resetEvent = new System.Threading.AutoResetEvent(false);
             worker.RunWorkerCompleted += delegate(object sender, System.ComponentModel.RunWorkerCompletedEventArgs args) {
-                callback(args.Result as T);
+                callback(args.Error == null ? args.Result as T : null);
                 try {
                     resetEvent.Dispose();
                 } catch { } //just ignore dispose errors
             };
             worker.DoWork += delegate(object sender, System.ComponentModel.DoWorkEventArgs args) {
-                args.Result = action();
                 try {
-                    resetEvent.Set();
-                } catch { } //just ignore set errors
+                    args.Result = action();
+                } finally {
+                    try {
+                        resetEvent.Set();
+                    } catch { } //just ignore set errors
+                }
             };
             worker.RunWorkerAsync();
             return resetEvent;
