@@ -97,12 +97,12 @@ namespace Ixviro.Core.Biz {
         #region Methods
 
         /// <summary>
-        /// Any failure, including a null Transaction, is swallowed, so a failed commit is silent.
+        /// Any failure, including a null Transaction, is passed on to the caller.
         /// </summary>
         public void CommitChanges() {
             try {
                 Transaction.Commit();
-            } catch { }
+            } catch { throw; }
         }
 
         public void RollbackChanges() {
@@ -116,11 +116,14 @@ namespace Ixviro.Core.Biz {
         /// raises ContextDisposed; the connection itself is not closed here.
         /// </summary>
         public virtual void Dispose() {
-            if(Info.IsAutoCommit)
-                CommitChanges();
-            else
-                RollbackChanges();
-            OnContextDisposed();
+            try {
+                if(Info.IsAutoCommit)
+                    CommitChanges();
+                else
+                    RollbackChanges();
+            } finally {
+                OnContextDisposed();
+            }
         }
 
         #region OnContextDisposed
