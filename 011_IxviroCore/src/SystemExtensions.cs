@@ -136,12 +136,6 @@ namespace Ixviro.Core
 				string colorEnumString = properties[i].Name;
 				Color colorEnum = (Color)properties[i].GetValue(null, null);
 
-				if (colorEnumString == "")
-					colorEnum.R++;
-
-				if ((colorEnumString == "Transparent"))
-					colorEnum.G++;
-
 				colorDictionary.Add(colorEnumString, colorEnum);
 			}
 

@@ -17,12 +17,7 @@ namespace Ixviro.Core {
             foreach(System.Reflection.PropertyInfo property in properties) {
                 string colorName = property.Name;
                 Color value = (Color)property.GetValue(null, null);
-                // Nudging Transparent and Black by one channel makes their stored values differ
-                // from the real ones, so a lookup by name gives a slightly different color.
-                if(colorName == "Transparent")
-                    value.R += 1;
-                if(colorName == "Black")
-                    value.G += 1;
+                // Stores each named color with its real value, so a lookup by name gives that color.
                 result.Add(colorName, value);
             }
             return result;
@@ -57,16 +52,16 @@ namespace Ixviro.Core {
             //"RGB(rr, gg, bb)";
             if(color.IsValidRgbListColor()) {
                 // Turns the RGB form into the ARGB form so both parse the same way below.
-                rgbList = color.Replace("RGB", "ARGB");
+                rgbList = color.Replace("RGB(", "ARGB(255, ");
             } else if(color.IsValidArgbListColor()) {
                 rgbList = color;
             }
             if(!string.IsNullOrEmpty(rgbList)) {
-                // Only "(" is removed; the closing ")" stays on the last item, so byte.Parse of
-                // that item depends on it being gone.
+                // Both "(" and ")" are removed, so byte.Parse sees only the numbers.
                 string result = rgbList
-                    .Replace("RGB", string.Empty)
+                    .Replace("ARGB", string.Empty)
                     .Replace("(", string.Empty)
+                    .Replace(")", string.Empty)
                     .Trim();
                 // Items must be separated by exactly ", ", matching the output of ToString with
                 // ByteListARBG.
