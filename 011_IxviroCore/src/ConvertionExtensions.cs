@@ -87,9 +87,13 @@ namespace Ixviro.Core
 
             if (intPattern.IsMatch(value))
             {
-                // The pattern allows any number of digits, so text beyond the long range throws an
-                // OverflowException here instead of being classified.
-                var @int = long.Parse(value, NumberStyles.Any, CultureInfo.InvariantCulture);
+                // The pattern allows any number of digits, so text beyond the long range is
+                // reported as double.
+                long @int;
+                if (!long.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out @int))
+                {
+                    return typeof(double);
+                }
 
                 // Integers outside the Int32 range are reported as long; everything else as int.
                 if (@int < int.MinValue || @int > int.MaxValue)

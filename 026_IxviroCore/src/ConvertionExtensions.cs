@@ -13,7 +13,7 @@ namespace Ixviro.Core
     public static class ConvertionExtensions
     {
         private static readonly Regex IsIntegerRegex = new Regex(@"^-?[0-9]{1,30}$", RegexOptions.Compiled);
-        private static readonly Regex IsFloatRegex = new Regex(@"^[-]?[0-9]{1,50}[/.]{1}[0-9]{1,30}$", RegexOptions.Compiled);
+        private static readonly Regex IsFloatRegex = new Regex(@"^[-]?[0-9]{1,50}[.]{1}[0-9]{1,30}$", RegexOptions.Compiled);
         private static readonly Regex IsBoolRegex = new Regex(@"^\s*(true|on|yes|ok|1|false|off|no|0)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         private static readonly DateTime unixDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
@@ -60,7 +60,9 @@ namespace Ixviro.Core
 
             if (IsIntegerRegex.IsMatch(value))
             {
-                Int64 int64 = Int64.Parse(value, NumberStyles.Any, CultureInfo.InvariantCulture);
+                Int64 int64;
+                if (!Int64.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out int64))
+                    return typeof(double);
                 if (int64 >= (-2147483647 - 1) && int64 <= 2147483647)
                     return typeof(Int32);
                 return typeof(Int64);
@@ -76,7 +78,6 @@ namespace Ixviro.Core
 
             if (IsBoolRegex.IsMatch(value))
             {
-                Boolean.Parse(value);
                 return typeof(bool);
             }
 
@@ -185,7 +186,7 @@ namespace Ixviro.Core
                 {
                     int n;
                     if (int.TryParse(value.ToString(), out n))
-                        value = n;
+                        return Enum.ToObject(type, n);
 
                     string[] names = Enum.GetNames(type);
                     if (names.Count(e => e.ToLowerInvariant() == (value + "").ToLowerInvariant()) == 1)
