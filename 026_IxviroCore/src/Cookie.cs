@@ -83,7 +83,7 @@ namespace Ixviro.Core
         /// <returns></returns>
         protected static HttpCookie RetrieveOrCreate(string name)
         {
-            var cookie = HttpContext.Current.Response.Cookies[name];
+            var cookie = HttpContext.Current.Response.Cookies.AllKeys.Contains(name) ? HttpContext.Current.Response.Cookies[name] : null;
             if (cookie == null)
             {
                 cookie = HttpContext.Current.Request.Cookies[name];
