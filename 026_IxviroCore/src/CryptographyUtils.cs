@@ -51,10 +51,10 @@ namespace Ixviro.Core
                     throw new Ixviro.Core.Exceptions.InvalidArgumentException("Unrecognized hash algorithm", string.Format("{0} algoritması desteklenmiyor (ya da yok).", algorithm));
             }
             StringBuilder builder = new StringBuilder();
-            string data = Encoding.Default.GetString(hasher.ComputeHash(Encoding.Default.GetBytes(text)));
+            byte[] data = hasher.ComputeHash(Encoding.Default.GetBytes(text));
             for (int i = 0; i < data.Length; i++)
             {
-                byte b = (byte)data[i];
+                byte b = data[i];
                 builder.Append(string.Format("{0,2:x2}", b));
             }
             return builder.ToString();
