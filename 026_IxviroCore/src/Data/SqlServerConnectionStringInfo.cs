@@ -14,7 +14,7 @@ namespace Ixviro.Core.Data
         /// <summary>
         /// Extracts the server part of a connection string
         /// </summary>
-        private static readonly Regex ServerRegex = new Regex(@"(server|data source|address|addr|network address)=\s*(?<server>.*?)(;|$)",RegexOptions.Compiled);
+        private static readonly Regex ServerRegex = new Regex(@"(server|data source|address|addr|network address)=\s*(?<server>.*?)(;|$)",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Detects the integrated security setting of a connection string
@@ -24,17 +24,17 @@ namespace Ixviro.Core.Data
         /// <summary>
         /// Extracts the database part of a connection string
         /// </summary>
-        private static readonly Regex DatabaseRegex = new Regex(@"(database|initial catalog)=\s*(?<db>.*?)(;|$)",RegexOptions.Compiled);
+        private static readonly Regex DatabaseRegex = new Regex(@"(database|initial catalog)=\s*(?<db>.*?)(;|$)",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Extracts the password part of a connection string
         /// </summary>
-        private static readonly Regex PasswordRegex = new Regex(@"(Password|pwd)=(?<pwd>.*?)(;|$)",RegexOptions.Compiled);
+        private static readonly Regex PasswordRegex = new Regex(@"(Password|pwd)=(?<pwd>.*?)(;|$)",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Extracts the user id part of a connection string
         /// </summary>
-        private static readonly Regex UserIDRegex = new Regex(@"(User ID|uid)=(?<uid>.*?)(;|$)",RegexOptions.Compiled);
+        private static readonly Regex UserIDRegex = new Regex(@"(User ID|uid)=(?<uid>.*?)(;|$)",RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Intializes a new instance of connection string information
@@ -255,7 +255,7 @@ namespace Ixviro.Core.Data
 
         private string _server;
         private string _instance;
-        private int _port;
+        private int _port = -1;
         private string _database;
         private string _userID;
         private string _password;
