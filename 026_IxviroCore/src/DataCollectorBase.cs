@@ -112,7 +112,16 @@ namespace Ixviro.Core
 
         public virtual void Append(NameValueCollection collection)
         {
-            Load(collection);
+            if (collection == null)
+                return;
+            var merged = dataSource == null ? new NameValueCollection() : new NameValueCollection(dataSource);
+            this.dataSource = merged;
+            foreach (string key in collection.Keys)
+            {
+                // A fragment value replaces the query value of the same key.
+                merged[key] = collection[key];
+                ExtractFromKey(key, collection[key]);
+            }
         }
 
 
