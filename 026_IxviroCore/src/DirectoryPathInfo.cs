@@ -125,7 +125,7 @@ namespace Ixviro.Core
                     resolvedPath = GetResolvedPathInternal(filePathInfo.NormalizedPath) ?? String.Empty;
                 }
             }
-            if (!resolvedPath.EndsWith("/")) {
+            if (resolvedPath == null || !resolvedPath.EndsWith("/")) {
                 resolvedPath += "/";
             }
             
