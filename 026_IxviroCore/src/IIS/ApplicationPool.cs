@@ -54,7 +54,7 @@ namespace Ixviro.Core.IIS
 			i = appName.LastIndexOf("/", i - 1, i - 1, StringComparison.Ordinal);
 			i = appName.LastIndexOf("/", i - 1, i - 1, StringComparison.Ordinal);
 
-			appName = "IIS://localhost/W3SVC" + appName.Remove(i);
+			appName = "IIS://localhost/" + appName.Remove(i);
 
 			var site = new DirectoryEntry(appName);
 			return site.Properties["AppPoolId"].Value.ToString();
