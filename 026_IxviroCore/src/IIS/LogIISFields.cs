@@ -62,8 +62,8 @@ namespace Ixviro.Core.IIS
 			var fieldName = field.ToString();
 
 			fieldName = fieldName.Replace('_', '-');
-			fieldName = fieldName.Replace("c-", "c-");
-			fieldName = fieldName.Replace("s-", "s-");
+			fieldName = fieldName.Replace("11", "(");
+			fieldName = fieldName.Replace("22", ")");
 
 			return fieldName;
 		}
