@@ -17,7 +17,7 @@ namespace Ixviro.Core.IIS {
         public LogIISReader(string path) {
             _FileName = Path.GetFileName(path);
             // FileMode.Open throws if the file does not exist.
-            _Stream = new FileStream(path, FileMode.Open);
+            _Stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _Reader = new StreamReader(_Stream);
         }
 
