@@ -62,7 +62,7 @@ namespace Ixviro.Core
 
                 var ip = MinIP;
 
-                while (ip <= MaxIP)
+                while (ip <= MaxIP && list.Count < IpCountInRange)
                 {
                     // Copies each address so callers cannot change MinIP through the list.
                     list.Add(new IP(ip));

@@ -46,7 +46,7 @@ namespace Ixviro.Core
 		public byte D { get; set; }
 
 		public IP Previous { get { var ipIndex = this.ipSum; return ipIndex > 0 ? new IP(ipIndex -= 1) : new IP(); } }
-		public IP Next { get { var ipIndex = this.ipSum; return ipIndex < long.MaxValue ? new IP(ipIndex += 1) : new IP((byte)255, (byte)255, (byte)255, (byte)255); } }
+		public IP Next { get { var ipIndex = this.ipSum; return ipIndex < uint.MaxValue ? new IP(ipIndex += 1) : new IP((byte)255, (byte)255, (byte)255, (byte)255); } }
 
 		internal long ipSum { get { return (long)(Math.Pow(256, 3) * A + Math.Pow(256, 2) * B + 256 * C + D); } }
 

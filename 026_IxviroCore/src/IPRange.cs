@@ -56,7 +56,7 @@ namespace Ixviro.Core
 			{
 				IList<IP> ipList = new List<IP>();
 
-				for (IP ip = MinIP; ip <= MaxIP; ip = ip.Next)
+				for (IP ip = MinIP; ip <= MaxIP && ipList.Count < IpCountInRange; ip = ip.Next)
 					ipList.Add(new IP(ip));
 
 				return ipList;
