@@ -83,8 +83,7 @@ namespace Ixviro.Core
 			try
 			{
 				var octedStringCollection = ipRange.Split('-');
-				MinIP = new IP(octedStringCollection[0]);
-				MaxIP = new IP(octedStringCollection[1]);
+				Set(new IP(octedStringCollection[0]), new IP(octedStringCollection[1]));
 			}
 			catch (Exception ex)
 			{
@@ -93,11 +92,17 @@ namespace Ixviro.Core
 		}
 
 		/// <summary>
-		/// When the new minimum is above the current maximum, it is clamped, so the order of these
-		/// steps matters.
+		/// When the new minimum is above the current maximum, the maximum is assigned first so the
+		/// new minimum is not clamped.
 		/// </summary>
 		public void Set(IP minIp, IP maxIp)
 		{
+			if (!ReferenceEquals(minIp, null) && minIp > MaxIP)
+			{
+				MaxIP = maxIp;
+				MinIP = minIp;
+				return;
+			}
 			MinIP = minIp;
 			MaxIP = maxIp;
 		}
