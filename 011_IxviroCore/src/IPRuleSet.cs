@@ -34,16 +34,13 @@ namespace Ixviro.Core
             if (String.IsNullOrEmpty(ipSet))
                 return;
 
-            rules.Clear();
+            var parsed = new List<IIPRules>();
 
             try
             {
                 // Empty entries are dropped, so a trailing semicolon from ToString parses back
                 // cleanly.
                 var items = ipSet.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries);
-
-                if (items.Length == 0)
-                    return;
 
                 int i = 0;
 
@@ -54,9 +51,9 @@ namespace Ixviro.Core
                     // An entry containing a hyphen is treated as a range, anything else as a
                     // single address.
                     if (item.Contains(@"-"))
-                        rules.Add(new IPRange(item));
+                        parsed.Add(new IPRange(item));
                     else
-                        rules.Add(new IP(item));
+                        parsed.Add(new IP(item));
                 }
             }
             catch (Exception ex)
@@ -64,6 +61,10 @@ namespace Ixviro.Core
                 throw new WrappedErrorException("format",
                                                 String.Concat(ipSet, " is not valid ipset format."), ex);
             }
+
+            rules.Clear();
+            foreach (var rule in parsed)
+                rules.Add(rule);
         }
 
         public bool IsValidIp(IP ip)

@@ -34,28 +34,35 @@ namespace Ixviro.Core
 			if (string.IsNullOrEmpty(ipSet))
 				return;
 
-			this.rules.Clear();
+			var parsed = new List<IIPRules>();
 
 			try
 			{
 				var ipCollection = ipSet.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
 				if (ipCollection.Length == 0)
+				{
+					this.rules.Clear();
 					return;
+				}
 
 				foreach (var ip in ipCollection)
 				{
 					// A hyphen marks a range, and anything else is parsed as a single address.
 					if (ip.Contains("-")) // IPRange
-						rules.Add(new IPRange(ip));
+						parsed.Add(new IPRange(ip));
 					else // IP
-						rules.Add(new IP(ip));
+						parsed.Add(new IP(ip));
 				}
 			}
 			catch (Exception ex)
 			{
 				throw new WrappedErrorException("2J3J8-YL2JR-7E24", "Invalid ipRange format, expected: x.x.x.x-x.x.x.x, xxx.xxx.xxx.xxx-xxx.xxx.xxx.xxx ==> Parameter: " + ipSet + "", ex);
 			}
+
+			this.rules.Clear();
+			foreach (var rule in parsed)
+				rules.Add(rule);
 		}
 
 		/// <summary>
