@@ -29,7 +29,7 @@ namespace Ixviro.Core
 				case "el": return Encoding.GetEncoding("windows-1253");
 				case "pl": return Encoding.GetEncoding("iso-8859-2");
 				case "de": return Encoding.GetEncoding("iso-8859-3");
-				case "fr": return Encoding.GetEncoding("iso-8859-4");
+				case "fr": return Encoding.GetEncoding("iso-8859-1");
 				case "zh": return Encoding.GetEncoding("GB2312");
 			}
 
