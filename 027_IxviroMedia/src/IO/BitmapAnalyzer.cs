@@ -28,9 +28,9 @@ namespace Ixviro.Media.IO
             // read the bitmap width and height
             MoveTo(18);
             var width = ReadInt32();
-            // The bitmap format stores a negative height for top-down images, and the value is
-            // passed through unchanged.
-            var height = ReadInt32();
+            // The bitmap format stores a negative height for top-down images, so the absolute
+            // value is used. It is read unsigned and cast, as ReadInt32 cannot read a negative value.
+            var height = System.Math.Abs((int)ReadUInt32());
 
             // return bitmap size
             return new System.Drawing.Size(width, height);
