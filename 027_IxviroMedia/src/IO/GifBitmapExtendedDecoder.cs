@@ -35,14 +35,16 @@ namespace Ixviro.Media.IO {
 
                 var x = (byte)data.ReadByte();
                 var hasGlobalColorTable = (x & 0x80) == 0x80;
+                IsGlobalColorTableEnabled = hasGlobalColorTable;
                 // The low 3 bits N give a table of 2^(N+1) entries of 3 bytes each; for example, N
                 // = 7 gives 256 entries and skips 768 bytes.
                 var colors = hasGlobalColorTable ? (x & 0x7) + 1 : 0;
 
-                GlobalColorTableSize = (Int32)Math.Pow(2, colors);
+                GlobalColorTableSize = hasGlobalColorTable ? (Int32)Math.Pow(2, colors) : 0;
                 if (GlobalColorTableSize > 0)
                     data.Seek(GlobalColorTableSize * 3, SeekOrigin.Current);
 
+                var position = data.Position;
                 if (FindPattern(data, new byte[] { 0x21, 0xff })) {
                     // Skips the application block size byte and the 11 identifier bytes. The next
                     // byte is the sub-block size and the one after it the sub-block id.
@@ -52,6 +54,8 @@ namespace Ixviro.Media.IO {
                     // With the usual sub-block size of 3, this reads 2 little-endian bytes; 00 00
                     // means loop forever.
                     RepeatCount = (Int16)ReadNumber(data, blockSize - 1);
+                } else {
+                    data.Seek(position, SeekOrigin.Begin);
                 }
 
                 var delays = new List<Int16>();
