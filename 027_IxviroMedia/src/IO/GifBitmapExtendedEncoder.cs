@@ -103,6 +103,9 @@ namespace Ixviro.Media.IO {
                     frameCounter++;
                 }
 
+                // trailer
+                stream.WriteByte((byte)0x3b);
+
             } catch (Exception ex) {
                 throw new WrappedErrorException("data", Resources.Messages.gifb_EncodeFailed, ex);
             }
