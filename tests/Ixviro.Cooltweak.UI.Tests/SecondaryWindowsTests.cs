@@ -27,5 +27,19 @@ namespace Ixviro.Cooltweak.UI.Tests
                 FileFormat.UpdateFormat(FileFormats.Gif, f => f.IsWPFSupported = false);
             }
         }
+
+        // A selected file made unselectable no longer counts in its folder's selected files.
+        [Fact]
+        public void AFileMadeUnselectableLeavesTheSelectedCount()
+        {
+            var folder = new FileSystemEntryVM("d") { MetaInfo = new FileMetaInfo { Format = FileFormat.Get(FileFormats.Folder) } };
+            var file = new FileSystemEntryVM("d/a.mp3") { MetaInfo = new FileMetaInfo { Format = FileFormat.Get(FileFormats.Mp3) } };
+            folder.AddItem(file);
+            Assert.Equal(1, folder.SelectedItemCount);
+
+            file.IsSelectable = false;
+
+            Assert.Equal(0, folder.SelectedItemCount);
+        }
     }
 }
