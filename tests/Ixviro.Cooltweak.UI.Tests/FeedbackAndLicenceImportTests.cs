@@ -51,6 +51,20 @@ namespace Ixviro.Cooltweak.UI.Tests
             }
         }
 
+        // Typing the message first, then a valid mail, tells the form's bindings it became valid.
+        [Fact]
+        public void AValidMailTypedLastRefreshesTheFormValidity()
+        {
+            var form = new FeedbackWindowVM { SelectedFeedbackType = FeedbackTypes.BugReport, UserMessage = "It crashes on big photos." };
+            var changed = new System.Collections.Generic.List<string>();
+            ((System.ComponentModel.INotifyPropertyChanged)form).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            form.UserMail = "me@example.org";
+
+            Assert.True(form.IsFeedbackFormValid);
+            Assert.Contains("IsFeedbackFormValid", changed);
+        }
+
         // A licence document whose validation hash doesn't match its content is refused, and nothing opens.
         [Fact]
         public void LicenceImportRefusesAnUnsignedLicence()
