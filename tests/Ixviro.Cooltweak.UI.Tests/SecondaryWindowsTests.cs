@@ -1,4 +1,5 @@
 using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.UI.Controls;
 using Ixviro.Cooltweak.UI.Windows;
 using Ixviro.Core.Enums;
 using Ixviro.Media;
@@ -40,6 +41,19 @@ namespace Ixviro.Cooltweak.UI.Tests
             file.IsSelectable = false;
 
             Assert.Equal(0, folder.SelectedItemCount);
+        }
+
+        // A shown contributor card with no picture address gives an empty picture path, and the
+        // bound image reading it again on the change notice does not start another load.
+        [Fact]
+        public void AContributorCardWithoutAPictureReadsAnEmptyPathOnce()
+        {
+            var card = new ContributorCardControlVM("Contributor", true);
+            int reads = 0;
+            card.PropertyChanged += (s, e) => { if (e.PropertyName == "ProfileImageUrl" && ++reads < 50) { var path = card.ProfileImageUrl; } };
+
+            Assert.Equal("", card.ProfileImageUrl);
+            Assert.Equal(1, reads);
         }
     }
 }
