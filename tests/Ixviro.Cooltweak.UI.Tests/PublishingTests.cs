@@ -72,6 +72,18 @@ namespace Ixviro.Cooltweak.UI.Tests
         }
 
         [Fact]
+        public void TheSelectedFacebookPrivacyIsFoundInTheListTheSelectorReads()
+        {
+            // The selector reads the list and the selection separately, each built anew, and finds
+            // the selection with object.Equals.
+            var choices = new[] { Ixviro.Web.Social.FacebookPrivacies.EVERYONE, Ixviro.Web.Social.FacebookPrivacies.All_Friends }
+                .Select(p => new FacebookUserDocumentVM.PrivacyVM(p)).ToList();
+            object selected = new FacebookUserDocumentVM.PrivacyVM(Ixviro.Web.Social.FacebookPrivacies.All_Friends);
+
+            Assert.Equal(1, choices.FindIndex(c => c.Equals(selected)));
+        }
+
+        [Fact]
         public void WithoutATokenTheAccountIsRefused()
         {
             var flickr = new Flickr(Photos());
