@@ -87,5 +87,16 @@ namespace Ixviro.Core.Tests
             Assert.Contains("<td>file</td><td>a&amp;b.jpg</td>", html);
             Assert.True(html.IndexOf("outer") < html.IndexOf("inner cause"));
         }
+
+        [Fact]
+        public void IisLogHeaderWithCookieColumnsIsParsed()
+        {
+            var fields = new Ixviro.Core.IIS.LogIISFields("#Fields: date time s-ip cs-method cs-uri-stem cs-uri-query s-port cs-username c-ip cs(User-Agent) cs(Cookie) cs(Referer) sc-status sc-win32-status sc-bytes cs-bytes");
+            var line = new Ixviro.Core.IIS.LogIISLine(fields, "2012-03-04 13:05:09 10.0.0.1 GET /index.htm - 80 - 10.0.0.2 Mozilla/5.0 id=7 - 200 0 512 128");
+
+            Assert.Equal("id=7", line.Cookie);
+            Assert.Equal(200, line.HttpStatus);
+        }
+
     }
 }
