@@ -98,5 +98,10 @@ namespace Ixviro.Core.Tests
             Assert.Equal(200, line.HttpStatus);
         }
 
+        [Fact]
+        public void SentenceCaseKeepsThePeriodsAndCapitalisesEachSentence()
+        {
+            Assert.Equal("Hello world. This is fine.", "hello WORLD. this is fine.".ToSentenceCase());
+        }
     }
 }
