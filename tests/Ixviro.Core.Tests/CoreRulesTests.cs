@@ -103,5 +103,16 @@ namespace Ixviro.Core.Tests
         {
             Assert.Equal("Hello world. This is fine.", "hello WORLD. this is fine.".ToSentenceCase());
         }
+
+        [Fact]
+        public void IpRuleSetKeepsItsRulesWhenANewListHasABadEntry()
+        {
+            var set = new IPRuleSet("10.0.0.1");
+
+            Assert.Throws<WrappedErrorException>(() => set.Set("10.0.0.2;10.0.0"));
+
+            Assert.True(set.IsValidIp(new IP("10.0.0.1")));
+            Assert.False(set.IsValidIp(new IP("10.0.0.2")));
+        }
     }
 }
