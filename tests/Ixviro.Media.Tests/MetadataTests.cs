@@ -71,5 +71,16 @@ namespace Ixviro.Media.Tests
             Assert.Equal(-6.96435, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.False(new GeoLocation().Set("somewhere"));
         }
+
+        [Fact]
+        public void GpsCoordinatesWithMixedFormsOrZeroDegreesKeepTheirPosition()
+        {
+            // Half a degree south, and a longitude of whole degrees beside a latitude with minutes.
+            var latitude = new Coordinate(0, 30, 0) { IsNegative = true };
+            var parts = new GeoLocation(latitude, new Coordinate(6, 0, 0)).ToString("longitudeLatitude").Split(',');
+
+            Assert.Equal(-0.5, double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal(6, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
+        }
     }
 }
