@@ -35,6 +35,13 @@ namespace Ixviro.Media.Tests
         }
 
         [Fact]
+        public void TopDownBitmapGivesItsPixelHeight()
+        {
+            // A negative height in the header marks rows stored top-down.
+            Assert.Equal(new Size(300, 200), new BitmapAnalyzer(new MemoryStream(MediaFiles.Bmp(300, -200))).GetSize());
+        }
+
+        [Fact]
         public void TiffIsRecognisedButItsSizeIsNotRead()
         {
             var stream = new MemoryStream(MediaFiles.Tiff());
