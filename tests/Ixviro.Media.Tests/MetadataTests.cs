@@ -23,6 +23,21 @@ namespace Ixviro.Media.Tests
         }
 
         [Fact]
+        public void IptcDateIsWrittenInTheGregorianCalendarWhateverTheCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal("20150307", new Ixviro.Media.Metadata.Iptc.Date(new System.DateTime(2015, 3, 7)).ToString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void DefinitionTablesGiveEachFormatItsMarkupsAndQueries()
         {
             var jpeg = MetadataDefinitions.GetMetadataFromFormat(FileFormats.Jpeg);
