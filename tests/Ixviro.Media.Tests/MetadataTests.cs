@@ -76,6 +76,21 @@ namespace Ixviro.Media.Tests
         }
 
         [Fact]
+        public void RemovingOneValueKeepsTheOtherValuesOfItsFamily()
+        {
+            var exif = MetadataDefinitions.GetMetadataFromFormat(FileFormats.Jpeg)[MetaMarkupTypes.Exif];
+            var orientation = exif[MetadataDefinitions.ExifProperties.Orientation];
+            var file = new UnknownFileMetaData("photo.jpg", FileFormats.Jpeg);
+            file.SetMetadataValue(null, new MetadataItemValue { Definition = orientation, Value = (ushort)1 });
+            file.SetMetadataValue(null, new MetadataItemValue { Definition = exif[MetadataDefinitions.ExifProperties.ImageExposureTime], Value = null });
+
+            file.RemoveMetadata(true, orientation);
+
+            Assert.Empty(file.GetMetadataValues(true, orientation));
+            Assert.Single(file.GetMetadataValues(true, exif[MetadataDefinitions.ExifProperties.ImageExposureTime]));
+        }
+
+        [Fact]
         public void GpsCoordinatesParseAndFormat()
         {
             var location = new GeoLocation();
