@@ -60,6 +60,17 @@ namespace Ixviro.Cooltweak.Configuration.Tests
         }
 
         [Fact]
+        public void AJobFilesOperationOverridesComeBackWithoutMetadataOverrides()
+        {
+            var file = new EngineFileMetaInfo(new FileMetaInfo(Path.Combine(Root, "a.jpg")));
+            file.OperationOverrides.Add(new FlickrPublishOperationInfo());
+
+            var loaded = new EngineFileMetaInfo(file.SaveToXmlNode(1), 1);
+
+            Assert.Equal(OperationTypes.FlickrPublish, Assert.Single(loaded.OperationOverrides).OperationType);
+        }
+
+        [Fact]
         public void UserPreferencesAndUpgradesComeBackAndFeedTheStatistics()
         {
             var settings = new UserSettings();
