@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using Xunit;
 
 namespace Ixviro.Cooltweak.Configuration.Tests
@@ -42,6 +43,16 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.True(loaded.IsBorderEnabled);
             Assert.Equal(12, loaded.MarginX.Value);
             Assert.Equal("Arial", loaded.TextFont.FamilyName);
+        }
+
+        [Fact]
+        public void AnEventCommandSavedWithoutPathQuotingKeepsTheDefaultQuotesAndSeparator()
+        {
+            var node = new XElement("OC", new XAttribute("eventType", "AfterProcessing"), new XAttribute("enabled", "true"));
+
+            var loaded = new OutputEventCommandInfo(node, 1);
+
+            Assert.Equal("\"a\",\"b\"", loaded.GetFormattedPathes(new[] { "a", "b" }));
         }
     }
 }
