@@ -54,5 +54,14 @@ namespace Ixviro.Cooltweak.Configuration.Tests
 
             Assert.Equal("\"a\",\"b\"", loaded.GetFormattedPathes(new[] { "a", "b" }));
         }
+
+        [Fact]
+        public void NormalizingTheDefaultRenamePatternLeavesItAsItIs()
+        {
+            var pattern = RenameOutputRule.GetDefaultRenamePattern();
+
+            Assert.Equal(pattern, RenameOutputRule.GetNormalizedPattern(pattern));
+            Assert.Equal("<<name>>-<<counter>>", RenameOutputRule.GetNormalizedPattern("<<FileName>>-<<index>>"));
+        }
     }
 }
