@@ -71,6 +71,17 @@ namespace Ixviro.Bootstrap.Tests
         }
 
         [Fact]
+        public void TildeBackslashPathResolvesUnderRootDirectory()
+        {
+            Directory.CreateDirectory(root);
+            var resolver = new AssemblyVersionResolver { RootDirectory = root };
+            var absolute = typeof(AssemblyResolverBase).GetMethod("GetAbsoluteDirectoryPath", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            // "~\lib" keeps its separator: the root's lib folder, not a sibling named "<root>lib".
+            Assert.Equal(Path.GetFullPath(root + "\\lib"), absolute.Invoke(resolver, new object[] { "~\\lib" }));
+        }
+
+        [Fact]
         public void SignedResolverRefusesUnsignedAssemblyUnlessNotValidatable()
         {
             var name = NewName();
