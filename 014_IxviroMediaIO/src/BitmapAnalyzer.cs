@@ -38,10 +38,10 @@ namespace Ixviro.Media.IO
             // Width and height are adjacent 32-bit fields, so their read order must stay width
             // then height.
             int width = ReadInt32();
-            int height = System.Math.Abs((int)ReadUInt32());
+            int height = System.Math.Abs(ReadInt32());
 
             // Under the BMP format a negative height marks a top-down bitmap, so the absolute value
-            // is used. It is read unsigned and cast, as ReadInt32 cannot read a negative value.
+            // is used.
             return new Size(width, height);
         }
         /// <summary>

@@ -308,8 +308,8 @@ public string? ErrorMessage
 	{
 		if (string.IsNullOrEmpty(errorMessage)) return errorMessage;
 
-		// The first argument is passed as the format string, so the translated kind and the raw
-		// message appear only if that string holds placeholders.
+		// The translated Spec_TAULWF text is the format string; the translated kind and the raw
+		// message fill its placeholders.
 		return string.Format(Translator.GetString("Spec_TAULWF"), 
 				Translator.GetString(IsFile ? "Spec_TAULFR" : "Spec_TAULFFL"),
 				errorMessage);

@@ -100,9 +100,7 @@ namespace Ixviro.Core.Biz {
         /// Any failure, including a null Transaction, is passed on to the caller.
         /// </summary>
         public void CommitChanges() {
-            try {
-                Transaction.Commit();
-            } catch { throw; }
+            Transaction.Commit();
         }
 
         public void RollbackChanges() {

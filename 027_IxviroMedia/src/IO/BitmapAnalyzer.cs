@@ -29,8 +29,8 @@ namespace Ixviro.Media.IO
             MoveTo(18);
             var width = ReadInt32();
             // The bitmap format stores a negative height for top-down images, so the absolute
-            // value is used. It is read unsigned and cast, as ReadInt32 cannot read a negative value.
-            var height = System.Math.Abs((int)ReadUInt32());
+            // value is used.
+            var height = System.Math.Abs(ReadInt32());
 
             // return bitmap size
             return new System.Drawing.Size(width, height);

@@ -172,7 +172,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 4;
             Int32 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (Int32)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += unchecked((Int32)(UInt32)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte()));
             return readingValue;
         }
 
