@@ -137,10 +137,11 @@ namespace Ixviro.Media.IO
                 ushort num1 = reader.Read();
                 ushort num2 = reader.Read();
                 float result;
-                // InvariantCulture keeps the period as the decimal separator under any locale. For
-                // example, num2 = 24 and num1 = 0 give "24.0", which is 24.0. If parsing fails,
-                // frameRate keeps its previous value.
-                if (float.TryParse(string.Format("{0}.{1}", (object)num2, (object)num1), NumberStyles.Float, (IFormatProvider)CultureInfo.InvariantCulture, out result))
+                // The rate is 8.8 fixed point: num2 is the whole part and num1 the 256ths. For
+                // example, num2 = 24 and num1 = 128 give 24.5. InvariantCulture keeps the period
+                // as the decimal separator under any locale. If parsing fails, frameRate keeps its
+                // previous value.
+                if (float.TryParse((num2 + num1 / 256f).ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, (IFormatProvider)CultureInfo.InvariantCulture, out result))
                     this.frameRate = result;
                 this.frameCount = reader.ReadUInt16();
                 // This is set only after every read succeeds, so a failed run is retried on the

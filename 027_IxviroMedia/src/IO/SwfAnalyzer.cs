@@ -136,13 +136,13 @@ namespace Ixviro.Media.IO
                 float frameRate;
                 // Invariant culture keeps the dot as decimal separator; on parse failure the rate
                 // keeps its earlier value.
-                if (float.TryParse(string.Format("{0}.{1}", fpsb, fpsa), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out frameRate))
+                if (float.TryParse((fpsb + fpsa / 256f).ToString("R", System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out frameRate))
                 {
                     FrameRate = frameRate;
                 }
 
                 // Frame count
-                FrameCount = reader.ReadInt32();
+                FrameCount = reader.ReadByte() | (reader.ReadByte() << 8);
 
                 this.DataLoaded = true;
             }
