@@ -151,12 +151,11 @@ namespace Ixviro.Medias.Tools
                             frame.GetSize(out width, out height);
                             int newWidth = 0, newHeight = 0;
 
-                            // The longer side is fitted to the box. For example, 4000x3000 into
-                            // 200x200 gives 200x150, and 3000x4000 gives 150x200. Only that one
-                            // side is checked against the box, so a wide box and a tall image can
-                            // give a result wider than size.Width. A zero height reaches the
-                            // division in the else branch.
-                            if (width > height)
+                            // The side that limits the fit is fitted to the box. For example,
+                            // 4000x3000 into 200x200 gives 200x150, and 3000x4000 gives 150x200.
+                            // The aspect ratios are compared, so the result stays inside size.
+                            // A zero height can reach the division in the else branch.
+                            if (width * size.Height > height * size.Width)
                             {
                                 newWidth = (int)size.Width;
                                 newHeight = (int)(height * size.Width / width);
