@@ -121,8 +121,11 @@ namespace Ixviro.Medias.Tools
             // row gives (320 + 7) / 8 = 40 bytes.
             var bytesPerPixel = (width * PixelFormats.Bgra32.BitsPerPixel + 7) / 8;
             var pixels = new byte[bytesPerPixel * height];
-            source.CopyPixels(pixels, bytesPerPixel, 0);
-            // Only the DPI changes; the pixel bytes are reused unchanged as Bgra32.
+            // A source in another pixel format is converted to Bgra32 first, so the copied bytes
+            // match the format they are declared as.
+            var converted = source.Format == PixelFormats.Bgra32 ? source : new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+            converted.CopyPixels(pixels, bytesPerPixel, 0);
+            // Only the DPI changes; the pixel bytes are reused as Bgra32.
             return BitmapSource.Create(width, height, dpiX, dpiY, PixelFormats.Bgra32, null, pixels, bytesPerPixel);
         }
 
@@ -430,10 +433,10 @@ namespace Ixviro.Medias.Tools
                 int width;
                 int height;
 
-                // The longer side is fitted to the size box, and the other side is scaled in
-                // proportion. For 4000x3000 into 200x200 this gives 200x150, and 3000x4000 gives
-                // 150x200. Square images take the height branch.
-                if (frame.PixelWidth > frame.PixelHeight)
+                // The side that limits the fit is fitted to the size box, and the other side is
+                // scaled in proportion. For 4000x3000 into 200x200 this gives 200x150, and
+                // 3000x4000 gives 150x200. Square images take the height branch in a square box.
+                if (frame.PixelWidth * size.Height > frame.PixelHeight * size.Width)
                 {
                     width = (int)size.Width;
                     height = (int)(frame.PixelHeight * size.Width / frame.PixelWidth);

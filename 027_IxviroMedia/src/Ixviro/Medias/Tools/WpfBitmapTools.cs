@@ -79,8 +79,8 @@ namespace Ixviro.Medias.Tools
 
         /// <summary>
         /// The stride assumes 4 bytes per pixel and the result is declared as Bgra32. For example,
-        /// a width of 100 gives a stride of 400. A source stored in another pixel format is copied
-        /// as raw bytes without conversion.
+        /// a width of 100 gives a stride of 400. A source stored in another pixel format is
+        /// converted to Bgra32 before copying.
         /// </summary>
         public static BitmapSource GetClone(BitmapSource source, double dpiX, double dpiY)
         {
@@ -88,7 +88,8 @@ namespace Ixviro.Medias.Tools
             int height = source.PixelHeight;
             int stride = width * 4;
             byte[] bits = new byte[stride * height];
-            source.CopyPixels(bits, stride, 0);
+            BitmapSource converted = source.Format == PixelFormats.Bgra32 ? source : new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+            converted.CopyPixels(bits, stride, 0);
             return BitmapSource.Create(width, height, dpiX, dpiY, PixelFormats.Bgra32, null, bits, stride);
         }
 
@@ -273,7 +274,7 @@ namespace Ixviro.Medias.Tools
                 if (source1 == null) return;
                 int newWidth = 0, newHeight = 0;
 
-                if (source1.PixelWidth > source1.PixelHeight)
+                if (source1.PixelWidth * size.Height > source1.PixelHeight * size.Width)
                 {
                     newWidth = (int)size.Width;
                     newHeight = (int)(source1.PixelHeight * size.Width / source1.PixelWidth);
