@@ -73,8 +73,8 @@ namespace Ixviro.Media.Metadata.Exif
             if (Denominator != 0)
             {
                 // Packs the numerator in the low 32 bits and the denominator in the high; a
-                // negative numerator sign-extends and overwrites the high bits.
-                return ((ulong)this.Numerator) | ((ulong)Denominator << 32);
+                // negative numerator keeps its raw 32-bit pattern and stays in the low bits.
+                return ((ulong)(uint)this.Numerator) | ((ulong)Denominator << 32);
             }
             else
             {
