@@ -30,12 +30,12 @@ namespace Ixviro.Media.Tools
 			int w = size.Width;
 			int h = size.Height;
 
-			// Fits inside size by the longer side. For example, an 800x600 source at 200x200 gives
+			// Fits inside size by whichever side limits it. For example, an 800x600 source at 200x200 gives
 			// 200x150, and a 600x800 source gives 150x200.
 			if (isRatioPreserved)
 			{
 				double ratio = (double)original.Width / (double)original.Height;
-				if (ratio > 1)
+				if (ratio > (double)w / (double)h)
 				{
 					h = (int)((double)w / ratio);
 				}
