@@ -199,9 +199,9 @@ namespace Ixviro.Media.Metadata.Gps
 
             public static LongitudeLatitude FromDegrees(float latDegrees, float lonDegrees)
             {
-                // The input is in degrees, and multiplying by 3600 scales it. Example: 46.5 gives
-                // 167400.
-                return new LongitudeLatitude(latDegrees*3600, lonDegrees*3600);
+                // The input is in degrees and is kept in degrees; Set scales it to arc-seconds.
+                // Example: 46.5 stays 46.5.
+                return new LongitudeLatitude(latDegrees, lonDegrees);
             }
         }
 
@@ -620,13 +620,15 @@ namespace Ixviro.Media.Metadata.Gps
                             var lonNeg = degreesMinutesSecondsRegex[0].Groups["lonneg"].Value;
 
                             // This relies on the matched text containing degree and minute marks.
-                            // If either mark is absent, the split yields fewer parts and indexing
-                            // them throws.
+                            // If either mark is absent, the split yields fewer parts and the
+                            // string is rejected.
                             var divideLat = latitude.Split('°', '\'', '′');
+                            if (divideLat.Length < 3) { return false; }
                             var latDegree = divideLat[0];
                             var latMinute = divideLat[1];
                             var latSeconde = divideLat[2];
                             var divideLon = longitude.Split('°', '\'', '′');
+                            if (divideLon.Length < 3) { return false; }
                             var lonDegree = divideLon[0];
                             var lonMinute = divideLon[1];
                             var lonSeconde = divideLon[2];
@@ -891,10 +893,10 @@ namespace Ixviro.Media.Metadata.Gps
                 case "degreesMinutes":
                     {
                         var deg = this.ToDegreesMinutes();
-                        if (!withSpace) { sb.AppendFormat(numberFormat, "{0}°{1}'", deg.LatitudeDegrees, deg.LatitudeMinutes); }
+                        if (!withSpace) { sb.AppendFormat(numberFormat, "{0}{1}°{2}'", Latitude < 0 ? "-" : "", Math.Abs(deg.LatitudeDegrees), deg.LatitudeMinutes); }
                         if (!withSpace && !withHyphen) { sb.Append(","); }
                         if (withHyphen) { break; }
-                        sb.AppendFormat(numberFormat, "{0}°{1}'", deg.LongitudeDegrees, deg.LongitudeMinutes);
+                        sb.AppendFormat(numberFormat, "{0}{1}°{2}'", Longitude < 0 ? "-" : "", Math.Abs(deg.LongitudeDegrees), deg.LongitudeMinutes);
                         break;
                     }
                 case "degreesMinutesComp":
@@ -950,11 +952,11 @@ namespace Ixviro.Media.Metadata.Gps
                         if (!withSpace)
                         {
                             sb.AppendFormat(numberFormat, "{0}{1}{2}",
-                                deg.LatitudeDegrees >= 0 ? "+" : "-", Math.Abs(deg.LatitudeDegrees), deg.LatitudeMinutes);
+                                Latitude >= 0 ? "+" : "-", Math.Abs(deg.LatitudeDegrees), deg.LatitudeMinutes);
                         }
                         if (withHyphen) { break; }
                         sb.AppendFormat(numberFormat, "{0}{1}{2}",
-                            deg.LongitudeDegrees >= 0 ? "+" : "-", Math.Abs(deg.LongitudeDegrees), deg.LongitudeMinutes);
+                            Longitude >= 0 ? "+" : "-", Math.Abs(deg.LongitudeDegrees), deg.LongitudeMinutes);
                         break;
                     }
                 case "iso6709_3":
@@ -966,14 +968,14 @@ namespace Ixviro.Media.Metadata.Gps
                             // delimiters. Values that have fewer digits than the fixed widths
                             // expected by the ISO pattern will not be read back in the same way.
                             sb.AppendFormat(numberFormat, "{0}{1}{2}{3}",
-                                dms.LatitudeDegrees >= 0 ? "+" : "-",
+                                Latitude >= 0 ? "+" : "-",
                                 Math.Abs(dms.LatitudeDegrees),
                                 dms.LatitudeMinutes,
                                 dms.LatitudeSeconds);
                         }
                         if (withHyphen) { break; }
                         sb.AppendFormat(numberFormat, "{0}{1}{2}{3}",
-                            dms.LongitudeDegrees >= 0 ? "+" : "-",
+                            Longitude >= 0 ? "+" : "-",
                             Math.Abs(dms.LongitudeDegrees),
                             dms.LongitudeMinutes,
                             dms.LongitudeSeconds);
@@ -986,7 +988,7 @@ namespace Ixviro.Media.Metadata.Gps
                     if (!withSpace)
                     {
                         sb.AppendFormat(numberFormat, "{0}{1}{2}{3}",
-                            dmss.LatitudeDegrees >= 0 ? "+" : "-",
+                            Latitude >= 0 ? "+" : "-",
                             Math.Abs(dmss.LatitudeDegrees),
                             dmss.LatitudeMinutes,
                             dmss.LatitudeSeconds);
@@ -995,7 +997,7 @@ namespace Ixviro.Media.Metadata.Gps
                     if (!withHyphen)
                     {
                         sb.AppendFormat(numberFormat, "{0}{1}{2}{3}",
-                            dmss.LongitudeDegrees >= 0 ? "+" : "-",
+                            Longitude >= 0 ? "+" : "-",
                             Math.Abs(dmss.LongitudeDegrees),
                             dmss.LongitudeMinutes,
                             dmss.LongitudeSeconds);
