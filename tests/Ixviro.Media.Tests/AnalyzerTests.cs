@@ -65,18 +65,19 @@ namespace Ixviro.Media.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void SwfHeaderGivesStageSizeFrameRateAndFrameCount(bool compressed)
+        [InlineData(false, 24f)]
+        [InlineData(true, 24f)]
+        [InlineData(false, 29.5f)]
+        public void SwfHeaderGivesStageSizeFrameRateAndFrameCount(bool compressed, float rate)
         {
-            var stream = new MemoryStream(MediaFiles.Swf(compressed, 550, 400, 24, 120));
+            var stream = new MemoryStream(MediaFiles.Swf(compressed, 550, 400, rate, 120));
 
             var analyzer = Assert.IsType<SwfAnalyzer>(FileAnalyzer.GetFileAnalyzerFromStream(stream));
 
             Assert.Equal(compressed, analyzer.IsCompressed);
             Assert.Equal(10, analyzer.RuntimeVersion);
             Assert.Equal(new Size(550, 400), analyzer.MediaSize);
-            Assert.Equal(24f, analyzer.FrameRate);
+            Assert.Equal(rate, analyzer.FrameRate);
             Assert.Equal(120, analyzer.FrameCount);
         }
 

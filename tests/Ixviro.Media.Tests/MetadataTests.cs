@@ -100,6 +100,11 @@ namespace Ixviro.Media.Tests
             Assert.Equal(46.54985, double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.Equal(-6.96435, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.False(new GeoLocation().Set("somewhere"));
+
+            // Decimal degrees are stored once scaled, and a seconds pattern without marks is refused.
+            Assert.True(location.Set("46.5497 N 6.9643 E"));
+            Assert.Equal("46.5497,6.9643", location.ToString("longitudeLatitude"));
+            Assert.False(new GeoLocation().Set("46.5 N′6.9 E"));
         }
 
         [Fact]
@@ -111,6 +116,7 @@ namespace Ixviro.Media.Tests
 
             Assert.Equal(-0.5, double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.Equal(6, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.StartsWith("-030+6", new GeoLocation(latitude, new Coordinate(6, 0, 0)).ToString("iso6709_2"));
         }
     }
 }
