@@ -827,14 +827,9 @@ namespace Ixviro.Cooltweak.Editor
                     MessageBox.Show(data.Message, data.Title);
                     break;
 
-                // the server ends this run after telling the user why, on the application's
-                // dispatcher: a call made on a worker thread raises this handler there
+                // the server ends this run after telling the user why
                 case ApiResponseActions.Terminate:
-                    Dispatcher.Invoke(new Action(() =>
-                    {
-                        MessageBox.Show(e.Value.Data);
-                        ShutdownApplication(0);
-                    }));
+                    EndOnDispatcher(e.Value.Data);
                     break;
             }
         }
@@ -863,17 +858,25 @@ namespace Ixviro.Cooltweak.Editor
             if (eye != coub)
                 ConfigurationManager.SetUserSecuredEntry(entryName, eye.ToSecureString(), UserEntryScopes.Application);
 
-            // a licence the server forbids ends the editor, on the application's dispatcher whatever
-            // thread made the call; Forbidden is tested as a flag, so it ends it even when combined
-            // with other statuses
+            // a licence the server forbids ends the editor; Forbidden is tested as a flag, so it
+            // ends it even when combined with other statuses
             if (e.Value.Value.HasFlag(LicenceValidationStatus.Forbidden))
             {
-                Dispatcher.Invoke(new Action(() =>
-                {
-                    MessageBox.Show(e.Value.Value.ToString("G"));
-                    ShutdownApplication(0);
-                }));
+                EndOnDispatcher(e.Value.Value.ToString("G"));
             }
+        }
+
+        /// <summary>
+        /// Tells the user why and ends the editor, on the application's dispatcher: a call made on
+        /// a worker thread raises the server's handlers there.
+        /// </summary>
+        private void EndOnDispatcher(string message)
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                MessageBox.Show(message);
+                ShutdownApplication(0);
+            }));
         }
 
         /// <summary>

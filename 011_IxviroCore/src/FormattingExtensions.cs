@@ -194,9 +194,10 @@ namespace Ixviro.Core
                     minValue = typeMinValue;
             }
 
+            double typeMaxValue = 0;
             if (currTypeMaxValue != null)
             {
-                double typeMaxValue = (double)Convert.ChangeType(currTypeMaxValue.GetValue(null), typeof(double));
+                typeMaxValue = (double)Convert.ChangeType(currTypeMaxValue.GetValue(null), typeof(double));
 
                 if (typeMaxValue < maxValue)
                     maxValue = typeMaxValue;
@@ -209,7 +210,7 @@ namespace Ixviro.Core
             else if (result > maxValue)
                 result = maxValue;
 
-            if (currTypeMaxValue != null && result >= (double)Convert.ChangeType(currTypeMaxValue.GetValue(null), typeof(double)))
+            if (currTypeMaxValue != null && result >= typeMaxValue)
                 return (T)currTypeMaxValue.GetValue(null);
 
             // For integral targets ChangeType rounds to nearest, with halves to even, instead of

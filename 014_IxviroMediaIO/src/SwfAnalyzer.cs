@@ -5,7 +5,6 @@ using Ixviro.Core.Enums;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -136,13 +135,9 @@ namespace Ixviro.Media.IO
                 this.mediaSize = new Size(SwfAnalyzer.TwipsToPixels(rect.XMax), SwfAnalyzer.TwipsToPixels(rect.YMax));
                 ushort num1 = reader.Read();
                 ushort num2 = reader.Read();
-                float result;
                 // The rate is 8.8 fixed point: num2 is the whole part and num1 the 256ths. For
-                // example, num2 = 24 and num1 = 128 give 24.5. InvariantCulture keeps the period
-                // as the decimal separator under any locale. If parsing fails, frameRate keeps its
-                // previous value.
-                if (float.TryParse((num2 + num1 / 256f).ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, (IFormatProvider)CultureInfo.InvariantCulture, out result))
-                    this.frameRate = result;
+                // example, num2 = 24 and num1 = 128 give 24.5.
+                this.frameRate = num2 + num1 / 256f;
                 this.frameCount = reader.ReadUInt16();
                 // This is set only after every read succeeds, so a failed run is retried on the
                 // next property access.

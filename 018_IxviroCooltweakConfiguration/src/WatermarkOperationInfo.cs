@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Ixviro.Core;
 using Ixviro.Core.Enums;
-using Ixviro.Core.Exceptions;
 using Ixviro.Core.Serializers;
 using Ixviro.Media;
 using System.Collections;

@@ -40,12 +40,6 @@ namespace Ixviro.Core
 			{
 				var ipCollection = ipSet.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-				if (ipCollection.Length == 0)
-				{
-					this.rules.Clear();
-					return;
-				}
-
 				foreach (var ip in ipCollection)
 				{
 					// A hyphen marks a range, and anything else is parsed as a single address.

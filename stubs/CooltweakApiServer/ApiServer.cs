@@ -228,15 +228,14 @@ namespace CooltweakApiServer
                                      .OrderByDescending(p => new Version(p.Package.Version)).FirstOrDefault();
                     if (pack == null)
                         return Error(404, "No language pack for the culture '" + wanted + "'");
-                    using (MD5 md5 = MD5.Create())
-                        result = new DownloadLanguagePackResponseData
-                        {
-                            PackageId = pack.Package.Id,
-                            Culture = pack.Package.Culture.Name,
-                            Data = pack.Bytes,
-                            DataLength = pack.Bytes.Length,
-                            DataHash = BitConverter.ToString(md5.ComputeHash(pack.Bytes)).Replace("-", "")
-                        };
+                    result = new DownloadLanguagePackResponseData
+                    {
+                        PackageId = pack.Package.Id,
+                        Culture = pack.Package.Culture.Name,
+                        Data = pack.Bytes,
+                        DataLength = pack.Bytes.Length,
+                        DataHash = Md5Hex(pack.Bytes)
+                    };
                     break;
                 case ApiActions.FeedbackReport:
                     result = new FeedbackReportResponseData { Message = "Feedback report #" + Keep(feedbackReports, data) + " received" };
@@ -267,6 +266,13 @@ namespace CooltweakApiServer
         private static ApiResponse Error(int code, string message)
         {
             return new ApiResponse { IsSuccess = false, Code = code, Message = message, Error = message };
+        }
+
+        /// <summary>An MD5 digest as hexadecimal digits, as the client checks a download.</summary>
+        private static string Md5Hex(byte[] bytes)
+        {
+            using (MD5 md5 = MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", "");
         }
 
         private static int Keep(List<JObject> reports, JObject report)
@@ -320,8 +326,7 @@ namespace CooltweakApiServer
                 FormWidth = 800,
                 FormHeight = 600
             };
-            using (MD5 md5 = MD5.Create())
-                package.CheckSum = BitConverter.ToString(md5.ComputeHash(setup)).Replace("-", "");
+            package.CheckSum = Md5Hex(setup);
             return new UpdateCheckResponseDataV3
             {
                 IsUpdateAvailable = isNeeded,

@@ -1,8 +1,5 @@
 using System.IO;
-using System.Text;
-using System.Xml.Linq;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.Configuration.Files;
 using Ixviro.Core;
 using Xunit;
 
@@ -19,12 +16,7 @@ namespace Ixviro.Cooltweak.Common.Tests
         {
             var file = Source("a.txt");
             var output = new OutputInfo { OutputMode = OutputInfo.OutputModes.Custom, NewFileRenameRule = new RenameOutputRule { Pattern = "<<name>>-new.<<extension>>" } };
-            var result = Run(LoadJob(Script("exit 0"), output, file));
-            var path = Path.Combine(root, "report_PDT.data");
-
-            // The engine's details click, then the editor's ViewActionReport.
-            new EngineProcessResultsXmlDocumentObject(result).SaveToXmlDocument().Save(path, Encoding.Unicode);
-            var report = new EngineProcessResultsXmlDocumentObject(XDocument.Load(path));
+            var report = ReadBackReport(Run(LoadJob(Script("exit 0"), output, file)));
 
             Assert.Equal(ExecutionStates.Success, report.ExecutionState);
             var fileResult = Assert.Single(report.Results);

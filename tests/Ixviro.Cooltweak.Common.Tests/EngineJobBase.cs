@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Xml.Linq;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
+using Ixviro.Cooltweak.Configuration.Files;
+using Ixviro.Core;
 
 namespace Ixviro.Cooltweak.Common.Tests
 {
@@ -18,6 +22,7 @@ namespace Ixviro.Cooltweak.Common.Tests
         protected readonly string root = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
         protected readonly string source;
         protected readonly string work;
+        private string pathBefore;
 
         protected EngineJobBase()
         {
@@ -27,6 +32,8 @@ namespace Ixviro.Cooltweak.Common.Tests
 
         public void Dispose()
         {
+            if (pathBefore != null)
+                Environment.SetEnvironmentVariable("PATH", pathBefore);
             Directory.Delete(root, true);
         }
 
@@ -101,6 +108,29 @@ namespace Ixviro.Cooltweak.Common.Tests
         {
             File.WriteAllText(path, "#!/bin/sh\n" + line + "\n");
             Process.Start("chmod", "+x " + path).WaitForExit();
+        }
+
+        /// <summary>
+        /// A shell script named as a Windows program, on the PATH until the test ends; the classes
+        /// that call this share the "CurrentDirectory" collection.
+        /// </summary>
+        protected void OnPath(string program, string line)
+        {
+            var bin = Directory.CreateDirectory(Path.Combine(root, "bin")).FullName;
+            Executable(Path.Combine(bin, program), line);
+            pathBefore = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + pathBefore);
+        }
+
+        /// <summary>
+        /// The engine's "Show details" saves the end report, and the editor's ViewActionReport
+        /// reads it back.
+        /// </summary>
+        protected EngineProcessResultsXmlDocumentObject ReadBackReport(ActionResult result)
+        {
+            var path = Path.Combine(root, "report_PDT.data");
+            new EngineProcessResultsXmlDocumentObject(result).SaveToXmlDocument().Save(path, Encoding.Unicode);
+            return new EngineProcessResultsXmlDocumentObject(XDocument.Load(path));
         }
 
         protected string Source(string name)

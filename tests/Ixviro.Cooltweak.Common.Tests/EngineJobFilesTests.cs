@@ -8,9 +8,9 @@ namespace Ixviro.Cooltweak.Common.Tests
 {
     /// <summary>
     /// The engine's job reaches its files: a move folder with a space, a resize in percent and an
-    /// event command with an embedded script. Jobs are built as in <see cref="EngineTests"/>.
+    /// event command with an embedded script. Jobs are built by <see cref="EngineJobBase"/>.
     /// </summary>
-    // One collection with OperatorPreviewTests: both set the process's current directory.
+    // One collection with the other classes that set the process's current directory or its PATH.
     [Collection("CurrentDirectory")]
     public class EngineJobFilesTests : EngineJobBase
     {
@@ -56,9 +56,7 @@ namespace Ixviro.Cooltweak.Common.Tests
         [Fact]
         public void AnEventCommandWithAnEmbeddedScriptRunsOnTheJobsFiles()
         {
-            var bin = Directory.CreateDirectory(Path.Combine(root, "bin")).FullName;
-            Executable(Path.Combine(bin, "powershell.exe"), "exec /bin/sh \"$4\"");
-            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            OnPath("powershell.exe", "exec /bin/sh \"$4\"");
             var events = Path.Combine(root, "events.txt");
             var script = new ScriptCommandOperationInfo { ScriptCommandType = ScriptCommandOperationInfo.ScriptCommandTypes.Powershell, IsEmbeddedScriptContent = true };
             script.SetActualScriptValue("printf '%s' {%FilePathes%} > '" + events + "'");

@@ -18,6 +18,11 @@ namespace Ixviro.Cooltweak.UI.Tests
     [Collection("Menu editor")]
     public class TweakEditingTests
     {
+        static TweakEditingTests()
+        {
+            UserFolders.PointAtATemporaryFolder();
+        }
+
         [Fact]
         public void AResizeTweakPickedForANewMenuIsEditedSavedAndReloaded()
         {

@@ -112,11 +112,12 @@ namespace Ixviro.Media.Tests
         {
             // Half a degree south, and a longitude of whole degrees beside a latitude with minutes.
             var latitude = new Coordinate(0, 30, 0) { IsNegative = true };
-            var parts = new GeoLocation(latitude, new Coordinate(6, 0, 0)).ToString("longitudeLatitude").Split(',');
+            var location = new GeoLocation(latitude, new Coordinate(6, 0, 0));
+            var parts = location.ToString("longitudeLatitude").Split(',');
 
             Assert.Equal(-0.5, double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.Equal(6, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
-            Assert.StartsWith("-030+6", new GeoLocation(latitude, new Coordinate(6, 0, 0)).ToString("iso6709_2"));
+            Assert.StartsWith("-030+6", location.ToString("iso6709_2"));
         }
     }
 }

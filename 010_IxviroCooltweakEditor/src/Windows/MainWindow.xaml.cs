@@ -732,7 +732,6 @@ namespace Ixviro.Cooltweak.Editor.Windows
 
                 item.IsSelected = true;
             }
-            ViewModel.HasUnsavedChanges = true;
         }
 
         private void CommandActionUndo_MouseDown(object sender, MouseButtonEventArgs e)

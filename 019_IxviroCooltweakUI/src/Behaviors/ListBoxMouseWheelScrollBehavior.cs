@@ -58,6 +58,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
             // A ListBox without a ScrollViewer in its template leaves the event untouched.
             var scrollViewer = listbox.GetFirstChildOfType<ScrollViewer>();
             if (scrollViewer == null) return;
+            //Prevent real scrool --> we always scroll the whole item!
             e.Handled = true;
 
             //Scroll ByPage
@@ -121,9 +122,6 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     return;
                 }
             }
-
-            //Prevent real scrool --> we always scroll the whole item!
-            e.Handled = true;
         }
 
         #endregion

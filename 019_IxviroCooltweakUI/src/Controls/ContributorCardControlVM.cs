@@ -221,16 +221,8 @@ namespace Ixviro.Cooltweak.UI.Controls
                 var diff = now.Subtract(fileInfo.CreationTimeUtc);
                 if (diff.TotalHours > 12)
                 {
-                    LoadProfileFromUrlAsync(path, localFile, (status) =>
-                    {
-                        if (status)
-                        {
-                            bvmThis.SetProfilePicture(localFile);
-                            return;
-                        }
-                        // A failed refresh keeps showing the old cached file.
-                        bvmThis.SetProfilePicture(localFile);
-                    });
+                    // The cached file stays shown whether or not the refresh succeeds.
+                    LoadProfileFromUrlAsync(path, localFile, (status) => bvmThis.SetProfilePicture(localFile));
                 }
                 return;
             }

@@ -169,11 +169,7 @@ namespace Ixviro.Media.IO
         /// <returns>32 bit signed number</returns>
         protected Int32 ReadInt32()
         {
-            var sizeInByte = 4;
-            Int32 readingValue = 0;
-            for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += unchecked((Int32)(UInt32)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte()));
-            return readingValue;
+            return unchecked((Int32)ReadUInt32());
         }
 
         /// <summary>

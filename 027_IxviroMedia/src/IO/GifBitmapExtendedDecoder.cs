@@ -38,7 +38,7 @@ namespace Ixviro.Media.IO {
                 IsGlobalColorTableEnabled = hasGlobalColorTable;
                 // The low 3 bits N give a table of 2^(N+1) entries of 3 bytes each; for example, N
                 // = 7 gives 256 entries and skips 768 bytes.
-                var colors = hasGlobalColorTable ? (x & 0x7) + 1 : 0;
+                var colors = (x & 0x7) + 1;
 
                 GlobalColorTableSize = hasGlobalColorTable ? (Int32)Math.Pow(2, colors) : 0;
                 if (GlobalColorTableSize > 0)

@@ -129,17 +129,10 @@ namespace Ixviro.Media.IO
 
                 // FPS
                 ushort fpsa = reader.ReadByte();
-                // Frame rate is 8.8 fixed point with the fractional byte first; bytes 0 then 24
-                // give "24.0".
+                // Frame rate is 8.8 fixed point with the fractional byte first; bytes 128 then 24
+                // give 24.5.
                 ushort fpsb = reader.ReadByte();
-
-                float frameRate;
-                // Invariant culture keeps the dot as decimal separator; on parse failure the rate
-                // keeps its earlier value.
-                if (float.TryParse((fpsb + fpsa / 256f).ToString("R", System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out frameRate))
-                {
-                    FrameRate = frameRate;
-                }
+                FrameRate = fpsb + fpsa / 256f;
 
                 // Frame count
                 FrameCount = reader.ReadByte() | (reader.ReadByte() << 8);

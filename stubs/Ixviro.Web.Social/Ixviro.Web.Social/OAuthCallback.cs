@@ -7,9 +7,9 @@ namespace Ixviro.Web.Social
     internal static class OAuthCallback
     {
         /// <summary>True when the address carries both values.</summary>
-        internal static bool TryRead(string url, out string token, out string verifier)
+        internal static bool TryRead(string url)
         {
-            token = verifier = null;
+            string token = null, verifier = null;
             Uri uri;
             if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url, UriKind.Absolute, out uri)) return false;
             foreach (string part in uri.Query.TrimStart('?').Split('&'))

@@ -26,8 +26,7 @@ namespace Ixviro.Web.Social
         /// <summary>Reads the authorized request token from the sign-in page's callback address.</summary>
         public bool TryParse(string url, out OAuthAuthorizedRequestToken requestToken)
         {
-            string token, verifier;
-            requestToken = OAuthCallback.TryRead(url, out token, out verifier) ? new OAuthAuthorizedRequestToken() : null;
+            requestToken = OAuthCallback.TryRead(url) ? new OAuthAuthorizedRequestToken() : null;
             return requestToken != null;
         }
 

@@ -63,14 +63,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (MemoryStream buffer = new MemoryStream())
-            {
-                encoder.Save(buffer);
-                using (FileStream targetStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
-                {
-                    buffer.WriteTo(targetStream);
-                }
-            }
+            SaveEncoder(encoder, file.FullName);
 
             file.File.Format = FileFormat.Get(format);
 

@@ -112,6 +112,21 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
         protected abstract FileProcessingResults ProcessFileInternal(EngineFileMetaInfo file, EngineContext context);
 
+        /// <summary>
+        /// Encodes into memory first, so a save that throws leaves the file at path as it was.
+        /// </summary>
+        protected static void SaveEncoder(System.Windows.Media.Imaging.BitmapEncoder encoder, string path)
+        {
+            using (var buffer = new MemoryStream())
+            {
+                encoder.Save(buffer);
+                using (var target = new FileStream(path, FileMode.Create, FileAccess.Write))
+                {
+                    buffer.WriteTo(target);
+                }
+            }
+        }
+
 
         protected class FileProcessingResults
         {

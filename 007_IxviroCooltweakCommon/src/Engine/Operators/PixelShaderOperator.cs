@@ -65,14 +65,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 			}
 			
 			// Overwrites the source file; the output may be PNG even if the name says otherwise.
-			using(var buffer = new MemoryStream())
-			{
-				encoder.Save(buffer);
-				using(var fs = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
-				{
-					buffer.WriteTo(fs);
-				}
-			}
+			SaveEncoder(encoder, file.FullName);
 
 			// The recorded format is updated to match what was written, so later operators see
 			// TIFF or PNG.

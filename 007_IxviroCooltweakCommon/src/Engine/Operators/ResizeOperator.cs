@@ -351,14 +351,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (var buffer = new MemoryStream())
-            {
-                encoder.Save(buffer);
-                using (var fStream = new FileStream(destination, FileMode.Create, FileAccess.Write))
-                {
-                    buffer.WriteTo(fStream);
-                }
-            }
+            SaveEncoder(encoder, destination);
 
             // Update encoding info
             file.File.Format = FileFormat.Get(processingFormat);

@@ -395,11 +395,9 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 								throw new LocalizedMessagesBaseException("Script process timed out!", timeoutMessage, timeoutMessage);
 							}
-
-							ps.WaitForExit();
 						}
-						else
-							ps.WaitForExit();
+
+						ps.WaitForExit();
 
 						var exitCode = ps.ExitCode;
 						var stdoutContent = stdout.ToString();

@@ -156,14 +156,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            using (var buffer = new MemoryStream())
-            {
-                encoder.Save(buffer);
-                using (var destinationStream = new FileStream(file.FullName, FileMode.Create, FileAccess.Write))
-                {
-                    buffer.WriteTo(destinationStream);
-                }
-            }
+            SaveEncoder(encoder, file.FullName);
 
             file.File.Format = FileFormat.Get(fileFormat);
 

@@ -237,7 +237,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                 if (mapField == null) return;
                 mapField.MetaValue = value;
                 var gpsLocation = new GeoLocation();
-                ViewModel.UpdateGpsFieldLocation(!string.IsNullOrEmpty(value) && gpsLocation.Set(value) ? gpsLocation : null);
+                ViewModel.UpdateGpsFieldLocation(gpsLocation.Set(value) ? gpsLocation : null);
                 return;
             }
 

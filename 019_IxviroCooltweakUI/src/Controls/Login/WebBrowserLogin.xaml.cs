@@ -177,7 +177,6 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
                 return;
             }
 
-            if (ViewModel == null) return;
             if (ViewModel.OnBrowserDocumentLoaded(Browser))
             {
                 return;

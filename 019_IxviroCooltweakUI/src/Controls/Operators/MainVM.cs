@@ -454,7 +454,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
                 // With a matching step the message is formatted with its localized type name;
                 // otherwise it falls back to the message's ObjectId.
-                messageText = Translator.GetString(message.Code).Fmt(target != null ? Translator.GetString("OperationTitle_{0}".Fmt(target.OperationType)) : message.ObjectId);
+                messageText = Translator.GetString(message.Code).Fmt(target != null ? target.Label : message.ObjectId);
 
                 // Several steps of the same type can yield the same text, so duplicates are shown
                 // only once.

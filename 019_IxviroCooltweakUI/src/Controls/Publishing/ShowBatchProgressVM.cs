@@ -348,14 +348,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
             if (!results.IsSuccess)
             {
-                OnError(new InteractiveWorkflowVM.DialogErrorInfo("Web/Error/ProcessingFilesAborted", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
-                {
-                    Error = results.Error,
-                    IsModal = true,
-                    Title = Translator.GetString("_ProcessingProcessingAbortedTitle"),
-                    MessageButtons = UserMessageBoxVM.DialogButtons.Ok,
-                    Description = ProviderWebException.GetDescription(ProviderWebException.ErrorTypes.Undefined)
-                });
+                OnError(GetProcessingErrorDialog(results.Error));
 
                 return;
             }
@@ -480,9 +473,6 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
         private void OnProcessDocumentsAsyncDone(AsyncMethodResults<string> results)
         {
-            InteractiveWorkflowVM.DialogErrorInfo dialogErrorInfo;
-            IUserInteractiveProvider userInteractiveProvider;
-
             // Processing is over, so cancelling is no longer possible.
             IsCancelButtonVisible = false;
             IsCancelButtonEnabled = false;
@@ -523,40 +513,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
             if (!results.IsSuccess)
             {
-                dialogErrorInfo = null;
-
-                // Try to get an specific Error dialog from the provider
-                userInteractiveProvider = Provider as IUserInteractiveProvider;
-
-                if (userInteractiveProvider != null)
-                {
-                    dialogErrorInfo = userInteractiveProvider.GetErrorDialog(results.Error);
-                }
-
-                ProviderWebException webEx = results.Error as ProviderWebException;
-
-                // If an error dialog was not retrieved the create a generic one
-                if (dialogErrorInfo == null)
-                {
-                    dialogErrorInfo = new InteractiveWorkflowVM.DialogErrorInfo("Web/Error/ProcessingFilesAborted", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
-                    {
-                        Error = results.Error,
-                        IsModal = true,
-                        Title = Translator.GetString("_ProcessingProcessingAbortedTitle"),
-                        MessageButtons = UserMessageBoxVM.DialogButtons.Ok
-                    };
-
-                    if (webEx != null)
-                    {
-                        dialogErrorInfo.Description = ProviderWebException.GetDescription(webEx.ErrorType);
-                    }
-                    else
-                    {
-                        dialogErrorInfo.Description = ProviderWebException.GetDescription(ProviderWebException.ErrorTypes.Undefined);
-                    }
-                }
-
-                OnError(dialogErrorInfo);
+                OnError(GetProcessingErrorDialog(results.Error));
 
                 return;
             }
@@ -575,16 +532,50 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             IsNextStepVisible = true;
             IsNextStepEnabled = true;
 
-            // Any document not processed (aborted, in error or waiting) marks the run as partial;
-            // otherwise the panel reports success.
-            if (Documents.Count(d => d.State != BatchDocumentVM.States.Processed) > 0)
+            // Some document was not processed (aborted, in error or waiting; all processed
+            // returned above), so the run is partial.
+            ErrorPanelMessage = Translator.GetString("_BatchPublishDocumentsPartiallyProcessed");
+        }
+
+        /// <summary>
+        /// The provider's own dialog for a failed processing, else a generic one.
+        /// </summary>
+        private InteractiveWorkflowVM.DialogErrorInfo GetProcessingErrorDialog(Exception error)
+        {
+            InteractiveWorkflowVM.DialogErrorInfo dialogErrorInfo = null;
+
+            // Try to get an specific Error dialog from the provider
+            IUserInteractiveProvider userInteractiveProvider = Provider as IUserInteractiveProvider;
+
+            if (userInteractiveProvider != null)
             {
-                ErrorPanelMessage = Translator.GetString("_BatchPublishDocumentsPartiallyProcessed");
+                dialogErrorInfo = userInteractiveProvider.GetErrorDialog(error);
             }
-            else
+
+            ProviderWebException webEx = error as ProviderWebException;
+
+            // If an error dialog was not retrieved the create a generic one
+            if (dialogErrorInfo == null)
             {
-                ErrorPanelMessage = Translator.GetString("_ProcessingCompletedSuccessfully");
+                dialogErrorInfo = new InteractiveWorkflowVM.DialogErrorInfo("Web/Error/ProcessingFilesAborted", InteractiveWorkflowVM.DialogErrorInfo.Severities.Error)
+                {
+                    Error = error,
+                    IsModal = true,
+                    Title = Translator.GetString("_ProcessingProcessingAbortedTitle"),
+                    MessageButtons = UserMessageBoxVM.DialogButtons.Ok
+                };
+
+                if (webEx != null)
+                {
+                    dialogErrorInfo.Description = ProviderWebException.GetDescription(webEx.ErrorType);
+                }
+                else
+                {
+                    dialogErrorInfo.Description = ProviderWebException.GetDescription(ProviderWebException.ErrorTypes.Undefined);
+                }
             }
+
+            return dialogErrorInfo;
         }
         #endregion DocumentsProcessing
         #endregion Private Methods

@@ -1047,8 +1047,6 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
                         vitem.IsSelected = true;
                     }
                 }
-
-                ViewModel.HasUnsavedChanges = true;
             }
         }
 

@@ -327,7 +327,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 else
                 {
-                    latGeo.Set(new LongitudeLatitude(latDegrees, 0));
+                    latGeo.Set(LongitudeLatitude.FromDegrees(latDegrees, 0));
                 }
 
                 var lonGeo = new GeoLocation();
@@ -341,7 +341,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 else
                 {
-                    lonGeo.Set(new LongitudeLatitude(0, lonDegrees));
+                    lonGeo.Set(LongitudeLatitude.FromDegrees(0, lonDegrees));
                 }
                 Set(new LongitudeLatitude(latGeo.ToLongitudeLatitude().Latitude, lonGeo.ToLongitudeLatitude().Longitude));
                 return;

@@ -228,7 +228,7 @@ namespace Ixviro.Media.Metadata.Gps
                     }
                     else
                     {
-                        gl1.Set(new LongitudeLatitude( //
+                        gl1.Set(LongitudeLatitude.FromDegrees( //
                             latDegrees, //
                             0));
                     }
@@ -254,7 +254,7 @@ namespace Ixviro.Media.Metadata.Gps
                     }
                     else
                     {
-                        gl2.Set(new LongitudeLatitude( //
+                        gl2.Set(LongitudeLatitude.FromDegrees( //
                             0, //
                             longDegrees));
                     }
@@ -595,7 +595,7 @@ namespace Ixviro.Media.Metadata.Gps
             /// <summary>
             /// Constructs a <see cref="LongitudeLatitude"/> object from a set of coordinates.
             /// </summary>
-            public static LongitudeLatitude FromDegrees(float latDegrees, float lonDegrees) { return new LongitudeLatitude(latDegrees * 3600, lonDegrees * 3600); }
+            public static LongitudeLatitude FromDegrees(float latDegrees, float lonDegrees) { return new LongitudeLatitude(latDegrees, lonDegrees); }
         }
 
         /// <summary>
