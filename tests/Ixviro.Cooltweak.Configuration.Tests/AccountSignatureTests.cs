@@ -6,7 +6,7 @@ using Xunit;
 namespace Ixviro.Cooltweak.Configuration.Tests
 {
     /// <summary>
-    /// The account window's instance signature in this unsigned build (issue 24). A part of
+    /// The account window's instance signature in this unsigned build. A part of
     /// SettingsTests, so it shares its temporary user folders.
     /// </summary>
     public partial class SettingsTests

@@ -4,7 +4,7 @@ using Xunit;
 namespace Ixviro.Cooltweak.Configuration.Tests
 {
     /// <summary>
-    /// The editor's first start (issue 12). A part of SettingsTests, so it shares its temporary
+    /// The editor's first start. A part of SettingsTests, so it shares its temporary
     /// user folders and never runs beside its tests on the one current configuration.
     /// </summary>
     public partial class SettingsTests

@@ -4,7 +4,7 @@ using Xunit;
 namespace Ixviro.Cooltweak.Configuration.Tests
 {
     /// <summary>
-    /// The operators' settings (issue 22). A part of SettingsTests: the sizes are read through the
+    /// The operators' settings. A part of SettingsTests: the sizes are read through the
     /// current configuration's user preferences, in its temporary user folders.
     /// </summary>
     public partial class SettingsTests

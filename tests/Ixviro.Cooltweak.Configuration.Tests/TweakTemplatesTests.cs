@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Ixviro.Cooltweak.Configuration.Tests
 {
-    /// <summary>The tweak picker's templates in the application settings (issue 21).</summary>
+    /// <summary>The tweak picker's templates in the application settings.</summary>
     public class TweakTemplatesTests
     {
         /// <summary>Each category as the picker reads it: its type, label and templates.</summary>

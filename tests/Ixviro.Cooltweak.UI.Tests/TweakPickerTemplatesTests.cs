@@ -10,7 +10,7 @@ namespace Ixviro.Cooltweak.UI.Tests
     public class MenuEditorCollection { }
 
     /// <summary>
-    /// The menu editor's tweak picker over the shipped application settings (issue 21), apart from
+    /// The menu editor's tweak picker over the shipped application settings, apart from
     /// the other tests that make the user's settings file; the user's folders are pointed at a
     /// temporary folder first.
     /// </summary>
