@@ -123,11 +123,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                 {
                     ProcessingState = state;
 
-                    var currentState = ProcessingState;
-
                     // Entering Processing starts a fresh timing: the start is reset and the end
                     // cleared, so a re-run item measures only its latest run.
-                    if (currentState == ProcessingStates.Processing)
+                    if (ProcessingState == ProcessingStates.Processing)
                     {
                         StartDate = DateTime.Now;
                         EndDate = null;

@@ -57,9 +57,7 @@ namespace Ixviro.Cooltweak.Common.Engine {
                                       (keepCurrentFormat ? currentFile.Format : initialFile.Format).IsCompressionSupported;
 
             if (!keepCurrentFormat || compressionRequired) {
-                var mediaType = currentFile.Format.MediaType;
-
-                if (mediaType == MediaTypes.Image) {
+                if (currentFile.Format.MediaType == MediaTypes.Image) {
                     formatProcessed = true;
 
                     // With keepCurrentFormat false, this branch is reached only when compression
@@ -390,9 +388,7 @@ namespace Ixviro.Cooltweak.Common.Engine {
             saveDiag.Title = Translator.GetString("FileDialogSaveImageTitle");
             saveDiag.ValidateNames = true;
 
-            var result = saveDiag.ShowDialog();
-
-            if (result == true) {
+            if (saveDiag.ShowDialog() == true) {
                 if (File.Exists(saveDiag.FileName)) {
                     File.Delete(saveDiag.FileName);
                 }

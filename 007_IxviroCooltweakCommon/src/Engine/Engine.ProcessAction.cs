@@ -324,9 +324,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                     {
                         // The folder to open is taken from the first command's output path. All
                         // outputs are treated as sharing that directory.
-                        var newFilesDirectory = Path.GetDirectoryName(((FileExecutionResult)result.Commands[0]).OutputFilePath);
+                        var newFilesDirectory = Path.GetDirectoryName(result.Commands[0].OutputFilePath);
 
-                        if (Directory.Exists(newFilesDirectory) && !String.IsNullOrEmpty(((FileExecutionResult)result.Commands[0]).OutputFilePath))
+                        if (Directory.Exists(newFilesDirectory) && !String.IsNullOrEmpty(result.Commands[0].OutputFilePath))
                         {
                             if (outputOptions.NewFileMoveRule.IsNewWindowOpened)
                                 Process.Start(newFilesDirectory);
@@ -371,7 +371,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                 if (asyncCommandResults != null)
                     foreach (var commandResult in asyncCommandResults)
-                        foreach (var path in ((FileExecutionResult)commandResult).TemporaryFiles)
+                        foreach (var path in commandResult.TemporaryFiles)
                             paths.Add(path);
 
                 // The event commands' temporary files (an embedded script) go with them.

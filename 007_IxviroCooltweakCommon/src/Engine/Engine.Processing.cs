@@ -109,11 +109,9 @@ namespace Ixviro.Cooltweak.Common.Engine
                     }
                     else
                     {
-                        var g = Guid.NewGuid();
-
                         // Processing output will be appended as a random folder to the
                         // user' working directory
-                        var randomFolder = g.ToString("N");
+                        var randomFolder = Guid.NewGuid().ToString("N");
                         // Each file gets its own folder under the working directory, named from a
                         // new Guid, so files in the same batch that share a name do not collide.
                         // This path is also what gets deleted if extraction or an operator fails.

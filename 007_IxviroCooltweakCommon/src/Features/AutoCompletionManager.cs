@@ -431,9 +431,7 @@ namespace Ixviro.Cooltweak.Common.Features
                             case CompletionFilters.Suggestions:
                                 // get custom keyword suggestions
 
-                                MetaTypes metaType = context.MetaType;
-
-                                if(metaType == MetaTypes.Keywords)
+                                if(context.MetaType == MetaTypes.Keywords)
                                 {
                                     // Matching is a case-insensitive substring test, and an empty
                                     // word matches every colour keyword.

@@ -12,7 +12,7 @@ namespace Ixviro.Cooltweak.Common.Features
 
             // A parser returning null falls back to UnknownFileMetaData, so MetaData is never null
             // after this call.
-            _FileInfo.MetaData = FileMetaDataParser.Parse(filePath) ?? (FileMetaData)new UnknownFileMetaData(filePath);
+            _FileInfo.MetaData = FileMetaDataParser.Parse(filePath) ?? new UnknownFileMetaData(filePath);
 
             return _FileInfo;
         }

@@ -258,9 +258,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
                 return null;
             }
 
-            TableQuery<DbMetaValue> query = GetMetaValueByCriteria(metaType, word, excludedWords, culture);
-
-            return query.OrderBy(e => e.Label).Take(maxCount).ToList();
+            return GetMetaValueByCriteria(metaType, word, excludedWords, culture).OrderBy(e => e.Label).Take(maxCount).ToList();
         }
 
         /// <summary>
@@ -276,9 +274,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
                 return null;
             }
 
-            TableQuery<DbMetaValue> query = GetMetaValueByCriteria(metaType, word, excludedWords, culture);
-
-            return query.OrderByDescending(e => e.UseCount).OrderByDescending(e => e.DateLastUse).Take(maxCount).ToList();
+            return GetMetaValueByCriteria(metaType, word, excludedWords, culture).OrderByDescending(e => e.UseCount).OrderByDescending(e => e.DateLastUse).Take(maxCount).ToList();
         }
 
         /// <summary>
@@ -294,9 +290,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
                 return null;
             }
 
-            TableQuery<DbMetaValue> query = GetMetaValueByCriteria(metaType, word, excludedWords, culture);
-
-            return query.OrderByDescending(e => e.DateLastUse).OrderByDescending(e => e.UseCount).Take(maxCount).ToList();
+            return GetMetaValueByCriteria(metaType, word, excludedWords, culture).OrderByDescending(e => e.DateLastUse).OrderByDescending(e => e.UseCount).Take(maxCount).ToList();
         }
 
         /// <summary>

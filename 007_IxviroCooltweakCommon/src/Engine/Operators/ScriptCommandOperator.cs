@@ -404,9 +404,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
 						ps.Dispose();
 
-						var resultExitCodeString = "Result(Code): " + exitCode;
-
-						Trace(resultExitCodeString, false, file, context);
+						Trace("Result(Code): " + exitCode, false, file, context);
 						Trace("Output: " + stdoutContent, false, file, context);
 
 						// handle err-exceptions
@@ -910,7 +908,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 						}
 					case MacroPatterns.OperationId:
 						{
-							values.Add(macro, ((OperationInfo)Parameters).InternalId.ToString());
+							values.Add(macro, Parameters.InternalId.ToString());
 							break;
 						}
 					case MacroPatterns.ParamLogFilePath:
@@ -1159,7 +1157,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 			{
 				var columns = new List<string>();
 
-				var date = DateTime.Now; columns.Add(date.ToString("__MM-dd__HH:mm:ss.fff"));
+				columns.Add(DateTime.Now.ToString("__MM-dd__HH:mm:ss.fff"));
 				columns.Add(file == null ? "" : file.Name);
 				columns.Add(text);
 

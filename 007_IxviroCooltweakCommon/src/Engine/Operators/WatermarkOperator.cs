@@ -631,8 +631,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                         if (yMargin != 0)
                         {
-                            var dy = yMargin / size.Height;
-                            viewport.Y += dy;
+                            viewport.Y += yMargin / size.Height;
                         }
                     }
                     else if (Parameters.TileMode == WatermarkOperationInfo.WatermarkTileModes.TileY)
@@ -646,8 +645,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
                         if (xMargin != 0)
                         {
-                            var dx = xMargin / size.Width;
-                            viewport.X += dx;
+                            viewport.X += xMargin / size.Width;
                         }
                     }
                 }
