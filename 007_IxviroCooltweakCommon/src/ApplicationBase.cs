@@ -23,7 +23,7 @@ namespace Ixviro.Cooltweak.Common
             add
             {
                 EventHandler<EventArgs<System.Globalization.CultureInfo>> handler;
-                EventHandler<EventArgs<System.Globalization.CultureInfo>> value2;
+                EventHandler<EventArgs<System.Globalization.CultureInfo>> combined;
                 var current = this._cultureChangedEvent;
                 // Lock-free subscribe: builds a new combined delegate and swaps it in only if the
                 // field still holds the snapshot; if another thread changed it meanwhile, retry
@@ -31,23 +31,23 @@ namespace Ixviro.Cooltweak.Common
                 do
                 {
                     handler = current;
-                    value2 = (EventHandler<EventArgs<System.Globalization.CultureInfo>>)Delegate.Combine(handler, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs<System.Globalization.CultureInfo>>>(ref this._cultureChangedEvent, value2, handler);
+                    combined = (EventHandler<EventArgs<System.Globalization.CultureInfo>>)Delegate.Combine(handler, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs<System.Globalization.CultureInfo>>>(ref this._cultureChangedEvent, combined, handler);
                 }
                 while (current != handler);
             }
             remove
             {
                 EventHandler<EventArgs<System.Globalization.CultureInfo>> handler;
-                EventHandler<EventArgs<System.Globalization.CultureInfo>> value2;
+                EventHandler<EventArgs<System.Globalization.CultureInfo>> remaining;
                 var current = this._cultureChangedEvent;
                 // Same compare-and-swap loop as add; removing a handler that is not subscribed
                 // leaves the list unchanged and still ends the loop.
                 do
                 {
                     handler = current;
-                    value2 = (EventHandler<EventArgs<System.Globalization.CultureInfo>>)Delegate.Remove(handler, value);
-                    current = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs<System.Globalization.CultureInfo>>>(ref this._cultureChangedEvent, value2, handler);
+                    remaining = (EventHandler<EventArgs<System.Globalization.CultureInfo>>)Delegate.Remove(handler, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs<System.Globalization.CultureInfo>>>(ref this._cultureChangedEvent, remaining, handler);
                 }
                 while (current != handler);
             }

@@ -82,7 +82,7 @@ namespace Ixviro.Cooltweak.Common.Engine
 							break;
 						case OutputEventCommandInfo.MacroPatterns.FileDirectoryPathes:
 							//tüm dizinleri yolla
-							List<string> directories2 = new List<string>();
+							List<string> outputDirectories = new List<string>();
 							List<string> visitedDirectories = new List<string>();
 							foreach (EngineFileMetaInfo f in files)
 							{
@@ -95,12 +95,12 @@ namespace Ixviro.Cooltweak.Common.Engine
 									// folder (the product name), keeping the original casing of the
 									// first file seen in each folder. Two folders that differ only by
 									// case count once.
-									directories2.Add(Configuration.ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(f.FullName) + "\\" + InstallSettings.ProductName, eventCommand.Command.MacroPathDelimiter));
+									outputDirectories.Add(Configuration.ScriptCommandOperationInfo.GetFormattedPath(Path.GetDirectoryName(f.FullName) + "\\" + InstallSettings.ProductName, eventCommand.Command.MacroPathDelimiter));
 								}
 							}
 							// Sorted with the default culture comparer, so the order of paths in
 							// the command line is stable from run to run.
-							keywords.Add(macro, eventCommand.GetFormattedPathes(directories2.OrderBy(p => p).ToList()));
+							keywords.Add(macro, eventCommand.GetFormattedPathes(outputDirectories.OrderBy(p => p).ToList()));
 							break;
 						case OutputEventCommandInfo.MacroPatterns.FilePathes:
 							//üretilen dosyaları yolla

@@ -691,9 +691,9 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
         /// </returns>
         public DbMetaContextItem AddContextLocation(int contextId, GeoLocation location) {
             // The location row is stored first, even when contextId turns out not to exist.
-            DbMetaLocation dbMetaColor = AddLocationEntry(location);
+            DbMetaLocation dbMetaLocation = AddLocationEntry(location);
 
-            return AddContextLocation(contextId, dbMetaColor);
+            return AddContextLocation(contextId, dbMetaLocation);
         }
 
         /// <summary>
