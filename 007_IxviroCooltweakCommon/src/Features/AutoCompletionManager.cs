@@ -426,7 +426,7 @@ namespace Ixviro.Cooltweak.Common.Features
                                 break;
                             case CompletionFilters.Location:
                                 // get by location
-                                metaValues = repository.GetMetaValueEntriesByLocation(context.MetaType, context.Locations, 0.0001f, word, excludedWords, culture, maxCount);
+                                metaValues = repository.GetMetaValueEntriesByLocation(context.MetaType, context.Locations, SQLiteMetaDataRepository.DefaultGeoLocationRadius, word, excludedWords, culture, maxCount);
                                 break;
                             case CompletionFilters.Suggestions:
                                 // get custom keyword suggestions
