@@ -281,11 +281,11 @@ namespace Ixviro.Core
                         return Enum.Parse(type, value.ToString(), true);
                     }
 
-                    var text2 = ("" + value).ToLowerInvariant();
+                    var lowerValue = ("" + value).ToLowerInvariant();
                     // A case-insensitive name is accepted only when exactly one enum name matches
                     // it. Names differing only in case do not pass. Otherwise control falls
                     // through to Convert.ChangeType.
-                    if (Enum.GetNames(type).Count(name => name.ToLowerInvariant() == text2) == 1)
+                    if (Enum.GetNames(type).Count(name => name.ToLowerInvariant() == lowerValue) == 1)
                     {
                         return Enum.Parse(type, value.ToString(), true);
                     }

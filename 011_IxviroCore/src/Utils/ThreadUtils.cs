@@ -15,15 +15,13 @@ namespace Ixviro.Core.Utils
         /// <returns></returns>
         public static ThreadPoolInfo SetThreadPoolInfo(int? workerCount, int? ioCount)
         {
-            int miow = 0;
-            int mtow = 0;
-            int miio = 0;
-            int mtio = 0;
-            // The names are reversed from what they hold: mtow and mtio receive the minimums, and
-            // miow and miio receive the maximums.
-            ThreadPool.GetMinThreads(out mtow, out mtio);
-            ThreadPool.GetMaxThreads(out miow, out miio);
-            ThreadPoolInfo tpi_new = new ThreadPoolInfo(mtow, miow, mtio, miio);
+            int maxWorker = 0;
+            int minWorker = 0;
+            int maxIO = 0;
+            int minIO = 0;
+            ThreadPool.GetMinThreads(out minWorker, out minIO);
+            ThreadPool.GetMaxThreads(out maxWorker, out maxIO);
+            ThreadPoolInfo tpi_new = new ThreadPoolInfo(minWorker, maxWorker, minIO, maxIO);
             // A supplied count is used as both minimum and maximum, which pins the pool to that
             // size. A null keeps the current value. The return values of these calls are not
             // checked.
@@ -31,7 +29,7 @@ namespace Ixviro.Core.Utils
             ThreadPool.SetMaxThreads(workerCount != null ? (int)workerCount : tpi_new.MaxWorker, ioCount != null ? (int)ioCount : tpi_new.MaxIO);
             // Returns the settings read before the change, so they can be passed to the other
             // overload to restore them.
-            return new ThreadPoolInfo(mtow, miow, mtio, miio);
+            return new ThreadPoolInfo(minWorker, maxWorker, minIO, maxIO);
         }
         /// <summary>
         /// Sets Thread Pool Settings
@@ -40,13 +38,13 @@ namespace Ixviro.Core.Utils
         /// <returns></returns>
         public static ThreadPoolInfo SetThreadPoolInfo(ThreadPoolInfo info)
         {
-            int miow = 0;
-            int mtow = 0;
-            int miio = 0;
-            int mtio = 0;
-            ThreadPool.GetMinThreads(out mtow, out mtio);
-            ThreadPool.GetMaxThreads(out miow, out miio);
-            ThreadPoolInfo tpi_current = new ThreadPoolInfo(mtow, miow, mtio, miio);
+            int maxWorker = 0;
+            int minWorker = 0;
+            int maxIO = 0;
+            int minIO = 0;
+            ThreadPool.GetMinThreads(out minWorker, out minIO);
+            ThreadPool.GetMaxThreads(out maxWorker, out maxIO);
+            ThreadPoolInfo tpi_current = new ThreadPoolInfo(minWorker, maxWorker, minIO, maxIO);
             // Values are applied exactly as given. Returns the settings that were in force before
             // this call.
             ThreadPool.SetMinThreads(info.MinWorker, info.MinIO);
