@@ -332,9 +332,8 @@ namespace Ixviro.Core
             byte[] hashingValue = hashAlgorithm.ComputeHash(Encoding.Default.GetBytes(text));
             for (int i = 0; i < hashingValue.Length; i++)
             {
-                byte dash = (byte) hashingValue[i];
                 // Each value is written in decimal behind a leading dash, e.g. "-12-255-0".
-                stringBuilder.Append("-" + dash);
+                stringBuilder.Append("-" + hashingValue[i]);
             }
             return stringBuilder.ToString();
         }

@@ -26,7 +26,7 @@ namespace Ixviro.Core
         {
             string[] postfixs = new string[] { string.Empty, "K", "M", "G", "T" };
             int postfixIndex = 0;
-            double d_size = (double)size;
+            double d_size = size;
 
             // Runs while the value still reaches one radix and a prefix slot remains. A size of
             // radix^5 or more (1024^5 with the default) leaves the index at 5, past the last

@@ -55,8 +55,7 @@ namespace Ixviro.Core
                 validItems.Add(items[i]);
             }
 
-            string resolvedPath = (String.Join("/", validItems) + ("/" + NormalizedPath));
-            return resolvedPath;
+            return (String.Join("/", validItems) + ("/" + NormalizedPath));
         }
 
         protected override string GetNormalizedPathInternal(string path) {

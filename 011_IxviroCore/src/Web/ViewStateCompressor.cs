@@ -13,9 +13,7 @@ namespace Ixviro.Core.Web
             var compressedBytes = Convert.FromBase64String(base64String);
             compressedBytes = decompress(compressedBytes);
             var outputBase64String = Convert.ToBase64String(compressedBytes);
-            var data = formatter.Deserialize(outputBase64String);
-
-            return data;
+            return formatter.Deserialize(outputBase64String);
         }
         public static string CompressViewState(object viewstate)
         {
@@ -26,9 +24,7 @@ namespace Ixviro.Core.Web
                 string viewStateString = stringWriter.ToString();
                 var uncompressedBytes = Convert.FromBase64String(viewStateString);
                 var compressedBytes = compress(uncompressedBytes);
-                var outputBase64String = Convert.ToBase64String(compressedBytes);
-
-                return outputBase64String;
+                return Convert.ToBase64String(compressedBytes);
             }
         }
         private static byte[] compress(byte[] data)
