@@ -298,13 +298,13 @@ namespace Ixviro.Bootstrap
                 }
 
                 // Resolve path of the file
-                var startDate = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 var assemblyPath = ResolveAssemblyPathByName(assemblyName);
-                startDate.Stop();
+                stopwatch.Stop();
                 Trace("Resolved assembly path " + assemblyPath);
                 // The result is recorded even when assemblyPath is null, so the failed lookup is
                 // cached along with its scan time in milliseconds.
-                GetOrAddResolvedAssemblyBindingInfo(assemblyName).SetResolvedAssembly(assemblyPath, startDate.ElapsedMilliseconds);
+                GetOrAddResolvedAssemblyBindingInfo(assemblyName).SetResolvedAssembly(assemblyPath, stopwatch.ElapsedMilliseconds);
 
                 // Try to load the assembly
                 try
