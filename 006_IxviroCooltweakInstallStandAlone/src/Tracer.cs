@@ -19,8 +19,7 @@ namespace Ixviro.Cooltweak.Install.StandAlone
 
       var oSerializer = new JavaScriptSerializer(new SimpleTypeResolver());
 
-      var json = oSerializer.Serialize(data);
-      return json;
+      return oSerializer.Serialize(data);
     }
 
 
