@@ -15,12 +15,9 @@ namespace Ixviro.Cooltweak.Localization
         {
             // The culture passed here and the "Common_Culture" text added further down are both
             // "es-ES". Keep them equal if either one changes.
-            LocalizedPackage package1 = new LocalizedPackage("064d5195-f07b-4d5e-b1d5-509efc6db3a4", new System.Globalization.CultureInfo("es-ES"), "Español", "2.1.0");
+            LocalizedPackage package = new LocalizedPackage("064d5195-f07b-4d5e-b1d5-509efc6db3a4", new System.Globalization.CultureInfo("es-ES"), "Español", "2.1.0");
             // FlagPath is a bare file name, not a full path.
-            package1.FlagPath = "es.png";
-            // This is the same object as package1, not a copy. Every entry added below goes into
-            // the package that is returned.
-            LocalizedPackage package = package1;
+            package.FlagPath = "es.png";
             package.Contributors.Add(8, new Contributor(8, "Pablo Serrano") { Url = "https://pablo-serrano.example" });
             package.Contributors.Add(7, new Contributor(7, "Diego Molina") { Url = "http://diego-molina.example" });
             package.Values.Add("AboutWindow_About", new LocalizedValue("ACERCA DE ESTO", 8, false, true));
