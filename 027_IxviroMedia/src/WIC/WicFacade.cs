@@ -10,44 +10,44 @@ using Ixviro.Medias.Tools;
 namespace Ixviro.Media.WIC
 {
     /// <summary>
-    /// Calls WIC proxy entry points directly. They all share the name ne and are told apart only by
-    /// their parameter types. Each returns an HRESULT without throwing, and 0 means success.
+    /// Calls WIC proxy entry points directly. Each returns an HRESULT without throwing, and 0 means
+    /// success.
     /// </summary>
     public static class DllImports
     {
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICImagingFactory_CreateStream_Proxy")]
-        internal static extern int ne([In()] IWICComponentFactory p0, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICStream p1);
+        internal static extern int CreateStream([In()] IWICComponentFactory p0, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICStream p1);
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICBitmapSource_CopyPixels_Proxy")]
-        internal static extern int ne([In()] IWICBitmapSource p0, IntPtr p1, uint p2, uint p3, IntPtr p4);
+        internal static extern int CopyPixels([In()] IWICBitmapSource p0, IntPtr p1, uint p2, uint p3, IntPtr p4);
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICImagingFactory_CreateBitmapFromMemory_Proxy")]
-        internal static extern int ne([In()] IWICComponentFactory p0, uint p1, uint p2, ref Guid p3, uint p4, uint p5, IntPtr p6, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmap p7);
+        internal static extern int CreateBitmapFromMemory([In()] IWICComponentFactory p0, uint p1, uint p2, ref Guid p3, uint p4, uint p5, IntPtr p6, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmap p7);
 
         /// <summary>
         /// The memory passed in is not copied, so it must outlive the stream.
         /// </summary>
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICStream_InitializeFromMemory_Proxy")]
-        internal static extern int ne([In()] IWICStream p0, IntPtr p1, uint p2);
+        internal static extern int InitializeFromMemory([In()] IWICStream p0, IntPtr p1, uint p2);
 
         /// <summary>
         /// A null vendor array lets WIC choose any decoder.
         /// </summary>
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICImagingFactory_CreateDecoderFromStream_Proxy")]
-        internal static extern int ne([In()] IWICComponentFactory p0, [MarshalAs(UnmanagedType.Interface)] IWICStream p1, Guid[] p2, WICDecodeOptions p3, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmapDecoder p4);
+        internal static extern int CreateDecoderFromStream([In()] IWICComponentFactory p0, [MarshalAs(UnmanagedType.Interface)] IWICStream p1, Guid[] p2, WICDecodeOptions p3, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmapDecoder p4);
 
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICBitmapDecoder_GetFrame_Proxy")]
-        internal static extern int ne([In()] IWICBitmapDecoder p0, uint p1, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmapFrameDecode p2);
+        internal static extern int GetFrame([In()] IWICBitmapDecoder p0, uint p1, [Out(), MarshalAs(UnmanagedType.Interface)] out IWICBitmapFrameDecode p2);
 
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICBitmapFrameDecode_GetMetadataQueryReader_Proxy")]
-        internal static extern int ne([In()] IWICBitmapFrameDecode p0, out IWICMetadataQueryReader p1);
+        internal static extern int GetMetadataQueryReader([In()] IWICBitmapFrameDecode p0, out IWICMetadataQueryReader p1);
 
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICMetadataQueryReader_GetMetadataByName_Proxy")]
-        internal static extern int ne([In()] IWICMetadataQueryReader p0, [MarshalAs(UnmanagedType.LPWStr)]string p1, [In(), Out()]PropVariant p2);
+        internal static extern int GetMetadataByName([In()] IWICMetadataQueryReader p0, [MarshalAs(UnmanagedType.LPWStr)]string p1, [In(), Out()]PropVariant p2);
 
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICBitmapFrameEncode_GetMetadataQueryWriter_Proxy")]
-        internal static extern int ne([In()] IWICBitmapFrameEncode p0, out IWICMetadataQueryWriter p1);
+        internal static extern int GetMetadataQueryWriter([In()] IWICBitmapFrameEncode p0, out IWICMetadataQueryWriter p1);
 
         [DllImport(@"WindowsCodecs.dll", EntryPoint = "IWICMetadataQueryWriter_SetMetadataByName_Proxy")]
-        internal static extern int ne([In()] IWICMetadataQueryWriter p0, [MarshalAs(UnmanagedType.LPWStr)]string p1, [In()]PropVariant p2);
+        internal static extern int SetMetadataByName([In()] IWICMetadataQueryWriter p0, [MarshalAs(UnmanagedType.LPWStr)]string p1, [In()]PropVariant p2);
     }
 
     /// <summary>

@@ -56,7 +56,7 @@ namespace Ixviro.Medias.Tools
             try
             {
                 IWICStream wicStream = null;
-                DllImports.ne(wicFactory, out wicStream);
+                DllImports.CreateStream(wicFactory, out wicStream);
                 comObjects.Add(wicStream);
 
                 // The stream's bytes are copied into CoTaskMem because the WIC stream reads from
@@ -64,13 +64,13 @@ namespace Ixviro.Medias.Tools
                 // decoder and frames are in use, which is why it goes into the release list.
                 IntPtr pixels = Marshal.AllocCoTaskMem((int)stream.Length);
                 System.Runtime.InteropServices.Marshal.Copy(stream.ToArray(), 0, pixels, (int)stream.Length);
-                DllImports.ne(wicStream, pixels, (uint)stream.Length);
+                DllImports.InitializeFromMemory(wicStream, pixels, (uint)stream.Length);
                 comObjects.Add(pixels);
 
                 IWICBitmapDecoder decoder = null;
                 // Metadata is cached on load so frames can still answer metadata queries without
                 // reading the stream again.
-                int hresult = DllImports.ne(wicFactory, wicStream, null, WICDecodeOptions.WICDecodeMetadataCacheOnLoad, out decoder);
+                int hresult = DllImports.CreateDecoderFromStream(wicFactory, wicStream, null, WICDecodeOptions.WICDecodeMetadataCacheOnLoad, out decoder);
                 comObjects.Add(decoder);
                 if (hresult != 0) throw Marshal.GetExceptionForHR(hresult);
 
@@ -80,7 +80,7 @@ namespace Ixviro.Medias.Tools
                 for (int i = 0; i < framecount; i++)
                 {
                     IWICBitmapFrameDecode output = null;
-                    hresult = DllImports.ne(decoder, (uint)i, out output);
+                    hresult = DllImports.GetFrame(decoder, (uint)i, out output);
                     comObjects.Add(output);
                     if (hresult != 0) throw Marshal.GetExceptionForHR(hresult);
                     frames.Add(output);
