@@ -123,22 +123,22 @@ namespace Ixviro.Media.IO
                     // Keeps the text between the brackets.
                     content = content.Substring(content.IndexOf("[") + 1, content.IndexOf("]") - content.IndexOf("[") - 1);
 
-                    string[] strArray = content.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    var num2 = 0;
-                    while (num2 < strArray.Length)
+                    string[] boxValues = content.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var i = 0;
+                    while (i < boxValues.Length)
                     {
-                        if (strArray[num2].EndsWith("_R"))
-                            strArray[num2] += "_R";
-                        ++num2;
+                        if (boxValues[i].EndsWith("_R"))
+                            boxValues[i] += "_R";
+                        ++i;
                     }
 
                     // Invariant culture makes decimal points parse the same in any locale. Each
                     // value is floored, so 595.28 becomes 595.
-                    DocumentBoxes.Add(new Rectangle((int)Math.Floor(double.Parse(strArray[0],
-                        CultureInfo.InvariantCulture)), (int)Math.Floor(double.Parse(strArray[1],
+                    DocumentBoxes.Add(new Rectangle((int)Math.Floor(double.Parse(boxValues[0],
+                        CultureInfo.InvariantCulture)), (int)Math.Floor(double.Parse(boxValues[1],
                             CultureInfo.InvariantCulture)),
-                        (int)Math.Floor(double.Parse(strArray[2], CultureInfo.InvariantCulture)),
-                        (int)Math.Floor(double.Parse(strArray[3],
+                        (int)Math.Floor(double.Parse(boxValues[2], CultureInfo.InvariantCulture)),
+                        (int)Math.Floor(double.Parse(boxValues[3],
                             CultureInfo.InvariantCulture))));
                     index++;
                 }

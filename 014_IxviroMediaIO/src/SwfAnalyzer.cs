@@ -133,11 +133,11 @@ namespace Ixviro.Media.IO
                 // Stage size is read as twips and divided by 20. An XMax of 11000 twips gives a
                 // width of 550 pixels. XMax and YMax are taken directly as width and height.
                 this.mediaSize = new Size(SwfAnalyzer.TwipsToPixels(rect.XMax), SwfAnalyzer.TwipsToPixels(rect.YMax));
-                ushort num1 = reader.Read();
-                ushort num2 = reader.Read();
-                // The rate is 8.8 fixed point: num2 is the whole part and num1 the 256ths. For
-                // example, num2 = 24 and num1 = 128 give 24.5.
-                this.frameRate = num2 + num1 / 256f;
+                ushort fraction = reader.Read();
+                ushort whole = reader.Read();
+                // The rate is 8.8 fixed point: whole is the whole part and fraction the 256ths. For
+                // example, whole = 24 and fraction = 128 give 24.5.
+                this.frameRate = whole + fraction / 256f;
                 this.frameCount = reader.ReadUInt16();
                 // This is set only after every read succeeds, so a failed run is retried on the
                 // next property access.

@@ -16,12 +16,12 @@ namespace Ixviro.Media.WIC
         /// Stored as Int16 because the native variant type field is 16 bits wide; vt converts to
         /// and from VarEnum.
         /// </summary>
-        private Int16 oi;
+        private Int16 variantType;
 
         public VarEnum vt
         {
-            get { return (VarEnum)this.oi; }
-            set { this.oi = (Int16)value; }
+            get { return (VarEnum)this.variantType; }
+            set { this.variantType = (Int16)value; }
         }
 
         public CLIPFORMAT cfType;

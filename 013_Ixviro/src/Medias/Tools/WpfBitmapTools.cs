@@ -352,16 +352,16 @@ namespace Ixviro.Medias.Tools
             // Each format gets an empty metadata block of its container (WIC's short name), under
             // which the definitions' queries are written. Other formats have no block, so null is
             // returned.
-            var wmt = "";
+            var containerFormat = "";
             switch (fileFormat)
             {
-                case FileFormats.Gif: wmt = "gif"; break;
-                case FileFormats.Jpeg: wmt = "jpg"; break;
-                case FileFormats.Png: wmt = "png"; break;
-                case FileFormats.Tiff: wmt = "tiff"; break;
+                case FileFormats.Gif: containerFormat = "gif"; break;
+                case FileFormats.Jpeg: containerFormat = "jpg"; break;
+                case FileFormats.Png: containerFormat = "png"; break;
+                case FileFormats.Tiff: containerFormat = "tiff"; break;
                 default: return null;
             }
-            return new BitmapMetadata(wmt);
+            return new BitmapMetadata(containerFormat);
         }
 
 
@@ -392,19 +392,19 @@ namespace Ixviro.Medias.Tools
             if (originalFrame.ColorContexts == null || originalFrame.ColorContexts.Count == 0)
                 return destinationFrame;
 
-            ColorContext torig = null;
+            ColorContext destinationContext = null;
 
             if (destinationFrame.ColorContexts != null && destinationFrame.ColorContexts.Count > 0)
-                torig = destinationFrame.ColorContexts[0];
+                destinationContext = destinationFrame.ColorContexts[0];
 
             // If the destination carries no profile, a default one for its pixel format is used as
             // the conversion target.
-            if (torig == null)
-                torig = new ColorContext(destinationFrame.Format);
+            if (destinationContext == null)
+                destinationContext = new ColorContext(destinationFrame.Format);
 
             // Pixels are converted from the original's first profile to the destination's profile,
             // and the format stays the same.
-            return BitmapFrame.Create(new ColorConvertedBitmap(destinationFrame, originalFrame.ColorContexts[0], torig, destinationFrame.Format));
+            return BitmapFrame.Create(new ColorConvertedBitmap(destinationFrame, originalFrame.ColorContexts[0], destinationContext, destinationFrame.Format));
         }
 
         #endregion
