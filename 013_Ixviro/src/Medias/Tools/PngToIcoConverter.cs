@@ -17,38 +17,38 @@ namespace Ixviro.Medias.Tools
             {
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(frame);
-                encoder.Save((Stream)memoryStream);
+                encoder.Save(memoryStream);
                 bytes = memoryStream.ToArray();
             }
             // The output is a 6-byte ICONDIR header for a single image, followed by a 16-byte
             // entry, so the PNG data starts at offset 22.
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)1);
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)1);
-                memoryStream.WriteByte((byte)0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(1);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(1);
+                memoryStream.WriteByte(0);
                 // Only the low byte of each dimension is stored. A width or height of 256 wraps to
                 // 0, which the ICO format reads as 256.
                 memoryStream.WriteByte((byte)frame.PixelWidth);
                 memoryStream.WriteByte((byte)frame.PixelHeight);
                 // These bytes are the palette count (0) and a reserved byte, followed by 1 color
                 // plane stored as a little-endian 16-bit value.
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)1);
-                memoryStream.WriteByte((byte)0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(1);
+                memoryStream.WriteByte(0);
                 PixelFormat format = frame.Format;
                 memoryStream.Write(PngToIcoConverter.GetBytesFromInt16(format.BitsPerPixel), 0, 2);
                 // The size field is the length of the embedded PNG, which follows the entry
                 // directly.
                 memoryStream.Write(PngToIcoConverter.GetBytesFromInt32(bytes.Length), 0, 4);
-                memoryStream.WriteByte((byte)22);
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)0);
-                memoryStream.WriteByte((byte)0);
+                memoryStream.WriteByte(22);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
+                memoryStream.WriteByte(0);
                 memoryStream.Write(bytes, 0, bytes.Length);
                 return memoryStream.ToArray();
             }
@@ -63,7 +63,7 @@ namespace Ixviro.Medias.Tools
             return new byte[2]
             {
         (byte) value,
-        (byte) (value >> 8 & (int) byte.MaxValue)
+        (byte) (value >> 8 & byte.MaxValue)
             };
         }
 
@@ -72,9 +72,9 @@ namespace Ixviro.Medias.Tools
             return new byte[4]
             {
         (byte) value,
-        (byte) (value >> 8 & (int) byte.MaxValue),
-        (byte) (value >> 16 & (int) byte.MaxValue),
-        (byte) (value >> 24 & (int) byte.MaxValue)
+        (byte) (value >> 8 & byte.MaxValue),
+        (byte) (value >> 16 & byte.MaxValue),
+        (byte) (value >> 24 & byte.MaxValue)
             };
         }
     }
