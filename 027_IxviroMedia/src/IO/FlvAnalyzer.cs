@@ -93,8 +93,7 @@ namespace Ixviro.Media.IO
             }
             catch (Exception ex)
             {
-                WrappedErrorException exx = new WrappedErrorException("stream", Resources.Messages.ex_KeepRunningException, ex);
-                throw exx;
+                throw new WrappedErrorException("stream", Resources.Messages.ex_KeepRunningException, ex);
             }
         }
 

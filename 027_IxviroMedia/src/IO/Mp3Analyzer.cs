@@ -199,8 +199,7 @@ namespace Ixviro.Media.IO
             }
             catch(Exception e)
             {
-                var ex = new WrappedErrorException(GLanguage.Tools.GetSentence("Msg.Exception"), GLanguage.Tools.GetSentence("Msg.UnknownError"), e);
-                throw ex;
+                throw new WrappedErrorException(GLanguage.Tools.GetSentence("Msg.Exception"), GLanguage.Tools.GetSentence("Msg.UnknownError"), e);
             }
         }
 
