@@ -198,7 +198,7 @@ namespace Ixviro.Cooltweak.Configuration {
             IsMultipleFileProcess = false;
             IsMultipleInstanceAllowed = true;
         }
-        // LoadFromXmlNodeInternal and SaveToXmlNodeInternal stand in 024's l5019b6a5e01598fa.tmp.cs,
+        // LoadFromXmlNodeInternal and SaveToXmlNodeInternal stand in 024's WatermarkOperationInfo.Settings.cs,
         // with the margin fields whose names they match.
         #endregion Extended OperationInfo Methods
 
