@@ -141,9 +141,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override OperatorValidationStatus ValidateInternal()
         {
             // A fresh status with nothing added.
-            OperatorValidationStatus result = new OperatorValidationStatus();
-
-            return result;
+            return new OperatorValidationStatus();
         }
     }
 }

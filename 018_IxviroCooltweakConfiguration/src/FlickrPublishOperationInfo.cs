@@ -129,9 +129,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override OperatorValidationStatus ValidateInternal()
         {
             // A fresh status with nothing added.
-            OperatorValidationStatus result = new OperatorValidationStatus();
-
-            return result;
+            return new OperatorValidationStatus();
         }
     }
 }

@@ -230,8 +230,7 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         protected override OperatorValidationStatus ValidateInternal()
         {
-            var result = new OperatorValidationStatus();
-            return result;
+            return new OperatorValidationStatus();
         }
 
         #endregion

@@ -246,9 +246,7 @@ namespace Ixviro.Cooltweak.Configuration
       // This throws KeyNotFoundException for MacroPatterns.None, which has no entry in
       // ArgumentLinePatterns.
       IList<string> markupKeywords = OutputEventCommandInfo.ArgumentLinePatterns[pattern];
-      String markup = OutputEventCommandInfo.GetKeywordMarkup(markupKeywords.First());
-
-      return markup;
+      return OutputEventCommandInfo.GetKeywordMarkup(markupKeywords.First());
     }
 
     public static Boolean ContainsPattern(String text, MacroPatterns pattern)

@@ -134,9 +134,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         protected override OperatorValidationStatus ValidateInternal()
         {
-            OperatorValidationStatus result = new OperatorValidationStatus();
-
-            return result;
+            return new OperatorValidationStatus();
         }
     }
 }

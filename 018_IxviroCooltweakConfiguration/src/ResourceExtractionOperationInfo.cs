@@ -121,10 +121,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override OperatorValidationStatus ValidateInternal()
         {
             // Validate
-            OperatorValidationStatus osVal;
-            osVal = new OperatorValidationStatus();
-
-            return osVal;
+            return new OperatorValidationStatus();
         }
 
         #endregion

@@ -134,8 +134,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         protected override OperatorValidationStatus ValidateInternal ()
         {
-            OperatorValidationStatus status = new OperatorValidationStatus ();
-            return status;
+            return new OperatorValidationStatus ();
         }
         #endregion Public Methods
     }

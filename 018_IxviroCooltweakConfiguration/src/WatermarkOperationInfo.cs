@@ -320,9 +320,7 @@ namespace Ixviro.Cooltweak.Configuration {
             IList<String> formats = ff.Select(f => String.Join(Module.ci<string>(888794846u), f.mf.Extensions.Select(s => Module.ci<string>(2896375459u) + s).ToArray())).ToList();
             IList<String> all = ff.Select(f => Module.ch<string>(1530439675u) + f.mf.DefaultExtension).ToList();
 
-            String filter = String.Format(Module.ci<string>(364088098u), String.Join(Module.cf<string>(845639211u), all.ToArray()), String.Join(Module.cg<string>(2593203332u), formats.ToArray()));
-
-            return filter;
+            return String.Format(Module.ci<string>(364088098u), String.Join(Module.cf<string>(845639211u), all.ToArray()), String.Join(Module.cg<string>(2593203332u), formats.ToArray()));
         }
         #endregion GetSupportedFormats
 
