@@ -347,19 +347,18 @@ namespace Ixviro.Cooltweak.Configuration {
             if (version == 1) {
                 // Null Conditions is written as an empty string, so a later load reads it back as
                 // empty, not null.
-                var operationNode = new XElement("Operation", new object[] {
-                    new XAttribute("Type", (object)this.OperationType.ToString()),
-                    new XAttribute("Parameters", (object)this.ParameterMode.ToString()),
-                    new XAttribute("Version", (object)this.Version.ToString()),
-                    new XAttribute("Conditions", (object)(this.Conditions ?? string.Empty))
+                return new XElement("Operation", new object[] {
+                    new XAttribute("Type", this.OperationType.ToString()),
+                    new XAttribute("Parameters", this.ParameterMode.ToString()),
+                    new XAttribute("Version", this.Version.ToString()),
+                    new XAttribute("Conditions", this.Conditions ?? string.Empty)
 
                 });
-                return operationNode;
 
 
             }
 
-            throw new InvalidArgumentException("Version", string.Format("Invalid encoding version {0}", (object)version));
+            throw new InvalidArgumentException("Version", string.Format("Invalid encoding version {0}", version));
         }
 
         #endregion

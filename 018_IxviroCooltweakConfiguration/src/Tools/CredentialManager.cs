@@ -35,20 +35,20 @@ namespace Ixviro.Cooltweak.Configuration.Tools
 
         public static IList<UserAuthData> GetAccountList(OnlineServices service, bool withSensibleData)
         {
-            IList<CredentialManager.CredentialAccount> credentialAccountList = CredentialManager.GetAccountList(service, withSensibleData, (Predicate<CredentialManager.CredentialAccount>)null);
+            IList<CredentialManager.CredentialAccount> credentialAccountList = CredentialManager.GetAccountList(service, withSensibleData, null);
             List<UserAuthData> userAuthDataList = new List<UserAuthData>();
-            foreach (CredentialManager.CredentialAccount credentialAccount in (IEnumerable<CredentialManager.CredentialAccount>)credentialAccountList)
+            foreach (CredentialManager.CredentialAccount credentialAccount in credentialAccountList)
                 userAuthDataList.Add(credentialAccount.GetAuthData());
-            return (IList<UserAuthData>)userAuthDataList;
+            return userAuthDataList;
         }
 
         public static UserAuthData GetAccount(OnlineServices service, string login, bool withSensibleData)
         {
             // Loads the list with the filter on login, so only the matching account keeps its
             // data. Every other account has its secrets cleared during the read.
-            CredentialManager.CredentialAccount credentialAccount = Enumerable.FirstOrDefault<CredentialManager.CredentialAccount>((IEnumerable<CredentialManager.CredentialAccount>)CredentialManager.GetAccountList(service, withSensibleData, (Predicate<CredentialManager.CredentialAccount>)(x => x.Login == login)));
+            CredentialManager.CredentialAccount credentialAccount = Enumerable.FirstOrDefault<CredentialManager.CredentialAccount>(CredentialManager.GetAccountList(service, withSensibleData, x => x.Login == login));
             if (credentialAccount == null)
-                return (UserAuthData)null;
+                return null;
             UserAuthData authData = credentialAccount.GetAuthData();
             // GetAuthData has already copied the secrets into SecureStrings, so the plain strings
             // on this instance can be cleared.
@@ -66,8 +66,8 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                 throw new InvalidArgumentException("authData.Login", "param.null");
             // Secrets are loaded here because the whole list is written back. Loading without them
             // would save every other account with its password and token erased.
-            accountList = CredentialManager.GetAccountList(service, true, (Predicate<CredentialManager.CredentialAccount>)null);
-            addOrUpdateAccount = Enumerable.FirstOrDefault<CredentialManager.CredentialAccount>(Enumerable.Where<CredentialManager.CredentialAccount>((IEnumerable<CredentialManager.CredentialAccount>)accountList, (Func<CredentialManager.CredentialAccount, bool>)(x => x.Login == authData.Login)));
+            accountList = CredentialManager.GetAccountList(service, true, null);
+            addOrUpdateAccount = Enumerable.FirstOrDefault<CredentialManager.CredentialAccount>(Enumerable.Where<CredentialManager.CredentialAccount>(accountList, x => x.Login == authData.Login));
             if (addOrUpdateAccount == null)
             {
                 // A new account needs a password. An existing account may be updated without one.
@@ -91,7 +91,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             CredentialManager.EncryptAndUpdateAccountList(service, accountList);
             // After saving, the plain-text secrets are cleared before the list is dropped, so they
             // do not linger in these objects.
-            foreach (CredentialManager.CredentialAccount credentialAccount in (IEnumerable<CredentialManager.CredentialAccount>)accountList)
+            foreach (CredentialManager.CredentialAccount credentialAccount in accountList)
                 credentialAccount.TakeOutSensibleData();
             accountList.Clear();
             ApplicationStatistics.Update((Action<IStatsSavedAccountsRequestDataV3>)(sa =>
@@ -105,15 +105,15 @@ namespace Ixviro.Cooltweak.Configuration.Tools
 
         public static bool RemoveAccount(OnlineServices service, string login)
         {
-            WrappedErrorException wrappedErrorException = (WrappedErrorException)null;
-            bool flag = false;
+            WrappedErrorException wrappedErrorException = null;
+            bool removed = false;
             try
             {
-                IList<CredentialManager.CredentialAccount> accountList = CredentialManager.GetAccountList(service, true, (Predicate<CredentialManager.CredentialAccount>)null);
+                IList<CredentialManager.CredentialAccount> accountList = CredentialManager.GetAccountList(service, true, null);
                 // Remove relies on Equals comparing Login only, so a bare instance holding just
                 // the login matches the stored entry.
-                flag = accountList.Remove(new CredentialManager.CredentialAccount() { Login = login });
-                if (flag)
+                removed = accountList.Remove(new CredentialManager.CredentialAccount() { Login = login });
+                if (removed)
                 {
                     ApplicationStatistics.Update((Action<IStatsSavedAccountsRequestDataV3>)(sa => sa.SavedAccounts.DeleteCount = sa.SavedAccounts.DeleteCount + 1));
                     CredentialManager.EncryptAndUpdateAccountList(service, accountList);
@@ -131,10 +131,10 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             }
             catch (Exception ex)
             {
-                wrappedErrorException = new WrappedErrorException("err.security", string.Format("err.security.service_{0}", (object)login, (object)service), ex);
+                wrappedErrorException = new WrappedErrorException("err.security", string.Format("err.security.service_{0}", login, service), ex);
                 Tracer.Error("err.security.remove_fail", wrappedErrorException, false);
             }
-            return flag;
+            return removed;
         }
 
         public static void RemoveAccounts(OnlineServices service)
@@ -142,7 +142,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             // The count is taken before the list is overwritten with an empty one. Reversing the
             // order would always add zero.
             ApplicationStatistics.Update((Action<IStatsSavedAccountsRequestDataV3>)(sa => sa.SavedAccounts.DeleteCount = sa.SavedAccounts.DeleteCount + CredentialManager.GetAccountCount(service)));
-            CredentialManager.EncryptAndUpdateAccountList(service, (IList<CredentialManager.CredentialAccount>)new List<CredentialManager.CredentialAccount>());
+            CredentialManager.EncryptAndUpdateAccountList(service, new List<CredentialManager.CredentialAccount>());
         }
 
         private static IList<CredentialManager.CredentialAccount> GetAccountList(OnlineServices service, bool withSensibleData, Predicate<CredentialManager.CredentialAccount> filter = null)
@@ -150,18 +150,18 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             List<CredentialManager.CredentialAccount> credentialAccountList = new List<CredentialManager.CredentialAccount>();
             // Steam never has saved accounts here, so callers always get an empty list for it.
             if (service == OnlineServices.Steam)
-                return (IList<CredentialManager.CredentialAccount>)credentialAccountList;
-            SecureString secureString = (SecureString)null;
+                return credentialAccountList;
+            SecureString secureString = null;
             try
             {
-                string keyFromService1 = InstallSettings.GetKeyFromService(service, true);
-                string keyFromService2 = InstallSettings.GetKeyFromService(service, false);
+                string legacyKey = InstallSettings.GetKeyFromService(service, true);
+                string currentKey = InstallSettings.GetKeyFromService(service, false);
                 // The list is fetched by passing both the key returned for true and the key
                 // returned for false. The returned SecureString is disposed in the finally block.
-                secureString = ConfigurationManager.RenameUserSecuredEntry(keyFromService1, keyFromService2, UserEntryScopes.User);
+                secureString = ConfigurationManager.RenameUserSecuredEntry(legacyKey, currentKey, UserEntryScopes.User);
                 if (secureString != null)
                 {
-                    string json = (string)CryptographyUtils.GetValue(secureString);
+                    string json = CryptographyUtils.GetValue(secureString);
                     if (!string.IsNullOrEmpty(json))
                     {
                         List<CredentialManager.CredentialAccount> accList = json.JSonDeserialize<List<CredentialManager.CredentialAccount>>();
@@ -173,7 +173,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                             // unless the caller asked for them.
                             if (!withSensibleData)
                                 credentialAccount.TakeOutSensibleData();
-                            if (filter == null || filter((CredentialManager.CredentialAccount)credentialAccount))
+                            if (filter == null || filter(credentialAccount))
                                 credentialAccountList.Add(credentialAccount);
                             else
                                 credentialAccount.TakeOutSensibleData();
@@ -188,14 +188,14 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             }
             catch (Exception ex)
             {
-                Tracer.Error("err.security.retrieve_fail", new WrappedErrorException("err.security", string.Format("err.security.service_{0}", (object)service), ex), false);
+                Tracer.Error("err.security.retrieve_fail", new WrappedErrorException("err.security", string.Format("err.security.service_{0}", service), ex), false);
             }
             finally
             {
                 if (secureString != null)
                     secureString.Dispose();
             }
-            return (IList<CredentialManager.CredentialAccount>)credentialAccountList;
+            return credentialAccountList;
         }
 
         private static void EncryptAndUpdateAccountList(OnlineServices service, IList<CredentialManager.CredentialAccount> accountList)
@@ -207,7 +207,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                 return;
             // A null list is stored as an empty JSON array, so later reads deserialize to zero
             // accounts.
-            SecureString secureString = CryptographyUtils.ToSecureString(SerializationExtensions.JSonSerialize((object)(accountList ?? (IList<CredentialManager.CredentialAccount>)new List<CredentialManager.CredentialAccount>()), JSonSerializeOptions.NoMeta));
+            SecureString secureString = CryptographyUtils.ToSecureString(SerializationExtensions.JSonSerialize(accountList ?? new List<CredentialManager.CredentialAccount>(), JSonSerializeOptions.NoMeta));
             try
             {
                 ConfigurationManager.SetUserSecuredEntry(keyFromService, secureString, UserEntryScopes.User);
@@ -250,8 +250,8 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                 this.Login = authData.Login;
                 this.DisplayName = authData.DisplayName;
                 this.ProfileImagePath = authData.ProfileImagePath;
-                this.Password = authData.Password == null ? (string)null : CredentialManager.CredentialAccount.GetValue(authData.Password);
-                this.OAuthRefreshToken = authData.OAuthRefreshToken == null ? (string)null : CredentialManager.CredentialAccount.GetValue(authData.OAuthRefreshToken);
+                this.Password = authData.Password == null ? null : CredentialManager.CredentialAccount.GetValue(authData.Password);
+                this.OAuthRefreshToken = authData.OAuthRefreshToken == null ? null : CredentialManager.CredentialAccount.GetValue(authData.OAuthRefreshToken);
             }
 
             /// <summary>
@@ -262,10 +262,10 @@ namespace Ixviro.Cooltweak.Configuration.Tools
                 return new UserAuthData()
                 {
                     Login = this.Login,
-                    Password = !CredentialManager.CredentialAccount.IsNullOrEmpty(this.Password) ? CredentialManager.CredentialAccount.ToSecureString(this.Password) : (SecureString)null,
+                    Password = !CredentialManager.CredentialAccount.IsNullOrEmpty(this.Password) ? CredentialManager.CredentialAccount.ToSecureString(this.Password) : null,
                     DisplayName = this.DisplayName,
                     ProfileImagePath = this.ProfileImagePath,
-                    OAuthRefreshToken = !CredentialManager.CredentialAccount.IsNullOrEmpty(this.OAuthRefreshToken) ? CredentialManager.CredentialAccount.ToSecureString(this.OAuthRefreshToken) : (SecureString)null
+                    OAuthRefreshToken = !CredentialManager.CredentialAccount.IsNullOrEmpty(this.OAuthRefreshToken) ? CredentialManager.CredentialAccount.ToSecureString(this.OAuthRefreshToken) : null
                 };
             }
 
@@ -275,8 +275,8 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             /// </summary>
             public void TakeOutSensibleData()
             {
-                this.Password = (string)null;
-                this.OAuthRefreshToken = (string)null;
+                this.Password = null;
+                this.OAuthRefreshToken = null;
             }
 
             public bool Equals(CredentialManager.CredentialAccount other)
@@ -294,7 +294,7 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             }
             private static string GetValue(SecureString f)
             {
-                return (string)CryptographyUtils.GetValue(f);
+                return CryptographyUtils.GetValue(f);
             }
             private static bool IsNullOrEmpty(string f)
             {
