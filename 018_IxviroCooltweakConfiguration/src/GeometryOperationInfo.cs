@@ -194,27 +194,27 @@ namespace Ixviro.Cooltweak.Configuration
         /// </summary>
         protected override XElement SaveToXmlNodeInternal(int version)
         {
-            XElement outerNode, xOpacityMasksNode, xOpacityMasksNodeOpacityMaskNode;
+            XElement outerNode, optionsNode, conditionsNode;
             switch (Version)
             {
                 case 1:
                     {
                         outerNode = GetBaseXmlNodeInternal(version);
-                        xOpacityMasksNode = new XElement(Internationalization.Xml.property.options,
+                        optionsNode = new XElement(Internationalization.Xml.property.options,
                                          new XAttribute(Internationalization.Xml.property.backgroundcolor, (BackgroundColor).ToString(Ixviro.Core.Enums.ColorFormats.ArgbHex)));
-                        xOpacityMasksNodeOpacityMaskNode = new XElement(Internationalization.Xml.property.equipments);
+                        conditionsNode = new XElement(Internationalization.Xml.property.equipments);
 
                         foreach (KeyValuePair<GeometryConditions, GeometryInfo> item in ConditionalParameters)
                         {
-                            xOpacityMasksNodeOpacityMaskNode.Add(
+                            conditionsNode.Add(
                                 new XElement(
                                     Internationalization.Xml.property.parameters,
                                     new XAttribute(Internationalization.Xml.property.position, item.Key.ToString()),
                                     item.Value.SaveToXmlNode(version)));
                         }
 
-                        xOpacityMasksNode.Add(xOpacityMasksNodeOpacityMaskNode);
-                        outerNode.Add(xOpacityMasksNode);
+                        optionsNode.Add(conditionsNode);
+                        outerNode.Add(optionsNode);
                         break;
                     }
                 default:

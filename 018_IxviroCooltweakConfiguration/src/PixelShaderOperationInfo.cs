@@ -170,10 +170,10 @@ namespace Ixviro.Cooltweak.Configuration
                         // throw.
                         foreach (XElement item in parametersNode.Elements(Internationalization.Xml.property.parameters))
                         {
-                            XAttribute attrConditionNode = item.Attribute(Internationalization.Xml.property.equipments);
-                            if (attrConditionNode != null && !string.IsNullOrEmpty(attrConditionNode.Value))
+                            XAttribute nameAttribute = item.Attribute(Internationalization.Xml.property.equipments);
+                            if (nameAttribute != null && !string.IsNullOrEmpty(nameAttribute.Value))
                             {
-                                Parameters.Add(attrConditionNode.Value, item.Value);
+                                Parameters.Add(nameAttribute.Value, item.Value);
                             }
                         }
 
@@ -189,22 +189,22 @@ namespace Ixviro.Cooltweak.Configuration
 
         protected override XElement SaveToXmlNodeInternal(int version)
         {
-            XElement outerNode, xOpacityMasksNode, xOpacityMasksNodeOpacityMaskNode;
+            XElement outerNode, settingsNode, parametersNode;
             switch (Version)
             {
                 case 1:
                     {
                         outerNode = GetBaseXmlNodeInternal(version);
-                        xOpacityMasksNode = new XElement(Internationalization.Xml.property.trash,
+                        settingsNode = new XElement(Internationalization.Xml.property.trash,
                                          new XAttribute(Internationalization.Xml.property.instances, (PixelShaderType).ToString()));
-                        xOpacityMasksNodeOpacityMaskNode = new XElement(Internationalization.Xml.property.equipments);
+                        parametersNode = new XElement(Internationalization.Xml.property.equipments);
                         foreach (var items in Parameters)
                         {
-                            xOpacityMasksNodeOpacityMaskNode.Add(
+                            parametersNode.Add(
                                 new XElement(Internationalization.Xml.property.parameters, new XAttribute(Internationalization.Xml.property.equipments, items.Key), new XCData(string.Concat(items.Value))));
                         }
-                        xOpacityMasksNode.Add(xOpacityMasksNodeOpacityMaskNode);
-                        outerNode.Add(xOpacityMasksNode);
+                        settingsNode.Add(parametersNode);
+                        outerNode.Add(settingsNode);
                         break;
                     }
                 default:

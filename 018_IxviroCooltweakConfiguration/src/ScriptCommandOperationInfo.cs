@@ -651,7 +651,7 @@ namespace Ixviro.Cooltweak.Configuration
 		/// </summary>
 		public static bool ContainsPattern(string text, MacroPatterns pattern)
 		{
-			if (string.IsNullOrEmpty(text) || (int)pattern == 0)
+			if (string.IsNullOrEmpty(text) || pattern == MacroPatterns.None)
 				return false;
 
 			var inputText = text.ToLowerInvariant();
