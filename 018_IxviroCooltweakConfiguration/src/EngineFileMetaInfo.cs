@@ -322,14 +322,14 @@ namespace Ixviro.Cooltweak.Configuration
             elem = node.Element(XName.Get("Engines"));
             if ((elem != null))
             {
-                foreach (XElement element2 in elem.Elements())
+                foreach (XElement sectionNode in elem.Elements())
                 {
                     // An Engines child that fails to load is dropped, and the remaining sections
                     // still load.
                     try
                     {
                         EngineFileMetaInfo.EngineFileMetaSectionInfo item = new EngineFileMetaInfo.EngineFileMetaSectionInfo();
-                        item.LoadFromXmlNode(element2, version);
+                        item.LoadFromXmlNode(sectionNode, version);
                         MetaDataOverrides.Add(item);
                     }
                     catch (Exception)
@@ -340,14 +340,14 @@ namespace Ixviro.Cooltweak.Configuration
             XElement container = node.Element(XName.Get("Operations"));
             if ((container != null))
             {
-                foreach (XElement element3 in container.Elements())
+                foreach (XElement operationNode in container.Elements())
                 {
                     // An Operations child that fails to load is dropped in the same way, so one
                     // bad entry does not stop the rest.
                     try
                     {
-                        OperationInfo info2 = OperationInfo.LoadOperationFromXmlNode(element3, version);
-                        OperationOverrides.Add(info2);
+                        OperationInfo operation = OperationInfo.LoadOperationFromXmlNode(operationNode, version);
+                        OperationOverrides.Add(operation);
                     }
                     catch (Exception)
                     {
@@ -387,9 +387,9 @@ namespace Ixviro.Cooltweak.Configuration
                 if ((MetaDataOverrides.Count > 0) || (OperationOverrides.Count > 0))
                 {
                     dest = new XElement(XName.Get("Operations"));
-                    foreach (OperationInfo info2 in OperationOverrides)
+                    foreach (OperationInfo operation in OperationOverrides)
                     {
-                        dest.Add(info2.SaveToXmlNode(version));
+                        dest.Add(operation.SaveToXmlNode(version));
                     }
                     elem.Add(dest);
                 }
@@ -472,26 +472,26 @@ namespace Ixviro.Cooltweak.Configuration
                         this.FrameIndex = new int?(frameIndexAttr.Value.ConvertTo<int>());
                     }
                 }
-                foreach (XElement element2 in node.Elements())
+                foreach (XElement propertyNode in node.Elements())
                 {
                     try
                     {
                         // Element names must parse as MetaCommonProperties. Names that do not
                         // parse are logged and skipped, while the other elements still load.
-                        MetaCommonProperties prop = (element2.Name.LocalName.ConvertTo<MetaCommonProperties>());
+                        MetaCommonProperties prop = (propertyNode.Name.LocalName.ConvertTo<MetaCommonProperties>());
                         // A repeated element name keeps the last value read.
                         if (MetaData.ContainsKey(prop))
                         {
-                            MetaData[prop] = element2.Value;
+                            MetaData[prop] = propertyNode.Value;
                         }
                         else
                         {
-                            MetaData.Add(prop, element2.Value);
+                            MetaData.Add(prop, propertyNode.Value);
                         }
                     }
                     catch (Exception exception)
                     {
-                        LogManager.LogError("EngineFileMetaInfo/MetaSection", exception, string.Format("Cannot read MetaDataOverride N for {0}.", element2.Name.LocalName));
+                        LogManager.LogError("EngineFileMetaInfo/MetaSection", exception, string.Format("Cannot read MetaDataOverride N for {0}.", propertyNode.Name.LocalName));
                     }
                 }
             }

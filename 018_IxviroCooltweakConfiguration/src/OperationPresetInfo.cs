@@ -27,7 +27,7 @@ namespace Ixviro.Cooltweak.Configuration
         protected override void LoadFromXmlNodeInternal(XElement node, int version)
         {
             XElement labelNode, descriptionNode, presetsNode;
-            XAttribute localizationAttribute1, localizationAttribute2;
+            XAttribute labelLocalizedAttribute, descriptionLocalizedAttribute;
 
             Label = null;
             IsLabelLocalized = false;
@@ -46,20 +46,20 @@ namespace Ixviro.Cooltweak.Configuration
                     if (labelNode != null)
                     {
                         Label = labelNode.Value;
-                        localizationAttribute1 = labelNode.Attribute(XName.Get("isLocalized"));
+                        labelLocalizedAttribute = labelNode.Attribute(XName.Get("isLocalized"));
                         // A missing or empty isLocalized attribute leaves the flag false instead
                         // of passing an empty string to ConvertTo.
-                        if (localizationAttribute1 != null && !string.IsNullOrEmpty(localizationAttribute1.Value))
-                            IsLabelLocalized = localizationAttribute1.Value.ConvertTo<bool>();
+                        if (labelLocalizedAttribute != null && !string.IsNullOrEmpty(labelLocalizedAttribute.Value))
+                            IsLabelLocalized = labelLocalizedAttribute.Value.ConvertTo<bool>();
                     }
 
                     descriptionNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Description"));
                     if (descriptionNode != null)
                     {
                         Description = descriptionNode.Value;
-                        localizationAttribute2 = descriptionNode.Attribute(XName.Get("isLocalized"));
-                        if (localizationAttribute2 != null && !string.IsNullOrEmpty(localizationAttribute2.Value))
-                            IsDescriptionLocalized = localizationAttribute2.Value.ConvertTo<bool>();
+                        descriptionLocalizedAttribute = descriptionNode.Attribute(XName.Get("isLocalized"));
+                        if (descriptionLocalizedAttribute != null && !string.IsNullOrEmpty(descriptionLocalizedAttribute.Value))
+                            IsDescriptionLocalized = descriptionLocalizedAttribute.Value.ConvertTo<bool>();
                     }
 
                     presetsNode = node.Element(XName.Get("Operation"));

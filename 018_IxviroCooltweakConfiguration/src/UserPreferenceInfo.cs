@@ -213,11 +213,11 @@ namespace Ixviro.Cooltweak.Configuration
                        unitResolutionsNode);
 
         // Favourite places are written in list order, after the unit resolutions.
-        var node2 = new XElement("FavoritePlaces");
+        var favoritePlacesNode = new XElement("FavoritePlaces");
         foreach (var favoritePlaceInfo in FavoritePlaces) {
-          node2.Add(favoritePlaceInfo.SaveToXmlNode(version));
+          favoritePlacesNode.Add(favoritePlaceInfo.SaveToXmlNode(version));
         }
-        node.Add(node2);
+        node.Add(favoritePlacesNode);
         return node;
       }
 

@@ -493,29 +493,29 @@ namespace Ixviro.Cooltweak.Configuration
             }
             
             // Move & Rename check:
-            IList<ValidationMessage> ioValidationMessages1 = new List<ValidationMessage>();
+            IList<ValidationMessage> moveRenameMessages = new List<ValidationMessage>();
             // Move/rename messages are listed before quality messages.
-            ValidationStates ioState1 = GetOutputOptionsMoveRenamePanelState(options, out ioValidationMessages1);
+            ValidationStates moveRenameState = GetOutputOptionsMoveRenamePanelState(options, out moveRenameMessages);
 
             // Quality check:
-            IList<ValidationMessage> ioValidationMessages2 = new List<ValidationMessage>();
-            ValidationStates ioState2 = GetOutputOptionsQualityPanelState(options, out ioValidationMessages2);
+            IList<ValidationMessage> qualityMessages = new List<ValidationMessage>();
+            ValidationStates qualityState = GetOutputOptionsQualityPanelState(options, out qualityMessages);
 
-            if (ioValidationMessages1 != null)
+            if (moveRenameMessages != null)
             {
-                foreach (ValidationMessage m in ioValidationMessages1) { codes.Add(m); }
+                foreach (ValidationMessage m in moveRenameMessages) { codes.Add(m); }
             }
 
-            if (ioValidationMessages2 != null)
+            if (qualityMessages != null)
             {
-                foreach (ValidationMessage m in ioValidationMessages2) { codes.Add(m); }
+                foreach (ValidationMessage m in qualityMessages) { codes.Add(m); }
             }
 
-            if (ioState1 == ValidationStates.Error || ioState2 == ValidationStates.Error)
+            if (moveRenameState == ValidationStates.Error || qualityState == ValidationStates.Error)
             {
                 return ValidationStates.Error;
             }
-            else if (ioState1 == ValidationStates.Warning || ioState2 == ValidationStates.Warning)
+            else if (moveRenameState == ValidationStates.Warning || qualityState == ValidationStates.Warning)
             {
                 return ValidationStates.Warning;
             }
