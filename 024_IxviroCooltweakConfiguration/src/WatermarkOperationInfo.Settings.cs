@@ -65,8 +65,8 @@ namespace Ixviro.Cooltweak.Configuration
                 // extraction operation. SaveToXmlNodeInternal writes the same name, so the two
                 // must be changed together.
                 case 1:
-                    var exoNode = node.Element(XName.Get("Extraction"));
-                    if (exoNode == null)
+                    var extractionNode = node.Element(XName.Get("Extraction"));
+                    if (extractionNode == null)
                     {
                         // A missing settings element is allowed only in Live parameter mode; there
                         // the defaults above are kept. In any other mode it is an error.
@@ -77,57 +77,57 @@ namespace Ixviro.Cooltweak.Configuration
                     }
                     // Each attribute is optional. An attribute that is missing or empty leaves the
                     // default in place, while any other value goes through ConvertTo.
-                    var eoaAttribute = exoNode.Attribute(XName.Get("WatermarkPosition"));
-                    if (eoaAttribute != null && !String.IsNullOrEmpty(eoaAttribute.Value))
-                        this.WatermarkPosition = eoaAttribute.Value.ConvertTo<WatermarkPositions>();
-                    var notAttribute = exoNode.Attribute(XName.Get("WatermarkSource"));
-                    if (notAttribute != null && !String.IsNullOrEmpty(notAttribute.Value))
-                        this.WatermarkSource = notAttribute.Value.ConvertTo<WatermarkSources>();
-                    var flaAttribute = exoNode.Attribute(XName.Get("DockLocation"));
-                    if (flaAttribute != null && !String.IsNullOrEmpty(flaAttribute.Value))
-                        this.DockLocation = flaAttribute.Value.ConvertTo<DockLocations>();
-                    var tmsAttribute = exoNode.Attribute(XName.Get("TileMode"));
-                    if (tmsAttribute != null && !String.IsNullOrEmpty(tmsAttribute.Value))
-                        this.TileMode = tmsAttribute.Value.ConvertTo<WatermarkTileModes>();
+                    var positionAttribute = extractionNode.Attribute(XName.Get("WatermarkPosition"));
+                    if (positionAttribute != null && !String.IsNullOrEmpty(positionAttribute.Value))
+                        this.WatermarkPosition = positionAttribute.Value.ConvertTo<WatermarkPositions>();
+                    var sourceAttribute = extractionNode.Attribute(XName.Get("WatermarkSource"));
+                    if (sourceAttribute != null && !String.IsNullOrEmpty(sourceAttribute.Value))
+                        this.WatermarkSource = sourceAttribute.Value.ConvertTo<WatermarkSources>();
+                    var dockLocationAttribute = extractionNode.Attribute(XName.Get("DockLocation"));
+                    if (dockLocationAttribute != null && !String.IsNullOrEmpty(dockLocationAttribute.Value))
+                        this.DockLocation = dockLocationAttribute.Value.ConvertTo<DockLocations>();
+                    var tileModeAttribute = extractionNode.Attribute(XName.Get("TileMode"));
+                    if (tileModeAttribute != null && !String.IsNullOrEmpty(tileModeAttribute.Value))
+                        this.TileMode = tileModeAttribute.Value.ConvertTo<WatermarkTileModes>();
                     // TryParse failing also leaves the default in place. A parsed value outside
                     // 1..100 is clamped by the Opacity setter, so 0 becomes 1 and 250 becomes 100.
                     Int32 optint = 0;
-                    var ovrAttribute = exoNode.Attribute(XName.Get("Opacity"));
-                    if (ovrAttribute != null && !String.IsNullOrEmpty(ovrAttribute.Value) && Int32.TryParse(ovrAttribute.Value, out optint))
+                    var opacityAttribute = extractionNode.Attribute(XName.Get("Opacity"));
+                    if (opacityAttribute != null && !String.IsNullOrEmpty(opacityAttribute.Value) && Int32.TryParse(opacityAttribute.Value, out optint))
                         this.Opacity = optint;
                     // The angle is read as an integer only, so a decimal such as "12.5" fails to
                     // parse and the angle stays 0. Saving writes the angle cast to Int32, which
                     // keeps the two sides in step.
                     Int32 aint = 0;
-                    var angAttribute = exoNode.Attribute(XName.Get("Angle"));
-                    if (angAttribute != null && !String.IsNullOrEmpty(angAttribute.Value) && Int32.TryParse(angAttribute.Value, out aint))
+                    var angleAttribute = extractionNode.Attribute(XName.Get("Angle"));
+                    if (angleAttribute != null && !String.IsNullOrEmpty(angleAttribute.Value) && Int32.TryParse(angleAttribute.Value, out aint))
                         this.Angle = aint;
                     // Dimensions are matched by the Name set on the fields, "MarginX" and
                     // "MarginY". Unknown names are skipped, and if a name appears twice the later
                     // one wins.
-                    var pnlNode = exoNode.Element(XName.Get("Margin"));
-                    if (pnlNode != null)
+                    var marginNode = extractionNode.Element(XName.Get("Margin"));
+                    if (marginNode != null)
                     {
                         // Margin
-                        foreach (var dtnNode in pnlNode.Elements(XName.Get("dim")))
+                        foreach (var dimensionNode in marginNode.Elements(XName.Get("dim")))
                         {
                             // Only the unit and value are copied, so the fields keep their own
                             // instances and names.
-                            var dtnInfo = new DimensionInfo(dtnNode, version);
-                            if (this.MarginX.Name == dtnInfo.Name)
+                            var dimension = new DimensionInfo(dimensionNode, version);
+                            if (this.MarginX.Name == dimension.Name)
                             {
-                                this.MarginX.Unit = dtnInfo.Unit;
-                                this.MarginX.Value = dtnInfo.Value;
+                                this.MarginX.Unit = dimension.Unit;
+                                this.MarginX.Value = dimension.Value;
                             }
-                            else if (this.MarginY.Name == dtnInfo.Name)
+                            else if (this.MarginY.Name == dimension.Name)
                             {
-                                this.MarginY.Unit = dtnInfo.Unit;
-                                this.MarginY.Value = dtnInfo.Value;
+                                this.MarginY.Unit = dimension.Unit;
+                                this.MarginY.Value = dimension.Value;
                             }
                         }
                     }
-                    var txnNode = exoNode.Element(XName.Get("Text"));
-                    if (txnNode != null)
+                    var textNode = extractionNode.Element(XName.Get("Text"));
+                    if (textNode != null)
                     {
                         // The Text and Image elements both carry IsPatternAutoSized, and both are
                         // always saved. Only the copy that matches the selected source is read, so
@@ -135,70 +135,70 @@ namespace Ixviro.Cooltweak.Configuration
                         if (this.WatermarkSource == WatermarkSources.Text)
                         {
                             // Text
-                            var atsAttribute = txnNode.Attribute(XName.Get("IsPatternAutoSized"));
-                            if (atsAttribute != null && !String.IsNullOrEmpty(atsAttribute.Value))
-                                this.IsPatternAutoSized = atsAttribute.Value.ConvertTo<Boolean>();
+                            var autoSizedAttribute = textNode.Attribute(XName.Get("IsPatternAutoSized"));
+                            if (autoSizedAttribute != null && !String.IsNullOrEmpty(autoSizedAttribute.Value))
+                                this.IsPatternAutoSized = autoSizedAttribute.Value.ConvertTo<Boolean>();
                         }
                         // Text Definition
-                        var txdNode = txnNode.Element(XName.Get("Definition"));
-                        if (txdNode != null)
+                        var definitionNode = textNode.Element(XName.Get("Definition"));
+                        if (definitionNode != null)
                         {
-                            var dirAttribute = txdNode.Attribute(XName.Get("Direction"));
-                            if (dirAttribute != null && !String.IsNullOrEmpty(dirAttribute.Value))
-                                this.TextDirection = dirAttribute.Value.ConvertTo<TextDirections>();
+                            var directionAttribute = definitionNode.Attribute(XName.Get("Direction"));
+                            if (directionAttribute != null && !String.IsNullOrEmpty(directionAttribute.Value))
+                                this.TextDirection = directionAttribute.Value.ConvertTo<TextDirections>();
                             // Value joins all text under the element, which takes in the CDATA
                             // content that saving writes. An empty section gives an empty string,
                             // not null.
-                            this.Text = txdNode.Value;
+                            this.Text = definitionNode.Value;
                         }
                         // Font
-                        var txfNode = txnNode.Element(XName.Get("FontInfo"));
+                        var fontNode = textNode.Element(XName.Get("FontInfo"));
                         // If there is no Font element, the FontInfo created by the reset above
                         // stays in place.
-                        if (txfNode != null)
-                            this.TextFont = new FontInfo(txfNode, version);
+                        if (fontNode != null)
+                            this.TextFont = new FontInfo(fontNode, version);
                         // Border
-                        var txbNode = txnNode.Element(XName.Get("Border"));
-                        if (txbNode != null)
+                        var borderNode = textNode.Element(XName.Get("Border"));
+                        if (borderNode != null)
                         {
-                            var ensAttribute = txbNode.Attribute(XName.Get("Enabled"));
-                            if (ensAttribute != null && !String.IsNullOrEmpty(ensAttribute.Value))
-                                this.IsBorderEnabled = ensAttribute.Value.ConvertTo<Boolean>();
-                            Double sizint = 0;
-                            var ssiAttribute = txbNode.Attribute(XName.Get("Size"));
+                            var enabledAttribute = borderNode.Attribute(XName.Get("Enabled"));
+                            if (enabledAttribute != null && !String.IsNullOrEmpty(enabledAttribute.Value))
+                                this.IsBorderEnabled = enabledAttribute.Value.ConvertTo<Boolean>();
+                            Double borderSize = 0;
+                            var sizeAttribute = borderNode.Attribute(XName.Get("Size"));
                             // The size is parsed with the invariant culture to match how it is
                             // saved, so a value like "1.5" reads the same under any system locale.
-                            if (ssiAttribute != null && !String.IsNullOrEmpty(ssiAttribute.Value) && Double.TryParse(ssiAttribute.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out sizint))
-                                this.BorderSize = sizint;
-                            var colAttribute = txbNode.Attribute(XName.Get("Color"));
-                            if (colAttribute != null && !String.IsNullOrEmpty(colAttribute.Value))
-                                this.BorderColor = colAttribute.Value.GetColor();
+                            if (sizeAttribute != null && !String.IsNullOrEmpty(sizeAttribute.Value) && Double.TryParse(sizeAttribute.Value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out borderSize))
+                                this.BorderSize = borderSize;
+                            var colorAttribute = borderNode.Attribute(XName.Get("Color"));
+                            if (colorAttribute != null && !String.IsNullOrEmpty(colorAttribute.Value))
+                                this.BorderColor = colorAttribute.Value.GetColor();
                         }
                         // Background
-                        var txbkNode = txnNode.Element(XName.Get("Background"));
-                        if (txbkNode != null)
+                        var backgroundNode = textNode.Element(XName.Get("Background"));
+                        if (backgroundNode != null)
                         {
-                            var ensAttribute = txbkNode.Attribute(XName.Get("Enabled"));
-                            if (ensAttribute != null && !String.IsNullOrEmpty(ensAttribute.Value))
-                                this.IsBackgroundEnabled = ensAttribute.Value.ConvertTo<Boolean>();
-                            var colAttribute = txbkNode.Attribute(XName.Get("Color"));
-                            if (colAttribute != null && !String.IsNullOrEmpty(colAttribute.Value))
-                                this.BackgroundColor = colAttribute.Value.GetColor();
+                            var enabledAttribute = backgroundNode.Attribute(XName.Get("Enabled"));
+                            if (enabledAttribute != null && !String.IsNullOrEmpty(enabledAttribute.Value))
+                                this.IsBackgroundEnabled = enabledAttribute.Value.ConvertTo<Boolean>();
+                            var colorAttribute = backgroundNode.Attribute(XName.Get("Color"));
+                            if (colorAttribute != null && !String.IsNullOrEmpty(colorAttribute.Value))
+                                this.BackgroundColor = colorAttribute.Value.GetColor();
                         }
                     }
-                    var imnNode = exoNode.Element(XName.Get("Image"));
-                    if (imnNode != null)
+                    var imageNode = extractionNode.Element(XName.Get("Image"));
+                    if (imageNode != null)
                     {
                         if (this.WatermarkSource == WatermarkSources.Bitmap)
                         {
                             // Image
-                            var atsAttribute = imnNode.Attribute(XName.Get("IsPatternAutoSized"));
-                            if (atsAttribute != null && !String.IsNullOrEmpty(atsAttribute.Value))
-                                this.IsPatternAutoSized = atsAttribute.Value.ConvertTo<Boolean>();
+                            var autoSizedAttribute = imageNode.Attribute(XName.Get("IsPatternAutoSized"));
+                            if (autoSizedAttribute != null && !String.IsNullOrEmpty(autoSizedAttribute.Value))
+                                this.IsPatternAutoSized = autoSizedAttribute.Value.ConvertTo<Boolean>();
                         }
                         // The image path is read whatever the source is, so a text watermark still
                         // keeps the last image path.
-                        this.BitmapPath = imnNode.Value;
+                        this.BitmapPath = imageNode.Value;
                     }
                     break;
                 default:
@@ -217,8 +217,8 @@ namespace Ixviro.Cooltweak.Configuration
                 case 1:
                     // The base node gets the settings element as a child. The loader looks for it
                     // directly under the node.
-                    var txNode = GetBaseXmlNodeInternal(version);
-                    var exoNode = new XElement(XName.Get("Extraction"),
+                    var operationNode = GetBaseXmlNodeInternal(version);
+                    var extractionNode = new XElement(XName.Get("Extraction"),
                         new XAttribute(XName.Get("WatermarkPosition"), this.WatermarkPosition.ToString()),
                         new XAttribute(XName.Get("WatermarkSource"), this.WatermarkSource.ToString()),
                         new XAttribute(XName.Get("DockLocation"), this.DockLocation.ToString()),
@@ -233,7 +233,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                     // Text and the image path are stored as CDATA, so markup characters in them
                     // survive the round trip unescaped. A null value is saved as an empty section.
-                    var txnNode = new XElement(XName.Get("Text"),
+                    var textNode = new XElement(XName.Get("Text"),
                         new XAttribute(XName.Get("IsPatternAutoSized"), this.IsPatternAutoSized.ToString()),
                         new XElement(XName.Get("Definition"),
                             new XAttribute(XName.Get("Direction"), this.TextDirection.ToString()),
@@ -253,14 +253,14 @@ namespace Ixviro.Cooltweak.Configuration
 
                     // IsPatternAutoSized is written here as well, with the same value as in the
                     // Text element. Loading reads it back from only one of the two.
-                    var imnNode = new XElement(XName.Get("Image"),
+                    var imageNode = new XElement(XName.Get("Image"),
                         new XAttribute(XName.Get("IsPatternAutoSized"), this.IsPatternAutoSized.ToString()),
                         new XCData(this.BitmapPath ?? String.Empty)
                     );
 
-                    exoNode.Add(txnNode, imnNode);
-                    txNode.Add(exoNode);
-                    return txNode;
+                    extractionNode.Add(textNode, imageNode);
+                    operationNode.Add(extractionNode);
+                    return operationNode;
                 default:
                     throw new InvalidArgumentException("version", String.Format(Properties.Resources.ExCantCreateVersionDataForOperation, this.Version, this.OperationType));
             }
