@@ -127,7 +127,7 @@ namespace Ixviro.Cooltweak.UI.Windows
 
 			foreach (var pair in info.ButtonsLabels)
 			{
-				((ICollection<KeyValuePair<UserMessageBoxVM.DialogButtons, string>>)data.ButtonsLabels).Add(pair);
+				data.ButtonsLabels.Add(pair);
 			}
 
 			foreach (UserMessageBoxVM.DialogButtons button in Enum.GetValues(typeof(UserMessageBoxVM.DialogButtons)))

@@ -251,7 +251,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
             }
 
             // Close dialog
-            IDialogHost host = Application.Current.Windows.OfType<IDialogHost>().FirstOrDefault() as IDialogHost;
+            IDialogHost host = Application.Current.Windows.OfType<IDialogHost>().FirstOrDefault();
             // The dialog is closed for every button, not only for Yes.
             if (host != null) host.CloseDialog();
 

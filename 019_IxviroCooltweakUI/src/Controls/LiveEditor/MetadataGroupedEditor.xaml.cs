@@ -254,7 +254,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     if (ratingBox == null) break;
                     // Rating values are integer strings here. A non-integer text such as "3.5"
                     // makes int.Parse throw. An empty value shows as 0 stars.
-                    ratingBox.Value = (double)(string.IsNullOrEmpty(value) ? 0 : int.Parse(value));
+                    ratingBox.Value = string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
                     break;
                 case MetaCommonDataTypes.DateTime:
                     var dateInput = mappedControl as DateTimeInput;
@@ -272,7 +272,7 @@ namespace Ixviro.Cooltweak.UI.Controls.LiveEditor
                     // Int fields are edited as tag lists. The stored value is deserialized into
                     // separate tags before it is shown.
                     var tagList = MetadataGroupedEditorVM.DeserializeMetaValue(field, value);
-                    (tagControl as TagTextBox).SetTagList(tagList);
+                    tagControl.SetTagList(tagList);
                     break;
                 case MetaCommonDataTypes.Str:
                     var textBox = mappedControl as TextBox;

@@ -44,7 +44,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
             LoginService = new FlickrWebLoginVM(authenticationUrl, LogoutUrl)
             {
                 IsCredentialCheckAllowed = isCredentialCheckAllowed,
-                RequestTimeout = (long)(15 * 1000)
+                RequestTimeout = 15 * 1000
             };
             LoginService.AuthenticationDone += LoginService_AuthenticationDone;
         }

@@ -33,7 +33,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 				// The selected command type is cast to Enum so its translated display name is
 				// shown, not the raw value. The second token is flagged true, unlike the label
 				// token.
-				row.Add(new SummaryTokenVM(Translator.GetString((Enum)PanelViewModel.ActionBeforeProcessing.CommonProperties.SelectedCommandType), true));
+				row.Add(new SummaryTokenVM(Translator.GetString(PanelViewModel.ActionBeforeProcessing.CommonProperties.SelectedCommandType), true));
 				Summary.Lines.Add(row);
 			}
 
@@ -43,7 +43,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 			{
 				row = new List<SummaryTokenVM>();
 				row.Add(new SummaryTokenVM(Translator.GetString("OUTPUT_AFTER_PROCESSING") + ": ", false));
-				row.Add(new SummaryTokenVM(Translator.GetString((Enum)PanelViewModel.ActionAfterProcessing.CommonProperties.SelectedCommandType), true));
+				row.Add(new SummaryTokenVM(Translator.GetString(PanelViewModel.ActionAfterProcessing.CommonProperties.SelectedCommandType), true));
 				Summary.Lines.Add(row);
 			}
 		}

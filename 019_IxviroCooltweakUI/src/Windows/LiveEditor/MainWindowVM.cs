@@ -1602,7 +1602,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
             // Each settings panel receives the OutputInfo returned by the previous one, so all
             // three panels write into one chained object. The order is move/rename, then quality,
             // then event commands.
-            var moveRenameChainedSettings = moveRenameOptionsOutput as OutputInfo;
+            var moveRenameChainedSettings = moveRenameOptionsOutput;
             moveRenameChainedSettings = MoveRenameOptions.GetOutputOptions(moveRenameChainedSettings);
             moveRenameChainedSettings = QualityPropertiesOptions.GetOutputOptions(moveRenameChainedSettings);
             moveRenameChainedSettings = EventCommandsOptions.GetOutputOptions(moveRenameChainedSettings);
