@@ -687,8 +687,7 @@ namespace Ixviro.Cooltweak.UI.Features
             {
                 // Tick count in the file name keeps each imported icon unique; FileMode.CreateNew
                 // below throws rather than overwrite if a name repeats.
-                var name = string.Format(Module.ia<string>(4185009447u), ConfigurationManager.Current.User.Preferences.ResourcesDirectory, DateTime.Now.Ticks);
-                var newPath = name;
+                var newPath = string.Format(Module.ia<string>(4185009447u), ConfigurationManager.Current.User.Preferences.ResourcesDirectory, DateTime.Now.Ticks);
 
                 using ( var fs = new FileStream(imagePath, FileMode.Open, FileAccess.Read) )
                 {

@@ -332,8 +332,7 @@ namespace Ixviro.Cooltweak.UI.Windows
                 if (!isDirectory)
                     InvokeOnUiThread(() =>
                     {
-                        int itemLoadedCount = this.ItemLoadedCount;
-                        this.ItemLoadedCount = itemLoadedCount + 1;
+                        this.ItemLoadedCount++;
                     });
             }
 

@@ -155,8 +155,7 @@ namespace Ixviro.Cooltweak.UI.Windows
 				Ixviro.Cooltweak.Configuration.ApplicationStatistics.Update<IStatsEngineRequestDataV3>(
 						(report) => report.Engine.UpdateCurrentWorkflow((workflow) =>
 							{
-								int counter = workflow.WorkflowRetryDialogCount;
-								workflow.WorkflowRetryDialogCount = counter + 1;
+								workflow.WorkflowRetryDialogCount += 1;
 							}));
 			}
 
@@ -225,8 +224,7 @@ namespace Ixviro.Cooltweak.UI.Windows
 			{
 				Ixviro.Cooltweak.Configuration.ApplicationStatistics.Update<IStatsEngineRequestDataV3>((report) => report.Engine.UpdateCurrentWorkflow((workflow) =>
 					{
-						int counter = workflow.WorkflowRetryDialogCount;
-						workflow.WorkflowRetryDialogCount = counter + 1;
+						workflow.WorkflowRetryDialogCount += 1;
 					}));
 
 			}

@@ -303,8 +303,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
                 {
                     // Incremented on each return to login, e.g. a count of 2 becomes 3, before
                     // authentication restarts from the beginning.
-                    var retryCount = w.WorkflowRetryCount;
-                    w.WorkflowRetryCount = retryCount + 1;
+                    w.WorkflowRetryCount += 1;
                 });
             });
             ViewModel.ServiceLogin.StartAuthentication();

@@ -718,8 +718,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Map
 			/* Statistics::GeoMapUIRequestDataV3 */
 			ApplicationStatistics.Update<IStatsGeoMapUIRequestDataV3>(report => {
 				var data = report.GeoMap;
-				int searchCount = data.SearchCount;
-				data.SearchCount = searchCount + 1;
+				data.SearchCount += 1;
 			});
 			/* --- */
 
@@ -1344,8 +1343,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Map
 					/* Statistics::GeoMapUIRequestDataV3 */
 					ApplicationStatistics.Update<IStatsGeoMapUIRequestDataV3>(report => {
 						var data = report.GeoMap;
-						int favoriteRenameCount = data.FavoriteRenameCount;
-						data.FavoriteRenameCount = favoriteRenameCount + 1;
+						data.FavoriteRenameCount += 1;
 					});
 					/* --- */
 					ConfigurationManager.SetUserFavoritePlace(this.GetFavoritePlaceInfo());

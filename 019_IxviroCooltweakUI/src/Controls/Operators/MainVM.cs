@@ -550,8 +550,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             ApplicationStatistics.Update<IStatsMenuEditorUIRequestDataV3>(report =>
             {
                 var menuEditor = report.MenuEditor;
-                var operationPasteCount = menuEditor.OperatorPasteCount;
-                menuEditor.OperatorPasteCount = operationPasteCount + 1;
+                menuEditor.OperatorPasteCount += 1;
             });
 
             // The clipboard is cleared after a paste, so each copied step can be pasted only once.
@@ -700,8 +699,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
             ApplicationStatistics.Update<IStatsMenuEditorUIRequestDataV3>(report =>
             {
                 var menuEditor = report.MenuEditor;
-                var operationMoveCount = menuEditor.OperationDeleteCount;
-                menuEditor.OperationDeleteCount = operationMoveCount + 1;
+                menuEditor.OperationDeleteCount += 1;
             });
         }
 
@@ -844,8 +842,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
                 ApplicationStatistics.Update<IStatsMenuEditorUIRequestDataV3>(report =>
                 {
                     var menuEditor = report.MenuEditor;
-                    var operationMoveCount = menuEditor.OperationMoveCount;
-                    menuEditor.OperationMoveCount = operationMoveCount + 1;
+                    menuEditor.OperationMoveCount += 1;
                 });
 
                 sourceOperatorVM = dropInfo.Data as OperatorBaseVM;

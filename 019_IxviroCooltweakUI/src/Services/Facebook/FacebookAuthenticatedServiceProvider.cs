@@ -84,8 +84,7 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
             get
             {
                 // The application id is read from the secured setting on every read, not cached.
-                string applicationId = ApplicationSettings.Secured064bafd763c93ea73d3ea582646ce157;
-                return applicationId;
+                return ApplicationSettings.Secured064bafd763c93ea73d3ea582646ce157;
             }
         }
 
