@@ -13,8 +13,8 @@ namespace Ixviro.Cooltweak.UI.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var culture2 = value as CultureInfo;
-            if (culture2 != null)
+            var valueCulture = value as CultureInfo;
+            if (valueCulture != null)
                 return new BitmapImage(new Uri(string.Format(Module.ic<string>(2256441690u), value.ToString().Substring(3).ToLowerInvariant()), UriKind.RelativeOrAbsolute));
 
             return null;

@@ -48,31 +48,31 @@ namespace Ixviro.Cooltweak.UI.ViewModels
             // lost and no lock is taken.
             add
             {
-                EventHandler<ContextMenuItemChangeEventArgs> handler1 = null;
-                EventHandler<ContextMenuItemChangeEventArgs> handler2 = this.itemChange;
+                EventHandler<ContextMenuItemChangeEventArgs> expected = null;
+                EventHandler<ContextMenuItemChangeEventArgs> current = this.itemChange;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<ContextMenuItemChangeEventArgs> handler3
-                        = (EventHandler<ContextMenuItemChangeEventArgs>)Delegate.Combine(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<ContextMenuItemChangeEventArgs>>(
-                        ref this.itemChange, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<ContextMenuItemChangeEventArgs> updated
+                        = (EventHandler<ContextMenuItemChangeEventArgs>)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<ContextMenuItemChangeEventArgs>>(
+                        ref this.itemChange, updated, expected);
+                } while (current != expected);
             }
             // This uses the same compare-and-swap retry as add. Removing a handler that was never
             // added leaves the list unchanged.
             remove
             {
-                EventHandler<ContextMenuItemChangeEventArgs> handler1 = null;
-                EventHandler<ContextMenuItemChangeEventArgs> handler2 = itemChange;
+                EventHandler<ContextMenuItemChangeEventArgs> expected = null;
+                EventHandler<ContextMenuItemChangeEventArgs> current = itemChange;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<ContextMenuItemChangeEventArgs> handler3 = (EventHandler<ContextMenuItemChangeEventArgs>)
-                        Delegate.Remove(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<ContextMenuItemChangeEventArgs>>(
-                        ref this.itemChange, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<ContextMenuItemChangeEventArgs> updated = (EventHandler<ContextMenuItemChangeEventArgs>)
+                        Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<ContextMenuItemChangeEventArgs>>(
+                        ref this.itemChange, updated, expected);
+                } while (current != expected);
             }
         }
         /// <summary>
@@ -95,29 +95,29 @@ namespace Ixviro.Cooltweak.UI.ViewModels
         {
             add
             {
-                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler1 = null;
-                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler2 = this.itemCommandChange;
+                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> expected = null;
+                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> current = this.itemCommandChange;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler3
-                        = (EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>)Delegate.Combine(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>>(
-                        ref this.itemCommandChange, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> updated
+                        = (EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>>(
+                        ref this.itemCommandChange, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler1 = null;
-                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler2 = itemCommandChange;
+                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> expected = null;
+                EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> current = itemCommandChange;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> handler3
-                        = (EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>)Delegate.Remove(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>>(
-                        ref this.itemCommandChange, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>> updated
+                        = (EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<Ixviro.Cooltweak.Configuration.CommandInfo>>>(
+                        ref this.itemCommandChange, updated, expected);
+                } while (current != expected);
             }
         }
         /// <summary>
@@ -138,29 +138,29 @@ namespace Ixviro.Cooltweak.UI.ViewModels
         {
             add
             {
-                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler1 = null;
-                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler2 = this.change;
+                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> expected = null;
+                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> current = this.change;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler3
-                        = (EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>)Delegate.Combine(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>>(
-                        ref this.change, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> updated
+                        = (EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>>(
+                        ref this.change, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler1 = null;
-                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler2 = this.change;
+                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> expected = null;
+                EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> current = this.change;
                 do
                 {
-                    handler1 = handler2;
-                    EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> handler3
-                        = (EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>)Delegate.Remove(handler1, value);
-                    handler2 = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>>(
-                        ref this.change, handler3, handler1);
-                } while (handler2 != handler1);
+                    expected = current;
+                    EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>> updated
+                        = (EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<EventHandler<Ixviro.Core.Utils.EventArgs<ContextMenuVM>>>(
+                        ref this.change, updated, expected);
+                } while (current != expected);
             }
         }
         /// <summary>

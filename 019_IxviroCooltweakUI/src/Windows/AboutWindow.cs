@@ -110,10 +110,10 @@ namespace Ixviro.Cooltweak.UI.Windows
                     // Each contributors
                     foreach (var item in response.ThanksList)
                     {
-                        var item2 = new Paragraph() { Margin = new Thickness(0, 3, 0, 0) };
-                        document.Blocks.Add(item2);
+                        var contributorParagraph = new Paragraph() { Margin = new Thickness(0, 3, 0, 0) };
+                        document.Blocks.Add(contributorParagraph);
 
-                        item2.Inlines.Add(new Run(item.Key)
+                        contributorParagraph.Inlines.Add(new Run(item.Key)
                         {
                             Style = vioStyle
                         });
@@ -121,7 +121,7 @@ namespace Ixviro.Cooltweak.UI.Windows
                         // A contributor with an empty value shows just the name, with no ": ."
                         // suffix.
                         if (!string.IsNullOrEmpty(item.Value))
-                            item2.Inlines.Add(new Run(": " + item.Value + ".")
+                            contributorParagraph.Inlines.Add(new Run(": " + item.Value + ".")
                             {
                                 Style = blueStyle
                             });

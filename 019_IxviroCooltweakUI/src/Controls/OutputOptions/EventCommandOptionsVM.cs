@@ -31,28 +31,28 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             add
             {
                 EventHandler original;
-                EventHandler value2;
+                EventHandler expected;
                 original = _change;
                 do
                 {
-                    value2 = original;
-                    var value3 = (EventHandler)Delegate.Combine(value2, value);
-                    original = System.Threading.Interlocked.CompareExchange(ref _change, value3, value2);
+                    expected = original;
+                    var updated = (EventHandler)Delegate.Combine(expected, value);
+                    original = System.Threading.Interlocked.CompareExchange(ref _change, updated, expected);
                 }
-                while (original != value2);
+                while (original != expected);
             }
             remove
             {
                 EventHandler original;
-                EventHandler value2;
+                EventHandler expected;
                 original = _change;
                 do
                 {
-                    value2 = original;
-                    var value3 = (EventHandler)Delegate.Remove(value2, value);
-                    original = System.Threading.Interlocked.CompareExchange(ref _change, value3, value2);
+                    expected = original;
+                    var updated = (EventHandler)Delegate.Remove(expected, value);
+                    original = System.Threading.Interlocked.CompareExchange(ref _change, updated, expected);
                 }
-                while (original != value2);
+                while (original != expected);
             }
         }
 

@@ -45,14 +45,14 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
             }
 
             // display progress&cancel window
-            var picasaPublishWorkflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.Web500pxAlbumPhotosPublishing, files);
-            PublishWindow.SetWorkflow(picasaPublishWorkflow);
+            var web500pxPublishWorkflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.Web500pxAlbumPhotosPublishing, files);
+            PublishWindow.SetWorkflow(web500pxPublishWorkflow);
             PublishWindow.Start();
             // Blocks until the user or the workflow closes the window, so results are gathered
             // after the run ends.
             PublishWindow.ShowDialog();
 
-            ProcessSummaryVM summaryVM = picasaPublishWorkflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
+            ProcessSummaryVM summaryVM = web500pxPublishWorkflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
 
             if (summaryVM != null && summaryVM.Provider.ProcessedDocuments != null)
             {
