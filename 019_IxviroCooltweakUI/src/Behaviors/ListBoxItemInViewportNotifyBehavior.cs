@@ -178,8 +178,7 @@ namespace Ixviro.Cooltweak.UI.Behaviors
             }
 
             var newVisibleItems = new List<int>();
-            var contentDisposition = this.ContentDisposition;
-            switch (contentDisposition)
+            switch (this.ContentDisposition)
             {
                 case ContentDispositions.Horizontal:
                     {

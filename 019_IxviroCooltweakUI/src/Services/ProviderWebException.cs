@@ -57,8 +57,7 @@ namespace Ixviro.Cooltweak.UI.Services
             var wex = ex as WebException;
             if (wex != null)
             {
-                var status = wex.Status;
-                switch (status)
+                switch (wex.Status)
                 {
                     case WebExceptionStatus.Timeout:
                         return ErrorTypes.Timeout;

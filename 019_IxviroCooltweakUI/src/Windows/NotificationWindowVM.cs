@@ -270,8 +270,7 @@ namespace Ixviro.Cooltweak.UI.Windows
                 {
                     // Medium content gets a taller window (111) than small content (88); setting
                     // Content to null keeps the last height.
-                    NotificationSizes contentSize = Content.ContentSize;
-                    if (contentSize == NotificationSizes.Medium)
+                    if (Content.ContentSize == NotificationSizes.Medium)
                     {
                         Height = 111;
                     }

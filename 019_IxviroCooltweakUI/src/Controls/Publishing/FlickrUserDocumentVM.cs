@@ -497,14 +497,12 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return;
             }
 
-            ActionVM.Actions actionType = action.Action;
-            if (actionType != ActionVM.Actions.ApplyValueToAll)
+            if (action.Action != ActionVM.Actions.ApplyValueToAll)
             {
                 return;
             }
 
-            ActionVM.Targets target = action.Target;
-            switch (target)
+            switch (action.Target)
             {
                 case ActionVM.Targets.Title:
                     // Only the base title is copied; each document keeps its own prefix and
@@ -573,8 +571,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         /// </summary>
         protected override void HandleSelectedMetaChangedInternal()
         {
-            FocusTargets target = SelectedFocusTarget;
-            switch (target)
+            switch (SelectedFocusTarget)
             {
                 case FocusTargets.Title:
                     Title = Title + SelectedMetadata.DisplayValue;
