@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Text;
 using Ixviro.Core.Data;
 using Ixviro.Wpf.ViewModels;
 using Ixviro.Cooltweak.Configuration;
@@ -9,6 +9,10 @@ using Ixviro.Web.Social;
 using Ixviro.Core.Utils;
 using Ixviro.Media.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
 using Timer = System.Windows.Forms.Timer;
 using Ixviro.Core;
 using Ixviro.Cooltweak.Common;
@@ -23,483 +27,477 @@ namespace Ixviro.Cooltweak.UI.Windows
 {
     public partial class NotificationWindowVM : BaseVM, INotifyPropertyChanged
     {
-        #region Notfication Content ViewModels
+        #region Constants
 
         /// <summary>
-        /// Base for the content shown inside a notification window; each subclass fixes its type
-        /// and size, and the window reads ContentSize to pick its height.
+        /// Every notification window in every process talks on this one channel; Targets and
+        /// Source.Id narrow it down.
         /// </summary>
-        public abstract class NotificationWindowContentBaseVM : BaseVM, INotifyPropertyChanged
+        public const string MessagingChannelEvents = "Cooltweak.Notifications.Events";
+
+        #endregion
+
+        #region Events
+
+        public event EventHandler<EventArgs<bool>> VisibilityChanged = delegate { };
+        public void OnVisibilityChanged(bool isVisible)
         {
-            /// <summary>
-            /// Notification content type
-            /// </summary>
-            public abstract NotificationContents ContentType { get; }
-
-            /// <summary>
-            /// Content size
-            /// </summary>
-            public abstract NotificationSizes ContentSize { get; }
-
-            /// <summary>
-            /// Gets or sets whether the close button is visible
-            /// </summary>
-            public bool IsCloseButtonVisible
-            {
-                get
-                {
-                    return isCloseButtonVisible;
-                }
-                set
-                {
-                    isCloseButtonVisible = value;
-                    OnPropertyChanged("IsCloseButtonVisible");
-                }
-            }
-
-            /// <summary>
-            /// Gets or sets whether the setting button is visible
-            /// </summary>
-            public bool IsSettingsButtonVisible
-            {
-                get
-                {
-                    return isSettingsButtonVisible;
-                }
-                set
-                {
-                    isSettingsButtonVisible = value;
-                    OnPropertyChanged("IsSettingsButtonVisible");
-                }
-            }
-            
-            /// <summary>
-            /// Gets or sets the title
-            /// </summary>
-            public string Title
-            {
-                get
-                {
-                    return title;
-                }
-                set
-                {
-                    title = value;
-                    OnPropertyChanged("Title");
-                }
-            }
-
-            /// <summary>
-            /// Close button is shown unless a subclass or caller turns it off; settings button is
-            /// hidden unless turned on.
-            /// </summary>
-            private bool isCloseButtonVisible = true;
-            private bool isSettingsButtonVisible = false;
-            private string title;
+            VisibilityChanged(this, new EventArgs<bool>(isVisible));
         }
 
-        public class ErrorNoFileToProcessContentVM : NotificationWindowContentBaseVM
+        public event EventHandler ShowRequest = delegate { };
+        protected void OnShowRequest()
         {
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.ErrorNoFileToProcess; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Small; }
-            }
-
-            public string Description
-            {
-                get
-                {
-                    return description;
-                }
-                set
-                {
-                    description = value;
-                    OnPropertyChanged("Description");
-                }
-            }
-
-            /// <summary>
-            /// fileCount is not used; the description comes from a fixed translation key whatever
-            /// the count.
-            /// </summary>
-            public ErrorNoFileToProcessContentVM(int fileCount)
-            {
-                //Set title
-                Title = Translator.GetString("NotificationTitleError");
-
-                //Set description
-                Description = Translator.GetString("NotificationDescriptionOneParameter");
-            }
-
-            private string description;
+            ShowRequest(this, new EventArgs());
         }
 
-        public class AppUpdateAvailableContentVM : NotificationWindowContentBaseVM
+        public event EventHandler<EventArgs<Point>> MoveRequest = delegate { };
+        protected void OnMoveRequest(Point point)
         {
-            public event EventHandler InstallClick = delegate { };
-            public void OnInstallClick()
-            {
-                InstallClick(this, new EventArgs());
-            }
-
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.AppUpdateAvailable; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Small; }
-            }
-
-            public string LinkLabel
-            {
-                get
-                {
-                    return linkLabel;
-                }
-                set
-                {
-                    linkLabel = value;
-                    OnPropertyChanged("LinkLabel");
-                }
-            }
-
-            public AppUpdateAvailableContentVM(ShortVersionInfo version)
-            {
-                Title = Translator.GetString("UpdateAvailableTitle");
-                // The translated text must hold a {0} placeholder for the short version string, or
-                // the version is dropped; version must not be null.
-                LinkLabel = string.Format(Translator.GetString("UpdateAvailableLinkText"),  version.ToShortString());
-            }
-
-            private string linkLabel;
+            MoveRequest(this, new EventArgs<Point>(point));
         }
 
-        public class ProcessInProgressContentVM : NotificationWindowContentBaseVM
+        public event EventHandler HideRequest = delegate { };
+        protected void OnHideRequest()
         {
-            public event EventHandler ProcessingFinished = delegate { };
-            public void OnProcessingFinished()
-            {
-                ProcessingFinished(this, new EventArgs());
-            }
-
-            public event EventHandler AbortClick = delegate { };
-            public void OnAbortClick()
-            {
-                AbortClick(this, new EventArgs());
-            }
-
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.ProcessInProgress; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Small; }
-            }
-
-            public Guid ProcessingId
-            {
-                get
-                {
-                    return processingId;
-                }
-                protected set
-                {
-                    processingId = value;
-                    OnPropertyChanged("ProcessingId");
-                }
-            }
-
-            public int TotalFileCount
-            {
-                get
-                {
-                    return totalFileCount;
-                }
-                set
-                {
-                    totalFileCount = value;
-                    OnPropertyChanged("TotalFileCount");
-
-                    // Counts of 0 or 1 use the plain title; from 2 up the count is formatted into
-                    // the title, e.g. 5 gives the "more parameters" text with 5.
-                    if (TotalFileCount < 2)
-                    {
-                        Title = Translator.GetString("NotificationTitleProcessInProgress");
-                    }
-                    else
-                    {
-                        Title = String.Format(Translator.GetString("NotificationTitleProcessInProgressMoreParameters"), TotalFileCount);
-                    }
-                }
-            }
-
-            public int Progress
-            {
-                get
-                {
-                    return progress;
-                }
-                set
-                {
-                    progress = value;
-                    OnPropertyChanged("Progress");
-                }
-            }
-
-            private EngineProcessingMessenger Messenger;
-
-            /// <summary>
-            /// TotalFileCount is set after ProcessingId so the title is built as soon as the object
-            /// exists.
-            /// </summary>
-            public ProcessInProgressContentVM(Guid processingId, int fileCount)
-            {
-                ProcessingId = processingId;
-                TotalFileCount = fileCount;
-
-                // An empty id means there is nothing to listen for, so no messenger is created and
-                // Progress stays at 0 until set directly.
-                if (ProcessingId != Guid.Empty)
-                {
-                    Messenger = new EngineProcessingMessenger(ProcessingId);
-                    Messenger.MessageReceived += Messenger_MessageReceived;
-                    Messenger.AttachMessaging();
-                }
-            }
-
-            /// <summary>
-            /// Must be called when the notification goes away, otherwise the messenger keeps
-            /// delivering progress to this instance. Calling it twice is harmless because Messenger
-            /// is cleared.
-            /// </summary>
-            public void DetachMessaging()
-            {
-                if (Messenger != null)
-                {
-                    Messenger.MessageReceived -= Messenger_MessageReceived;
-                    Messenger.DetachMessaging();
-                    Messenger = null;
-                }
-            }
-
-            /// <summary>
-            /// Messages for other processings can arrive on the same messenger and are dropped
-            /// here.
-            /// </summary>
-            private void Messenger_MessageReceived(object sender, EventArgs<EngineProcessingMessageInfo> e)
-            {
-                //Check processing id
-                if (e.Value.ProcessingId != ProcessingId)
-                {
-                    return;
-                }
-
-                //Notify progress change
-                Progress = e.Value.Progress;
-
-                //Check ending
-                if (Progress >= 100)
-                {
-                    OnProcessingFinished();
-                }
-            }
-
-            private int totalFileCount = 0;
-            private int progress = 0;
-            private Guid processingId;
+            HideRequest(this, new EventArgs());
         }
 
-        public class ProcessFinishedContentVM : NotificationWindowContentBaseVM
+        public event EventHandler Closed = delegate { };
+        protected void OnClosed()
         {
-            public event EventHandler<EventArgs<ActionResult>> ShowDetailsClick = delegate { };
-            public void OnShowDetailsClick()
-            {
-                ShowDetailsClick(this, new EventArgs<ActionResult>(Results));
-            }
-
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.ProcessFinished; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Small; }
-            }
-
-            public ActionResult Results { get; private set; }
-            public int TotalFileCount
-            {
-                get
-                {
-                    // One command per file, so the file count is the command count; null results
-                    // give 0.
-                    return (Results == null) ? 0 : Results.Commands.Count;
-                }
-            }
-            public string TotalFileCountLabel
-            {
-                get
-                {
-                    // Zero shows as an empty label rather than "0".
-                    return (TotalFileCount > 0) ? TotalFileCount + "" : "";
-                }
-            }
-            public int ProcessedFileCount
-            {
-                get
-                {
-                    if (Results == null)
-                    {
-                        return 0;
-                    }
-                    else if (Results.Commands.All(c => c.ExecutionState == ExecutionStates.Skipped) &&
-                        (Results.EventCommandBefore != null && Results.EventCommandBefore.ExecutionState == ExecutionStates.Error ||
-                        Results.EventCommandAfter != null && Results.EventCommandAfter.ExecutionState == ExecutionStates.Error))
-                    {
-                        return TotalFileCount;
-                    }
-
-                    // Otherwise only files that ran count, whether they failed or succeeded;
-                    // skipped files are left out.
-                    return Results.Commands.Count(c => c.ExecutionState == ExecutionStates.Error || c.ExecutionState == ExecutionStates.Success);
-                }
-            }
-            public string ProcessedFileLabel
-            {
-                get
-                {
-                    if (Results != null)
-                    {
-                        // Exactly one file uses the singular label; 0 and more than 1 use the
-                        // plural.
-                        return (ProcessedFileCount == 1) ? Translator.GetString("NotificationLabelFileProcessed") : Translator.GetString("NotificationLabelFilesProcessed");
-                    }
-
-                    return "";
-                }
-            }
-
-            public ProcessFinishedContentVM(ActionResult actionResult)
-            {
-                Title = Translator.GetString("NotificationTitleProcessCompleted");
-                Results = actionResult;
-            }
-        }
-
-        public class NewsAvailableContentVM : NotificationWindowContentBaseVM
-        {
-            public event EventHandler<EventArgs<GetNewsListResponseData.NewsData>> ReadNewsClick = delegate { };
-            public void OnReadNewsClick()
-            {
-                ReadNewsClick(this, new EventArgs<GetNewsListResponseData.NewsData>(News));
-            }
-
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.NewsAvailable; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Medium; }
-            }
-
-            public GetNewsListResponseData.NewsData News { get; private set; }
-            public int UnreadNewsCount { get; private set; }
-
-            public string UnreadNewsCountTitle
-            {
-                get
-                {
-                    // The count includes the news shown in the title, so only the rest are
-                    // mentioned: 1 or less gives no extra title, 2 gives the fixed "one more"
-                    // text, 5 formats 4 into the text.
-                    if (UnreadNewsCount < 2)
-                    {
-                        return "";
-                    }
-                    else if (UnreadNewsCount == 2)
-                    {
-                        return Translator.GetString("NotificationTitleWasNewsAvailable");
-                    }
-                    else
-                    {
-                        return String.Format(Translator.GetString("NotificationTitleNewsAvailable"), UnreadNewsCount-1);
-                    }
-                }
-            }
-
-            public NewsAvailableContentVM(GetNewsListResponseData.NewsData news, int unreadNewsCount)
-            {
-                News = news;
-                UnreadNewsCount = unreadNewsCount;
-                // A null news item leaves the title empty instead of failing.
-                Title = (news != null) ? news.Title : "";
-            }
-        }
-
-        public class AppUpdateStatusContentVM : NotificationWindowContentBaseVM
-        {
-            public override NotificationContents ContentType
-            {
-                get { return NotificationContents.AppUpdateStatus; }
-            }
-
-            public override NotificationSizes ContentSize
-            {
-                get { return NotificationSizes.Small; }
-            }
-
-            public bool IsUpdateSuccess { get; private set; }
-            public ShortVersionInfo AppVersion { get; private set; }
-            
-            public string Description
-            {
-                get
-                {
-                    return description;
-                }
-                set
-                {
-                    description = value;
-                    OnPropertyChanged("Description");
-                }
-            }
-
-            public AppUpdateStatusContentVM(ShortVersionInfo appVersion, bool isSuccess)
-            {
-                AppVersion = appVersion;
-                IsUpdateSuccess = isSuccess;
-
-                if (IsUpdateSuccess)
-                {
-                    Title = Translator.GetString("UpdateSuccessTitle");
-                    // The version is formatted through its own ToString, not ToShortString as in
-                    // the update-available notice.
-                    Description = string.Format(Translator.GetString("UpdateSuccessDescription"), appVersion);
-                }
-                else
-                {
-                    Title = Translator.GetString("UpdateFailTitle");
-                    Description = string.Format(Translator.GetString("UpdateFailDescription"), appVersion);
-                }
-            }
-
-            private string description;
+            Closed(this, new EventArgs());
         }
 
         #endregion
 
-    }
+        #region Servce Classes
 
+        [Serializable]
+        public class MessageInfo
+        {
+            public enum Events
+            {
+                Show,
+                Update,
+                Hide
+            };
+
+            public Events Event { get; set; }
+            public MessageSourceInfo Source { get; set; }
+            public IList<string> Targets { get; set; }
+
+            public MessageInfo()
+            { }
+
+            public MessageInfo(Events evt, MessageSourceInfo windowData)
+            {
+                this.Event = evt;
+                this.Source   = windowData;
+            }
+        }
+
+        [Serializable]
+        public class MessageSourceInfo
+        {
+            public string Id { get; set; }
+            public string Parent { get; set; }
+            public double X { get; set; }
+            public double Y { get; set; }
+            public double Width { get; set; }
+            public double Height { get; set; }
+        }
+
+        #endregion
+
+        #region Fields
+
+        private IXDBroadcaster MessagingBroadcaster;
+        private IXDListener MessagingListener;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// The id is random per window so windows can tell their own messages from others; width is
+        /// fixed and is used to lay windows out side by side.
+        /// </summary>
+        private readonly MessageSourceInfo windowInfo = new MessageSourceInfo()
+        {
+            Id = Guid.NewGuid().ToString(),
+            Width = 337
+        };
+        public MessageSourceInfo WindowInfo
+        {
+            get
+            {
+                return windowInfo;
+            }
+        }
+
+        public string Id
+        {
+            get
+            {
+                return WindowInfo.Id;
+            }
+        }
+
+        public string Parent
+        {
+            get
+            {
+                return WindowInfo.Parent;
+            }
+            set
+            {
+                WindowInfo.Parent = value;
+                OnPropertyChanged("Parent");
+            }
+        }
+
+        public double X
+        {
+            get
+            {
+                return WindowInfo.X;
+            }
+            set
+            {
+                WindowInfo.X = value;
+                OnPropertyChanged("X");
+            }
+        }
+
+        public double Y
+        {
+            get
+            {
+                return WindowInfo.Y;
+            }
+            set
+            {
+                WindowInfo.Y = value;
+                OnPropertyChanged("Y");
+            }
+        }
+
+        public double Width
+        {
+            get
+            {
+                return WindowInfo.Width;
+            }
+            set
+            {
+                WindowInfo.Width = value;
+                OnPropertyChanged("Width");
+            }
+        }
+
+        public double Height
+        {
+            get
+            {
+                return WindowInfo.Height;
+            }
+            set
+            {
+                WindowInfo.Height = value;
+                OnPropertyChanged("Height");
+            }
+        }
+
+        protected bool isAutoHideEnabled = true;
+        public bool IsAutoHideEnabled
+        {
+            get
+            {
+                return isAutoHideEnabled;
+            }
+            set
+            {
+                isAutoHideEnabled = value;
+                OnPropertyChanged("IsAutoHideEnabled");
+            }
+        }
+
+        protected int autoHideDelay = 7000;
+        public int AutoHideDelay
+        {
+            get
+            {
+                return autoHideDelay;
+            }
+            set
+            {
+                // Zero or negative delays become 1000 ms so the notice is always visible for at
+                // least a second.
+                autoHideDelay = (value > 0 ? value : 1000); //force minimum visibility value to 1 second
+                OnPropertyChanged("AutoHideDelay");
+            }
+        }
+
+        protected bool isMouseOver = false;
+        public bool IsMouseOver
+        {
+            get
+            {
+                return isMouseOver;
+            }
+            set
+            {
+                isMouseOver = value;
+                OnPropertyChanged("IsMouseOver");
+            }
+        }
+
+        NotificationWindowContentBaseVM content = null;
+        public NotificationWindowContentBaseVM Content
+        {
+            get
+            {
+                return content;
+            }
+            set
+            {
+                content = value;
+                OnPropertyChanged("Content");
+
+                //Adjust window size
+                if (Content != null)
+                {
+                    // Medium content gets a taller window (111) than small content (88); setting
+                    // Content to null keeps the last height.
+                    if (Content.ContentSize == NotificationSizes.Medium)
+                    {
+                        Height = 111;
+                    }
+                    else
+                    {
+                        Height = 88;
+                    }
+                }
+            }
+        }
+
+        public bool IsShowing { get; protected set; }
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Hide is broadcast before the listener is removed so windows parented to this one can
+        /// move into its place.
+        /// </summary>
+        public void HideAndDetach()
+        {
+            //Detach from the holding window messages
+            SendEvent(MessageInfo.Events.Hide);
+
+            OnVisibilityChanged(false);
+            
+            //Detach messaging
+            DetachMessaging();
+
+            OnClosed();
+        }
+
+        #region Messaging
+
+        public void AttachMessaging()
+        {
+            // Attaching twice is ignored, so only one Show is sent per window.
+            if (MessagingListener != null)
+            {
+                return;
+            }
+
+            //Create listener
+            MessagingBroadcaster = new XDWinMsgBroadcaster(new JsonSerializer());
+            MessagingListener = new XDWinMsgListener(new JsonSerializer());
+            
+            //Register message received event
+            MessagingListener.MessageReceived += MessagingListener_MessageReceived;
+
+            //Register to notification window events
+            MessagingListener.RegisterChannel(MessagingChannelEvents);
+
+            //Notify parent the notification is being shown
+            MessageInfo message = new MessageInfo(MessageInfo.Events.Show, WindowInfo);
+            // Other windows get 100 ms to answer with their positions before this window picks its
+            // final place.
+            SendEventAndProcess(message, OnShowingTimeout, 100);
+        }
+
+        private void DetachMessaging()
+        {
+            if (MessagingListener != null)
+            {
+                // Cleared so a late showing timeout does not show a window that is already closed.
+                IsShowing = false; 
+
+                //Unregister from the notification window events
+                MessagingListener.UnRegisterChannel(MessagingChannelEvents);
+                MessagingListener.MessageReceived -= MessagingListener_MessageReceived;
+
+                MessagingListener.Dispose();
+                MessagingListener = null;
+            }
+        }
+        
+        private void SendEvent(MessageInfo.Events evt, IList<String> targets = null)
+        {
+            MessageInfo message = new MessageInfo(evt, WindowInfo)
+            {
+                Targets = targets
+            };
+
+            // AttachMessaging must have run first; the broadcaster is not cleared on detach, so
+            // Hide can still be sent before it.
+            MessagingBroadcaster.SendToChannel(MessagingChannelEvents, message.JSonSerialize());
+        }
+
+        private void SendEventAndProcess(MessageInfo message, Func<Task<MessageInfo>, bool> callback, int waitTimeout = 100)
+        {
+            //Get current thread synchronization context
+            TaskScheduler scheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            // IsShowing marks the wait for answers; Y = 0 means no other window has answered yet.
+            if (message.Event == MessageInfo.Events.Show)
+            {
+                IsShowing = true;
+                //Force Y to 0
+                Y = 0;
+            }
+
+            //Send event
+            MessagingBroadcaster.SendToChannel(MessagingChannelEvents, message.JSonSerialize());
+
+            //Create a new task to process sending process and wait for a delay poriod
+            //Than ruturn to the GUI thread
+            Task.Factory
+                .StartNew<MessageInfo>(() =>
+                {
+                    //Wait some time
+                    Thread.Sleep(waitTimeout);
+
+                    //Return message
+                    return message;
+                }).ContinueWith<bool>(callback, scheduler);
+        }
+
+        /// <summary>
+        /// Deserialize message from JSON
+        /// </summary>
+        private MessageInfo LoadEvent(string json)
+        {
+            return json.JSonDeserialize<MessageInfo>();
+        }
+
+        private void MessagingListener_MessageReceived(object sender, XDMessageEventArgs e)
+        {
+            //Check message stream
+            if (e.DataGram.Channel != MessagingChannelEvents) return;
+
+            //Load message
+            MessageInfo message = LoadEvent(e.DataGram.Message);
+
+            //Ignore own messages
+            if (message.Source.Id == Id) return;
+
+            //Ignore messages addressed to other notifications
+            if (message.Targets != null && message.Targets.Count > 0 && !message.Targets.Contains(Id)) return;
+
+            //Process message
+            switch (message.Event)
+            {
+                #region Show
+                // A newcomer gets an Update from every visible window so it can find the highest
+                // one.
+                case MessageInfo.Events.Show:
+
+                    //Let the newcomer know the current position
+                    SendEvent(MessageInfo.Events.Update);
+                    break;
+                #endregion
+
+                #region Update
+                case MessageInfo.Events.Update:
+
+                    // While waiting to be shown, keep the smallest Y reported, i.e. the topmost
+                    // window, and stack on it.
+                    if (IsShowing)
+                    {
+                        //Stick to the highest visible notification
+                        if (Y == 0 || Y > message.Source.Y)
+                        {
+                            Y = message.Source.Y;
+                            Parent = message.Source.Id;
+                        }
+                    }
+                    //Follow the parent if mouse not over current notification
+                    else if (message.Source.Id == Parent && !IsMouseOver)
+                    {
+                        // Sits right-aligned directly above the parent: e.g. parent at (1000,
+                        // 500), 337 wide, and this window 337 by 88 gives (1000, 412).
+                        X = message.Source.X + message.Source.Width - Width;
+                        Y = message.Source.Y - Height;
+                        OnMoveRequest(new Point(X, Y));
+                    }
+                    break;
+                #endregion
+
+                #region Hide
+                case MessageInfo.Events.Hide:
+
+                    //Take the place of the hidden parent
+                    if (Parent == message.Source.Id)
+                    {
+                        // Re-parent to the hidden window's parent and move into its bottom-right
+                        // corner, so the stack closes the gap.
+                        Parent = message.Source.Parent;
+
+                        if (!IsMouseOver)
+                        {
+                            X = message.Source.X + message.Source.Width - Width;
+                            Y = message.Source.Y + message.Source.Height - Height;
+                            OnMoveRequest(new Point(X, Y));
+                        }
+                    }
+
+                    //Update all opposing windows
+                    SendEvent(MessageInfo.Events.Update);
+                    break;
+                #endregion
+            }
+        }
+        
+        private bool OnShowingTimeout(Task<MessageInfo> task)
+        {
+            //Update position
+            if (IsShowing)
+            {
+                // Cleared before showing so later Update messages make this window follow its
+                // parent instead of re-picking one.
+                IsShowing = false;
+
+                //Set default Y when no other notification answered
+                if (Y == 0)
+                {
+                    Y = SystemParameters.PrimaryScreenHeight - 70;
+                }
+                Y -= Height;
+
+                OnShowRequest();
+            }
+
+            //Return true to force transaction-terminator
+            return true;
+        }
+
+        #endregion
+
+        #endregion
+    }
 }

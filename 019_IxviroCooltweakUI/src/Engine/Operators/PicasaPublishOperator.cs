@@ -1,18 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
+using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Engine;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Services;
-using Ixviro.Cooltweak.UI.ViewModels;
-using Ixviro.Cooltweak.UI.Windows;
 using Ixviro.Cooltweak.UI.Controls.Publishing;
+using Ixviro.Cooltweak.UI.Services;
+using Ixviro.Cooltweak.UI.Windows;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 
 namespace Ixviro.Cooltweak.UI.Engine.Operators
 {
     /// <summary>
-    /// Publishes to the Picasa album workflow and returns one result per input file.
+    /// Publishes a batch to Picasa albums through a modal workflow window and returns one result
+    /// per input file.
     /// </summary>
     public class PicasaPublishOperator : ServicePublishingOperatorBase
     {
@@ -23,47 +25,51 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
         public PicasaPublishOperator(PicasaPublishOperationInfo operation)
             : base(operation)
         {
-            this.PublishWindow = new WorkflowWindow();
+            PublishWindow = new WorkflowWindow();
         }
 
-        /// <summary>
-        /// Results start as Unknown so every input file is reported, whatever the workflow does.
-        /// </summary>
         protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
         {
-            var results = new Dictionary<string, OperationResult>();
+            // Every file starts as Failed so anything the workflow never reports back, including a
+            // cancelled run, stays failed. Duplicate FullName values make Add throw.
+            IDictionary<string, OperationResult> failedResults = new Dictionary<string, OperationResult>();
 
-            foreach (var fileMeta in files)
+            foreach (var file in files)
             {
-                // FullName is the key; a repeated FullName makes Add throw.
-                results.Add(fileMeta.FullName, new OperationResult
+                failedResults.Add(file.FullName, new OperationResult()
                 {
-                    File = fileMeta,
-                    Parameters = this.Parameters,
-                    ExecutionState = ExecutionStates.Unknown
+                    File = file,
+                    Parameters = Parameters,
+                    ExecutionState = ExecutionStates.Error
                 });
             }
 
-            var workflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.PicasaAlbumPhotosPublishing, files);
+            // display progress&cancel window
+            var picasaPublishWorkflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.PicasaAlbumPhotosPublishing, files);
+            PublishWindow.SetWorkflow(picasaPublishWorkflow);
+            PublishWindow.Start();
+            // ShowDialog blocks until the window closes, so the summary below is read only after
+            // the workflow has finished or been cancelled.
+            PublishWindow.ShowDialog();
 
-            this.PublishWindow.SetWorkflow(workflow);
+            ProcessSummaryVM summaryVM = picasaPublishWorkflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
 
-            ProcessSummaryVM processSummary;
-            this.PublishWindow.Start();
-            // Modal call; the summary is read only after the user closes the window.
-            this.PublishWindow.ShowDialog();
-            processSummary = workflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
-            // No summary or no processed list leaves all results Unknown.
-            if (processSummary == null || processSummary.Provider.ProcessedDocuments == null) return results.Values.ToList();
-
-            foreach (var fileResult in processSummary.Provider.ProcessedDocuments)
+            if (summaryVM != null && summaryVM.Provider.ProcessedDocuments != null)
             {
-                // Entries with an empty path or a FullName not in the input are ignored.
-                if (fileResult.File == null || fileResult.File.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
-                results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
+                foreach (var item in summaryVM.Provider.ProcessedDocuments)
+                {
+                    // Only files from the input batch can be replaced; reported documents with no
+                    // file or an unknown path are ignored.
+                    if (item.File != null && item.File.File != null && failedResults.ContainsKey(item.File.FullName))
+                    {
+                        failedResults[item.File.FullName] = new OperationResult(item) { Parameters = Parameters };
+                    }
+                }
             }
 
-            return results.Values.ToList();
+            // Order follows the dictionary, not necessarily the input list; an empty batch returns
+            // an empty list.
+            return failedResults.Values.ToList();
         }
 
         protected override void ProcessFilesWorkerInternalAsync(object data)

@@ -1,18 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
+using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Engine;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
-using Ixviro.Cooltweak.UI.Services;
-using Ixviro.Cooltweak.UI.ViewModels;
-using Ixviro.Cooltweak.UI.Windows;
 using Ixviro.Cooltweak.UI.Controls.Publishing;
+using Ixviro.Cooltweak.UI.Services;
+using Ixviro.Cooltweak.UI.Windows;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 
 namespace Ixviro.Cooltweak.UI.Engine.Operators
 {
     /// <summary>
-    /// Publishes all photos through the Twitter workflow and returns one result per input file.
+    /// Publishes a batch to Twitter through a modal workflow window and returns one result per
+    /// input file.
     /// </summary>
     public class TwitterPublishOperator : ServicePublishingOperatorBase
     {
@@ -23,51 +25,54 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
         public TwitterPublishOperator(TwitterPublishOperationInfo operation)
             : base(operation)
         {
-            this.PublishWindow = new WorkflowWindow();
+            PublishWindow = new WorkflowWindow();
         }
 
-        /// <summary>
-        /// Each file is first marked Unknown, so unreported files still come back in the result
-        /// list.
-        /// </summary>
         protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
         {
-            var results = new Dictionary<string, OperationResult>();
+            // Each file is seeded as Failed, so files the workflow never reports, as after a
+            // cancel, remain failed. A repeated FullName makes Add throw.
+            IDictionary<string, OperationResult> failedResults = new Dictionary<string, OperationResult>();
 
-            foreach (var fileMeta in files)
+            foreach (var file in files)
             {
-                // FullName is the key; duplicate FullNames in the input make Add throw.
-                results.Add(fileMeta.FullName, new OperationResult
+                failedResults.Add(file.FullName, new OperationResult()
                 {
-                    File = fileMeta,
-                    Parameters = this.Parameters,
-                    ExecutionState = ExecutionStates.Unknown
+                    File = file,
+                    Parameters = Parameters,
+                    ExecutionState = ExecutionStates.Error
                 });
             }
 
-            var workflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.TwitterAllPhotosPublishing, files);
+            // display progress&cancel window
+            var twitterPublishWorkflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.TwitterPhotosPublishing, files);
+            PublishWindow.SetWorkflow(twitterPublishWorkflow);
+            PublishWindow.Start();
+            // The dialog is modal; the summary is inspected only once the window has closed.
+            PublishWindow.ShowDialog();
 
-            ProcessSummaryVM processSummary;
-            this.PublishWindow.SetWorkflow(workflow);
-            this.PublishWindow.Start();
-            // Blocks until the window closes; the summary is read only after that.
-            this.PublishWindow.ShowDialog();
-            processSummary = workflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
-            // Without a summary or processed list, the Unknown results are returned as they are.
-            if (processSummary == null || processSummary.Provider.ProcessedDocuments == null) return results.Values.ToList();
+            ProcessSummaryVM summaryVM = twitterPublishWorkflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
 
-            foreach (var fileResult in processSummary.Provider.ProcessedDocuments)
+            if (summaryVM != null && summaryVM.Provider.ProcessedDocuments != null)
             {
-                // Ignores entries with an empty path and files that were not passed in.
-                if (fileResult.File == null || fileResult.File.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
-                results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
+                foreach (var item in summaryVM.Provider.ProcessedDocuments)
+                {
+                    // Entries without a file, or whose path is not in this batch, are skipped so
+                    // no extra results appear.
+                    if (item.File != null && item.File.File != null && failedResults.ContainsKey(item.File.FullName))
+                    {
+                        failedResults[item.File.FullName] = new OperationResult(item) { Parameters = Parameters };
+                    }
+                }
             }
 
-            return results.Values.ToList();
+            // Count equals the number of input files; order comes from the dictionary.
+            return failedResults.Values.ToList();
         }
 
         protected override void ProcessFilesWorkerInternalAsync(object data)
         {
         }
+
     }
 }

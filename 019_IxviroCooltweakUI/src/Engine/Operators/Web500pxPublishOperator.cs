@@ -1,18 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
+using Ixviro.Cooltweak.Common;
 using Ixviro.Cooltweak.Common.Engine;
 using Ixviro.Cooltweak.Common.Engine.Operators;
 using Ixviro.Cooltweak.Configuration;
 using Ixviro.Cooltweak.UI.Controls.Publishing;
 using Ixviro.Cooltweak.UI.Services;
 using Ixviro.Cooltweak.UI.Windows;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 
 namespace Ixviro.Cooltweak.UI.Engine.Operators
 {
     /// <summary>
-    /// Publishes to a 500px gallery through the workflow window and reports one result per input
-    /// file.
+    /// Publishes a batch to 500px albums through a modal workflow window and returns one result per
+    /// input file.
     /// </summary>
     public class Web500pxPublishOperator : ServicePublishingOperatorBase
     {
@@ -23,52 +25,56 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
         public Web500pxPublishOperator(Web500pxPublishOperationInfo operation)
             : base(operation)
         {
-            this.PublishWindow = new WorkflowWindow();
+            PublishWindow = new WorkflowWindow();
         }
 
-        /// <summary>
-        /// Unknown placeholders make sure every input file has a result even when publishing stops
-        /// early.
-        /// </summary>
         protected override IList<OperationResult> ProcessFilesInternal(IList<EngineFileMetaInfo> files, EngineMultipleContext context)
         {
-            var results = new Dictionary<string, OperationResult>();
+            // Every file defaults to Failed; only files the workflow reports as processed get
+            // their own result. Two files with the same FullName make Add throw.
+            IDictionary<string, OperationResult> failedResults = new Dictionary<string, OperationResult>();
 
-            foreach (var fileMeta in files)
+            foreach (var file in files)
             {
-                // FullName is the key, so duplicate input paths make Add throw.
-                results.Add(fileMeta.FullName, new OperationResult
+                failedResults.Add(file.FullName, new OperationResult()
                 {
-                    File = fileMeta,
-                    Parameters = this.Parameters,
-                    ExecutionState = ExecutionStates.Unknown
+                    File = file,
+                    Parameters = Parameters,
+                    ExecutionState = ExecutionStates.Error
                 });
             }
 
-            var workflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.Web500pxGalleryPhotosPublishing, files);
+            // display progress&cancel window
+            var web500pxPublishWorkflow = WorkflowManager.GetFilesWorkflow(WorkflowManager.FilesWorkflows.Web500pxAlbumPhotosPublishing, files);
+            PublishWindow.SetWorkflow(web500pxPublishWorkflow);
+            PublishWindow.Start();
+            // Blocks until the user or the workflow closes the window, so results are gathered
+            // after the run ends.
+            PublishWindow.ShowDialog();
 
-            this.PublishWindow.SetWorkflow(workflow);
+            ProcessSummaryVM summaryVM = web500pxPublishWorkflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
 
-            ProcessSummaryVM processSummary;
-            this.PublishWindow.Start();
-            // The modal window must close before the summary is read.
-            this.PublishWindow.ShowDialog();
-            processSummary = workflow.Items.Where(i => i is ProcessSummaryVM).FirstOrDefault() as ProcessSummaryVM;
-            // A missing summary or processed list returns every file as Unknown.
-            if (processSummary == null || processSummary.Provider.ProcessedDocuments == null) return results.Values.ToList();
-
-            foreach (var fileResult in processSummary.Provider.ProcessedDocuments)
+            if (summaryVM != null && summaryVM.Provider.ProcessedDocuments != null)
             {
-                // Only results for known input files with a non-empty path replace the
-                // placeholders.
-                if (fileResult.File == null || fileResult.File.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
-                results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
+                foreach (var item in summaryVM.Provider.ProcessedDocuments)
+                {
+                    // Reported items without a file or with a path outside this batch are ignored.
+                    if (item.File != null && item.File.File != null && failedResults.ContainsKey(item.File.FullName))
+                    {
+                        failedResults[item.File.FullName] = new OperationResult(item) { Parameters = Parameters };
+                    }
+                }
             }
-            return results.Values.ToList();
+
+            // One result per input file, ordered as the dictionary yields them; an empty batch
+            // gives an empty list.
+            return failedResults.Values.ToList();
+
         }
 
         protected override void ProcessFilesWorkerInternalAsync(object data)
         {
         }
+
     }
 }
