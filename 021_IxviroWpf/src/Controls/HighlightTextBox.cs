@@ -266,9 +266,7 @@ namespace Ixviro.Wpf.Controls
             TextPointer tpStart = PART_RichTextBox.Document.ContentStart;
             TextPointer tpCaret = PART_RichTextBox.CaretPosition;
 
-            var res = new TextRange(tpStart, tpCaret).Text.Length;
-
-            return res;
+            return new TextRange(tpStart, tpCaret).Text.Length;
         }
 
         /// <summary>

@@ -330,10 +330,10 @@ namespace Ixviro.Wpf.Controls
             else if (key == Key.Right)
             {
                 AddUsedKey(e.Key);
-                FrameworkElement fe2 = Keyboard.FocusedElement as FrameworkElement;
+                FrameworkElement fe = Keyboard.FocusedElement as FrameworkElement;
                 for (int idx = 0; idx < Items.Count; ++idx)
                 {
-                    if (Items[idx] == fe2.DataContext)
+                    if (Items[idx] == fe.DataContext)
                     {
                         // Wraps forwards. With 5 items, Right on index 4 moves to index 0.
                         if (idx + 1 >= Items.Count)

@@ -124,15 +124,15 @@ namespace Ixviro.Wpf.Controls
         {
           // The parsed value is already clamped. It is stored straight into the field, so the
           // NumericValue setter does not run again.
-          double? value2 = GetValueFromText(value);
-          if (value2 == null)
+          double? parsedValue = GetValueFromText(value);
+          if (parsedValue == null)
           {
             textValue = numericValue.ToString("#,#0.#####", CultureInfo.InvariantCulture);
             OnPropertyChanged("TextValue");
             return;
           }
 
-          numericValue = value2.Value;
+          numericValue = parsedValue.Value;
           // Shows at most five decimals with group separators, so 1234.5 becomes "1,234.5".
           textValue = numericValue.ToString("#,#0.#####", CultureInfo.InvariantCulture);
           OnPropertyChanged("NumericValue"); // to set the slider value
@@ -254,12 +254,12 @@ namespace Ixviro.Wpf.Controls
         if (!(IsDecimal ? DecimalRegex.IsMatch(textInput) : IntegerRegex.IsMatch(textInput)))
           return true;
 
-        double? value2 = GetValueFromText(textInput);
-        if (!value2.HasValue)
+        double? parsedValue = GetValueFromText(textInput);
+        if (!parsedValue.HasValue)
           return true;
 
         // An input whose clamped value differs from the current value is accepted.
-        if (value2.Value != NumericValue)
+        if (parsedValue.Value != NumericValue)
           return false;
 
         // When the clamped value equals the current one, the input is blocked only if it spells
