@@ -1257,9 +1257,9 @@ namespace Ixviro.Cooltweak.Editor
 
                 // si la mise à jour des operateurs n'est pas activée on demande explicitement au moteur de ne pas faire de check local sur la mise à jour de relation entre les table local et le serveur
                 if(ConfigurationManager.Current.User.Preferences.IsUpdateCheckEnabled)
-                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) & ~((short)EngineActionSettings.EngineDisplayModes.NoUpdateWindow));
+                    mode = mode & ~EngineActionSettings.EngineDisplayModes.NoUpdateWindow;
                 else
-                    mode = (EngineActionSettings.EngineDisplayModes)(((short)mode) | ((short)EngineActionSettings.EngineDisplayModes.NoUpdateWindow));
+                    mode = mode | EngineActionSettings.EngineDisplayModes.NoUpdateWindow;
 
                 // The user's display mode is copied, and only the NoUpdateWindow bit (the engine's
                 // update check) is changed. It is cleared when update checks are enabled and set
@@ -1366,9 +1366,9 @@ namespace Ixviro.Cooltweak.Editor
                     ShortVersionInfo version = null;
                     if (!String.IsNullOrEmpty(data))
                         version = ShortVersionInfo.FromVersion(data);
-                    var notificationContent1 = new AppUpdateAvailableContentVM(version);
-                    notificationContent1.InstallClick += Notification_InstallClick;
-                    notificationWindowContent = notificationContent1;
+                    var updateAvailableContent = new AppUpdateAvailableContentVM(version);
+                    updateAvailableContent.InstallClick += Notification_InstallClick;
+                    notificationWindowContent = updateAvailableContent;
                     break;
 
                 case CommonNotificationTypes.ApplicationUpgradeEnd:
@@ -1425,9 +1425,9 @@ namespace Ixviro.Cooltweak.Editor
                             }
 
                             // notifier la dernière news
-                            var notificationContent2 = new NewsAvailableContentVM(highPriorityNews, news.Count);
-                            notificationContent2.ReadNewsClick += Notification_ReadNewsClick;
-                            notificationWindowContent = notificationContent2;
+                            var newsAvailableContent = new NewsAvailableContentVM(highPriorityNews, news.Count);
+                            newsAvailableContent.ReadNewsClick += Notification_ReadNewsClick;
+                            notificationWindowContent = newsAvailableContent;
                         }
                         else
                         {
