@@ -283,7 +283,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             var keyPath1 = string.Format(@"Directory\shellex\ContextMenuHandlers\{0}-{1}", InstallSettings.ProductName, ConfigurationManager.GetInstalledApplicationVersion());
             var keyPath2 = string.Format(@"Directory\Background\shellex\ContextMenuHandlers\{0}-{1}", InstallSettings.ProductName, ConfigurationManager.GetInstalledApplicationVersion());
             var keyPath3 = string.Format(@"*\shellex\ContextMenuHandlers\{0}-{1}", InstallSettings.ProductName, ConfigurationManager.GetInstalledApplicationVersion());
-            var keyPath4 = "Software\\Microsoft\\Internet Explorer\\Toolbar";
+            var toolbarKeyPath = "Software\\Microsoft\\Internet Explorer\\Toolbar";
 #pragma warning restore 1591
 
             Tracer.Dbg("Root: " + keyPath1);
@@ -320,15 +320,15 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
                 Tracer.Error(string.Format("Unable to delete LocalMachine\\{0}", keyPath3), ex);
             }
 
-            Tracer.Dbg(@"Root: " + keyPath4 + @"\" + InstallSettings.ShellHandlerId.ToString("B"));
+            Tracer.Dbg(@"Root: " + toolbarKeyPath + @"\" + InstallSettings.ShellHandlerId.ToString("B"));
 
             try
             {
-                RegistryManager.DeleteEntryValue(Registry.LocalMachine, keyPath4, InstallSettings.ShellHandlerId.ToString("B"));
+                RegistryManager.DeleteEntryValue(Registry.LocalMachine, toolbarKeyPath, InstallSettings.ShellHandlerId.ToString("B"));
             }
             catch (Exception ex)
             {
-                Tracer.Error(string.Format("Unable to delete LocalMachine\\{0}", keyPath4 + @"\" + InstallSettings.ShellHandlerId.ToString("B")), ex);
+                Tracer.Error(string.Format("Unable to delete LocalMachine\\{0}", toolbarKeyPath + @"\" + InstallSettings.ShellHandlerId.ToString("B")), ex);
             }
         }
 
@@ -754,11 +754,9 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
 
             Tracer.Dbg("Flags: " + (GCS)uFlags);
 
-            var commandArgument = (GCS)uFlags;
-
             // Only the Unicode verb and help text flags are handled; other flags return without
             // output.
-            switch (commandArgument)
+            switch ((GCS)uFlags)
             {
                 case GCS.VERBW:
                     {
