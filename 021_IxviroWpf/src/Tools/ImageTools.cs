@@ -118,7 +118,7 @@ namespace Ixviro.Wpf.Tools
 			int bytesPerPixel = sourceFormat.BitsPerPixel / 8;
 			var pixels = Array.CreateInstance( typeof( Byte ), frameSize * bytesPerPixel );
 			converted.CopyPixels( pixels, frame.PixelWidth * bytesPerPixel, 0 );
-			var array = new Dictionary<String, long>();
+			var colorCounts = new Dictionary<String, long>();
 			int i = 0;
 			while ( i < pixels.Length )
 			{
@@ -133,22 +133,22 @@ namespace Ixviro.Wpf.Tools
 				int gg = (int)Math.Round( green / (float)stepRange );
 				int bb = (int)Math.Round( blue / (float)stepRange );
 				String key = rr + "-" + gg + "-" + bb;
-				if ( array.ContainsKey( key ) )
+				if ( colorCounts.ContainsKey( key ) )
 				{
-					array[key]++;
+					colorCounts[key]++;
 				}
 				else
 				{
-					array.Add( key, 1);
+					colorCounts.Add( key, 1);
 				}
 				i += bytesPerPixel;
 			}
 
 			var returnList = new List<Color>();
-			foreach ( var kpte in array.ToList().OrderByDescending( p => p.Value ) )
+			foreach ( var colorCount in colorCounts.ToList().OrderByDescending( p => p.Value ) )
 			{
 				
-				String[] strParts = kpte.Key.Split( new Char[] { '-' } );
+				String[] strParts = colorCount.Key.Split( new Char[] { '-' } );
 				var c = Color.FromRgb( (Byte)Math.Min( 255, int.Parse( strParts[0] ) * stepRange ), (Byte)Math.Min( 255, int.Parse( strParts[1] ) * stepRange ), (Byte)Math.Min( 255, int.Parse( strParts[2] ) * stepRange ) );
 				if ( filter != null )
 					if ( !filter( c, returnList, stepRange * 3, 30) )
