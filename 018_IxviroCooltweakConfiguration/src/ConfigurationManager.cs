@@ -466,11 +466,15 @@ namespace Ixviro.Cooltweak.Configuration
             }
         }
 
-        /// <summary>Moves a secured entry to a new key and returns its value.</summary>
+        /// <summary>Moves a secured entry to a new key and returns its value; with no entry under the old key, the new key's value.</summary>
         public static SecureString RenameUserSecuredEntry(string oldKey, string newKey, UserEntryScopes scope)
         {
             lock (SyncRoot)
             {
+                var entries = GetEntries(scope);
+                var oldEntryKey = GetEntryKey(oldKey, scope);
+                if (entries == null || !entries.Any(e => e.Key == oldEntryKey))
+                    return GetUserSecuredEntry(newKey, scope);
                 var value = GetUserSecuredEntry(oldKey, scope);
                 SetUserSecuredEntry(oldKey, null, scope);
                 SetUserSecuredEntry(newKey, value, scope);

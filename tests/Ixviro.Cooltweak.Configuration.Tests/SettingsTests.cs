@@ -97,6 +97,20 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.Equal("", ConfigurationManager.GetUserSecuredEntry("counter", UserEntryScopes.User).GetValue());
         }
 
+        // Each read of the accounts moves the legacy key's list first: with none there, a saved account stays.
+        [Fact]
+        public void SavedAccountIsListedAgain()
+        {
+            ConfigurationManager.CheckUserWorkspaceAvailablity();
+            ApplicationStatistics.InitializeReport(ApplicationStatistics.AppStatTargets.MenuEditor);
+
+            CredentialManager.AddOrUpdateAccount(OnlineServices.FlickrApi, new UserAuthData { Login = "ann", Password = "secret".ToSecureString() });
+
+            Assert.Equal("ann", Assert.Single(CredentialManager.GetAccountList(OnlineServices.FlickrApi, false)).Login);
+            Assert.Equal("secret", CredentialManager.GetAccount(OnlineServices.FlickrApi, "ann", true).Password.GetValue());
+            CredentialManager.RemoveAccounts(OnlineServices.FlickrApi);
+        }
+
         [Fact]
         public void FavoritePlacesAreKeptByLocationInTheUserFile()
         {
