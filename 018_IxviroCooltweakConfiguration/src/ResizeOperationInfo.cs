@@ -193,7 +193,7 @@ namespace Ixviro.Cooltweak.Configuration
             if (nVersion == 1)
             {
                 XElement valueNode;
-                valueNode = node.Element(SCD._VALUE);
+                valueNode = node.Element(ResizeNodeNames.Value);
                 // A missing value element is tolerated only in live parameter mode, where the
                 // operator fills the settings in later.
                 if (valueNode == null && this.ParameterMode != OperationParametersDefinitionModes.Live)
@@ -204,7 +204,7 @@ namespace Ixviro.Cooltweak.Configuration
                 if (valueNode != null)
                 {
                     XAttribute resizingModeAttr;
-                    resizingModeAttr = valueNode.Attribute(SCD._RESIZINGMODE);
+                    resizingModeAttr = valueNode.Attribute(ResizeNodeNames.ResizingMode);
                     // Absent or empty attributes keep the default set above, so older files
                     // without a newer attribute still load.
                     if (resizingModeAttr != null && !string.IsNullOrEmpty(resizingModeAttr.Value))
@@ -213,21 +213,21 @@ namespace Ixviro.Cooltweak.Configuration
                     }
 
                     XAttribute cropAnchorAttr;
-                    cropAnchorAttr = valueNode.Attribute(SCD._CROPANCHOR);
+                    cropAnchorAttr = valueNode.Attribute(ResizeNodeNames.CropAnchor);
                     if (cropAnchorAttr != null && !string.IsNullOrEmpty(cropAnchorAttr.Value))
                     {
                         this.CropLocation = ConvertionExtensions.ConvertTo<CropLocations>(cropAnchorAttr.Value);
                     }
 
                     XAttribute resizingOptionAttr;
-                    resizingOptionAttr = valueNode.Attribute(SCD._RESIZINGOPTION);
+                    resizingOptionAttr = valueNode.Attribute(ResizeNodeNames.ResizingOption);
                     if (resizingOptionAttr != null && !string.IsNullOrEmpty(resizingOptionAttr.Value))
                     {
                         this.ScalingOption = ConvertionExtensions.ConvertTo<ScalingOptions>(resizingOptionAttr.Value);
                     }
 
                     XAttribute interpolationModeAttr;
-                    interpolationModeAttr = valueNode.Attribute(SCD._INTERPOLATIONMODE);
+                    interpolationModeAttr = valueNode.Attribute(ResizeNodeNames.InterpolationMode);
                     if (interpolationModeAttr != null && !string.IsNullOrEmpty(interpolationModeAttr.Value))
                     {
                         this.InterpolationMode = ConvertionExtensions.ConvertTo<InterpolationModes>(interpolationModeAttr.Value);
@@ -236,16 +236,16 @@ namespace Ixviro.Cooltweak.Configuration
                     // Dimensions are matched by name, not by order; a dimension with any other
                     // name is ignored, and a repeated name keeps the last one read.
                     IEnumerable<XElement> enm;
-                    enm = valueNode.Elements(SCD._DIMENSION);
+                    enm = valueNode.Elements(ResizeNodeNames.Dimension);
                     foreach (XElement dimNode in enm)
                     {
                         DimensionInfo di;
                         di = new DimensionInfo(dimNode, version);
-                        if (di.Name == GDD.Height)
+                        if (di.Name == ResizeDimensionNames.Height)
                         {
                             this.Height = di;
                         }
-                        else if (di.Name == GDD.Width)
+                        else if (di.Name == ResizeDimensionNames.Width)
                         {
                             this.Width = di;
                         }
@@ -272,11 +272,11 @@ namespace Ixviro.Cooltweak.Configuration
 
                 outNode = this.GetBaseXmlNodeInternal(version);
 
-                valueNode = new XElement(SCD._VALUE,
-                    new XAttribute(SCD._RESIZINGMODE, this.ResizingMode.ToString()),
-                    new XAttribute(SCD._RESIZINGOPTION, this.ScalingOption.ToString()),
-                    new XAttribute(SCD._INTERPOLATIONMODE, this.InterpolationMode.ToString()),
-                    new XAttribute(SCD._CROPANCHOR, this.CropLocation.ToString()));
+                valueNode = new XElement(ResizeNodeNames.Value,
+                    new XAttribute(ResizeNodeNames.ResizingMode, this.ResizingMode.ToString()),
+                    new XAttribute(ResizeNodeNames.ResizingOption, this.ScalingOption.ToString()),
+                    new XAttribute(ResizeNodeNames.InterpolationMode, this.InterpolationMode.ToString()),
+                    new XAttribute(ResizeNodeNames.CropAnchor, this.CropLocation.ToString()));
 
                 // Null dimensions are left out rather than written empty, so a reload leaves them
                 // null and validation reports them again.

@@ -56,8 +56,8 @@ namespace Ixviro.Cooltweak.Configuration
         public const string XMLNODE_NEWS = "News";
         /// <summary>Written to a probe file to check that a folder can be written to.</summary>
         public const string WriteAcces_Test = "write access test";
-        public const string WIDTH_OPTION_NAME = GDD.Width;
-        public const string HEIGHT_OPTION_NAME = GDD.Height;
+        public const string WIDTH_OPTION_NAME = ResizeDimensionNames.Width;
+        public const string HEIGHT_OPTION_NAME = ResizeDimensionNames.Height;
 
         public static System.Xml.Linq.XName GetUserSettingsRootNodeQN()
         {
@@ -98,18 +98,18 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>Names of the resize operation's value node.</summary>
-    public static class SCD
+    public static class ResizeNodeNames
     {
-        public const string _VALUE = "value";
-        public const string _RESIZINGMODE = "resizingMode";
-        public const string _RESIZINGOPTION = "resizingOption";
-        public const string _INTERPOLATIONMODE = "interpolationMode";
-        public const string _CROPANCHOR = "cropAnchor";
-        public const string _DIMENSION = "dim";
+        public const string Value = "value";
+        public const string ResizingMode = "resizingMode";
+        public const string ResizingOption = "resizingOption";
+        public const string InterpolationMode = "interpolationMode";
+        public const string CropAnchor = "cropAnchor";
+        public const string Dimension = "dim";
     }
 
     /// <summary>Names of the resize dimensions.</summary>
-    public static class GDD
+    public static class ResizeDimensionNames
     {
         public const string Width = "Width";
         public const string Height = "Height";
