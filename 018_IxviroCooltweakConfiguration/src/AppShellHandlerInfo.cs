@@ -54,12 +54,12 @@ namespace Ixviro.Cooltweak.Configuration {
             if (version == 1)
             {
                 // HandlerPath
-                var handlerPathNode = node.Element(XName.Get(Const_Schema1.AppShellHandlerPathNodeName));
+                var handlerPathNode = node.Element(XName.Get(ApplicationInfoNodeNames.AppShellHandlerPathNodeName));
                 if (handlerPathNode != null && !string.IsNullOrEmpty(handlerPathNode.Value))
                     HandlerPath = handlerPathNode.Value;
                 
                 // MaxFileCount
-                var attrMaxFileCount = node.Attribute(XName.Get(Const_Schema1.AppShellHandlerMaxFileCountAttrName));
+                var attrMaxFileCount = node.Attribute(XName.Get(ApplicationInfoNodeNames.AppShellHandlerMaxFileCountAttrName));
                 if (attrMaxFileCount != null && !string.IsNullOrEmpty(attrMaxFileCount.Value))
                     MaxFileCount = attrMaxFileCount.Value.ConvertTo<uint>();
 
@@ -68,7 +68,7 @@ namespace Ixviro.Cooltweak.Configuration {
                 Id = Guid.Empty;
 
                 // Find the required attributes: id
-                var attrId = node.Attribute(XName.Get(Const_Schema1.AppIdName));
+                var attrId = node.Attribute(XName.Get(ApplicationInfoNodeNames.AppIdName));
                 if (attrId != null && !string.IsNullOrEmpty(attrId.Value))
                     Id = new Guid(attrId.Value);
             }
@@ -88,10 +88,10 @@ namespace Ixviro.Cooltweak.Configuration {
             // MaxFileCount is always written, so a saved file keeps its exact value, including
             // uint.MaxValue.
             if (version == 1)
-                return new XElement(XName.Get(Const_Schema1.AppShellHandlerName),
-                                    new XAttribute(XName.Get(Const_Schema1.AppIdName), Id),
-                                    new XAttribute(XName.Get(Const_Schema1.AppShellHandlerMaxFileCountAttrName), MaxFileCount.ToString()),
-                                    new XElement(XName.Get(Const_Schema1.AppShellHandlerPathNodeName), new XCData(HandlerPath ?? string.Empty)));
+                return new XElement(XName.Get(ApplicationInfoNodeNames.AppShellHandlerName),
+                                    new XAttribute(XName.Get(ApplicationInfoNodeNames.AppIdName), Id),
+                                    new XAttribute(XName.Get(ApplicationInfoNodeNames.AppShellHandlerMaxFileCountAttrName), MaxFileCount.ToString()),
+                                    new XElement(XName.Get(ApplicationInfoNodeNames.AppShellHandlerPathNodeName), new XCData(HandlerPath ?? string.Empty)));
             else throw new Core.Exceptions.InvalidArgumentException("version", string.Format("Unknown configuration version: {0}", version));
 		}
     }

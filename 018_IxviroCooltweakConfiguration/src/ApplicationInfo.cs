@@ -106,7 +106,7 @@ namespace Ixviro.Cooltweak.Configuration {
             Id = Guid.Empty;
 
             // Find the required attributes: id
-            var attrId = node.Attribute(XName.Get(Const_Schema1.AppIdName));
+            var attrId = node.Attribute(XName.Get(ApplicationInfoNodeNames.AppIdName));
             // A present but non-GUID id makes new Guid throw FormatException, aborting the load;
             // only a missing or empty attribute yields Guid.Empty.
             if (attrId != null && !string.IsNullOrEmpty(attrId.Value))
@@ -115,21 +115,21 @@ namespace Ixviro.Cooltweak.Configuration {
             InstallId = Guid.Empty;
 
             // Find the required attributes: id
-            var attrInstallId = node.Attribute(Const_Schema1.AppInstallIdName);
+            var attrInstallId = node.Attribute(ApplicationInfoNodeNames.AppInstallIdName);
             if (attrInstallId != null && !string.IsNullOrEmpty(attrInstallId.Value))
                 InstallId = new Guid(attrInstallId.Value);
 
             Version = Core.Data.ShortVersionInfo.FromVersion(1, 0, 0);
 
             // Find the required attributes: version
-            var attrVersion = node.Attribute(Const_Schema1.AppVersionName);
+            var attrVersion = node.Attribute(ApplicationInfoNodeNames.AppVersionName);
             // A version that fails BuildVersionRegex is ignored silently and 1.0.0 is kept, rather
             // than throwing.
             if (attrVersion != null && Core.Data.ShortVersionInfo.BuildVersionRegex.IsMatch(attrVersion.Value))
                 Version = Core.Data.ShortVersionInfo.FromVersion(attrVersion.Value);
 
             // Find the install directory node
-            var nodeInstallDirectory = node.Element(XName.Get(Const_Schema1.AppInstallDirectoryName));
+            var nodeInstallDirectory = node.Element(XName.Get(ApplicationInfoNodeNames.AppInstallDirectoryName));
             // Unlike the other folders, an element present but empty is taken as is, which is the
             // same empty string either way.
             if (nodeInstallDirectory != null)
@@ -137,19 +137,19 @@ namespace Ixviro.Cooltweak.Configuration {
             else InstallDirectory = string.Empty;
 
             // Find the resources directory node
-            var nodeResourcesDirectory = node.Element(XName.Get(Const_Schema1.AppResourcesDirectoryName));
+            var nodeResourcesDirectory = node.Element(XName.Get(ApplicationInfoNodeNames.AppResourcesDirectoryName));
             if (nodeResourcesDirectory != null && !string.IsNullOrEmpty(nodeResourcesDirectory.Value))
                 ResourcesDirectory = nodeResourcesDirectory.Value;
             else ResourcesDirectory = string.Empty;
 
             // Find the update directory node
-            var nodeUpdatesDirectory = node.Element(XName.Get(Const_Schema1.AppUpdatesDirectoryName));
+            var nodeUpdatesDirectory = node.Element(XName.Get(ApplicationInfoNodeNames.AppUpdatesDirectoryName));
             if (nodeUpdatesDirectory != null && !string.IsNullOrEmpty(nodeUpdatesDirectory.Value))
                 UpdatesDirectory = nodeUpdatesDirectory.Value;
             else UpdatesDirectory = string.Empty;
 
             // Find the localized packages directory node
-            var nodeLocalizedPackagesDirectory = node.Element(XName.Get(Const_Schema1.LocalizedPackagesDirectoryName));
+            var nodeLocalizedPackagesDirectory = node.Element(XName.Get(ApplicationInfoNodeNames.LocalizedPackagesDirectoryName));
             if (nodeLocalizedPackagesDirectory != null && !string.IsNullOrEmpty(nodeLocalizedPackagesDirectory.Value))
                 LocalizedPackagesDirectory = nodeLocalizedPackagesDirectory.Value;
             else LocalizedPackagesDirectory = string.Empty;
@@ -165,17 +165,17 @@ namespace Ixviro.Cooltweak.Configuration {
             if (version == 1)
             {
                 // Engine
-                var nodeEngine = node.Element(XName.Get(Const_Schema1.AppEngineName));
+                var nodeEngine = node.Element(XName.Get(ApplicationInfoNodeNames.AppEngineName));
                 if (nodeEngine != null)
                     Engine = new AppEngineInfo(nodeEngine, version);
 
                 // ShellHandler
-                var nodeShellHandler = node.Element(XName.Get(Const_Schema1.AppShellHandlerName));
+                var nodeShellHandler = node.Element(XName.Get(ApplicationInfoNodeNames.AppShellHandlerName));
                 if (nodeShellHandler != null)
                     ShellHandler = new AppShellHandlerInfo(nodeShellHandler, version);
 
                 // Editor
-                var nodeEditor = node.Element(XName.Get(Const_Schema1.AppEditorName));
+                var nodeEditor = node.Element(XName.Get(ApplicationInfoNodeNames.AppEditorName));
                 if (nodeEditor != null)
                     Editor = new AppEditorInfo(nodeEditor, version);
             }
@@ -198,17 +198,17 @@ namespace Ixviro.Cooltweak.Configuration {
             {
                 // Version, Id and InstallId are written with ToString, so an empty id is saved as
                 // the all-zero GUID text and read back as Guid.Empty.
-                node = new XElement(XName.Get(Const_Schema1.AppInfoName),
-                            new XAttribute(XName.Get(Const_Schema1.AppVersionName), Version),
-                            new XAttribute(XName.Get(Const_Schema1.AppIdName), Id),
-                            new XAttribute(XName.Get(Const_Schema1.AppInstallIdName), InstallId));
+                node = new XElement(XName.Get(ApplicationInfoNodeNames.AppInfoName),
+                            new XAttribute(XName.Get(ApplicationInfoNodeNames.AppVersionName), Version),
+                            new XAttribute(XName.Get(ApplicationInfoNodeNames.AppIdName), Id),
+                            new XAttribute(XName.Get(ApplicationInfoNodeNames.AppInstallIdName), InstallId));
 
                 // CDATA keeps paths with markup characters verbatim; null paths are saved as empty
                 // so the element is always present.
-                node.Add(new XElement(XName.Get(Const_Schema1.AppInstallDirectoryName), new XCData(InstallDirectory ?? string.Empty)),
-                         new XElement(XName.Get(Const_Schema1.AppResourcesDirectoryName), new XCData(ResourcesDirectory ?? string.Empty)),
-                         new XElement(XName.Get(Const_Schema1.AppUpdatesDirectoryName), new XCData(UpdatesDirectory ?? string.Empty)),
-                         new XElement(XName.Get(Const_Schema1.LocalizedPackagesDirectoryName), new XCData(LocalizedPackagesDirectory ?? string.Empty)));
+                node.Add(new XElement(XName.Get(ApplicationInfoNodeNames.AppInstallDirectoryName), new XCData(InstallDirectory ?? string.Empty)),
+                         new XElement(XName.Get(ApplicationInfoNodeNames.AppResourcesDirectoryName), new XCData(ResourcesDirectory ?? string.Empty)),
+                         new XElement(XName.Get(ApplicationInfoNodeNames.AppUpdatesDirectoryName), new XCData(UpdatesDirectory ?? string.Empty)),
+                         new XElement(XName.Get(ApplicationInfoNodeNames.LocalizedPackagesDirectoryName), new XCData(LocalizedPackagesDirectory ?? string.Empty)));
 
                 // Null sub-settings are simply omitted, which the loader reads back as null again.
                 if (Engine != null)

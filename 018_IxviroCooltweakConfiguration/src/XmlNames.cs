@@ -8,7 +8,7 @@ namespace Ixviro.Cooltweak.Configuration
         public static class ItemNames
         {
             public const string ApplicationSettingsNode = "ApplicationSettings";
-            public const string ApplicationNode = Const_Schema1.AppInfoName;
+            public const string ApplicationNode = ApplicationInfoNodeNames.AppInfoName;
             public const string DefaultUserPreferencesNode = "Information";
             public const string TemplatesNode = "Action";
             public const string OperationPresetsNode = "OperationPresets";
@@ -66,7 +66,7 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>Names of the application information section.</summary>
-    public static class Const_Schema1
+    public static class ApplicationInfoNodeNames
     {
         public const string AppInfoName = "Application";
         public const string AppIdName = "Id";
