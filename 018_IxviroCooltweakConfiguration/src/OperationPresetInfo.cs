@@ -40,9 +40,10 @@ namespace Ixviro.Cooltweak.Configuration
             switch (version)
             {
                 case 1:
-                    // Label and description element names carry the ApplicationID.CultureInfoKey
-                    // prefix; the preset's Operation element name does not.
-                    labelNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Label"));
+                    // Label and description element names carry the prefix
+                    // SettingsFormatValues.LocalizedNodeNamePrefix; the preset's Operation element
+                    // name does not.
+                    labelNode = node.Element(XName.Get(SettingsFormatValues.LocalizedNodeNamePrefix + "Label"));
                     if (labelNode != null)
                     {
                         Label = labelNode.Value;
@@ -53,7 +54,7 @@ namespace Ixviro.Cooltweak.Configuration
                             IsLabelLocalized = labelLocalizedAttribute.Value.ConvertTo<bool>();
                     }
 
-                    descriptionNode = node.Element(XName.Get(ApplicationID.CultureInfoKey + "Description"));
+                    descriptionNode = node.Element(XName.Get(SettingsFormatValues.LocalizedNodeNamePrefix + "Description"));
                     if (descriptionNode != null)
                     {
                         Description = descriptionNode.Value;
@@ -71,7 +72,7 @@ namespace Ixviro.Cooltweak.Configuration
                 default:
                     // Only version 1 is understood; any other version throws before any property
                     // is read.
-                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+                    throw new InvalidArgumentException("version", string.Format(SettingsFormatValues.UnsupportedSettingsVersionMessage, version));
             }
         }
 
@@ -88,13 +89,13 @@ namespace Ixviro.Cooltweak.Configuration
                         XName.Get("info"),
 
                         new XElement(
-                            XName.Get(ApplicationID.CultureInfoKey + "Label"),
+                            XName.Get(SettingsFormatValues.LocalizedNodeNamePrefix + "Label"),
                             new XAttribute(XName.Get("isLocalized"), IsLabelLocalized.ToString().ToLowerInvariant()),
                             new XCData(Label ?? "")
                             ),
 
                         new XElement(
-                            XName.Get(ApplicationID.CultureInfoKey + "Description"),
+                            XName.Get(SettingsFormatValues.LocalizedNodeNamePrefix + "Description"),
                             new XAttribute(XName.Get("isLocalized"), IsDescriptionLocalized.ToString().ToLowerInvariant()),
                             new XCData(Description ?? "")
                             )
@@ -105,7 +106,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                     return settingsNode;
                 default:
-                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+                    throw new InvalidArgumentException("version", string.Format(SettingsFormatValues.UnsupportedSettingsVersionMessage, version));
             }
         }
 

@@ -194,7 +194,7 @@ namespace Ixviro.Cooltweak.Configuration
                 default:
                     // Only version 1 is supported; any other version throws after the defaults
                     // have been reset.
-                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+                    throw new InvalidArgumentException("version", string.Format(SettingsFormatValues.UnsupportedSettingsVersionMessage, version));
             }
         }
 
@@ -261,7 +261,7 @@ namespace Ixviro.Cooltweak.Configuration
 
                     return settingsNode;
                 default:
-                    throw new InvalidArgumentException("version", string.Format(ApplicationID.UnsupportedSettingsVersionMessage, version));
+                    throw new InvalidArgumentException("version", string.Format(SettingsFormatValues.UnsupportedSettingsVersionMessage, version));
             }
         }
 

@@ -116,9 +116,9 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>Name prefix of the localized preset nodes and the settings version message.</summary>
-    public static class ApplicationID
+    public static class SettingsFormatValues
     {
-        public const string CultureInfoKey = "";
+        public const string LocalizedNodeNamePrefix = "";
         public const string UnsupportedSettingsVersionMessage = "Unsupported settings version: {0}";
     }
 
