@@ -99,7 +99,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         public override string GetStatsData()
         {
-            return Internationalization.Json.QueryExecutions;
+            return GeometryStatsData.QueryExecutions;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
                     {
-                        var outerNode = node.Element(Internationalization.Xml.property.options);
+                        var outerNode = node.Element(OperationNodeNames.Options);
                         // A missing options element is accepted only in Live parameter mode, where
                         // the object keeps its transparent background and empty conditions.
                         if (outerNode == null)
@@ -141,14 +141,14 @@ namespace Ixviro.Cooltweak.Configuration
                             return;
                         }
 
-                        var backgroundColorAttribute = outerNode.Attribute(Internationalization.Xml.property.backgroundcolor);
+                        var backgroundColorAttribute = outerNode.Attribute(OperationNodeNames.BackgroundColor);
                         // A missing or empty colour attribute leaves the background transparent.
                         if (backgroundColorAttribute != null && !string.IsNullOrEmpty(backgroundColorAttribute.Value))
                         {
                             BackgroundColor = ColorExtensions.GetColor(backgroundColorAttribute.Value);
                         }
 
-                        var conditionsNode = outerNode.Element(Internationalization.Xml.property.equipments);
+                        var conditionsNode = outerNode.Element(OperationNodeNames.Equipments);
                         if (conditionsNode == null)
                         {
                             return;
@@ -157,15 +157,15 @@ namespace Ixviro.Cooltweak.Configuration
                         // Entries without a position or without a geometry child are skipped
                         // silently; a repeated position makes Add throw, so a node with duplicate
                         // conditions fails to load.
-                        foreach (XElement item in conditionsNode.Elements(Internationalization.Xml.property.parameters))
+                        foreach (XElement item in conditionsNode.Elements(OperationNodeNames.Parameters))
                         {
-                            XAttribute attrConditionNode = item.Attribute(Internationalization.Xml.property.position);
+                            XAttribute attrConditionNode = item.Attribute(OperationNodeNames.Position);
                             if (attrConditionNode == null || string.IsNullOrEmpty(attrConditionNode.Value))
                             {
                                 continue;
                             }
 
-                            XElement geometryNode = item.Element(Internationalization.Xml.property.sufixrot);
+                            XElement geometryNode = item.Element(OperationNodeNames.GeometryInfo);
                             if (geometryNode == null)
                             {
                                 continue;
@@ -200,16 +200,16 @@ namespace Ixviro.Cooltweak.Configuration
                 case 1:
                     {
                         outerNode = GetBaseXmlNodeInternal(version);
-                        optionsNode = new XElement(Internationalization.Xml.property.options,
-                                         new XAttribute(Internationalization.Xml.property.backgroundcolor, (BackgroundColor).ToString(Ixviro.Core.Enums.ColorFormats.ArgbHex)));
-                        conditionsNode = new XElement(Internationalization.Xml.property.equipments);
+                        optionsNode = new XElement(OperationNodeNames.Options,
+                                         new XAttribute(OperationNodeNames.BackgroundColor, (BackgroundColor).ToString(Ixviro.Core.Enums.ColorFormats.ArgbHex)));
+                        conditionsNode = new XElement(OperationNodeNames.Equipments);
 
                         foreach (KeyValuePair<GeometryConditions, GeometryInfo> item in ConditionalParameters)
                         {
                             conditionsNode.Add(
                                 new XElement(
-                                    Internationalization.Xml.property.parameters,
-                                    new XAttribute(Internationalization.Xml.property.position, item.Key.ToString()),
+                                    OperationNodeNames.Parameters,
+                                    new XAttribute(OperationNodeNames.Position, item.Key.ToString()),
                                     item.Value.SaveToXmlNode(version)));
                         }
 

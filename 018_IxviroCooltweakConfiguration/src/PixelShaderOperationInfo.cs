@@ -112,7 +112,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         public override string GetStatsData()
         {
-            return Internationalization.IIS.LogFiles;
+            return PixelShaderStatsData.LogFiles;
         }
 
         /// <summary>
@@ -139,26 +139,26 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
                     {
-                        var outerNode = node.Element(Internationalization.Xml.property.trash);
+                        var outerNode = node.Element(OperationNodeNames.Trash);
                         // A missing settings element is tolerated only in Live parameter mode,
                         // where the shader type stays None and so fails validation.
                         if (outerNode == null)
                         {
                             if (ParameterMode != OperationParametersDefinitionModes.Live)
                             {
-                                throw new InvalidArgumentException("Ixviro.Cooltweak.Configuration.PixelShaderOperationInfo.LineXmlNodeNotFoundExceptionMessage", Internationalization.Xml.property.description);
+                                throw new InvalidArgumentException("Ixviro.Cooltweak.Configuration.PixelShaderOperationInfo.LineXmlNodeNotFoundExceptionMessage", OperationNodeNames.Description);
                             }
 
                             return;
                         }
 
-                        var shaderTypeAttribute = outerNode.Attribute(Internationalization.Xml.property.instances);
+                        var shaderTypeAttribute = outerNode.Attribute(OperationNodeNames.Instances);
                         if (shaderTypeAttribute != null && !string.IsNullOrEmpty(shaderTypeAttribute.Value))
                         {
                             PixelShaderType = ConvertionExtensions.ConvertTo<PixelShaderTypes>(shaderTypeAttribute.Value);
                         }
 
-                        var parametersNode = outerNode.Element(Internationalization.Xml.property.equipments);
+                        var parametersNode = outerNode.Element(OperationNodeNames.Equipments);
                         if (parametersNode == null)
                         {
                             return;
@@ -168,9 +168,9 @@ namespace Ixviro.Cooltweak.Configuration
                         // element text, so the CDATA written on save comes back as a plain string.
                         // Elements without a name are skipped, and a repeated name makes Add
                         // throw.
-                        foreach (XElement item in parametersNode.Elements(Internationalization.Xml.property.parameters))
+                        foreach (XElement item in parametersNode.Elements(OperationNodeNames.Parameters))
                         {
-                            XAttribute nameAttribute = item.Attribute(Internationalization.Xml.property.equipments);
+                            XAttribute nameAttribute = item.Attribute(OperationNodeNames.Equipments);
                             if (nameAttribute != null && !string.IsNullOrEmpty(nameAttribute.Value))
                             {
                                 Parameters.Add(nameAttribute.Value, item.Value);
@@ -195,13 +195,13 @@ namespace Ixviro.Cooltweak.Configuration
                 case 1:
                     {
                         outerNode = GetBaseXmlNodeInternal(version);
-                        settingsNode = new XElement(Internationalization.Xml.property.trash,
-                                         new XAttribute(Internationalization.Xml.property.instances, (PixelShaderType).ToString()));
-                        parametersNode = new XElement(Internationalization.Xml.property.equipments);
+                        settingsNode = new XElement(OperationNodeNames.Trash,
+                                         new XAttribute(OperationNodeNames.Instances, (PixelShaderType).ToString()));
+                        parametersNode = new XElement(OperationNodeNames.Equipments);
                         foreach (var items in Parameters)
                         {
                             parametersNode.Add(
-                                new XElement(Internationalization.Xml.property.parameters, new XAttribute(Internationalization.Xml.property.equipments, items.Key), new XCData(string.Concat(items.Value))));
+                                new XElement(OperationNodeNames.Parameters, new XAttribute(OperationNodeNames.Equipments, items.Key), new XCData(string.Concat(items.Value))));
                         }
                         settingsNode.Add(parametersNode);
                         outerNode.Add(settingsNode);
@@ -224,12 +224,12 @@ namespace Ixviro.Cooltweak.Configuration
             var result = new OperatorValidationStatus();
             if (PixelShaderType == PixelShaderTypes.None)
             {
-                result.Errors.Add((int)ErrorCodes.NoShader, Internationalization.GoldMine.history);
+                result.Errors.Add((int)ErrorCodes.NoShader, PixelShaderValidationMessages.History);
             }
 
             if (PixelShaderType == PixelShaderTypes.External)
             {
-                result.Errors.Add((int)ErrorCodes.ExternalShader, Internationalization.GoldMine.changeset);
+                result.Errors.Add((int)ErrorCodes.ExternalShader, PixelShaderValidationMessages.Changeset);
             }
             return result;
         }

@@ -129,41 +129,38 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>
-    /// Node names of the geometry and pixel shader operations. Each value is the member's own name,
-    /// but sufixrot's: the element that GeometryInfo writes.
+    /// Node names of the geometry and pixel shader operations. Each value is the member's own name
+    /// in lower case, but GeometryInfo's: the element that GeometryInfo writes.
     /// </summary>
-    public static class Internationalization
+    public static class OperationNodeNames
     {
-        public static class Xml
-        {
-            public static class property
-            {
-                public const string options = "options";
-                public const string backgroundcolor = "backgroundcolor";
-                public const string equipments = "equipments";
-                public const string parameters = "parameters";
-                public const string position = "position";
-                public const string sufixrot = "Info";
-                public const string trash = "trash";
-                public const string description = "description";
-                public const string instances = "instances";
-            }
-        }
+        public const string Options = "options";
+        public const string BackgroundColor = "backgroundcolor";
+        public const string Equipments = "equipments";
+        public const string Parameters = "parameters";
+        public const string Position = "position";
+        public const string GeometryInfo = "Info";
+        public const string Trash = "trash";
+        public const string Description = "description";
+        public const string Instances = "instances";
+    }
 
-        public static class Json
-        {
-            public const string QueryExecutions = "QueryExecutions";
-        }
+    /// <summary>What the geometry operation's GetStatsData returns.</summary>
+    public static class GeometryStatsData
+    {
+        public const string QueryExecutions = "QueryExecutions";
+    }
 
-        public static class IIS
-        {
-            public const string LogFiles = "LogFiles";
-        }
+    /// <summary>What the pixel shader operation's GetStatsData returns.</summary>
+    public static class PixelShaderStatsData
+    {
+        public const string LogFiles = "LogFiles";
+    }
 
-        public static class GoldMine
-        {
-            public const string history = "history";
-            public const string changeset = "changeset";
-        }
+    /// <summary>Validation error messages of the pixel shader operation.</summary>
+    public static class PixelShaderValidationMessages
+    {
+        public const string History = "history";
+        public const string Changeset = "changeset";
     }
 }

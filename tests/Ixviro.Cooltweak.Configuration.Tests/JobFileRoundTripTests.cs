@@ -56,7 +56,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.Equal(PngFileCompressionInfo.Modes.WpfPalette64, encoders.OfType<PngFileCompressionInfo>().Single().Mode);
             Assert.Equal(new[] { OperationTypes.FlickrPublish, OperationTypes.PicasaPublish }, loaded.Command.Operations.Select(o => o.OperationType).ToArray());
             // A geometry condition is looked for under the name GeometryInfo saves it as.
-            Assert.Equal(Internationalization.Xml.property.sufixrot, new GeometryInfo().SaveToXmlNode(1).Name);
+            Assert.Equal(OperationNodeNames.GeometryInfo, new GeometryInfo().SaveToXmlNode(1).Name);
         }
 
         [Fact]
