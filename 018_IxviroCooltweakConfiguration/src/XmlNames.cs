@@ -8,7 +8,7 @@ namespace Ixviro.Cooltweak.Configuration
         public static class ItemNames
         {
             public const string ApplicationSettingsNode = "ApplicationSettings";
-            public const string ApplicationNode = Const_Schema1.AppInfoName;
+            public const string ApplicationNode = ApplicationInfoNodeNames.AppInfoName;
             public const string DefaultUserPreferencesNode = "Information";
             public const string TemplatesNode = "Action";
             public const string OperationPresetsNode = "OperationPresets";
@@ -56,8 +56,8 @@ namespace Ixviro.Cooltweak.Configuration
         public const string XMLNODE_NEWS = "News";
         /// <summary>Written to a probe file to check that a folder can be written to.</summary>
         public const string WriteAcces_Test = "write access test";
-        public const string WIDTH_OPTION_NAME = GDD.Width;
-        public const string HEIGHT_OPTION_NAME = GDD.Height;
+        public const string WIDTH_OPTION_NAME = ResizeDimensionNames.Width;
+        public const string HEIGHT_OPTION_NAME = ResizeDimensionNames.Height;
 
         public static System.Xml.Linq.XName GetUserSettingsRootNodeQN()
         {
@@ -66,7 +66,7 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>Names of the application information section.</summary>
-    public static class Const_Schema1
+    public static class ApplicationInfoNodeNames
     {
         public const string AppInfoName = "Application";
         public const string AppIdName = "Id";
@@ -98,27 +98,27 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>Names of the resize operation's value node.</summary>
-    public static class SCD
+    public static class ResizeNodeNames
     {
-        public const string _VALUE = "value";
-        public const string _RESIZINGMODE = "resizingMode";
-        public const string _RESIZINGOPTION = "resizingOption";
-        public const string _INTERPOLATIONMODE = "interpolationMode";
-        public const string _CROPANCHOR = "cropAnchor";
-        public const string _DIMENSION = "dim";
+        public const string Value = "value";
+        public const string ResizingMode = "resizingMode";
+        public const string ResizingOption = "resizingOption";
+        public const string InterpolationMode = "interpolationMode";
+        public const string CropAnchor = "cropAnchor";
+        public const string Dimension = "dim";
     }
 
     /// <summary>Names of the resize dimensions.</summary>
-    public static class GDD
+    public static class ResizeDimensionNames
     {
         public const string Width = "Width";
         public const string Height = "Height";
     }
 
     /// <summary>Name prefix of the localized preset nodes and the settings version message.</summary>
-    public static class ApplicationID
+    public static class SettingsFormatValues
     {
-        public const string CultureInfoKey = "";
+        public const string LocalizedNodeNamePrefix = "";
         public const string UnsupportedSettingsVersionMessage = "Unsupported settings version: {0}";
     }
 
@@ -129,41 +129,38 @@ namespace Ixviro.Cooltweak.Configuration
     }
 
     /// <summary>
-    /// Node names of the geometry and pixel shader operations. Each value is the member's own name,
-    /// but sufixrot's: the element that GeometryInfo writes.
+    /// Node names of the geometry and pixel shader operations. Each value is the member's own name
+    /// in lower case, but GeometryInfo's: the element that GeometryInfo writes.
     /// </summary>
-    public static class Internationalization
+    public static class OperationNodeNames
     {
-        public static class Xml
-        {
-            public static class property
-            {
-                public const string options = "options";
-                public const string backgroundcolor = "backgroundcolor";
-                public const string equipments = "equipments";
-                public const string parameters = "parameters";
-                public const string position = "position";
-                public const string sufixrot = "Info";
-                public const string trash = "trash";
-                public const string description = "description";
-                public const string instances = "instances";
-            }
-        }
+        public const string Options = "options";
+        public const string BackgroundColor = "backgroundcolor";
+        public const string Equipments = "equipments";
+        public const string Parameters = "parameters";
+        public const string Position = "position";
+        public const string GeometryInfo = "Info";
+        public const string Trash = "trash";
+        public const string Description = "description";
+        public const string Instances = "instances";
+    }
 
-        public static class Json
-        {
-            public const string QueryExecutions = "QueryExecutions";
-        }
+    /// <summary>What the geometry operation's GetStatsData returns.</summary>
+    public static class GeometryStatsData
+    {
+        public const string QueryExecutions = "QueryExecutions";
+    }
 
-        public static class IIS
-        {
-            public const string LogFiles = "LogFiles";
-        }
+    /// <summary>What the pixel shader operation's GetStatsData returns.</summary>
+    public static class PixelShaderStatsData
+    {
+        public const string LogFiles = "LogFiles";
+    }
 
-        public static class GoldMine
-        {
-            public const string history = "history";
-            public const string changeset = "changeset";
-        }
+    /// <summary>Validation error messages of the pixel shader operation.</summary>
+    public static class PixelShaderValidationMessages
+    {
+        public const string History = "history";
+        public const string Changeset = "changeset";
     }
 }
