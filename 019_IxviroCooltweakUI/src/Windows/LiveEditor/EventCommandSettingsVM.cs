@@ -30,7 +30,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
 			{
 				row = new List<SummaryTokenVM>();
 				row.Add(new SummaryTokenVM(Translator.GetString("OUTPUT_BEFORE_PROCESSING") + ": ", false));
-				// The selected command type is cast to Enum so its translated display name is
+				// The selected command type goes to GetString(Enum), so its translated display name is
 				// shown, not the raw value. The second token is flagged true, unlike the label
 				// token.
 				row.Add(new SummaryTokenVM(Translator.GetString(PanelViewModel.ActionBeforeProcessing.CommonProperties.SelectedCommandType), true));
