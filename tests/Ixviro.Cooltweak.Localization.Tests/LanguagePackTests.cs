@@ -53,7 +53,7 @@ namespace Ixviro.Cooltweak.Localization.Tests
         {
             var package = Load("cooltweak.636122173623094601.it-IT.locale", out var asm);
 
-            Assert.Null(((ILocalizedPackage)new LocalizedPackage("x", package.Culture, "", "1") { FlagPath = "xx.png" }).GetPackageFlag(asm));
+            Assert.Null(new LocalizedPackage("x", package.Culture, "", "1") { FlagPath = "xx.png" }.GetPackageFlag(asm));
             Assert.Null(asm.GetResourceStream("IT.PNG"));
             Assert.Null(asm.GetResourceStream(null));
             Assert.Null(package.GetPackageFlag(null));

@@ -134,10 +134,10 @@ namespace Ixviro.Wpf.Controls
             // already displayed.
             if (highlightRichTextBox != null
                 && highlightRichTextBox.PART_RichTextBox.Document != null
-                && highlightRichTextBox.BindingText != ((object)e.NewValue ?? "").ToString())
+                && highlightRichTextBox.BindingText != (e.NewValue ?? "").ToString())
             {
                 // Update the rich text box text
-                highlightRichTextBox.SetSingleRunTextContent(((object)e.NewValue ?? "").ToString());
+                highlightRichTextBox.SetSingleRunTextContent((e.NewValue ?? "").ToString());
             }
         }
 

@@ -25,7 +25,7 @@ namespace Ixviro.Wpf.Controls
 		/// <summary>Initializes a new instance of the <see cref="T:Ixviro.Wpf.Controls.TagFocusTextBox" /> class.</summary>
 		public TagFocusTextBox()
 		{
-			this.pendingTagsList = (IList<string>)new List<string>();
+			this.pendingTagsList = new List<string>();
 			this.GotFocus += new RoutedEventHandler(this.TagTextBox_GotFocus);
 		}
 
@@ -43,10 +43,10 @@ namespace Ixviro.Wpf.Controls
 			// Replace, not append, any tags held from an earlier call.
 			this.pendingTagsList.Clear();
 			Paragraph left = paragraph = new Paragraph();
-			left.Inlines.Add((Inline)new Run(placeholder));
+			left.Inlines.Add(new Run(placeholder));
 			foreach (string tag in (IEnumerable<string>)tags)
 				this.pendingTagsList.Add(tag);
-			this.Document.Blocks.Add((Block)paragraph);
+			this.Document.Blocks.Add(paragraph);
 		}
 
 		/// <summary>Sets the tag list.</summary>
@@ -61,7 +61,7 @@ namespace Ixviro.Wpf.Controls
 			{
 				// Filtering is skipped when there are no tags or the block list is null or empty.
 				if (tags.Count > 0 && this.TagBlackList != null && this.TagBlackList.Count<string>() > 0)
-					tags = tags.Where<string>((Func<string, bool>)(t => !this.TagBlackList.Contains<string>(t))).ToList<string>();
+					tags = tags.Where<string>(t => !this.TagBlackList.Contains<string>(t)).ToList<string>();
 				base.SetTagList(tags);
 			}
 		}
@@ -81,14 +81,14 @@ namespace Ixviro.Wpf.Controls
 				Paragraph paragraph = this.Document.Blocks.FirstBlock as Paragraph;
 				// Copy the inlines first, because ReplaceTextWithTag and the removals below change
 				// the collection and would break a live enumeration.
-				List<Inline> list = Enumerable.ToList<Inline>((IEnumerable<Inline>)paragraph.Inlines);
+				List<Inline> list = Enumerable.ToList<Inline>(paragraph.Inlines);
 				List<Run> runList = new List<Run>();
 				foreach (Inline inline in list)
 				{
 					Run run = inline as Run;
 					if (run != null)
 					{
-						if (this.TagBlackList != null && this.TagBlackList.Any<string>((Func<string, bool>)(t => string.Compare(t, run.Text, true) == 0)))
+						if (this.TagBlackList != null && this.TagBlackList.Any<string>(t => string.Compare(t, run.Text, true) == 0))
 							runList.Add(run);
 						else
 							this.ReplaceTextWithTag(run.Text, run.Text);

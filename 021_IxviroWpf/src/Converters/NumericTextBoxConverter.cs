@@ -34,7 +34,7 @@ namespace Ixviro.Wpf.Converters
 
             // A match returns the original object, not its text. A mismatch returns null even when
             // the target is a value type.
-            return (IsDecimal ? DecimalRegex : IntegerRegex).IsMatch(strVal) ? value : (object)null;
+            return (IsDecimal ? DecimalRegex : IntegerRegex).IsMatch(strVal) ? value : null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -49,7 +49,7 @@ namespace Ixviro.Wpf.Converters
                     return null;
             }
 
-            return (IsDecimal ? DecimalRegex : IntegerRegex).IsMatch(strVal) ? value : (object)null;
+            return (IsDecimal ? DecimalRegex : IntegerRegex).IsMatch(strVal) ? value : null;
         }
         #endregion
     }

@@ -42,7 +42,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Login
         { get { return WorkflowSteps.Authentication; } }
 
         public LoginBaseVM ServiceLogin
-        { get { return (Provider as IAuthenticationProvider) == null ? (LoginBaseVM)null : (Provider as IAuthenticationProvider).LoginService; } }
+        { get { return (Provider as IAuthenticationProvider) == null ? null : (Provider as IAuthenticationProvider).LoginService; } }
 
         public ObservableCollection<SavedAccountVM> SavedAccounts
         { get { return savedAccounts; } }
