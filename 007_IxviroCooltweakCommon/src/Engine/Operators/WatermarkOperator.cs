@@ -87,8 +87,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 result.ExecutionState = ExecutionStates.Skipped;
                 return result;
             }
-            // TIFF input stays TIFF; every other format is written as PNG. Line 143 records the
-            // new format on the file.
+            // TIFF input stays TIFF; every other format is written as PNG. The new format is
+            // recorded on the file (file.File.Format) once it is written.
             var fileFormat = GetOutputFormatEncoder(file.Format.Format);
             var encoder = WpfBitmapTools.GetBitmapEncoder(fileFormat);
             // Every frame is rendered while the source stream is open. The same path is reopened
