@@ -57,8 +57,8 @@ namespace Ixviro.Cooltweak.Configuration
                     }
 
                     FamilyName = node.GetNodeValue<string>("FamilyName", null);
-                    // The element name "TypFaceName" must stay identical to the one written at
-                    // line 246, or the typeface is lost on reload.
+                    // The element name "TypFaceName" must stay identical to the one written by
+                    // SaveToXmlNodeInternal, or the typeface is lost on reload.
                     TypeFaceName = node.GetNodeValue<string>("TypFaceName", null);
 
                     var colorNode = node.Element(XName.Get("dim"));

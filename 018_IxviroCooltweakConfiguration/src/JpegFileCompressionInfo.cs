@@ -64,7 +64,7 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 case 1:
                 {
-                    // Quality is written as a decimal integer that line 48 reads back.
+                    // Quality is written as a decimal integer that LoadFromXmlNodeInternal reads back.
                     node.Add(new XAttribute(XName.Get("Quality"), Quality));
                     return node;
                 }

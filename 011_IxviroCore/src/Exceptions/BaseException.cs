@@ -296,7 +296,7 @@ namespace Ixviro.Core.Exceptions
 
                 html.EndSection();
                 // Closes a "<pre>" this method did not open; the one opened around the inner
-                // section is already closed at line 425.
+                // section is already closed above.
                 html.AddRawContent("</pre>");
             }
         }
