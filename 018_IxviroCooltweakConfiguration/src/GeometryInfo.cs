@@ -102,10 +102,8 @@ namespace Ixviro.Cooltweak.Configuration
             {
                 // The angle is written with the invariant culture so that load reads it back the
                 // same on every locale, e.g. 12.5 stays "12.5" and never becomes "12,5".
-                var xml = new XElement(
+                return new XElement(
                     XName.Get("Info"), new XAttribute(XName.Get("Angle"), Angle.ToString(CultureInfo.InvariantCulture)), new XAttribute(XName.Get("Axis"), Axis.ToString()));
-
-                return xml;
             }
 
             #endregion

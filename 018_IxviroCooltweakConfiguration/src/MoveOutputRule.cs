@@ -103,13 +103,11 @@ namespace Ixviro.Cooltweak.Configuration
 
             if (version == 1)
             {
-                var xml = new XElement(
+                return new XElement(
                     XName.Get("Info"),
                     new XAttribute(XName.Get("Target"), Target.ToString()),
                     new XAttribute(XName.Get("IsNewWindowOpened"), IsNewWindowOpened.ToString()),
                     new XCData(DirectoryPath ?? string.Empty));
-
-                return xml;
             }
 
             #endregion

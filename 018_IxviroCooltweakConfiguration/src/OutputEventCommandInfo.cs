@@ -128,7 +128,7 @@ namespace Ixviro.Cooltweak.Configuration
 
         // Prefix, suffix and separator are written as CDATA so quotes and separators survive
         // unchanged. Null is saved as an empty string.
-        XElement outputEventNode = new XElement(
+        return new XElement(
           "OC",
           new XAttribute(eventTypeName, this.OutputEvent.ToString()),
           new XAttribute(enabledName, this.IsEnabled.ToString().ToLowerInvariant()),
@@ -136,8 +136,6 @@ namespace Ixviro.Cooltweak.Configuration
           new XElement("FilePathSuffix", new XCData(this.FilePathSuffix ?? "")),
           new XElement("FilePathSeparator", new XCData(this.FilePathSeparator ?? "")),
           commandNode);
-
-        return outputEventNode;
       }
       else
       {

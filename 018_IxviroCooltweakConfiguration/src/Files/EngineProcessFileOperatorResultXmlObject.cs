@@ -65,15 +65,13 @@ namespace Ixviro.Cooltweak.Configuration.Files
 					var baseEl = base.SaveToXmlNodeInternal(version);
 					// The base element is nested as a child after "type"; the loader reads the
 					// base part from this same "operation" node.
-					var rootEl = new XElement(XName.Get("operation"),
+					return new XElement(XName.Get("operation"),
 						new object[]
 							{
 								new XElement(XName.Get("type"), OperationType.ToString()),
 								baseEl
 							}
 						);
-
-					return rootEl;
 
 				default:
 					throw new InvalidArgumentException("version", String.Format("Unhandled XML version '{0}'.", version));

@@ -27,9 +27,7 @@ namespace Ixviro.Cooltweak.UI.Converters
                 double centerWidth = ((double)values[0]) * 0.5;
                 // Example: container 200 and element 50 give 100 - 25 = 75.
                 double objWidth = ((double)values[1]) * 0.5;
-                double result = centerWidth - objWidth;
-
-                return result;
+                return centerWidth - objWidth;
             }
             catch
             {

@@ -124,10 +124,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 var time = ProcessingDuration;
                 // Under a minute only seconds are shown; from a minute on, whole minutes come from
                 // TotalMinutes so hours fold into minutes, e.g. 1h 2m 5s shows as 62' 5".
-                var seconds = (time.TotalSeconds < 60) ? time.Seconds + "\""
+                return (time.TotalSeconds < 60) ? time.Seconds + "\""
                     : string.Format("{0}' {1}\"", Math.Floor(ProcessingDuration.TotalMinutes), ProcessingDuration.Seconds);
-
-                return seconds;
             }
         }
 

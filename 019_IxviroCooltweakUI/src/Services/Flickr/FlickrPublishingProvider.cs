@@ -475,9 +475,7 @@ namespace Ixviro.Cooltweak.UI.Services.Flickr
             {
                 // The result is a new list holding the same items; the context is not applied
                 // again here.
-                List<UserDocumentVM> newDocuments = new List<UserDocumentVM>(documents);
-
-                return newDocuments;
+                return new List<UserDocumentVM>(documents);
             }
 
             return null;

@@ -1468,9 +1468,7 @@ namespace Ixviro.Cooltweak.UI.Windows.LiveEditor
                     // show their first value.
                     var preview = op.RenderBitmap(this.EditorSingleView.ImageBox.NativeImageSize, new EngineFileMetaInfo(finalSourceData), new EngineContext() { FileIndex = 1, FileCount = 1 });
 
-                    var layer = new FileEditorSingleVM.WatermarkPreviewLayerVM(data.Id, preview);
-
-                    return layer;
+                    return new FileEditorSingleVM.WatermarkPreviewLayerVM(data.Id, preview);
                 }
             }
             catch (OutOfMemoryException)
