@@ -328,7 +328,6 @@ namespace Ixviro.Core
                     throw new InvalidArgumentException("GetHashAlgorithm", string.Format("Unknown hash algorithm parameter has been supplied: \"{0}\".", algorithm));
             }
             StringBuilder stringBuilder = new StringBuilder();
-            // Unlike GetSHA256, the digest bytes are read directly.
             byte[] hashingValue = hashAlgorithm.ComputeHash(Encoding.Default.GetBytes(text));
             for (int i = 0; i < hashingValue.Length; i++)
             {

@@ -126,7 +126,7 @@ namespace Ixviro.Core
 
         public void Set(IP minIp, IP maxIp)
         {
-            if (minIp != null && !(minIp <= MaxIP))
+            if (minIp != null && minIp > MaxIP)
             {
                 MaxIP = maxIp;
                 MinIP = minIp;

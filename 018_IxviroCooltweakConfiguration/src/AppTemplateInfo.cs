@@ -120,11 +120,11 @@ namespace Ixviro.Cooltweak.Configuration
                 var conmenusNode = node.Element(XName.Get("ContextMenus"));
                 if (conmenusNode != null)
                 {
+                    // Context menus are cleared only when a ContextMenus element exists, so the
+                    // loaded menus replace any the instance already holds.
                     this.ContextMenus.Clear();
                     foreach (var elem in conmenusNode.Elements(XName.Get("ContextMenu")))
                     {
-                        // Context menus are cleared only when a ContextMenus element exists, so the
-                        // loaded menus replace any the instance already holds.
                         this.ContextMenus.Add(new ContextMenuInfo(elem, version));
                     }
                 }

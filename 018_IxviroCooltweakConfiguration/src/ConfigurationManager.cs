@@ -412,9 +412,7 @@ namespace Ixviro.Cooltweak.Configuration
         {
             lock (SyncRoot)
             {
-                var entries = GetEntries(scope);
-                var entryKey = GetEntryKey(key, scope);
-                var entry = entries == null ? null : entries.FirstOrDefault(e => e.Key == entryKey);
+                var entry = FindEntry(key, scope);
                 if (entry == null || string.IsNullOrEmpty(entry.EncryptedValue))
                     return new SecureString();
                 return ApplicationManager.DeserializeData(entry.EncryptedValue, !IsApplicationScope(scope)).ToSecureString();
@@ -471,9 +469,7 @@ namespace Ixviro.Cooltweak.Configuration
         {
             lock (SyncRoot)
             {
-                var entries = GetEntries(scope);
-                var oldEntryKey = GetEntryKey(oldKey, scope);
-                if (entries == null || !entries.Any(e => e.Key == oldEntryKey))
+                if (FindEntry(oldKey, scope) == null)
                     return GetUserSecuredEntry(newKey, scope);
                 var value = GetUserSecuredEntry(oldKey, scope);
                 SetUserSecuredEntry(oldKey, null, scope);
@@ -510,6 +506,13 @@ namespace Ixviro.Cooltweak.Configuration
                     return true;
             }
             return false;
+        }
+
+        private static PrivateEntryInfo FindEntry(string key, UserEntryScopes scope)
+        {
+            var entries = GetEntries(scope);
+            var entryKey = GetEntryKey(key, scope);
+            return entries == null ? null : entries.FirstOrDefault(e => e.Key == entryKey);
         }
 
         private static IList<PrivateEntryInfo> GetEntries(UserEntryScopes scope)

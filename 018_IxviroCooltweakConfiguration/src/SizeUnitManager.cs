@@ -28,7 +28,7 @@ namespace Ixviro.Cooltweak.Configuration
 			// 4 in at 96 dpi give 384 px, 100 mm at 300 dpi 1181 px.
 			var perInch = GetUnitsPerInch(unit);
 			if (perInch > 0)
-				return (Int32)Math.Floor(value / perInch * ConfigurationManager.Current.User.Preferences.Resolutions[unit].Dpi);
+				return ConvertToPixel(value / perInch, ConfigurationManager.Current.User.Preferences.Resolutions[unit].Dpi, 1);
 
 			return ConvertToPixel(
 					value,
@@ -38,8 +38,7 @@ namespace Ixviro.Cooltweak.Configuration
 		}
 
 		/// <summary>
-		/// The ratios ResizeOperationInfo.GetUnitMaxValue is built on; pixels and percents have no
-		/// length (0).
+		/// Units per inch of each length unit; 0 for pixels and percents.
 		/// </summary>
 		private static Double GetUnitsPerInch(SizeUnits unit)
 		{

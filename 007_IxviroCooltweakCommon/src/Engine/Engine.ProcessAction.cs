@@ -272,7 +272,6 @@ namespace Ixviro.Cooltweak.Common.Engine
                             // combined input.
                             var oldCommandResult = result.Commands
                                 .Where(c => c != null && c.File.Name == Path.GetFileName(file))
-                                .Select(c => (FileExecutionResult)c)
                                 .FirstOrDefault();
 
                             if (oldCommandResult != null)

@@ -143,7 +143,6 @@ namespace Ixviro.Core.Utils
         internal static bool IsEmpty(string a) { return string.IsNullOrEmpty(a); }
         internal static string ReplaceText(string a, string b, string c) { return a.Replace(b, c); }
         internal static string ConcatText(object a, object b, object c) { return string.Concat(a, b, c); }
-        internal static string FormatText(string a, object[] b) { return string.Format(a, b); }
         internal static bool StartsWithText(string a, string b) { return a.StartsWith(b); }
         internal static string JoinText(string a, string b, string c) { return a + b + c; }
     }

@@ -104,8 +104,6 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     else if (e.Delta > 0)
                         scrollViewer.LineUp();
 
-                    // The item branch follows the same rule as the page branch: the event is
-                    // already marked handled.
                     return;
                 }
 
@@ -118,7 +116,6 @@ namespace Ixviro.Cooltweak.UI.Behaviors
                     else if (e.Delta > 0)
                         scrollViewer.LineRight();
 
-                    // The event is marked handled whichever scrollbar is visible.
                     return;
                 }
             }

@@ -15,7 +15,7 @@ namespace Ixviro.Cooltweak.UI.Converters
         {
             var valueCulture = value as CultureInfo;
             if (valueCulture != null)
-                return new BitmapImage(new Uri(string.Format(Module.ic<string>(2256441690u), value.ToString().Substring(3).ToLowerInvariant()), UriKind.RelativeOrAbsolute));
+                return new BitmapImage(new Uri(string.Format(Module.ic<string>(2256441690u), valueCulture.ToString().Substring(3).ToLowerInvariant()), UriKind.RelativeOrAbsolute));
 
             return null;
         }

@@ -102,8 +102,6 @@ namespace Ixviro.Cooltweak.UI.Windows
         public string UserMail
         {
             get { return userMail; }
-            // IsFeedbackFormValid is raised here as well, so bindings to it refresh when the mail
-            // changes.
             set
             {
                 userMail = value;

@@ -165,8 +165,7 @@ public class ZoomImageBoxVM : BaseVM, INotifyPropertyChanged
 
     public int RealZoomFactor
     {
-        // The result is truncated to an int. For example, an 800 viewport, a 2000-wide native
-        // image and zoom 100 give 800*100/2000 = 40.
+        // The smaller of the width and height fit ratios, times the zoom, truncated to an int.
         get { return (int)Math.Min(Math.Min(ViewportWidth, NativeImageSize.Width) * ZoomFactor / Math.Max(1, NativeImageSize.Width),
             Math.Min(ViewportHeight, NativeImageSize.Height) * ZoomFactor / Math.Max(1, NativeImageSize.Height)); }
     }
@@ -388,6 +387,7 @@ public class ZoomImageBoxVM : BaseVM, INotifyPropertyChanged
         var bestFit = GetImageBestFitSize(StretchDirection.DownOnly, ZoomFactor);
         ImageWidth = bestFit.Width;
         ImageHeight = bestFit.Height;
+        // The setters clamp the offsets to the new image size.
         OffsetX = OffsetX;
         OffsetY = OffsetY;
     }

@@ -229,20 +229,20 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 return;
             }
 
-            TumblrUserDocumentVM fbdoc = originatingDocument as TumblrUserDocumentVM;
+            TumblrUserDocumentVM sourceDocument = originatingDocument as TumblrUserDocumentVM;
 
-            if (fbdoc == null)
+            if (sourceDocument == null)
             {
                 return;
             }
 
             if (action.Target == ActionVM.Targets.Comment)
             {
-                Comment = fbdoc.Comment;
+                Comment = sourceDocument.Comment;
             }
             else
             {
-                Description = fbdoc.Description;
+                Description = sourceDocument.Description;
             }
         }
 

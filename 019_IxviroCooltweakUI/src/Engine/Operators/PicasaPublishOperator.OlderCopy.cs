@@ -59,7 +59,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
             foreach (var fileResult in processSummary.Provider.ProcessedDocuments)
             {
                 // Entries with an empty path or a FullName not in the input are ignored.
-                if (fileResult.File == null || fileResult.File.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
+                if (fileResult.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
                 results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
             }
 

@@ -61,7 +61,7 @@ namespace Ixviro.Cooltweak.UI.Engine.Operators
             {
                 // Only results for known input files with a non-empty path replace the
                 // placeholders.
-                if (fileResult.File == null || fileResult.File.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
+                if (fileResult.File == null || String.IsNullOrEmpty(fileResult.File.File.Path) || !results.ContainsKey(fileResult.File.FullName)) continue;
                 results[fileResult.File.FullName] = new OperationResult(fileResult) { Parameters = this.Parameters };
             }
             return results.Values.ToList();

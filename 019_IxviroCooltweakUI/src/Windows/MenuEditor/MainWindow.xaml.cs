@@ -1039,8 +1039,7 @@ namespace Ixviro.Cooltweak.UI.Windows.MenuEditor
 
                         if (vitem == null)
                         {
-                            // When the item can no longer be found, the method returns early; the
-                            // unsaved flag is already set above.
+                            // The item can no longer be found: nothing to select.
                             return;
                         }
 

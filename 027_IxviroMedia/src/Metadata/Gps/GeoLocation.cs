@@ -199,8 +199,7 @@ namespace Ixviro.Media.Metadata.Gps
 
             public static LongitudeLatitude FromDegrees(float latDegrees, float lonDegrees)
             {
-                // The input is in degrees and is kept in degrees; Set scales it to arc-seconds.
-                // Example: 46.5 stays 46.5.
+                // Returns the degrees as given; Set(LongitudeLatitude) scales them to arc-seconds.
                 return new LongitudeLatitude(latDegrees, lonDegrees);
             }
         }
