@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 
 #pragma warning disable 1591
@@ -127,7 +128,11 @@ namespace Ixviro.Bootstrap
             try
             {
                 var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(location));
-                if (cert.GetPublicKeyString() != AuthenticodePublicKey)
+                if (!IsAuthenticodeSignatureValid(location))
+                {
+                    Trace(String.Format("signature of \"{0}\" does not verify", location), null);
+                }
+                else if (cert.GetPublicKeyString() != AuthenticodePublicKey)
                 {
                     Trace(String.Format("signer public key does not match for \"{0}\"", location), null);
                 }
@@ -149,6 +154,59 @@ namespace Ixviro.Bootstrap
             // fail
             return false;
         }
+
+        /// <summary>
+        /// Verifies the file's Authenticode signature over its contents and its signer's chain
+        /// (WinVerifyTrust, no user interface, no revocation check).
+        /// </summary>
+        private static bool IsAuthenticodeSignatureValid(String location)
+        {
+            var fileInfo = new WinTrustFileInfo { cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = location };
+            var fileInfoPtr = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, fileInfoPtr, false);
+                // dwUIChoice 2 is WTD_UI_NONE, dwUnionChoice 1 is WTD_CHOICE_FILE.
+                var data = new WinTrustData { cbStruct = Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, dwUnionChoice = 1, pFile = fileInfoPtr };
+                return WinVerifyTrust(IntPtr.Zero, WinTrustActionGenericVerifyV2, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfoPtr, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(fileInfoPtr);
+            }
+        }
+
+        private static readonly Guid WinTrustActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public String pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
         #endregion
     }
 }

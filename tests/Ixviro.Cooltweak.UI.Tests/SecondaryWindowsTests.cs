@@ -55,5 +55,23 @@ namespace Ixviro.Cooltweak.UI.Tests
             Assert.Equal("", card.ProfileImageUrl);
             Assert.Equal(1, reads);
         }
+
+        // The account window reloads the licence page (the reload carries the app signature) only
+        // on the account site's host, not on the same path of another host.
+        [Fact]
+        public void TheAccountWindowReloadsTheLicencePageOnlyOnTheAccountHost()
+        {
+            var vm = new WebAccountWindowVM();
+            var urls = new System.Collections.Generic.List<string>();
+            vm.NavigateRequest += (s, e) => urls.Add(e.Value);
+
+            // Called by reflection: its browser parameter is a WinForms type this project does not reference.
+            var navigated = typeof(WebAccountWindowVM).GetMethod("OnBrowserNavigated");
+            navigated.Invoke(vm, new object[] { null, new System.Uri("http://other.example/account/machinelicence/getkey") });
+            navigated.Invoke(vm, new object[] { null, new System.Uri(Ixviro.Cooltweak.Web.CooltweakProxy.WebUserAccountUrl.TrimEnd('/') + "/machinelicence/getkey") });
+
+            Assert.Single(urls);
+            Assert.StartsWith(Ixviro.Cooltweak.Web.CooltweakProxy.WebUserAccountUrl.TrimEnd('/'), urls[0]);
+        }
     }
 }

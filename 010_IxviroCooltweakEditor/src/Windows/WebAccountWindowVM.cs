@@ -177,9 +177,9 @@ namespace Ixviro.Cooltweak.Editor.Windows
             // has not been tagged yet.
             bool isInApp = string.IsNullOrEmpty(source.QueryString["inapp"]);
 
-            // An untagged login page is reloaded once with inapp=1. The reloaded URL carries the
-            // value, so this does not loop.
-            if (isLoginPage && isInApp)
+            // An untagged login page on the account host is reloaded once with inapp=1. The
+            // reloaded URL carries the value, so this does not loop.
+            if (isLoginPage && isInApp && IsAccountSiteUrl(url))
             {
                 source.AddQueryStringItem("inapp", "1");
                 OnNavigateRequest(source.Url);

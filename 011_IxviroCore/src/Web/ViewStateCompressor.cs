@@ -7,6 +7,12 @@ namespace Ixviro.Core.Web
 {
     public class ViewStateCompressor
     {
+        /// <summary>
+        /// Most bytes a posted view state may inflate to, far above any page's view state; a value
+        /// that inflates beyond it is refused as invalid data before it fills memory.
+        /// </summary>
+        private const int MaxDecompressedLength = 16 * 1024 * 1024;
+
         public static object DecompressViewstate(string base64String)
         { 
             var formatter = new LosFormatter(true, string.Empty);
@@ -57,6 +63,10 @@ namespace Ixviro.Core.Web
                         count = compressionStream.Read(buffer, 0, buffer.Length);
                         while (count > 0)
                         {
+                            if (decompressedStream.Length + count > MaxDecompressedLength)
+                            {
+                                throw new InvalidDataException("The view state inflates beyond the most it may hold.");
+                            }
                             decompressedStream.Write(buffer, 0, count);
                             count = compressionStream.Read(buffer, 0, buffer.Length);
                             continue;

@@ -158,7 +158,7 @@ namespace Ixviro.Cooltweak.UI.Windows
         {
             UrlBuilder urlBuilder = new UrlBuilder(url.ToString().ToLowerInvariant());
 
-            if (urlBuilder.BaseUri.Contains("machinelicence/getkey"))
+            if (urlBuilder.BaseUri.Contains("machinelicence/getkey") && IsAccountSiteUrl(url))
             {
                 if (string.IsNullOrEmpty(urlBuilder.QueryString["request"]))
                 {
