@@ -7,7 +7,7 @@ namespace Ixviro.Cooltweak.Configuration
 {
     /// <summary>
     /// A context menu with an optional tag and an ordered list of items, stored as a "ContextMenu"
-    /// element with one "Item" child per entry.
+    /// element with one "item" child per entry.
     /// </summary>
     [Serializable]
     public class ContextMenuInfo : SettingsInfo
@@ -65,7 +65,7 @@ namespace Ixviro.Cooltweak.Configuration
                     {   Tag = attrTag.Value;
                     }
 
-                    foreach (XElement itemNode in node.Elements(XName.Get("Item")))
+                    foreach (XElement itemNode in node.Elements(XName.Get("item")))
                     {   Items.Add(new ContextMenuItemInfo(itemNode,
                                                                 version));
                     }
