@@ -641,13 +641,13 @@ namespace Ixviro.Cooltweak.UI.Features
 								this.EndUpdateWorkflow( new UpdateProcessResults() { IsError = !downloadedFile.IsAborted, Message = message } );
 								return;
 						}
-						else if( !string.IsNullOrEmpty( downloadedFile.Checksum ) )
+						else
 						{
 								//CHECKSUM
 								string checksumError = Translator.GetString( "UPDATE_PACKAGE_CHECKSUM_NOT_MATCH" );
 								try
 								{
-										if( CryptographyUtils.GetFileMD5( downloadedFile.Data.LocalFilePath ) != downloadedFile.Checksum )
+										if( string.IsNullOrEmpty( downloadedFile.Checksum ) || CryptographyUtils.GetFileMD5( downloadedFile.Data.LocalFilePath ) != downloadedFile.Checksum )
 										{
 												ConfigurationManager.AddUserAppInstallInfo( this.UpdateVersion, UserAppVersionInstallInfo.InstallStates.InstallError, "Checksum mismatch", null );
 												this.EndUpdateWorkflow( UpdateProcessResults.FromError( checksumError ) );
@@ -912,13 +912,6 @@ namespace Ixviro.Cooltweak.UI.Features
 										//Try get file size
 										try { fileData.FileSize = webResponse.ContentLength; }
 										catch { }
-
-										//Try get file checksum
-										if( string.IsNullOrEmpty( fileData.Checksum ) )
-										{
-												try { fileData.Checksum = webResponse.Headers[ "CheckSum" ]; }
-												catch { }
-										}
 
 										result.IsDownloaded = true;
 

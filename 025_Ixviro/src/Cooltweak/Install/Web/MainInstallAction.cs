@@ -121,7 +121,8 @@ namespace Ixviro.Cooltweak.Install.Web
 				RedirectStandardOutput = false,
 				CreateNoWindow = true,
 				ErrorDialog = false,
-				UseShellExecute = false,
+				UseShellExecute = true,
+				WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
 				LoadUserProfile = true
 			};
 
