@@ -913,6 +913,13 @@ namespace Ixviro.Cooltweak.UI.Features
 										try { fileData.FileSize = webResponse.ContentLength; }
 										catch { }
 
+										//Try get file checksum
+										if( string.IsNullOrEmpty( fileData.Checksum ) )
+										{
+												try { fileData.Checksum = webResponse.Headers[ "CheckSum" ]; }
+												catch { }
+										}
+
 										result.IsDownloaded = true;
 
 										using( Stream fileStream = webResponse.GetResponseStream() )
