@@ -77,7 +77,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
                     if (string.IsNullOrEmpty(e.Uri.LocalPath))
                         break;
                     ViewModel.OnInternalLinkRequest(e.Uri.LocalPath);
-                    return;
+                    break;
                 // external links open outside this window through the default handler: the privacy
                 // policy URL from the proxy, or the licence file for the current UI culture.
                 case "external":
@@ -98,7 +98,7 @@ namespace Ixviro.Cooltweak.Editor.Windows
                     break;
                 default: break;
             }
-            // Every other navigation, including unknown schemes and handled external links, is
+            // Every navigation, including handled help and external links and unknown schemes, is
             // cancelled, so the browser only shows what the view model supplies.
             e.Cancel = true;
         }

@@ -721,9 +721,9 @@ namespace Ixviro.Cooltweak.UI.ViewModels
                 LogFilePath = operation.LogFilePath;
             }
 
-            OnValidationRequired();
-
             IsLoading = false;
+
+            OnValidationRequired();
 
             OnChange();
         }

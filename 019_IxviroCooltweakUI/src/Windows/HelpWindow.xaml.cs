@@ -60,15 +60,14 @@ namespace Ixviro.Cooltweak.UI.Windows
 
                 string s = (e.Uri.Scheme ?? "").ToLowerInvariant();
 
-                // An "about" link is passed to the view model but not cancelled here; an empty
-                // path is cancelled.
+                // An "about" link with a path is passed to the view model; the browser itself
+                // never follows it.
                 if (s == "about")
                 {
                     if (!string.IsNullOrEmpty(e.Uri.LocalPath))
                         ViewModel.OnInternalLinkRequest(e.Uri.LocalPath);
 
-                    else
-                        e.Cancel = true;
+                    e.Cancel = true;
                 }
 
                 else if (s == "http")

@@ -86,10 +86,11 @@ namespace Ixviro.Cooltweak.UI.Windows
         void LoadRandomFile()
         {
             var random = new Random();
-            // Throws if the folder is missing. With an empty folder, Next(0) returns 0 and
-            // indexing the empty list throws.
-            var files = new DirectoryInfo(@"C:\Backup\Silent Abbey  35-39").EnumerateFiles().Select(f => f.FullName).ToList();
-            this.ViewModel.SelectedFilePath = files[random.Next(files.Count)];
+            // A missing or empty folder leaves the shown file as it is.
+            var folder = new DirectoryInfo(@"C:\Backup\Silent Abbey  35-39");
+            var files = (folder.Exists ? folder.EnumerateFiles() : Enumerable.Empty<FileInfo>()).Select(f => f.FullName).ToList();
+            if (files.Count > 0)
+                this.ViewModel.SelectedFilePath = files[random.Next(files.Count)];
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
         {
             if (ViewModel == null) return;
 
-            TBoxScriptPath.Focus();
+            HTBoxArguments.Focus();
 
             var caretPos = HTBoxArguments.GetCaretPosition();
             // Each macro border's DataContext is one ArgumentMacros item, so that collection must

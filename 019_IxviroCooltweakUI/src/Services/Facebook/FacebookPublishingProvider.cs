@@ -583,9 +583,9 @@ namespace Ixviro.Cooltweak.UI.Services.Facebook
                 data.IsPublished = doc.IsAutomaticallyPublished;
                 data.IsVisibleInNewsFeed = !doc.IsSilentlyPublished;
 
-                // Private and Album are not sent, so Privacy stays unset and the upload falls back
-                // to the album's own setting.
-                if (doc.SelectedPrivacy != FacebookPrivacies.Private && doc.SelectedPrivacy != FacebookPrivacies.Album)
+                // Album is not sent, so Privacy stays unset and the upload falls back to the
+                // album's own setting.
+                if (doc.SelectedPrivacy != FacebookPrivacies.Album)
                     data.Privacy = doc.SelectedPrivacy;
 
                 // When the chosen album is the empty placeholder, photos go to the user's own
