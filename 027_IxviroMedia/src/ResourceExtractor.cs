@@ -387,11 +387,11 @@ namespace Ixviro.Media
 							
 							using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
 							{
-								// Icons are rebuilt and saved as .ico; any other format, or an
-								// icon that fails to build, is copied raw.
+								// A managed icon is already an .ico file, loaded and saved as such;
+								// any other format is copied raw.
 								if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 								{
-									Icon ico = this.BuildIconFromStream(this.WrapStream(de.Value as Stream));
+									Icon ico = de.Value is Stream ? new Icon(this.WrapStream((Stream)de.Value)) : null;
 									if (ico != null)
 									{
 										ico.Save(fs);
@@ -413,7 +413,7 @@ namespace Ixviro.Media
 					{
 						if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 						{
-							Icon ico = this.BuildIconFromStream(this.WrapStream(s));
+							Icon ico = s != null ? new Icon(this.WrapStream(s)) : null;
 							if (ico != null)
 							{
 								ico.Save(fs);
@@ -432,14 +432,14 @@ namespace Ixviro.Media
 				using (MemoryStream ms = new MemoryStream(data))
 				using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
 				{
-					// Native icon data is a group directory, not an .ico file, so it has to be
-					// rebuilt before saving; GDI+ formats are re-encoded, and everything else is
-					// written byte for byte.
+					// Native icon data, a single image or a group directory, is not an .ico file,
+					// so it has to be rebuilt before saving; GDI+ formats are re-encoded, and
+					// everything else is written byte for byte.
 					if (name.Format != null)
 					{
 						if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 						{
-							Icon ico = this.BuildIconFromStream(ms);
+							Icon ico = name.ResourceType == ResourceTypes.Icon ? this.BuildIconFromImage(data) : this.BuildIconFromStream(ms);
 							if (ico != null)
 							{
 								ico.Save(fs);
@@ -790,6 +790,30 @@ namespace Ixviro.Media
 			}
 		}
 
+		/// <summary>
+		/// Turns a single Icon resource, a DIB or a PNG image, into a one-image .ico stream.
+		/// </summary>
+		protected Icon BuildIconFromImage(byte[] data)
+		{
+			// The entry takes its width and height from the image header, where a DIB's height
+			// counts both masks; a DIB's planes and bit count (bytes 12 to 15) match the entry's.
+			bool png = data[0] == 0x89;
+
+			using (MemoryStream ms = new MemoryStream())
+			using (BinaryWriter writer = new BinaryWriter(ms))
+			{
+				writer.Write(new byte[] { 0, 0, 1, 0, 1, 0, png ? data[19] : data[4], png ? data[23] : (byte)(BitConverter.ToInt32(data, 8) / 2), 0, 0 });
+				writer.Write(png ? 0 : BitConverter.ToInt32(data, 12));
+				writer.Write(data.Length);
+				// The image follows the 6-byte header and the one 16-byte entry.
+				writer.Write(22);
+				writer.Write(data);
+				ms.Seek(0, SeekOrigin.Begin);
+
+				return new Icon(ms);
+			}
+		}
+
 		protected Bitmap BuildBitmapFromData(byte[] data)
 		{
 			using (MemoryStream ms = new MemoryStream(data))
@@ -848,6 +872,8 @@ namespace Ixviro.Media
 						return this.BuildBitmapFromData(data);
 
 					case ResourceTypes.Icon:
+						return this.BuildIconFromImage(data);
+
 					case ResourceTypes.DeviceIndependantIcon:
 						return this.BuildIconFromData(data);
 

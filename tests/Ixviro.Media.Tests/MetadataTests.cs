@@ -119,5 +119,20 @@ namespace Ixviro.Media.Tests
             Assert.Equal(6, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
             Assert.StartsWith("-030+6", location.ToString("iso6709_2"));
         }
+
+        [Fact]
+        public void GpsLocationWrittenToTheTagsIsReadBackOnceTheCacheIsCleared()
+        {
+            var file = new UnknownFileMetaData("photo.jpg", FileFormats.Jpeg);
+            file.SetGpsLocation(new GeoLocation(new Coordinate(46, 30, 0), new Coordinate(6, 0, 0)));
+            // The reference letters are read through WPF's metadata types, which do not load here.
+            foreach (var definition in MetadataDefinitions.GetGpsPropertyDefinitions().Where(d => d.ObjectType != typeof(Coordinate)))
+                file.RemoveMetadata(true, definition);
+            file.ClearCache();
+
+            var parts = file.GetGpsLocation().ToString("longitudeLatitude").Split(',');
+            Assert.Equal(46.5, double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal(6, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 3);
+        }
     }
 }

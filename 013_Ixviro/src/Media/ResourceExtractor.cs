@@ -154,7 +154,8 @@ namespace Ixviro.Media
 
             ApplicationDefinedRawData = 10,
             /// <summary>
-            /// Seem to be a Device Independant Icon, don't know how to read it.
+            /// Represent an icon group directory, whose entries name separate Icon (3) resources
+            /// by id.
             /// </summary>
             DeviceIndependantIcon = 14,
         }
@@ -361,7 +362,7 @@ namespace Ixviro.Media
                             Icon ico;
                             Bitmap bmp;
 
-                            if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = this.BuildIconFromStream(mstream)) != null)
+                            if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = name.ResourceType == ResourceTypes.Icon ? this.BuildIconFromImage(stream) : this.BuildIconFromStream(mstream)) != null)
                             {
                                 ico.Save(fileStream);
                                 return true;
@@ -391,7 +392,7 @@ namespace Ixviro.Media
                         {
                             Icon ico;
 
-                            if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = this.BuildIconFromStream(this.WrapStream(stream))) != null)
+                            if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = stream != null ? new Icon(this.WrapStream(stream)) : null) != null)
                             {
                                 ico.Save(fileStream);
                                 return true;
@@ -419,15 +420,15 @@ namespace Ixviro.Media
                             {
                                 Icon ico;
 
-                                if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = this.BuildIconFromStream(this.WrapStream(list.Value as Stream))) != null)
+                                if (name.Format.Format == Ixviro.Core.Enums.FileFormats.Icon && (ico = list.Value is Stream ? new Icon(this.WrapStream((Stream)list.Value)) : null) != null)
                                 {
                                     ico.Save(fileStream);
                                     return true;
                                 }
                             }
 
-                            // Icon rebuilding reads list.Value completely, so the copy that
-                            // follows gets only the bytes that are left.
+                            // A managed icon is already an .ico file; the copy follows only when
+                            // none was read, so list.Value is still whole.
                             using (var value = list.Value as Stream)
                             {
                                 return this.CopyStream(value, fileStream);
@@ -854,6 +855,35 @@ namespace Ixviro.Media
         }
 
         /// <summary>
+        /// Build an Icon from a single Icon resource, a DIB or a PNG image, as a one-image .ico.
+        /// </summary>
+        /// <param name="data">The unmanaged data.</param>
+        /// <returns>The built icon.</returns>
+        protected Icon BuildIconFromImage(byte[] data)
+        {
+            // The entry takes its width and height from the image header, where a DIB's height
+            // counts both masks; a DIB's planes and bit count (bytes 12 to 15) match the entry's.
+            bool png = data[0] == 0x89;
+
+            using (var mstream = new MemoryStream())
+            {
+                using (var writter = new BinaryWriter(mstream))
+                {
+                    writter.Write(new byte[] { 0, 0, 1, 0, 1, 0, png ? data[19] : data[4], png ? data[23] : (byte)(BitConverter.ToInt32(data, 8) / 2), 0, 0 });
+                    writter.Write(png ? 0 : BitConverter.ToInt32(data, 12));
+                    writter.Write(data.Length);
+                    // The image follows the 6-byte header and the one 16-byte entry.
+                    writter.Write(22);
+                    writter.Write(data);
+
+                    mstream.Seek(0, SeekOrigin.Begin);
+
+                    return new Icon(mstream);
+                }
+            }
+        }
+
+        /// <summary>
         /// Build an Bitmap from unmanaged data (transform it architecture).
         /// </summary>
         /// <param name="data">The unmanaged data.</param>
@@ -942,6 +972,8 @@ namespace Ixviro.Media
                         case ResourceTypes.Bitmap:
                             return this.BuildBitmapFromData(data);
                         case ResourceTypes.Icon:
+                            return this.BuildIconFromImage(data);
+                        case ResourceTypes.DeviceIndependantIcon:
                             return this.BuildIconFromData(data);
 
                         case ResourceTypes.String:
@@ -950,7 +982,6 @@ namespace Ixviro.Media
 
                         case ResourceTypes.ApplicationDefinedRawData:
                         case ResourceTypes.Font:
-                        case ResourceTypes.DeviceIndependantIcon:
 
                         // Types that are not handled, or not understood, are returned as raw
                         // bytes.

@@ -275,12 +275,15 @@ namespace Ixviro.Media.Metadata
                     // result stays null and that null is cached.
                     if (latitude != null && longitude != null)
                     {
-                        // The cast needs the stored value to be a ulong array. Any other type
-                        // throws, the error is caught below, and the result stays null.
+                        // A value read from a file is a ulong array, one stored by SetGpsLocation
+                        // a Coordinate. Any other type throws, the error is caught below, and the
+                        // result stays null.
                         Coordinate latitudeCoo =
-                        new Coordinate((ulong[])latitude.Value);
+                        new Coordinate(latitude.Value as ulong[] ??
+                            ((Coordinate)latitude.Value).ToArray());
                         Coordinate longitudCoo =
-                            new Coordinate((ulong[])longitude.Value);
+                            new Coordinate(longitude.Value as ulong[] ??
+                            ((Coordinate)longitude.Value).ToArray());
 
                         // The reference letters are compared case-insensitively. A missing
                         // reference leaves the coordinate positive, which means north or east.
