@@ -69,5 +69,18 @@ namespace Ixviro.Cooltweak.UI.Tests
             Assert.Equal(FileOutputCompressionInfo.CompressionOptions.Manual, reloaded.MultipleFileOutputOptions.CompressionOptions.CompressionOption);
             Assert.Equal(@".\Picture Tune", reloaded.MultipleFileOutputOptions.NewFileMoveRule.DirectoryPath);
         }
+
+        [Fact]
+        public void AResizeStepLoadsEachStoredSizeUnderItsOwnUnit()
+        {
+            var resize = new OperatorResizeVM(new ResizeOperationInfo
+            {
+                Width = new DimensionInfo { Name = "Width", Unit = SizeUnits.Twip, Value = 100000 },
+                Height = new DimensionInfo { Name = "Height", Unit = SizeUnits.Inch, Value = 2.5 }
+            });
+
+            Assert.Equal(100000, resize.FrameWidth);
+            Assert.Equal(2.5, resize.FrameHeight);
+        }
     }
 }

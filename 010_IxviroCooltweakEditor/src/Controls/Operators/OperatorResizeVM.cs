@@ -434,15 +434,14 @@ namespace Ixviro.Cooltweak.Editor.Controls.Operators
             SelectedScalingOption = Operation.ScalingOption;
             SelectedInterpolationOption = Operation.InterpolationMode;
 
-            // The value is assigned first and clamped under the currently selected unit. Assigning
-            // the unit afterwards re-clamps it under the loaded unit. A null dimension leaves both
-            // value and unit as they were. A null value keeps the current value but still applies
-            // the unit.
+            // The value goes into the field as stored; assigning the unit afterwards floors and
+            // clamps it under the loaded unit. A null dimension leaves both value and unit as they
+            // were. A null value keeps the current value but still applies the unit.
             if (Operation.Width != null)
             {
                 if (Operation.Width.Value != null)
                 {
-                    FrameWidth = Operation.Width.Value.Value;
+                    frameWidth = Operation.Width.Value.Value;
                 }
                 this.SelectedWidthUnit = Operation.Width.Unit;
             }
@@ -450,7 +449,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Operators
             {
                 if (Operation.Height.Value != null)
                 {
-                    FrameHeight = Operation.Height.Value.Value;
+                    frameHeight = Operation.Height.Value.Value;
                 }
                 this.SelectedHeightUnit = Operation.Height.Unit;
             }

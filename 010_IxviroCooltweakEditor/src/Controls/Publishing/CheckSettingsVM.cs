@@ -440,10 +440,9 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                     if (!string.IsNullOrEmpty(setting))
                     {
                         MessagePreferenceInfo info = setting.JSonDeserialize<MessagePreferenceInfo>();
-                        // Writing the field rather than the property skips the setter. Loading a
-                        // stored dismissal neither raises change notifications, requests a browser
-                        // page, nor advances the step.
-                        isFacebookAppPrivacyMessageChecked = info.IsChecked;
+                        // The setter refreshes the warning's visibility, and a stored dismissal
+                        // moves the step on once no listed warning is left to show.
+                        IsFacebookAppPrivacyMessageChecked = info.IsChecked;
                     }
 
                     // Flickr
@@ -451,7 +450,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                     if (!string.IsNullOrEmpty(setting))
                     {
                         MessagePreferenceInfo info = setting.JSonDeserialize<MessagePreferenceInfo>();
-                        isFlickrGeoSettingsMessageChecked = info.IsChecked;
+                        IsFlickrGeoSettingsMessageChecked = info.IsChecked;
                     }
 
                     // Twitter
@@ -459,7 +458,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                     if (!string.IsNullOrEmpty(setting))
                     {
                         MessagePreferenceInfo info = setting.JSonDeserialize<MessagePreferenceInfo>();
-                        isTwitterGeoSettingsMessageChecked = info.IsChecked;
+                        IsTwitterGeoSettingsMessageChecked = info.IsChecked;
                     }
 
                 }

@@ -1002,7 +1002,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                     // A document without metadata or without a creation date is sorted by its
                     // initial file date.
                     sortedDocuments = this.Documents
-                        .OrderByDescending(d =>
+                        .OrderBy(d =>
                             d.File != null && d.File.MetaData != null
                             ? d.File.MetaData.GetDateProperty(CommonProperties.DateCreated) ?? d.InitialFileDate
                             : d.InitialFileDate)
@@ -1010,7 +1010,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
                     break;
                 case DocumentSortOrders.DateDescending:
                     sortedDocuments = this.Documents
-                        .OrderBy(d =>
+                        .OrderByDescending(d =>
                             d.File != null && d.File.MetaData != null
                             ? d.File.MetaData.GetDateProperty(CommonProperties.DateCreated) ?? d.InitialFileDate
                             : d.InitialFileDate)

@@ -380,21 +380,20 @@ namespace Ixviro.Cooltweak.UI.Controls.Operators
 
             if (Operation.Width != null)
             {
-                // The width is floored and clamped against the unit selected at that moment.
-                // Setting the loaded unit on the next step clamps it again under that unit's
-                // range. A missing value keeps the current width but still takes the unit.
+                // The width goes into the field as stored; setting the loaded unit on the next
+                // step floors and clamps it under that unit's range. A missing value keeps the
+                // current width but still takes the unit.
                 if (Operation.Width.Value.HasValue)
-                    FrameWidth = Operation.Width.Value.Value;
+                    frameWidth = Operation.Width.Value.Value;
 
                 SelectedWidthUnit = Operation.Width.Unit;
             }
 
             if (Operation.Height != null)
             {
-                // Same order as for width: the value is clamped under the current unit, then again
-                // when the loaded unit is set.
+                // As for width: the value is clamped only when the loaded unit is set.
                 if (Operation.Height.Value.HasValue)
-                    FrameHeight = Operation.Height.Value.Value;
+                    frameHeight = Operation.Height.Value.Value;
 
                 SelectedHeightUnit = Operation.Height.Unit;
             }

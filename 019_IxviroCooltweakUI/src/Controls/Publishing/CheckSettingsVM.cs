@@ -160,9 +160,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
 
         /// <summary>
         /// Shows one message at a time. While the current message is still in the collection
-        /// nothing changes; once it is removed it is hidden and the step advances if the list is
-        /// empty. A later message is not shown by the removal that clears the current one, only on
-        /// the next collection change.
+        /// nothing changes; once it is removed it is hidden, and the next message is shown or, if
+        /// the list is empty, the step advances.
         /// </summary>
         private void UpdateMessageView()
         {
@@ -175,7 +174,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                 OnMessageVisibilityChanged(currentMessage.Value, false);
                 currentMessage = null;
                 NextStepIfEmpty();
-                return;
+                if (Messages.Count == 0)
+                    return;
             }
             // The first message in the collection becomes current, so messages are handled in the
             // order the provider returned them.

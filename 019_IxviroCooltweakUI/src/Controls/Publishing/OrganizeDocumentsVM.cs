@@ -681,11 +681,11 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
                     break;
 
                 case DocumentSortOrders.DateAscending:
-                    orderedDocs = Documents.OrderByDescending(d => d.File != null && d.File.MetaData != null ? (d.File.MetaData.GetDateProperty(MetaCommonProperties.LastModificationTime) ?? d.InitialFileDate) : d.InitialFileDate).ToList();
+                    orderedDocs = Documents.OrderBy(d => d.File != null && d.File.MetaData != null ? (d.File.MetaData.GetDateProperty(MetaCommonProperties.LastModificationTime) ?? d.InitialFileDate) : d.InitialFileDate).ToList();
                     break;
 
                 case DocumentSortOrders.DateDescending:
-                    orderedDocs = Documents.OrderBy(d => d.File != null && d.File.MetaData != null ? (d.File.MetaData.GetDateProperty(MetaCommonProperties.LastModificationTime) ?? d.InitialFileDate) : d.InitialFileDate).ToList();
+                    orderedDocs = Documents.OrderByDescending(d => d.File != null && d.File.MetaData != null ? (d.File.MetaData.GetDateProperty(MetaCommonProperties.LastModificationTime) ?? d.InitialFileDate) : d.InitialFileDate).ToList();
                     break;
 
                 case DocumentSortOrders.WeightAscending:
