@@ -362,8 +362,7 @@ namespace Ixviro.Media
 		}
 
 		/// <summary>
-		/// Opens the target with OpenOrCreate, which does not truncate, so an existing longer file
-		/// keeps its trailing bytes.
+		/// Saves the resource to path, replacing an existing file.
 		/// </summary>
 		public bool SaveResourceByName(IResourceName name, string path)
 		{
@@ -385,7 +384,7 @@ namespace Ixviro.Media
 							if ((string)de.Key != name.Name)
 								continue;
 							
-							using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+							using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
 							{
 								// A managed icon is already an .ico file, loaded and saved as such;
 								// any other format is copied raw.
@@ -409,7 +408,7 @@ namespace Ixviro.Media
 				else
 				{
 					using (Stream s = this.managedAssembly.GetManifestResourceStream(name.Name))
-					using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+					using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
 					{
 						if (name.Format != null && name.Format.Format == Ixviro.Core.Enums.FileFormats.Ico)
 						{
@@ -430,7 +429,7 @@ namespace Ixviro.Media
 				// Try to fetch the data and then build the resource data type.
 				byte[] data = this.GetResourceData(this.libraryHandle, name);
 				using (MemoryStream ms = new MemoryStream(data))
-				using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+				using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
 				{
 					// Native icon data, a single image or a group directory, is not an .ico file,
 					// so it has to be rebuilt before saving; GDI+ formats are re-encoded, and

@@ -353,9 +353,7 @@ namespace Ixviro.Media
 
                 using (var mstream = new MemoryStream(stream))
                 {
-                    // OpenOrCreate does not truncate the file. A shorter write leaves the old
-                    // trailing bytes in an existing file.
-                    using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                    using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
                         if (name.Format != null)
                         {
@@ -386,7 +384,7 @@ namespace Ixviro.Media
             {
                 using (var stream = this.assembly.GetManifestResourceStream(name.Name))
                 {
-                    using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                    using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
                         if (name.Format != null)
                         {
@@ -414,7 +412,7 @@ namespace Ixviro.Media
                     {
                         if ((string)list.Key != name.Name) continue;
 
-                        using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                        using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                         {
                             if (name.Format != null)
                             {
