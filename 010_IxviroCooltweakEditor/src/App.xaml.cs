@@ -524,7 +524,9 @@ namespace Ixviro.Cooltweak.Editor
                         }
                         else if (action.CommandId != Guid.Empty)
                         {
-                            // an unknown command, or one with nothing to run, is refused
+                            // an unknown command, or one with nothing to run, is refused and
+                            // its action file deleted
+                            File.Delete(filePath);
                             ShutdownApplication(1);
                         }
 
