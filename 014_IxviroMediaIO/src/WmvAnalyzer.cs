@@ -105,12 +105,21 @@ namespace Ixviro.Media.IO
                 }
                 // read any additional header bytes
 
+                // The offsets below count from the end of the file properties object's GUID.
+                GoToGuid(FilePropertiesGuid);
                 FileStream.Seek(24, System.IO.SeekOrigin.Current);
                 Guid propertiesGuid;
 
                 // The value is discarded; the read only moves the position 8 bytes forward.
                 ReadUInt64();
                 FileStream.Seek(16, System.IO.SeekOrigin.Current);
+                ulong playDuration = ReadUInt64();
+                FileStream.Seek(8, System.IO.SeekOrigin.Current);
+                // Play duration is in 100-ns units and preroll in ms.
+                m_FileProperties.Duration = (long)((playDuration - ReadUInt64() * 10000) / 10000);
+
+                // Stream properties objects are searched from the start of the file.
+                GoToStreamBeginning();
                 // Each search continues from the current position, and each match adds at most one
                 // stream entry. The loop ends the first time the search finds no further match.
                 while (GoToGuid(StreamPropertiesGuid))

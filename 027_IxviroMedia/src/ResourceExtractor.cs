@@ -186,7 +186,7 @@ namespace Ixviro.Media
 
 		// Callback definition used by the unmanaged method EnumResourceNames.
 		[UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Auto)]
-		private delegate bool EnumResNameProc(IntPtr hModule, int lpszType, IntPtr lpszName, ResourceListInfo lParam);
+		private delegate bool EnumResNameProc(IntPtr hModule, int lpszType, IntPtr lpszName, IntPtr lParam);
 
 		// Native methods
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
@@ -202,7 +202,7 @@ namespace Ixviro.Media
 		private static extern int GetModuleFileName(IntPtr hModule, StringBuilder lpFilename, int nSize);
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-		private static extern bool EnumResourceNames(IntPtr hModule, int lpszType, EnumResNameProc lpEnumFunc, ResourceListInfo lParam);
+		private static extern bool EnumResourceNames(IntPtr hModule, int lpszType, EnumResNameProc lpEnumFunc, IntPtr lParam);
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
 		private static extern IntPtr FindResource(IntPtr hModule, IntPtr lpName, int lpType);
@@ -719,9 +719,9 @@ namespace Ixviro.Media
 			{
 				if (t == 0)
 					continue;
-				// The callback appends to this.Resources through lParam. Types with no resources
+				// The callback appends to this.Resources; lParam is unused. Types with no resources
 				// just return false, and that result is not checked.
-				EnumResourceNames(this.libraryHandle, t, new EnumResNameProc(this.EnumResNameCallBack), this.Resources);
+				EnumResourceNames(this.libraryHandle, t, new EnumResNameProc(this.EnumResNameCallBack), IntPtr.Zero);
 			}
 		}
 
@@ -729,7 +729,7 @@ namespace Ixviro.Media
 		/// Any exception is swallowed because it must not unwind into the native EnumResourceNames
 		/// caller. A name that fails is simply left out of the list.
 		/// </summary>
-		protected bool EnumResNameCallBack(IntPtr hmodule, int lpszType, IntPtr lpszName, ResourceListInfo lParam)
+		protected bool EnumResNameCallBack(IntPtr hmodule, int lpszType, IntPtr lpszName, IntPtr lParam)
 		{
 			try
 			{
@@ -749,7 +749,7 @@ namespace Ixviro.Media
 				if (ff != Ixviro.Core.Enums.FileFormats.Undefined)
 					fmt = FileFormat.Get(ff);
 
-				lParam.Names.Add(new ResourceName(lpszName, (ResourceTypes)lpszType, fmt));
+				this.Resources.Names.Add(new ResourceName(lpszName, (ResourceTypes)lpszType, fmt));
 			}
 			catch
 			{

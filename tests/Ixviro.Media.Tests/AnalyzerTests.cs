@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Text;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
 using Ixviro.Media.Interfaces;
@@ -118,6 +119,26 @@ namespace Ixviro.Media.Tests
             // A PDF without a page tree ends the search at the end of the stream and takes the
             // analyzer's wrapped error.
             Assert.Throws<WrappedErrorException>(() => new PdfAnalyzer(new MemoryStream(MediaFiles.Pdf(false))));
+        }
+
+        [Fact]
+        public void SearchDoesNotStopAtAKeyThatDiffersInItsLastByte()
+        {
+            // "/Coun 9" shares all but the last byte of "/Count"; the page count is the 1 after it.
+            var pdf = Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj << /Type /Pages /Coun 9 /Count 1 /Kids [2 0 R] >> endobj\n" +
+                "2 0 obj << /Type /Page /MediaBox [0 0 612 792] >> endobj\n%%EOF\n");
+
+            Assert.Equal(1, new PdfAnalyzer(new MemoryStream(pdf)).PageCount);
+        }
+
+        [Fact]
+        public void WmvDurationIsThePlayDurationLessThePreroll()
+        {
+            // 60 s of play (in 100-ns units) with a 3000 ms preroll.
+            var analyzer = Assert.IsType<WmvAnalyzer>(FileAnalyzer.GetFileAnalyzerFromStream(new MemoryStream(MediaFiles.Wmv(600000000, 3000))));
+
+            Assert.Equal(57000, analyzer.Duration);
+            Assert.Equal(57000, analyzer.GetDuration());
         }
 
         [Fact]

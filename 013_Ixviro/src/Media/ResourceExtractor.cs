@@ -215,7 +215,7 @@ namespace Ixviro.Media
 
                 // Shift it by 16 bits and check whether it's a
                 // "MAKEINTRESOURCE" value.
-                if ((((int)lpName) >> 16) == 0)
+                if ((((long)lpName) >> 16) == 0)
                 {
                     // It is, so let's take it as a number.
                     this.Id = (IntPtr)lpName;
@@ -555,7 +555,7 @@ namespace Ixviro.Media
         #region Delegates, Events & Callback
 
         [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Auto)]
-        private delegate bool EnumResNameDelegate(IntPtr hModule, int lpszType, IntPtr lpszName, ResourceListInfo lParam);
+        private delegate bool EnumResNameDelegate(IntPtr hModule, int lpszType, IntPtr lpszName, IntPtr lParam);
 
         #endregion
 
@@ -766,7 +766,7 @@ namespace Ixviro.Media
             foreach (ResourceTypes resType in Enum.GetValues(typeof(ResourceTypes)))
             {
                 if (resType != ResourceTypes.Undefined)
-                    EnumResourceNames(hModule, (int)resType, new EnumResNameDelegate(this.EnumResNameCallBack), Resources);
+                    EnumResourceNames(hModule, (int)resType, new EnumResNameDelegate(this.EnumResNameCallBack), IntPtr.Zero);
             }
 
             #endregion
@@ -778,9 +778,9 @@ namespace Ixviro.Media
         /// <param name="hmodule">The file's handle.</param>
         /// <param name="lpszType">The type of the resource.</param>
         /// <param name="lpszName">The name of the resource.</param>
-        /// <param name="lParam">The list where data are stocked.</param>
+        /// <param name="lParam">Unused; the names are stocked in <see cref="Resources"/>.</param>
         /// <returns>Return <c>true</c> if the process is not terminated.</returns>
-        protected bool EnumResNameCallBack(IntPtr hmodule, int lpszType, IntPtr lpszName, ResourceListInfo lParam)
+        protected bool EnumResNameCallBack(IntPtr hmodule, int lpszType, IntPtr lpszName, IntPtr lParam)
         {
             try
             {
@@ -796,7 +796,7 @@ namespace Ixviro.Media
 
                 // Any exception is swallowed and true is returned, so one bad entry never stops
                 // the enumeration.
-                lParam.Names.Add(new ResourceName(lpszName, (ResourceTypes)lpszType, res));
+                Resources.Names.Add(new ResourceName(lpszName, (ResourceTypes)lpszType, res));
             }
             catch
             {
@@ -1013,7 +1013,7 @@ namespace Ixviro.Media
         static extern int GetModuleFileName(IntPtr hModule, StringBuilder builder, int length);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
-        static extern bool EnumResourceNames(IntPtr hModule, int lpszType, EnumResNameDelegate lpEnumFunc, ResourceListInfo lParam);
+        static extern bool EnumResourceNames(IntPtr hModule, int lpszType, EnumResNameDelegate lpEnumFunc, IntPtr lParam);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         static extern IntPtr FindResource(IntPtr hModule, IntPtr lpName, int lpType);

@@ -134,7 +134,7 @@ namespace Ixviro.Media.IO
                     // The byte that breaks a partial match is consumed and is not tested again as
                     // a new first byte.
                     currentByte = FileStream.ReadByte();
-                    for (curOffset = 0; curOffset < location.Length - 1 && currentByte == location[++curOffset]; currentByte = FileStream.ReadByte())
+                    for (curOffset = 0; curOffset < location.Length - 1 && currentByte == location[curOffset + 1]; currentByte = FileStream.ReadByte(), curOffset++)
                     { }
 
                     if (curOffset == location.Length - 1)
