@@ -118,6 +118,9 @@ namespace Ixviro.Cooltweak.Configuration
       Culture = String.IsNullOrEmpty(cultureName) ? CultureInfo.InvariantCulture : new CultureInfo(cultureName);
       // A beta install always has auto-install turned on, whatever the stored attribute says.
       IsAutoUpdateInstallEnabled = InstallSettings.IsBetaVersion || node.GetAttributeValue<bool>("IsAutoUpdateInstallEnabled", true);
+      IsUpdateCheckEnabled = node.GetAttributeValue<bool>("IsUpdateCheckEnabled", true);
+      IsErrorReportEnabled = node.GetAttributeValue<bool>("IsErrorReportEnabled", true);
+      IsStatsReportEnabled = node.GetAttributeValue<bool>("IsStatsReportEnabled", true);
       IsTooltipEnabled = node.GetAttributeValue<bool>("IsTooltipEnabled", true);
       EngineDisplayMode = (EngineActionSettings.EngineDisplayModes)node.GetAttributeValue<int>("EngineDisplayMode", 0);
       IsCredentialStorageEnabled = node.GetAttributeValue<bool>("IsCredentialStorageEnabled", true);
@@ -191,6 +194,9 @@ namespace Ixviro.Cooltweak.Configuration
           new XElement("Information",
                        new XAttribute("Culture", Culture.ToString()),
                        new XAttribute("IsAutoUpdateInstallEnabled", IsAutoUpdateInstallEnabled.ToString().ToLowerInvariant()),
+                       new XAttribute("IsUpdateCheckEnabled", IsUpdateCheckEnabled.ToString().ToLowerInvariant()),
+                       new XAttribute("IsErrorReportEnabled", IsErrorReportEnabled.ToString().ToLowerInvariant()),
+                       new XAttribute("IsStatsReportEnabled", IsStatsReportEnabled.ToString().ToLowerInvariant()),
                        new XAttribute("IsCredentialStorageEnabled", IsCredentialStorageEnabled.ToString().ToLowerInvariant()),
                        new XAttribute("IsTooltipEnabled", IsTooltipEnabled.ToString().ToLowerInvariant()),
                        new XAttribute("IsCooltweakOnlyNews", IsCooltweakOnlyNews.ToString().ToLowerInvariant()), 

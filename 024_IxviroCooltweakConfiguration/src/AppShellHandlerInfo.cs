@@ -68,7 +68,7 @@ namespace Ixviro.Cooltweak.Configuration {
         /// </summary>
         protected override XElement SaveToXmlNodeInternal(int version) {
             if(version == 1) {
-                XElement handlerXmlElement = new XElement(XName.Get("Handler"),
+                XElement handlerXmlElement = new XElement(XName.Get("ShellHandler"),
                         new XAttribute(XName.Get("Id"), this.Id.ToString()),
                         new XAttribute(XName.Get("MaxFileCount"), this.MaxFileCount.ToString()),
                         new XElement(XName.Get("Path"), new XCData(this.HandlerPath ?? string.Empty))

@@ -113,7 +113,7 @@ namespace Ixviro.Cooltweak.Configuration
                     this.TypeFaceName = fontTypeFaceNode.Value;
                 }
 
-                XElement fontSizeNode = node.Element(XName.Get("FONTSIZE"));
+                XElement fontSizeNode = node.Element(XName.Get("dim"));
                 if (fontSizeNode != null)
                 {
                     // Unit and value are copied into the existing readonly FontSize so its Name of

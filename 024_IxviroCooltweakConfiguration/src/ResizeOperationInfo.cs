@@ -323,14 +323,14 @@ namespace Ixviro.Cooltweak.Configuration
 
         public int GetPixelWidth()
         {
-            // Casts the raw value regardless of Unit, so a non-pixel dimension is truncated as if
-            // it were pixels; -1 means unset.
-            return ((this.Width != null && this.Width.Value.HasValue) ? ((int)this.Width.Value.Value) : -1);
+            // Converted through the unit's resolution, as in GetStatsData; -1 means unset. A percent
+            // would need the image size, which is not given here.
+            return ((this.Width != null && this.Width.Value.HasValue) ? SizeUnitManager.ConvertToPixel(this.Width.Value.Value, this.Width.Unit) : -1);
         }
 
         public int GetPixelHeight()
         {
-            return ((this.Height != null && this.Height.Value.HasValue) ? ((int)this.Height.Value.Value) : -1);
+            return ((this.Height != null && this.Height.Value.HasValue) ? SizeUnitManager.ConvertToPixel(this.Height.Value.Value, this.Height.Unit) : -1);
         }
 
         #endregion

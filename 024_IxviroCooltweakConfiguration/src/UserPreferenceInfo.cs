@@ -136,6 +136,12 @@ namespace Ixviro.Cooltweak.Configuration
                     Culture = new CultureInfo(attr.Value);
                 }
 
+                attr = node.Attribute(XName.Get("UpdateCheckEnabled"));
+                if (attr != null && !string.IsNullOrEmpty(attr.Value))
+                {
+                    IsUpdateCheckEnabled = attr.Value.ConvertTo<bool>(true);
+                }
+
                 attr = node.Attribute(XName.Get("AutoUpdateInstallEnabled"));
                 if (attr != null && !string.IsNullOrEmpty(attr.Value))
                 {
@@ -265,6 +271,7 @@ namespace Ixviro.Cooltweak.Configuration
                 // empty CDATA, which the loader treats as absent and restores as null.
                 XElement node = new XElement(XName.Get("UserPreference"),
                     new XAttribute(XName.Get("Culture"), Culture.ToString()),
+                    new XAttribute(XName.Get("UpdateCheckEnabled"), IsUpdateCheckEnabled.ToString().ToLowerInvariant()),
                     new XAttribute(XName.Get("AutoUpdateInstallEnabled"), IsAutoUpdateInstallEnabled.ToString().ToLowerInvariant()),
                     new XAttribute(XName.Get("ErrorReportEnabled"), IsErrorReportEnabled.ToString().ToLowerInvariant()),
                     new XAttribute(XName.Get("StatReportEnabled"), IsStatsReportEnabled.ToString().ToLowerInvariant()),

@@ -33,6 +33,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             var watermark = new WatermarkOperationInfo { Text = "(c) me", Opacity = 40, DockLocation = WatermarkOperationInfo.DockLocations.BottomRight, IsBorderEnabled = true };
             watermark.MarginX.Value = 12;
             watermark.TextFont.FamilyName = "Arial";
+            watermark.TextFont.FontSize.Value = 24;
 
             // As a command's step is written to the user's settings and read back by the engine.
             var loaded = (WatermarkOperationInfo)OperationInfo.LoadOperationFromXmlNode(watermark.SaveToXmlNode(1), 1);
@@ -43,6 +44,7 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             Assert.True(loaded.IsBorderEnabled);
             Assert.Equal(12, loaded.MarginX.Value);
             Assert.Equal("Arial", loaded.TextFont.FamilyName);
+            Assert.Equal(24, loaded.TextFont.FontSize.Value);
         }
 
         [Fact]

@@ -111,6 +111,32 @@ namespace Ixviro.Cooltweak.Configuration.Tests
             CredentialManager.RemoveAccounts(OnlineServices.FlickrApi);
         }
 
+        // A list that cannot be read (here one cut short) is not replaced by the added account alone.
+        [Fact]
+        public void AnUnreadableAccountListIsNotOverwrittenByANewAccount()
+        {
+            ConfigurationManager.CheckUserWorkspaceAvailablity();
+            ApplicationStatistics.InitializeReport(ApplicationStatistics.AppStatTargets.MenuEditor);
+            var key = InstallSettings.GetKeyFromService(OnlineServices.TumblrApi, false);
+            var stored = "[{\"Login\":\"ann\",\"Password\":\"secret\"},";
+            ConfigurationManager.SetUserSecuredEntry(key, stored.ToSecureString(), UserEntryScopes.User);
+
+            Assert.ThrowsAny<Exception>(() => CredentialManager.AddOrUpdateAccount(OnlineServices.TumblrApi, new UserAuthData { Login = "bob", Password = "pw".ToSecureString() }));
+
+            Assert.Equal(stored, ConfigurationManager.GetUserSecuredEntry(key, UserEntryScopes.User).GetValue());
+            CredentialManager.RemoveAccounts(OnlineServices.TumblrApi);
+        }
+
+        [Fact]
+        public void TurnedOffUpdateChecksAndReportsStayOffOnceSaved()
+        {
+            var preferences = new UserPreferenceInfo { IsUpdateCheckEnabled = false, IsErrorReportEnabled = false, IsStatsReportEnabled = false };
+
+            var loaded = new UserPreferenceInfo(preferences.SaveToXmlNode(1), 1);
+
+            Assert.Equal(new[] { false, false, false }, new[] { loaded.IsUpdateCheckEnabled, loaded.IsErrorReportEnabled, loaded.IsStatsReportEnabled });
+        }
+
         [Fact]
         public void FavoritePlacesAreKeptByLocationInTheUserFile()
         {

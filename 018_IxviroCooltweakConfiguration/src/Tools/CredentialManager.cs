@@ -189,6 +189,10 @@ namespace Ixviro.Cooltweak.Configuration.Tools
             catch (Exception ex)
             {
                 Tracer.Error("err.security.retrieve_fail", new WrappedErrorException("err.security", string.Format("err.security.service_{0}", service), ex), false);
+                // AddOrUpdateAccount and RemoveAccount read the list with its secrets and write it
+                // back: an empty one would replace every saved account, so the error goes on.
+                if (withSensibleData)
+                    throw;
             }
             finally
             {
