@@ -145,9 +145,8 @@ namespace Ixviro.Core
 
         /// <summary>
         /// Returns a handle that is set once the action returns. It is set before the callback
-        /// runs, and it is disposed when the call completes. If the action throws, the handle is
-        /// still set and the callback gets null. Calling WaitOne after
-        /// completion throws ObjectDisposedException.
+        /// runs, and it stays set for the caller, who owns it, after the call completes. If the
+        /// action throws, the handle is still set and the callback gets null.
         /// </summary>
         public static AutoResetEvent StartAsync<T, U>(AsyncMethodDelegate<T, U> action, T parameters, AsyncMethodCallbackDelegate<U> callback, AsyncMethodCallInfo info = null) where T:class where U:class
         {
@@ -167,14 +166,6 @@ namespace Ixviro.Core
                     // In this overload the callback runs before the end event and the count
                     // decrement.
                     RaiseAsyncCallEnd(new AsyncMethodCallDoneInfo(info, d));
-                    try
-                    {
-                        eventWaitHandle.Dispose();
-                    }
-                    catch
-                    {
-                        ;
-                    }
                     try
                     {
                         bw.Dispose();
@@ -231,14 +222,6 @@ namespace Ixviro.Core
                     RaiseAsyncCallEnd(new AsyncMethodCallDoneInfo(info, d));
                     if (callback != null)
                         callback(e.Error == null ? e.Result as T : null);
-                    try
-                    {
-                        eventWaitHandle.Dispose();
-                    }
-                    catch
-                    {
-                        ;
-                    }
                     try
                     {
                         bw.Dispose();

@@ -292,8 +292,10 @@ namespace Ixviro.Core
             {
                 var items = new Dictionary<string, string>();
 
+                // A keyless item (one without '=') has no name to merge over, so it is skipped.
                 for (int i = 0; i < collection.Count; i++)
-                    items.Add(collection.GetKey(i), collection[i]);
+                    if (collection.GetKey(i) != null)
+                        items.Add(collection.GetKey(i), collection[i]);
 
                 AddQueryStringItems(items);
             }

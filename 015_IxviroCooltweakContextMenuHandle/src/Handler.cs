@@ -571,10 +571,9 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
 
             if (unicodeMode)
             {
-                // A verb pointer whose high word is zero carries a command offset rather than a
-                // string pointer, so only a non-zero high word is read as text. ToInt32 assumes
-                // the pointer fits in 32 bits.
-                if (DllImports.HighWord(invokeCommandExInfo.verbW.ToInt32()) != 0)
+                // A verb pointer with nothing above its low word carries a command offset rather
+                // than a string pointer, so only a pointer with higher bits set is read as text.
+                if ((invokeCommandExInfo.verbW.ToInt64() >> 16) != 0)
                 {
                     verb = Marshal.PtrToStringUni(invokeCommandExInfo.verbW);
                     Tracer.Dbg(string.Format("Unicode verb received: {0}", verb));
@@ -582,7 +581,7 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             }
             else
             {
-                if (DllImports.HighWord(invokeCommandInfo.verb.ToInt32()) != 0)
+                if ((invokeCommandInfo.verb.ToInt64() >> 16) != 0)
                 {
                     verb = Marshal.PtrToStringAnsi(invokeCommandInfo.verb);
                     Tracer.Dbg(string.Format("Ansi verb received: {0}", verb));
@@ -594,8 +593,8 @@ namespace Ixviro.Cooltweak.ContextMenuHandler.v3_3_0
             // remaining files are still tried.
             if (!string.IsNullOrEmpty(verb))
             {
-                Tracer.Dbg(string.Format("Invoke command info: verb({0}), parameters({1}), directory({2})", invokeCommandInfo.verb.ToInt32() != 0 ? Marshal.PtrToStringAnsi(invokeCommandInfo.verb) : "null", invokeCommandInfo.parameters, invokeCommandInfo.directory));
-                Tracer.Dbg(string.Format("Invoke command extended info: verbW({0}), parameters({1}), directory({2}), title({3}), parametersW({4}), directoryW({5}), titleW({6})", invokeCommandExInfo.verbW.ToInt32() != 0 ? Marshal.PtrToStringUni(invokeCommandExInfo.verbW) : "null", invokeCommandExInfo.parameters, invokeCommandExInfo.directory, invokeCommandExInfo.title, invokeCommandExInfo.parametersW, invokeCommandExInfo.directoryW, invokeCommandExInfo.titleW));
+                Tracer.Dbg(string.Format("Invoke command info: verb({0}), parameters({1}), directory({2})", invokeCommandInfo.verb.ToInt64() != 0 ? Marshal.PtrToStringAnsi(invokeCommandInfo.verb) : "null", invokeCommandInfo.parameters, invokeCommandInfo.directory));
+                Tracer.Dbg(string.Format("Invoke command extended info: verbW({0}), parameters({1}), directory({2}), title({3}), parametersW({4}), directoryW({5}), titleW({6})", invokeCommandExInfo.verbW.ToInt64() != 0 ? Marshal.PtrToStringUni(invokeCommandExInfo.verbW) : "null", invokeCommandExInfo.parameters, invokeCommandExInfo.directory, invokeCommandExInfo.title, invokeCommandExInfo.parametersW, invokeCommandExInfo.directoryW, invokeCommandExInfo.titleW));
                 Tracer.Dbg("Current context menu item label: " + verb);
 
                 foreach (var selectedFile in selectedFiles)

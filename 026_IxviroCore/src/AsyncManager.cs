@@ -12,7 +12,7 @@ namespace Ixviro.Core {
         /// <summary>
         /// Runs action(parameters) on a pool thread and passes its result, cast with "as U", to
         /// callback on completion; a result of another type reaches callback as null. The returned
-        /// event is set when action returns, before callback runs, and is disposed after callback.
+        /// event is set when action returns, before callback runs, and is left to the caller.
         /// </summary>
         public static System.Threading.AutoResetEvent StartAsync<T, U>(AsyncManager.AsyncMethodDelegate<T, U> action, T parameters, AsyncManager.AsyncMethodCallbackDelegate<U> callback)
             where T : class
@@ -22,13 +22,8 @@ namespace Ixviro.Core {
             worker = new System.ComponentModel.BackgroundWorker();
             resetEvent = new System.Threading.AutoResetEvent(false);
             worker.RunWorkerCompleted += delegate(object sender, System.ComponentModel.RunWorkerCompletedEventArgs args) {
-                // If action throws, callback gets null and the event is still set and disposed.
+                // If action throws, callback gets null and the event is still set.
                 callback(args.Error == null ? args.Result as U : null);
-                try {
-                    // Disposing here means a caller that waits on the returned event after
-                    // callback has run gets ObjectDisposedException.
-                    resetEvent.Dispose();
-                } catch { } //just ignore dispose errors
             };
             worker.DoWork += delegate(object sender, System.ComponentModel.DoWorkEventArgs args) {
                 try {
@@ -55,9 +50,6 @@ namespace Ixviro.Core {
             System.Threading.AutoResetEvent resetEvent = new System.Threading.AutoResetEvent(false);
             worker.RunWorkerCompleted += delegate(object sender, System.ComponentModel.RunWorkerCompletedEventArgs args) {
                 callback(args.Error == null ? args.Result as T : null);
-                try {
-                    resetEvent.Dispose();
-                } catch { } //just ignore dispose errors
             };
             worker.DoWork += delegate(object sender, System.ComponentModel.DoWorkEventArgs args) {
                 try {

@@ -114,5 +114,26 @@ namespace Ixviro.Core.Tests
             Assert.True(set.IsValidIp(new IP("10.0.0.1")));
             Assert.False(set.IsValidIp(new IP("10.0.0.2")));
         }
+
+        [Fact]
+        public void UrlMergesTheKeyedItemsOfAQueryWithAKeylessOne()
+        {
+            var query = new System.Collections.Specialized.NameValueCollection { { null, "flag" }, { "y", "2" } };
+
+            Assert.Equal("http://a/b?x=1&y=2#top", UrlBuilder.GetUrl("http://a/b?x=1#top", query));
+        }
+
+        [Fact]
+        public void AsyncEventCanStillBeWaitedOnAfterTheCallbackRan()
+        {
+            using (var called = new System.Threading.ManualResetEvent(false))
+            {
+                var done = AsyncManager.StartAsync<string>(() => "result", result => called.Set());
+
+                Assert.True(called.WaitOne(5000));
+                System.Threading.Thread.Sleep(200);
+                Assert.True(done.WaitOne(1000));
+            }
+        }
     }
 }

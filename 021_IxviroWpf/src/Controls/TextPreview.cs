@@ -182,10 +182,13 @@ namespace Ixviro.Wpf.Controls
 
         void QueueRenderText()
         {
-            if (CurrentDispatcherOperation != null)
+            // Abort raises Aborted at once, which clears the field, so the pending operation is
+            // kept in a local.
+            DispatcherOperation pending = CurrentDispatcherOperation;
+            if (pending != null)
             {
-                CurrentDispatcherOperation.Abort();
-                CurrentDispatcherOperation.Completed += (o, e) => { CurrentDispatcherOperation = null; };
+                pending.Abort();
+                pending.Completed += (o, e) => { CurrentDispatcherOperation = null; };
             }
 
             // Only one render stays pending: any earlier one is aborted above, so a burst of

@@ -16,11 +16,10 @@ namespace Ixviro.Wpf.Converters {
         }
 
         public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture) {
-            T defaultVal = default(T);
+            Object noChange = Binding.DoNothing;
             T val = ExtractParameterValue(parameter);
-            // The unchecked side maps back to default(T), the zero value, not to the previous
-            // option.
-            return IsInverted ? ((bool)value ? defaultVal : val) : ((bool)value ? val : defaultVal);
+            // The unchecked side leaves the source alone: the option checked in its place sets it.
+            return IsInverted ? ((bool)value ? noChange : val) : ((bool)value ? val : noChange);
         }
 
         protected T ExtractParameterValue(Object param) {
