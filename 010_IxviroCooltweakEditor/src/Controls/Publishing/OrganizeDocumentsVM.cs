@@ -1379,7 +1379,8 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
         private void Documents_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Handlers are detached from removed documents and attached to added ones. Both lists
-            // must name the same events.
+            // must name the same events. A Clear gives no old items, so an added document is first
+            // detached in case it is one put back after a sort.
             if (e.OldItems != null)
             {
                 foreach (UserDocumentVM document in e.OldItems)
@@ -1398,6 +1399,13 @@ namespace Ixviro.Cooltweak.Editor.Controls.Publishing
             {
                 foreach (UserDocumentVM document in e.NewItems)
                 {
+                    document.ValidationRequest -= this.Document_ValidationRequest;
+                    document.ValidationGlobalRequest -= this.Document_ValidationGlobalRequest;
+                    document.GlobalAction -= this.Document_GlobalAction;
+                    document.PropertyChanged -= this.Document_PropertyChanged;
+                    document.UpdateGroupedEditionPanelExpansion -= this.Document_UpdateGroupedEditionPanelExpansion;
+                    document.RequestGpsViewMode -= this.Document_RequestGpsViewMode;
+                    document.RequestGpsEditMode -= this.Document_RequestGpsEditMode;
                     document.ValidationRequest += this.Document_ValidationRequest;
                     document.ValidationGlobalRequest += this.Document_ValidationGlobalRequest;
                     document.GlobalAction += this.Document_GlobalAction;

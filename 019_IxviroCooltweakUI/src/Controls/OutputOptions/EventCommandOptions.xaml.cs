@@ -38,10 +38,11 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             OpenFileDialog ofd = DialogManager.GetOpenFileDialog(Translator.GetString("SelectScriptFileTitle"), DocumentCategories.Undefined);
             ofd.CheckFileExists = true;
             ofd.Multiselect = false;
-            if (string.IsNullOrEmpty(ViewModel.CommonProperties.ScriptPath) == false && ViewModel.CommonProperties.ScriptPath.Contains(""))
+            if (string.IsNullOrEmpty(ViewModel.CommonProperties.ScriptPath) == false && File.Exists(ViewModel.CommonProperties.ScriptPath))
             {
-                // The dialog is prefilled only with a file that exists. FileInfo throws on a
-                // malformed path, such as one with invalid characters.
+                // The dialog is prefilled only with a file that exists. File.Exists lets no
+                // malformed typed path, such as one with invalid characters, reach FileInfo, which
+                // would throw on it.
                 var info = new FileInfo(ViewModel.CommonProperties.ScriptPath);
                 if (info.Exists)
                     ofd.FileName = info.FullName;
@@ -62,7 +63,7 @@ namespace Ixviro.Cooltweak.UI.Controls.OutputOptions
             // A log file may be new, so the dialog accepts names that do not exist yet.
             ofd.CheckFileExists = false;
             ofd.Multiselect = false;
-            if (string.IsNullOrEmpty(ViewModel.CommonProperties.LogFilePath) == false && ViewModel.CommonProperties.LogFilePath.Contains(""))
+            if (string.IsNullOrEmpty(ViewModel.CommonProperties.LogFilePath) == false && File.Exists(ViewModel.CommonProperties.LogFilePath))
             {
                 var info = new FileInfo(ViewModel.CommonProperties.LogFilePath);
                 if (info.Exists)

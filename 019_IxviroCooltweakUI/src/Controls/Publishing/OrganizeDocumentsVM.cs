@@ -413,7 +413,7 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         /// Gets the message about rejected items
         /// </summary>
         [LocalizableProperty]
-        public string RejectedDocumentMessage { get { return "ORGANIZE_DOCUMENT_rejected_documents_message" + RejectedDocuments.Count + ")"; } }
+        public string RejectedDocumentMessage { get { return Translator.GetString("ORGANIZE_DOCUMENT_rejected_documents_message") + " (" + RejectedDocuments.Count + ")"; } }
 
         /// <summary>
         /// Gets or sets a flag indicating if the specific rejected document message panel is expanded
@@ -1206,7 +1206,8 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
         {
             // Handlers are detached from removed documents and attached to added ones, so a
             // document never receives a second subscription and removed documents stop notifying
-            // this step.
+            // this step. A Clear gives no old items, so an added document is first detached in
+            // case it is one put back after a sort or a refresh.
             if (e.OldItems != null)
             {
                 foreach (UserDocumentVM document in e.OldItems)
@@ -1225,6 +1226,13 @@ namespace Ixviro.Cooltweak.UI.Controls.Publishing
             {
                 foreach (UserDocumentVM document in e.NewItems)
                 {
+                    document.ValidationRequest -= Document_ValidationRequest;
+                    document.ValidationGlobalRequest -= Document_ValidationGlobalRequest;
+                    document.GlobalAction -= Document_GlobalAction;
+                    document.PropertyChanged -= Document_PropertyChanged;
+                    document.UpdateGroupedEditionPanelExpansion -= Document_UpdateGroupedEditionPanelExpansion;
+                    document.RequestGpsViewMode -= Document_RequestGpsViewMode;
+                    document.RequestGpsEditMode -= Document_RequestGpsEditMode;
                     document.ValidationRequest += Document_ValidationRequest;
                     document.ValidationGlobalRequest += Document_ValidationGlobalRequest;
                     document.GlobalAction += Document_GlobalAction;
