@@ -82,6 +82,18 @@ namespace Ixviro.Cooltweak.Common.Tests
             Assert.Null(repository.AddContextLocation(999, Place(1f, 1f)));
         }
 
+        [Fact]
+        public void AValueAddedAgainCountsOneUseAndReturnsTheStoredRow()
+        {
+            var context = new MetaValueContext(MetaTypes.Keywords) { Culture = "fr-FR" };
+            Assert.Equal(1, repository.AddMetaValueEntry(context, "Louvre").UseCount);
+
+            var again = repository.AddMetaValueEntry(context, "Louvre");
+
+            Assert.Equal(2, again.UseCount);
+            Assert.Equal(2, repository.GetMetaValueEntry(again.Id).UseCount);
+        }
+
         private void Value(string label, GeoLocation place, Color color)
         {
             var context = new MetaValueContext(MetaTypes.Keywords) { Culture = "fr-FR" };

@@ -205,7 +205,6 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
 
             if(meta != null) {
                 meta.DateLastUse = DateTime.Now;
-                meta.UseCount = meta.UseCount + 1;
 
                 ExecuteRepositoryAction(() => Proxy.Connection.Update(meta), RepositoryActions.Update);
             }
@@ -218,7 +217,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
             }
 
             // AddMetaContext reloads the value by id and updates its DateLastUse and UseCount
-            // itself.
+            // itself, once per use; the stored value is therefore what is returned.
             DbMetaContext metaContext = AddMetaContext(meta.Id);
 
             IList<DbMetaColor> colors = new List<DbMetaColor>();
@@ -241,7 +240,7 @@ namespace Ixviro.Cooltweak.Common.MetaRepository {
 
             AddContextLocations(metaContext, locations);
 
-            return meta;
+            return GetMetaValueEntry(meta.Id);
         }
 
         /// <summary>

@@ -19,6 +19,11 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
     public abstract class MultipleOperatorBase : OperatorBase, IMultipleOperator
     {
         /// <summary>
+        /// Taken while a file is copied into an operator's temporary directory under a free name.
+        /// </summary>
+        protected static readonly object UniqueFileCheckerLock = new object();
+
+        /// <summary>
         /// Copies the specified file into the operator's temporary directory.
         /// </summary>
         /// <param name="file">File information for setup</param>
@@ -38,11 +43,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
                 return result;
             }
 
-            // The copy keeps the source file name. File.Copy is called without overwrite, so it
-            // throws when a file of that name is already in the temporary directory, for example
-            // when two inputs share a name.
+            // The copy keeps the source file name. When two inputs share a name, the later copy
+            // gets a unique one, so File.Copy, called without overwrite, does not throw; the lock
+            // makes the check and the copy one step for files processed in parallel.
             var fileDestPath = Path.Combine(context.OperatorTemporaryDirectory, file.Name);
-            File.Copy(file.FullName, fileDestPath);
+            lock (UniqueFileCheckerLock)
+            {
+                if (File.Exists(fileDestPath))
+                    fileDestPath = Path.Combine(context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name) + "-" + Guid.NewGuid() + Path.GetExtension(file.Name));
+                File.Copy(file.FullName, fileDestPath);
+            }
             result.ExecutionState = ExecutionStates.Success;
             return result;
         }

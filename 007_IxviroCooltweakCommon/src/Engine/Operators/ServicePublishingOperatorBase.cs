@@ -1,5 +1,6 @@
 namespace Ixviro.Cooltweak.Common.Engine.Operators
 {
+  using System;
   using System.Collections.Generic;
   using System.IO;
   using System.Linq;
@@ -40,9 +41,17 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       temporarilySaveToFile = string.Format("{0}\\{1}", context.OperatorTemporaryDirectory, file.Name);
 
-      // File.Copy without overwrite throws if a file of the same name is already in the scratch
-      // folder.
-      File.Copy(file.FullName, temporarilySaveToFile);
+      // File.Copy is called without overwrite, so a file of the same name already in the scratch
+      // folder leaves the copy a unique name; files processed in parallel check and copy in turn.
+      lock (UniqueFileCheckerLock)
+      {
+        if (File.Exists(temporarilySaveToFile))
+        {
+          temporarilySaveToFile = string.Format("{0}\\{1}-{2}{3}", context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name), Guid.NewGuid(), Path.GetExtension(file.Name));
+        }
+
+        File.Copy(file.FullName, temporarilySaveToFile);
+      }
 
       FileFormats currentFormat = FileFormats.Undefined;
       FileFormats fallbackFormat = FileFormats.Undefined;
@@ -94,12 +103,18 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
         EngineFileMetaInfo engineFile = new EngineFileMetaInfo(fileMetaInfo, file.MetaDataOverrides, file.OperationOverrides);
         
-        // A fresh context carries only TemporaryDirectory, and the convert result is not checked;
-        // this step reports completed either way.
-        convertOperator.ProcessFile(engineFile, new EngineContext()
+        // A fresh context carries only TemporaryDirectory. A copy the convert step leaves in
+        // another format is not ready for the service, so this step fails with it.
+        OperationResult convertResult = convertOperator.ProcessFile(engineFile, new EngineContext()
         {
           TemporaryDirectory = context.TemporaryDirectory
         });
+
+        if (convertResult.ExecutionState != ExecutionStates.Success && engineFile.Format.Format != targetFormat)
+        {
+          result.ExecutionState = ExecutionStates.Error;
+          return result;
+        }
       }
 
       result.ExecutionState = ExecutionStates.Success;
