@@ -268,8 +268,9 @@ namespace Ixviro.Cooltweak.Common.Engine
 
                             // The matching per-file result is found by the file's name: the
                             // operator's copy keeps the name of the working copy, which is the
-                            // source file's. Its metadata and overrides are then carried onto the
-                            // combined input.
+                            // source file's, unless an earlier file took it (the copy then has a
+                            // unique name and no match). Its metadata and overrides are then
+                            // carried onto the combined input.
                             var oldCommandResult = result.Commands
                                 .Where(c => c != null && c.File.Name == Path.GetFileName(file))
                                 .FirstOrDefault();

@@ -104,7 +104,8 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
         EngineFileMetaInfo engineFile = new EngineFileMetaInfo(fileMetaInfo, file.MetaDataOverrides, file.OperationOverrides);
         
         // A fresh context carries only TemporaryDirectory. A copy the convert step leaves in
-        // another format is not ready for the service, so this step fails with it.
+        // another format is not ready for the service, so this step fails with it and removes it
+        // from the scratch folder, whose files all go on to the service.
         OperationResult convertResult = convertOperator.ProcessFile(engineFile, new EngineContext()
         {
           TemporaryDirectory = context.TemporaryDirectory
@@ -112,6 +113,7 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
         if (convertResult.ExecutionState != ExecutionStates.Success && engineFile.Format.Format != targetFormat)
         {
+          File.Delete(temporarilySaveToFile);
           result.ExecutionState = ExecutionStates.Error;
           return result;
         }

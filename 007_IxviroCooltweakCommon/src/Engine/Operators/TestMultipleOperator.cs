@@ -30,7 +30,16 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       temporarilySaveToFile = string.Format("{0}\\{1}", context.OperatorTemporaryDirectory, file.Name);
 
-      File.Copy(file.FullName, temporarilySaveToFile);
+      // A file of the same name already in the scratch folder leaves the copy a unique name.
+      lock (UniqueFileCheckerLock)
+      {
+        if (File.Exists(temporarilySaveToFile))
+        {
+          temporarilySaveToFile = string.Format("{0}\\{1}-{2}{3}", context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name), Guid.NewGuid(), Path.GetExtension(file.Name));
+        }
+
+        File.Copy(file.FullName, temporarilySaveToFile);
+      }
 
       result.ExecutionState = ExecutionStates.Success;
       return result;
