@@ -104,7 +104,7 @@ namespace Ixviro.Cooltweak.Common.Engine
         /// photo.jpg becomes photo1.jpg, then photo2.jpg, and so on. The check and the later write
         /// are separate steps, so a file created in between is not seen here.
         /// </summary>
-        private String GetFileUniqueName(String destinationPath)
+        internal static String GetFileUniqueName(String destinationPath)
         {
             String originalFilePath = Path.GetDirectoryName(destinationPath);
             String uniquePart = Path.GetFileNameWithoutExtension(destinationPath) + "{0}" + Path.GetExtension(destinationPath);

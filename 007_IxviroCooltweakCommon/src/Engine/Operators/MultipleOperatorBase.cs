@@ -44,13 +44,12 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
             }
 
             // The copy keeps the source file name. When two inputs share a name, the later copy
-            // gets a unique one, so File.Copy, called without overwrite, does not throw; the lock
-            // makes the check and the copy one step for files processed in parallel.
+            // gets a free one, so File.Copy, called without overwrite, does not throw; the lock
+            // makes the lookup and the copy one step for files processed in parallel.
             var fileDestPath = Path.Combine(context.OperatorTemporaryDirectory, file.Name);
             lock (UniqueFileCheckerLock)
             {
-                if (File.Exists(fileDestPath))
-                    fileDestPath = Path.Combine(context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name) + "-" + Guid.NewGuid() + Path.GetExtension(file.Name));
+                fileDestPath = Engine.GetFileUniqueName(fileDestPath);
                 File.Copy(file.FullName, fileDestPath);
             }
             result.ExecutionState = ExecutionStates.Success;

@@ -1,6 +1,5 @@
 namespace Ixviro.Cooltweak.Common.Engine.Operators
 {
-  using System;
   using System.Collections.Generic;
   using System.IO;
   using System.Linq;
@@ -42,14 +41,10 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
       temporarilySaveToFile = string.Format("{0}\\{1}", context.OperatorTemporaryDirectory, file.Name);
 
       // File.Copy is called without overwrite, so a file of the same name already in the scratch
-      // folder leaves the copy a unique name; files processed in parallel check and copy in turn.
+      // folder leaves the copy a free name; files processed in parallel look up and copy in turn.
       lock (UniqueFileCheckerLock)
       {
-        if (File.Exists(temporarilySaveToFile))
-        {
-          temporarilySaveToFile = string.Format("{0}\\{1}-{2}{3}", context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name), Guid.NewGuid(), Path.GetExtension(file.Name));
-        }
-
+        temporarilySaveToFile = Engine.GetFileUniqueName(temporarilySaveToFile);
         File.Copy(file.FullName, temporarilySaveToFile);
       }
 

@@ -30,14 +30,10 @@ namespace Ixviro.Cooltweak.Common.Engine.Operators
 
       temporarilySaveToFile = string.Format("{0}\\{1}", context.OperatorTemporaryDirectory, file.Name);
 
-      // A file of the same name already in the scratch folder leaves the copy a unique name.
+      // A file of the same name already in the scratch folder leaves the copy a free name.
       lock (UniqueFileCheckerLock)
       {
-        if (File.Exists(temporarilySaveToFile))
-        {
-          temporarilySaveToFile = string.Format("{0}\\{1}-{2}{3}", context.OperatorTemporaryDirectory, Path.GetFileNameWithoutExtension(file.Name), Guid.NewGuid(), Path.GetExtension(file.Name));
-        }
-
+        temporarilySaveToFile = Engine.GetFileUniqueName(temporarilySaveToFile);
         File.Copy(file.FullName, temporarilySaveToFile);
       }
 
