@@ -106,7 +106,7 @@ namespace Ixviro.Cooltweak.Editor.Controls.Login
 			// null.
 			switch (ViewModel.ServiceLogin.AuthenticationType)
 			{
-				case Ixviro.Cooltweak.Editor.ViewModels.LoginBaseVM.AuthenticationTypes.WebBrowser:
+				case LoginBaseVM.AuthenticationTypes.WebBrowser:
 					browser = BrowserLogin.Browser;
 					break;
 			}
