@@ -181,7 +181,7 @@ namespace Ixviro.Media.IO
             var sizeInByte = 8;
             Int64 readingValue = 0;
             for (int currentByte = 0; currentByte < sizeInByte; currentByte++)
-                readingValue += (Int64)(Math.Pow(256, FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte) * FileStream.ReadByte());
+                readingValue += (Int64)FileStream.ReadByte() << 8 * (FormatInfo.ByteEncoding == ByteEncodings.LittleEndian ? currentByte : sizeInByte - 1 - currentByte);
             return readingValue;
         }
 
