@@ -505,8 +505,9 @@ namespace Ixviro.Media.Metadata.Gps
                 var dm = ToDegreesMinutes();
                 if (!longitudeOnly)
                 {
-                    // This style writes the degrees with their own sign and adds no marker.
-                    sb.AppendFormat(info, Module.ax<string>(1672745409), dm.LatitudeDegrees, dm.LatitudeMinutes);
+                    // This style writes the sign of the stored value on the degrees and adds no
+                    // marker, because below one degree the degrees are a negative zero that formats as 0.
+                    sb.AppendFormat(info, Module.ax<string>(1672745409), (Latitude < 0 ? "-" : "") + Math.Abs(dm.LatitudeDegrees).ToString(info), dm.LatitudeMinutes);
                 }
                 if (!longitudeOnly && !latitudeOnly)
                 {
@@ -514,7 +515,7 @@ namespace Ixviro.Media.Metadata.Gps
                 }
                 if (!latitudeOnly)
                 {
-                    sb.AppendFormat(info, Module.ba<string>(4141233567), dm.LongitudeDegrees, dm.LongitudeMinutes);
+                    sb.AppendFormat(info, Module.ba<string>(4141233567), (Longitude < 0 ? "-" : "") + Math.Abs(dm.LongitudeDegrees).ToString(info), dm.LongitudeMinutes);
                 }
             }
             else if (kind == Module.az<string>(574992765))
