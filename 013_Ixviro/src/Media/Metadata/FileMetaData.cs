@@ -434,10 +434,10 @@ namespace Ixviro.Media.Metadata
 
                         case (MetadataDefinitions.GpsProperties.LatitudeRef):
 
-                            // A negative degree value gives south or west, and zero or positive
+                            // A negative position gives south or west, and zero or positive
                             // gives north or east. Example: -33 degrees is written as 33 with the
-                            // reference "S".
-                            if (degMinSec.LatitudeDegrees < 0)
+                            // reference "S"; below one degree the degrees alone are a negative zero.
+                            if (location.ToLongitudeLatitude().Latitude < 0)
                             {
                                 value = "S";
                             }
@@ -450,7 +450,7 @@ namespace Ixviro.Media.Metadata
 
                         case (MetadataDefinitions.GpsProperties.LongitudeRef):
 
-                            if (degMinSec.LongitudeDegrees < 0)
+                            if (location.ToLongitudeLatitude().Longitude < 0)
                             {
                                 value = "W";
                             }
