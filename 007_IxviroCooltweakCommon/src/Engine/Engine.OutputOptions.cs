@@ -183,7 +183,8 @@ namespace Ixviro.Cooltweak.Common.Engine {
                     destinationFileName = GetFileDestinationFileName(initialFile, currentFile, outputOptions, context);
 
                     // The original file is moved to its configured folder, renamed if a pattern
-                    // produced a name, and any file already at that path is deleted first.
+                    // produced a name, and any other file already at that path is deleted first;
+                    // an original whose new path is its own (as Windows compares paths) stays put.
                     if (!string.IsNullOrEmpty(originalDirectory)) {
                         var info = new DirectoryInfo(originalDirectory);
                         if (!info.Exists) {
@@ -195,12 +196,14 @@ namespace Ixviro.Cooltweak.Common.Engine {
                                                                       ? initialFile.File.File.Name
                                                                       : originalFileName);
 
-                        if (File.Exists(originalFilePath)) {
+                        var isSameFile = string.Equals(Path.GetFullPath(originalFilePath), initialFile.File.File.FullName, StringComparison.OrdinalIgnoreCase);
+                        if (File.Exists(originalFilePath) && !isSameFile) {
                             File.Delete(originalFilePath);
                         }
 
                         try {
-                            File.Move(initialFile.File.File.FullName, originalFilePath);
+                            if (!isSameFile)
+                                File.Move(initialFile.File.File.FullName, originalFilePath);
                         }
                         catch (Exception ex) {
                             throw new WrappedErrorException("Unable to move the file",
@@ -213,12 +216,14 @@ namespace Ixviro.Cooltweak.Common.Engine {
                     else if (!string.IsNullOrEmpty(originalFileName)) {
                         var renamedFilePath = Path.Combine(initialFile.File.File.DirectoryName, originalFileName);
 
-                        if (File.Exists(renamedFilePath)) {
+                        var isSameFile = string.Equals(Path.GetFullPath(renamedFilePath), initialFile.File.File.FullName, StringComparison.OrdinalIgnoreCase);
+                        if (File.Exists(renamedFilePath) && !isSameFile) {
                             File.Delete(renamedFilePath);
                         }
 
                         try {
-                            File.Move(initialFile.File.File.FullName, renamedFilePath);
+                            if (!isSameFile)
+                                File.Move(initialFile.File.File.FullName, renamedFilePath);
                         }
                         catch (Exception ex) {
                             throw new WrappedErrorException("Unable to move the file",
