@@ -634,8 +634,9 @@ namespace Ixviro.Media
 		}
 
 		/// <summary>
-		/// Returns a GDI+ Image for GDI-supported formats and null for other formats. Any failure
-		/// in decoding gives back the raw bytes instead.
+		/// Returns a WPF BitmapImage for WPF-supported formats, a GDI+ Image for other
+		/// GDI-supported formats and null for the rest. Any failure in decoding gives back the
+		/// raw bytes instead.
 		/// </summary>
 		protected object GetManagedResource(IResourceName name, MemoryStream stream)
 		{
@@ -654,13 +655,19 @@ namespace Ixviro.Media
 						image.BeginInit();
 						using (Stream s = WpfBitmapTools.ConvertBitmap(stream, name.Format.Format, null, null))
 						{
+							// ConvertBitmap leaves the stream at its end; OnLoad decodes it all
+							// in EndInit, so it can be disposed afterwards.
+							s.Seek(0, SeekOrigin.Begin);
 							image.StreamSource = s;
 							image.EndInit();
 						}
+						return image;
 					}
 
+					// GDI+ reads its stream for the image's lifetime, so it gets a copy that the
+					// caller's using does not dispose.
 					if (name.Format.IsGDISupported)
-						return Image.FromStream(stream);
+						return Image.FromStream(new MemoryStream(stream.ToArray()));
 				}
 
 				return null;
@@ -877,8 +884,13 @@ namespace Ixviro.Media
 						return this.BuildIconFromData(data);
 
 					case ResourceTypes.String:
-						// String resources are decoded with the system ANSI code page.
-						return Encoding.Default.GetString(data);
+						// A string block holds 16 entries, each a UTF-16 character count followed
+						// by that many UTF-16 characters; they are returned one per line, empty
+						// entries included.
+						List<string> strings = new List<string>();
+						for (int i = 0; strings.Count < 16 && i + 2 <= data.Length; i += 2 + BitConverter.ToUInt16(data, i) * 2)
+							strings.Add(Encoding.Unicode.GetString(data, i + 2, BitConverter.ToUInt16(data, i) * 2));
+						return String.Join(Environment.NewLine, strings);
 				}
 
 				return data;

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using Ixviro.Core.Enums;
 using Ixviro.Core.Exceptions;
@@ -149,6 +151,24 @@ namespace Ixviro.Media.Tests
             Assert.Null(FileAnalyzer.GetFileAnalyzerFromStream(garbage));
             Assert.Throws<InvalidArgumentException>(() => new PngAnalyzer(garbage));
             Assert.Throws<InvalidArgumentException>(() => FileAnalyzer.GetFileFormatFromStream(null));
+        }
+
+        [Fact]
+        public void SavedResourceReplacesALongerExistingFile()
+        {
+            // An assembly whose only manifest resource is a PNG; the target file is longer than it.
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var png = MediaFiles.Png(30, 20);
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Res"), AssemblyBuilderAccess.Save, dir);
+            builder.DefineDynamicModule("Res.dll", "Res.dll").DefineManifestResource("logo.png", new MemoryStream(png), ResourceAttributes.Public);
+            builder.Save("Res.dll");
+            var target = Path.Combine(dir, "logo.png");
+            File.WriteAllBytes(target, new byte[png.Length * 2]);
+
+            using (var extractor = new ResourceExtractor(Path.Combine(dir, "Res.dll")))
+                Assert.True(extractor.SaveResourceByName(Assert.Single(extractor.Resources.Names), target));
+
+            Assert.Equal(png, File.ReadAllBytes(target));
         }
     }
 }

@@ -697,21 +697,25 @@ namespace Ixviro.Media
                         {
                             var bmp = new BitmapImage();
                             // The OnLoad cache makes the bitmap decode completely during EndInit,
-                            // so closeStream can be disposed once it returns.
+                            // so closeStream can be disposed once it returns. ConvertBitmap leaves
+                            // it at its end, so it is rewound first.
                             bmp.CacheOption = BitmapCacheOption.OnLoad;
                             bmp.BeginInit();
                             using (var closeStream = Ixviro.Medias.Tools.WpfBitmapTools.ConvertBitmap(stream, name.Format.Format, null, null))
                             {
+                                closeStream.Seek(0, SeekOrigin.Begin);
                                 bmp.StreamSource = closeStream;
                                 bmp.EndInit();
                             }
+                            return bmp;
                         }
 
-                        // The WPF bitmap is never returned. Only a format GDI supports produces a
-                        // value, and any exception returns the raw bytes.
+                        // A format only GDI supports gives a GDI image, and any exception returns
+                        // the raw bytes. GDI reads its stream for the image's lifetime, so it gets
+                        // a copy that the caller's using does not dispose.
                         if (name.Format.IsGDISupported)
                         {
-                            return System.Drawing.Image.FromStream(stream);
+                            return System.Drawing.Image.FromStream(new MemoryStream(stream.ToArray()));
                         }
                     }
 
@@ -975,8 +979,13 @@ namespace Ixviro.Media
                             return this.BuildIconFromData(data);
 
                         case ResourceTypes.String:
-                            // Decoding uses the ANSI code page of the system.
-                            return Encoding.Default.GetString(data);
+                            // A string block holds 16 entries, each a UTF-16 character count
+                            // followed by that many UTF-16 characters; they are returned one per
+                            // line, empty entries included.
+                            var strings = new List<string>();
+                            for (int i = 0; strings.Count < 16 && i + 2 <= data.Length; i += 2 + BitConverter.ToUInt16(data, i) * 2)
+                                strings.Add(Encoding.Unicode.GetString(data, i + 2, BitConverter.ToUInt16(data, i) * 2));
+                            return string.Join(Environment.NewLine, strings);
 
                         case ResourceTypes.ApplicationDefinedRawData:
                         case ResourceTypes.Font:
