@@ -29,8 +29,9 @@ namespace Ixviro.Cooltweak.Common.Tests
                 {
                     Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(engine.AbortProcessing));
                     result = engine.ProcessActionAsync();
-                    // The script still runs when the run ends; its file ends at its next step.
-                    SpinWait.SpinUntil(() => engine.FileResults.Count == 1, 10000);
+                    // The script still runs when the run ends; its file ends at its next step. The
+                    // list counts the entry a moment before it holds it.
+                    SpinWait.SpinUntil(() => engine.FileResults.Count == 1 && engine.FileResults[0] != null, 10000);
                     fileResult = engine.FileResults[0];
                 }
             });
