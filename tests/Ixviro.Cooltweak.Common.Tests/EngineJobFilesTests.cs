@@ -7,9 +7,8 @@ using Xunit;
 namespace Ixviro.Cooltweak.Common.Tests
 {
     /// <summary>
-    /// The engine's job reaches its files: a move folder with a space, an original renamed to its
-    /// own name, a resize in percent and an event command with an embedded script. Jobs are built
-    /// by <see cref="EngineJobBase"/>.
+    /// The engine's job reaches its files: a move folder with a space, a resize in percent and an
+    /// event command with an embedded script. Jobs are built by <see cref="EngineJobBase"/>.
     /// </summary>
     // One collection with the other classes that set the process's current directory or its PATH.
     [Collection("CurrentDirectory")]
@@ -34,24 +33,6 @@ namespace Ixviro.Cooltweak.Common.Tests
             Assert.Equal(ExecutionStates.Success, result.Commands.Single().ExecutionState);
             Assert.Equal("a.txt done", File.ReadAllText(Path.Combine(source, "Picture Tune", "a.txt")));
             Assert.Equal("a.txt", File.ReadAllText(Path.Combine(source, "a.txt")));
-        }
-
-        [Fact]
-        public void ARenamePatternGivingTheOriginalItsOwnNameKeepsIt()
-        {
-            var output = new OutputInfo
-            {
-                OutputMode = OutputInfo.OutputModes.Custom,
-                OriginalFileRenameRule = new RenameOutputRule { Pattern = "<<name>>.<<extension>>" },
-                NewFileRenameRule = new RenameOutputRule { Pattern = "<<name>>-new.<<extension>>" }
-            };
-            var action = LoadJob(Script(AppendDone), output, Source("a.txt"));
-
-            var result = Run(action);
-
-            Assert.Equal(ExecutionStates.Success, result.Commands.Single().ExecutionState);
-            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(source, "a.txt")));
-            Assert.Equal("a.txt done", File.ReadAllText(Path.Combine(source, "a-new.txt")));
         }
 
         [Fact]

@@ -35,6 +35,24 @@ namespace Ixviro.Cooltweak.Common.Tests
         }
 
         [Fact]
+        public void ARenamePatternGivingTheOriginalItsOwnNameKeepsIt()
+        {
+            var output = new OutputInfo
+            {
+                OutputMode = OutputInfo.OutputModes.Custom,
+                OriginalFileRenameRule = new RenameOutputRule { Pattern = "<<name>>.<<extension>>" },
+                NewFileRenameRule = new RenameOutputRule { Pattern = "<<name>>-new.<<extension>>" }
+            };
+            var action = LoadJob(Script(AppendDone), output, Source("a.txt"));
+
+            var result = Run(action);
+
+            Assert.Equal(ExecutionStates.Success, result.Commands.Single().ExecutionState);
+            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(source, "a.txt")));
+            Assert.Equal("a.txt done", File.ReadAllText(Path.Combine(source, "a-new.txt")));
+        }
+
+        [Fact]
         public void AFailingScriptLeavesTheOriginalAndNoWorkingCopy()
         {
             var output = new OutputInfo
